@@ -1,0 +1,10 @@
+namespace BELNEZA.Client.Gamedata 
+{
+	/// <summary>
+	/// Properties keyed by string.
+	/// </summary>
+	public class PropertyWrapper : BaseGameData<PropertyData, string> 
+	{
+		public void Foo() { }
+	}
+}

@@ -1,0 +1,16 @@
+using Newtonsoft.Json;
+
+namespace BELNEZA.Client.Service
+{
+    /// <summary>
+    /// Connection verified message.
+    /// </summary>
+    public class ConnectionVerifiedMessage
+    {
+        /// <summary>
+        /// Only the match is named; the message carries no player data.
+        /// </summary>
+        [JsonProperty(PropertyName = "match_id")]
+        public string match_id;
+    }
+}

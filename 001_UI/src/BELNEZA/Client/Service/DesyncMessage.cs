@@ -1,0 +1,20 @@
+using Newtonsoft.Json;
+using System.Collections.Generic;
+
+namespace BELNEZA.Client.Service
+{
+    /// <summary>
+    /// Desync message.
+    /// </summary>
+    public class DesyncMessage
+    {
+        [JsonProperty(PropertyName = "match_id")]
+        public string match_id;
+
+        /// <summary>
+        /// Output has no initializer, so it is null when the key is missing.
+        /// </summary>
+        [JsonProperty(PropertyName = "output")]
+        public List<OutputData> Output;
+    }
+}

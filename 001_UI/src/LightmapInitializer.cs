@@ -1,0 +1,12 @@
+using UnityEngine;
+
+public class LightmapInitializer : MonoBehaviour 
+{
+    void Start()
+    {
+    }
+
+    void Update()
+    {
+    }
+}

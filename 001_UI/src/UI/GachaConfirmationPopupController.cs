@@ -1,0 +1,304 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.UI;
+using BELNEZA.Client;
+using TMPro;
+using BELNEZA.Events;
+using BELNEZA.Client.Model;
+using BELNEZA.Client.Gamedata;
+using Types = BELNEZA.Client.Consumables.Types;
+using BELNEZA.Keystone.UI;
+
+namespace UI
+{
+	// Token: 0x020002CA RID: 714
+	public class GachaConfirmationPopupController : WindowController, IScrollViewDelegate
+	{
+		// Token: 0x06002B7E RID: 11134 RVA: 0x0011E3B6 File Offset: 0x0011C7B6
+		private void Awake()
+		{
+			base.Awake();
+			this._ContentsScrollView.Delegate = this;
+		}
+
+		// Token: 0x06002B7F RID: 11135 RVA: 0x0011E3CC File Offset: 0x0011C7CC
+		public void Init(Product gachaProduct, CatalogData data, Action onPurchase, NewGachaController gachaController, List<Product> products)
+		{
+			// Either the bundle contents list or the drop summary feeds the scroll view, never
+			// both. A null contents result switches to the summary built from the featured drops.
+			this._contents = ProductContents.GetProductContents(gachaProduct.GetCatalogData().ProductContents);
+			this._product = gachaProduct;
+            this._data = data;
+			this._onPurchase = onPurchase;
+			this._GachaWidget.Init(this._data, gachaController);
+			if (this._contents != null)
+			{
+				this._usingProductContents = true;
+			}
+			else
+			{
+				// The summary is appended to _dropConfigs and never cleared here, so each Init
+				// call on the same instance adds another set of rows.
+				this.GetDropTypeCount();
+			}
+			this.SetupPopup();
+		}
+
+		// Token: 0x06002B80 RID: 11136 RVA: 0x0011E430 File Offset: 0x0011C830
+		private void SetupPopup()
+		{
+			string str = string.Empty;
+			// Soft and hard currency prices show an inline TextMesh Pro sprite before the number.
+			// Any other currency type falls back to the store's formatted price.
+			switch ((Types)this._product.CurrencyType)
+			{
+			case Types.SoftCurrency:
+				str = "<sprite=\"currency\" index=0>" + this._product.Price;
+				break;
+			case Types.HardCurrency:
+				str = "<sprite=\"currency\" index=2>" + this._product.Price;
+				break;
+			default:
+				str = ProductsManager.Instance.FormatPrice(this._product);
+				break;
+			}
+			// The localized button string must contain a {0} slot for the price built above.
+			str = string.Format(LocalizationManager.Instance.Localize("ID_BUTTON_BUY_WITH_CURRENCY"), str);
+			this._ButtonText.text = str;
+			if (this._ProductInfoText != null)
+			{
+				this._ProductInfoText.text = this._product.GetCatalogData().GetLocalizedDesc();
+			}
+
+			if (this._DropAmount != null)
+			{
+				this._DropAmount.text = this._product.TotalDrops.ToString();
+			}
+		}
+
+		// Token: 0x06002B81 RID: 11137 RVA: 0x0011E520 File Offset: 0x0011C920
+		public void OnClickProbability()
+		{
+			if (ClientManager.Instance != null)
+			{
+				string text = GamedataManager.Instance.gdUrl;
+				string locale = LocalizationManager.Locale;
+				// The page sits beside the game data file: everything after the last '/' of gdUrl
+				// is replaced. For example ".../data/gd.json" with locale "en" and product 42
+				// gives ".../data/probability_loc_en.html#42".
+				string rewardsUrl = text.Substring(0, text.LastIndexOf('/')) + "/probability_loc_" + locale + ".html#" + this._product.ID;
+				Application.OpenURL(rewardsUrl);
+			}
+		}
+
+		// Token: 0x06002B82 RID: 11138 RVA: 0x0011E588 File Offset: 0x0011C988
+		private void GetDropTypeCount()
+		{
+			// Maps rarity to the summed quantity of ability and companion drops. Two separate
+			// lists collect soft and hard currency quantities so that each can be shown as a
+			// min-max range.
+			Dictionary<int, int> dictionary = new Dictionary<int, int>();
+			List<int> list = new List<int>();
+			List<int> list2 = new List<int>();
+			for (int i = 0; i < this._product.FeaturedItems.Count; i++)
+			{
+				ProductDrop productDrop = this._product.FeaturedItems[i];
+				// Drop types other than the four handled here are left out of the summary.
+				switch (productDrop.ConsumableType())
+				{
+				case Types.Ability:
+				{
+					AbilityData abilityData = GamedataManager.Instance.Gamedata.Abilities.FindByPK(productDrop.GetID());
+					if (dictionary.ContainsKey(abilityData.Rarity))
+					{
+						dictionary[abilityData.Rarity] += productDrop.GetQuantity();
+					}
+					else
+					{
+						dictionary.Add(abilityData.Rarity, productDrop.GetQuantity());
+					}
+					break;
+				}
+				case Types.Companion:
+				{
+					CompanionData companionData = GamedataManager.Instance.Gamedata.Companions.FindByPK(productDrop.GetID());
+					if (dictionary.ContainsKey(companionData.Rarity))
+					{
+						dictionary[companionData.Rarity] += productDrop.GetQuantity();
+					}
+					else
+					{
+						dictionary.Add(companionData.Rarity, productDrop.GetQuantity());
+					}
+					break;
+				}
+				case Types.SoftCurrency:
+					list.Add(productDrop.GetQuantity());
+					break;
+				case Types.HardCurrency:
+					list2.Add(productDrop.GetQuantity());
+					break;
+				}
+			}
+			if (list.Count > 0)
+			{
+				// Sorting ascending puts the smallest amount first and the largest last. For
+				// example amounts 50, 10 and 30 are shown as "10-50".
+				list.Sort();
+				int minCurrency = list[0];
+				int maxCurrency = list[list.Count - 1];
+				ChestAmountContentsCell.Config item = new ChestAmountContentsCell.Config
+				{
+					ConsumableType = Types.SoftCurrency,
+					Rarity = -1,
+					Title = LocalizationManager.Instance.Localize("ID_17_5_ESSENCEAMOUNT"),
+					Amount = this.FormatCurrencyAmount(minCurrency, maxCurrency)
+				};
+				this._dropConfigs.Add(item);
+			}
+			if (list2.Count > 0)
+			{
+				list2.Sort();
+				int minCurrency2 = list2[0];
+				int maxCurrency2 = list2[list2.Count - 1];
+				ChestAmountContentsCell.Config item2 = new ChestAmountContentsCell.Config
+				{
+					ConsumableType = Types.HardCurrency,
+					Rarity = -1,
+					Title = LocalizationManager.Instance.Localize("ID_17_5_EMERALD_AMOUNT"),
+					Amount = this.FormatCurrencyAmount(minCurrency2, maxCurrency2)
+				};
+				this._dropConfigs.Add(item2);
+			}
+			string arg = LocalizationManager.Instance.Localize("ID_17_5_MIN_RARITY_CARD_AMOUNT");
+			// Companion rarities share these rows with abilities and are labelled as ability
+			// rarities.
+			foreach (int num in dictionary.Keys)
+			{
+				ChestAmountContentsCell.Config item3 = new ChestAmountContentsCell.Config
+				{
+					ConsumableType = Types.Ability,
+					Rarity = num,
+					Title = string.Format(arg, AbilityUIHelper.GetLocalizedRarity(num, ICardType.ABILITY)),
+					Amount = "x" + dictionary[num]
+				};
+				this._dropConfigs.Add(item3);
+			}
+			// List.Sort is not stable, so the order of the two currency rows, which both have
+			// rarity -1, is not fixed.
+			this._dropConfigs.Sort((ChestAmountContentsCell.Config x, ChestAmountContentsCell.Config y) => x.Rarity.CompareTo(y.Rarity));
+			this._ContentsScrollView.SetDirty();
+		}
+
+		// Token: 0x06002B83 RID: 11139 RVA: 0x0011E8A4 File Offset: 0x0011CCA4
+		private string FormatCurrencyAmount(int minCurrency, int maxCurrency)
+		{
+			string result = string.Empty;
+			// A single amount, or a range whose ends are equal, prints as one number instead of
+			// "10-10".
+			if (minCurrency == maxCurrency)
+			{
+				result = minCurrency.ToString();
+			}
+			else
+			{
+				result = minCurrency + "-" + maxCurrency;
+			}
+			return result;
+		}
+
+		// Token: 0x06002B84 RID: 11140 RVA: 0x0011E8DE File Offset: 0x0011CCDE
+		public void OnClickBuy()
+		{
+			// The popup closes only when a purchase callback exists. Without one, tapping Buy does
+			// nothing.
+			if (this._onPurchase != null)
+			{
+				this._onPurchase();
+				this.Close();
+			}
+		}
+
+		// Token: 0x06002B85 RID: 11141 RVA: 0x0011E8F6 File Offset: 0x0011CCF6
+		public int CellCount()
+		{
+			// These three delegate methods must branch on the same flag so the cell count, prefab
+			// and cell type always agree.
+			if (this._usingProductContents)
+			{
+				return this._contents.Count;
+			}
+			return this._dropConfigs.Count;
+		}
+
+		// Token: 0x06002B86 RID: 11142 RVA: 0x0011E915 File Offset: 0x0011CD15
+		public string GetCellPath(int index)
+		{
+			if (this._usingProductContents)
+			{
+				return "UI/9.0_Store/GachaBundleCell";
+			}
+			return "UI/17.0_DailyPvp/ChestAmountContents";
+		}
+
+		// Token: 0x06002B87 RID: 11143 RVA: 0x0011E934 File Offset: 0x0011CD34
+		public void SetCell(int index, ScrollViewCell cell)
+		{
+            if (this._usingProductContents)
+            {
+                ProductContentsCellController component = cell.GetComponent<ProductContentsCellController>();
+                if (component != null)
+                {
+                    component.Init(this._contents[index]);
+                }
+            }
+            else
+            {
+				ChestAmountContentsCell component = cell.GetComponent<ChestAmountContentsCell>();
+				if (component != null)
+				{
+					component.Init(this._dropConfigs[index]);
+				}
+            }
+		}
+
+		// Token: 0x04002B15 RID: 11029
+		[SerializeField]
+		protected NewGachaWidgetController _GachaWidget;
+
+		// Token: 0x04002B16 RID: 11030
+		[SerializeField]
+		protected TextMeshProUGUI _ButtonText;
+
+		// Token: 0x04002B17 RID: 11031
+		[SerializeField]
+		private ScrollView _ContentsScrollView;
+
+		// Token: 0x04002B18 RID: 11032
+		[SerializeField]
+		private TextMeshProUGUI _ProductInfoText;
+
+		// Token: 0x04002B19 RID: 11033
+		[SerializeField]
+		private TextMeshProUGUI _DropAmount;
+
+		// Token: 0x04002B1A RID: 11034
+		private Product _product;
+
+		// Token: 0x04002B1B RID: 11035
+		private CatalogData _data;
+
+		// Token: 0x04002B1C RID: 11036
+		private Action _onPurchase;
+
+		// Token: 0x04002B1D RID: 11037
+		private bool _usingProductContents;
+
+		// Token: 0x04002B1E RID: 11038
+		private List<ChestAmountContentsCell.Config> _dropConfigs = new List<ChestAmountContentsCell.Config>();
+
+		// Token: 0x04002B1F RID: 11039
+		private List<ProductContents> _contents = new List<ProductContents>();
+	}
+}

@@ -1,0 +1,65 @@
+using Client = BELNEZA.Client;
+using BELNEZA.Client;
+using BELNEZA.Client.Gamedata;
+using BELNEZA.Client.Model;
+using BELNEZA.Client.Store.IOS;
+using BELNEZA.Keystone.UI;
+using BELNEZA.Code.Client;
+using BELNEZA.Code.Network;
+using UI.Throbber;
+using UnityEngine;
+using BELNEZA.Code.Client.Gamedata;
+using BELNEZA.Events;
+using BELNEZA.Code;
+using BELNEZA.Client.GraphQL;
+using BELNEZA.AssetManager;
+
+namespace UI
+{
+	/// <summary>
+	/// Menu window that switches the game into book mode with the chosen HUD prefab.
+	/// </summary>
+	public class QuestsMenuController : WindowController
+	{
+		public void OpenQuests()
+		{
+			Close();
+
+			SetBookMode("UI/3.0_Quests/3.1_Quest");
+		}
+
+		public void OpenAchievements()
+		{
+			Close();
+
+			SetBookMode( "UI/4.0_Achievements/4_Achievements");
+		}
+
+		/// <summary>
+		/// Left empty; the codex button does nothing.
+		/// </summary>
+		public void OpenCodex()
+		{
+			
+		}
+
+		/// <summary>
+		/// Stores the current mode and its data so the book's back action can return to it.
+		/// </summary>
+		private void SetBookMode( string hudPrefab )
+		{
+			Close();
+
+			//=== CONFIG BOOK MODE
+			var config = new BookMode.Config();
+			config.HudPrefab = hudPrefab;
+			config.CamClip = "s_frontend_oz_book_no_tray";
+
+			config.PrevModeType = GameModeManager.Instance.CurrentModeType;
+			config.PrevModeData = GameModeManager.Instance.CurrentModeData;
+
+			//=== START BOOK
+			GameModeManager.Instance.SetMode( GameModeManager.GameModeType.BookMode, config, null, false );
+		}
+	}
+}

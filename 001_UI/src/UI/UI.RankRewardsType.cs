@@ -1,0 +1,14 @@
+namespace UI {
+
+	/*
+	 * Types of rank rewards popups
+	 */
+	public enum RankRewardsType {
+		/// <summary>
+		/// Member order differs from LeaderboardType, so never cast one enum to the other.
+		/// </summary>
+		RAINBOW_ROAD,
+		PVP
+	}
+
+}
