@@ -1,6 +1,6 @@
 using UnityEngine;
 using BELNEZA.Client.Gamedata;
-using BELNEZA.AssetManager;
+using static BELNEZA.AssetManager;
 using BELNEZA.Keystone.DynamicAI;
 using System.Collections.Generic;
 using BELNEZA.Keystone;

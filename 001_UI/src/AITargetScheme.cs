@@ -1,6 +1,6 @@
 using UnityEngine;
 using BELNEZA.Client.Gamedata;
-using BELNEZA.AssetManager;
+using static BELNEZA.AssetManager;
 using BELNEZA.Keystone.DynamicAI;
 using BELNEZA.Keystone;
 
@@ -82,7 +82,7 @@ public class AITargetScheme : AISchemeBase
         }
         if(t == PlayerTypes.PC)
         {
-            if(BattleManager.Instance.GetFightType() != GameplayCommon.WinType.NONE)
+            if(BattleManager.Instance.GetFightType() != BattleManager.FightType.TYPE_NORMAL)
             {
                 if(actor.PositionIndex != 0)
                 {
@@ -99,7 +99,7 @@ public class AITargetScheme : AISchemeBase
         } 
         else if(t == PlayerTypes.NPC)
         {
-            if (BattleManager.Instance.GetFightType() != GameplayCommon.WinType.NONE)
+            if (BattleManager.Instance.GetFightType() != BattleManager.FightType.TYPE_NORMAL)
             {
                 if (actor.PositionIndex == 0)
                 {

@@ -8,9 +8,7 @@ using BELNEZA.Client.Gamedata;
 using BELNEZA.Client.Model;
 using BELNEZA.Keystone;
 using BridaRio;
-using BridaRio.Variables;
-using BELNEZA.Client.Util;
-
+using static BridaRio.Variables;
 [Serializable]
 public class AbilityController : 
 	MonoBehaviour, 
@@ -837,7 +835,7 @@ public class AbilityController :
 		}
 
 		Post(AbilityEvents.ACTION_START);
-		if(AbilityBase.GetAbilityData().AbilityType == Ability.AbilityTypes.PRIMARY 
+		if(AbilityBase.GetAbilityData().AbilityType == GameplayCommon.AbilityTypes.PRIMARY 
 			&& GetMoveID().Contains("awaken") == false
 			&& Actor.AudioEffort != null)
 		{
@@ -1382,7 +1380,7 @@ public class AbilityController :
 			if(comboAbility != null 
 				&& comboAbility.AbilityBase != null 
 				&& comboAbility.AbilityBase.GetAbilityData() != null 
-				&& comboAbility.AbilityBase.GetAbilityData().AbilityType == Ability.AbilityTypes.PRIMARY)
+				&& comboAbility.AbilityBase.GetAbilityData().AbilityType == GameplayCommon.AbilityTypes.PRIMARY)
 			{
 				comboTarget = Actor.GetCompanionTargetOverride();
 			}
@@ -1476,7 +1474,7 @@ public class AbilityController :
 				for(int i = 0; i < ECFXActions.Count; ++i)
 				{
 					ECFXController ecfx = ECFXActions[i];
-					if(ecfx == null || ecfx.Target != ECFXController.ECFXTargeting.SOURCE || ecfx.SelfCastOnly == false)
+					if(ecfx == null || ecfx.Target != GameplayCommon.TargetTypes.SINGLE || ecfx.SelfCastOnly == false)
 					{
 						continue;
 					}
@@ -1634,7 +1632,7 @@ public class AbilityController :
 	/// <summary>
 	/// The returned value is a whole percentage, not a fraction.
 	/// </summary>
-	public int GetHitValue(int primaryID, int secondaryID)
+	public int GetHitValue(int primaryID, int secondaryID = -1)
 	{
 		//Calculate additional multiplier based off of number of targets
 		if(CategorizeHitsByTargetType)
@@ -1947,12 +1945,12 @@ public class AbilityController :
 	private const string B_ANY_ABILITY_ACTIVE_ANIMVAR = "any_ability_active";
 	private const string B_ABILITY_ACTIVE_ANIMVAR = "ability0_active";
 
-	public BELNEZA.Client.Model.Ability.AbilityTypes GetAbilityType()
+	public GameplayCommon.AbilityTypes GetAbilityType()
 	{
 		if (null == AbilityBase
 			|| null == AbilityBase.GetAbilityData())
 		{
-			return BELNEZA.Client.Model.Ability.AbilityTypes.PRIMARY;
+			return GameplayCommon.AbilityTypes.PRIMARY;
 		}
 
 		return AbilityBase.GetAbilityData().AbilityType;

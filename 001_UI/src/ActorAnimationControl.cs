@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using BELNEZA.Keystone;
-using BELNEZA.Unity.Retro;
 using UnityEngine;
 
 /// <summary>

@@ -6,15 +6,11 @@ using System;
 using BELNEZA.Client.Gamedata;
 using BELNEZA.Keystone;
 using BELNEZA.Client.Model;
-using BELNEZA.Client.Common;
 using BELNEZA.Keystone.DynamicAI;
 using BridaRio;
-using BridaRio.Variables;
+using static BridaRio.Variables;
 using BELNEZA;
 using BELNEZA.Client;
-using BELNEZA.Client.Audio;
-using BELNEZA.Client.UI.SceneFlow;
-using BELNEZA.Keystone.WindowWorkflow;
 
 public class ActorController : MonoBehaviour, IConditional, IAbilityListener
 {

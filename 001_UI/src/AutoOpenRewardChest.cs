@@ -1,7 +1,7 @@
 using UnityEngine;
 using System;
 using BELNEZA;
-using BELNEZA.AssetManager;
+using static BELNEZA.AssetManager;
 using BELNEZA.Client.Gamedata;
 using System.Collections.Generic;
 

@@ -8,11 +8,9 @@ using BELNEZA;
 using BELNEZA.Client;
 using BELNEZA.Client.Model;
 using BELNEZA.Client.Service;
-using BELNEZA.Search;
 using BELNEZA.Keystone.UI;
-using BELNEZA.AssetManager;
+using static BELNEZA.AssetManager;
 using BELNEZA.Client.Gamedata;
-using BELNEZA.Analytics;
 using BELNEZA.FTE;
 
 public class BattleMode : GameMode

@@ -4,7 +4,8 @@ using System.Collections;
 using System.Collections.Generic;
 
 using BELNEZA.Keystone.UI;
-using BELNEZA.AssetManager;
+using static BELNEZA.AssetManager;
+using BELNEZA;
 using BELNEZA.FTE;
 using BELNEZA.Events;
 

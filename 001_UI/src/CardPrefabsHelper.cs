@@ -2,8 +2,7 @@ using System;
 using System.Linq;
 using UnityEngine;
 using UI;
-using BELNEZA.Client.Consumables;
-
+using static BELNEZA.Client.Consumables;
 /// <summary>
 /// Calculate the UI card prefab to use for a consumable or item
 /// </summary>

@@ -5,11 +5,11 @@ using System.Collections;
 using System.Collections.Generic;
 
 using BELNEZA.Keystone.UI;
-using BELNEZA.AssetManager;
+using static BELNEZA.AssetManager;
+using BELNEZA;
 using BELNEZA.Client.Model;
 using BELNEZA.FTE;
 using BELNEZA.Events;
-using BELNEZA.Analytics;
 
 public class CharacterManagementMode : GameMode
 {

@@ -65,6 +65,19 @@ public class CharacterManager : MonoBehaviour
         _instance = this;
     }
 
+    /// <summary>
+    /// ClientManager sends this to the managers beside it once the user's data has arrived; the
+    /// roster is fetched then, so every screen finds the player's characters.
+    /// </summary>
+    private void OnClientDataDownloaded()
+    {
+        GetCharacters((error, characters) =>
+        {
+            if (error != null)
+                Debug.LogError("Characters not loaded: " + error.message);
+        });
+    }
+
     public void GetCharacters(System.Action<ResponseError, List<Character>> callback)
     {
         var cm = ClientManager.Instance.CharacterService;
@@ -229,7 +242,7 @@ public class CharacterManager : MonoBehaviour
     /// The server may return several companions, so only the entry with the requested ID is copied
     /// into the cached instance. A missing entry still reports success.
     /// </summary>
-    private void UpdateCompanionCallback(ResponseError err, Companion companion, CompanionWrapper res, System.Action<ResponseError> callback)
+    private void UpdateCompanionCallback(ResponseError err, Companion companion, BELNEZA.Client.Model.CompanionWrapper res, System.Action<ResponseError> callback)
     {
         if (err != null)
         {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using BELNEZA.Events;
 using BELNEZA;
-using BELNEZA.AssetManager;
+using static BELNEZA.AssetManager;
 using UI;
 using UnityEngine;
 using BELNEZA.Keystone;

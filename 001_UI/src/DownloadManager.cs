@@ -42,16 +42,16 @@
 
         #region Request Download Sprite
         // Download an image and assign the resulting sprite.
-        public void DownloadTextureToSprite(string imageId, Action<Sprite> onSpriteDownloaded, bool fullPath=false)
+        public void DownloadTextureToSprite(string imageId, Action<Sprite> onSpriteDownloaded, bool fullPath=false, bool useCache=true)
         {
-            StartCoroutine(TextureToImageRoutine(imageId, onSpriteDownloaded, fullPath));
+            StartCoroutine(TextureToImageRoutine(imageId, onSpriteDownloaded, fullPath, useCache));
         }
 
         /// <summary>
         /// Checks the disk cache first and downloads only on a miss; the callback gets a sprite on
         /// success and null on a failed download or undecodable image.
         /// </summary>
-        IEnumerator TextureToImageRoutine(string imageId, Action<Sprite> onSpriteDownloaded, bool fullPath)
+        IEnumerator TextureToImageRoutine(string imageId, Action<Sprite> onSpriteDownloaded, bool fullPath, bool useCache)
         {
             string url = imageId;
             if (!fullPath)
@@ -63,7 +63,7 @@
 
             // The cache key is only the file name, so two URLs ending in the same file name share
             // one cached texture.
-            Texture2D tex = CacheManager.Instance.LoadTexture(Path.GetFileName(imageId));
+            Texture2D tex = useCache ? CacheManager.Instance.LoadTexture(Path.GetFileName(imageId)) : null;
             UnityWebRequest www = null; 
 
             if (tex == null)

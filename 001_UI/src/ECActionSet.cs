@@ -3,6 +3,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using BELNEZA;
+using Debug = BELNEZA.Debug;
 
 [Serializable]
 public class ECActionSet : FXMessageListener

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using BELNEZA.Client;
-using BELNEZA.Client.Consumables;
+using static BELNEZA.Client.Consumables;
 using BELNEZA.Client.Gamedata;
 using BELNEZA.Client.Model;
 using UnityEngine;

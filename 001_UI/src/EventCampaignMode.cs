@@ -9,8 +9,8 @@ using BELNEZA.Client;
 using BELNEZA.Client.Gamedata;
 using BELNEZA.Client.Model;
 using BELNEZA.Client.Service;
-using BELNEZA.Search;
-using BELNEZA.AssetManager;
+using static BELNEZA.AssetManager;
+using BELNEZA;
 
 public class EventCampaignMode : GameMode
 {

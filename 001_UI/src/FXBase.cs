@@ -31,7 +31,8 @@ public class FXBase : MonoBehaviour
 	public enum FXState {
 		IDLE = 0,
 		PLAYING,
-		WAIT_AFTER_PLAYING
+		WAIT_AFTER_PLAYING,
+		PLAYED
 	}
 
 	public enum FXEventType {

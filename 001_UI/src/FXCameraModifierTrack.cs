@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System;
 using UnityEngine;
+using static BattleManager;
 
 #if UNITY_EDITOR
 using UnityEditor;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Newtonsoft.Json;
 using UnityEngine;
-using BELNEZA.Unity;
 
 /// <summary>
 /// FXEC track. Used to pair with the gameplay extra event FXSpawnEvent. Functions

@@ -1,7 +1,8 @@
 using UnityEngine;
 
 using System.Collections;
-using BELNEZA.AssetManager;
+using static BELNEZA.AssetManager;
+using BELNEZA;
 using BELNEZA.Client;
 using BELNEZA.Client.Model;
 using BELNEZA.Keystone.UI;

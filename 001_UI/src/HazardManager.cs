@@ -3,6 +3,7 @@ using UnityEngine.UI;
 using System;
 using System.Collections.Generic;
 using BELNEZA;
+using Debug = BELNEZA.Debug;
 using BELNEZA.Client;
 using BELNEZA.Client.Gamedata;
 using BELNEZA.Client.Model;

@@ -4,8 +4,7 @@ using BELNEZA;
 
 using BELNEZA.Keystone.UI;
 
-using BELNEZA.Keystone.UI.Alert;
-
+using static BELNEZA.Keystone.UI.Alert;
 /// <summary>
 /// Hub button that hides itself when locked and passes the lock state to a HubButton on the same
 /// object.

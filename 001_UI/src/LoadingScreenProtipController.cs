@@ -28,7 +28,7 @@ public class LoadingScreenProtipController : MonoBehaviour
 
         if (ProtipText != null)
         {
-            ProtipText.SetText(BELNEZA.Keystone.LocalizationManager.Instance.Localize(locID));
+            ProtipText.SetText(LocalizationManager.Instance.Localize(locID));
         }
     }
 

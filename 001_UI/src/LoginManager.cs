@@ -2,7 +2,6 @@ using UnityEngine;
 
 using BELNEZA.Client;
 
-using BELNEZA.Utils;
 
 
 

@@ -7,18 +7,13 @@ using DG.Tweening;
 using Facebook.Unity;
 
 using BELNEZA;
-using BELNEZA.AssetBundles;
 using BELNEZA.Client;
 using BELNEZA.Client.Gamedata;
 using BELNEZA.Client.Model;
-using BELNEZA.Data;
-using BELNEZA.Debugging;
 using BELNEZA.Events;
 using BELNEZA.FTE;
 using BELNEZA.Keystone;
 using BELNEZA.Keystone.UI;
-using BELNEZA.Manager;
-using BELNEZA.UI;
 using UnityEngine;
 
 public class MainMode : GameMode, ISuperCamListener

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using BELNEZA.Client.Data;
 using BELNEZA.Client.Gamedata;
 using UnityEngine;
 using System;

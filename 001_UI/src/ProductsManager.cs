@@ -5,7 +5,6 @@ using BELNEZA.Client;
 using BELNEZA.Client.Gamedata;
 using BELNEZA.Client.Model;
 using BELNEZA.Client.Service;
-using BELNEZA.Client.UI;
 using BELNEZA.Events;
 using BELNEZA.Keystone.UI;
 using UI;

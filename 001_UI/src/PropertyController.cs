@@ -3,12 +3,9 @@ using UnityEngine;
 using UnityEngine.UI;
 using BELNEZA.Client.Gamedata;
 using BELNEZA.Keystone;
-using BELNEZA.Client.VFX;
-using BELNEZA.Client.VFX.BattleVFX;
-using BELNEZA.Client.AssetPlatform;
 using TMPro;
 using BridaRio;
-using BridaRio.Variables;
+using static BridaRio.Variables;
 using System.Text;
 
 using GfxType = GameplayCommon.GfxType;
@@ -862,7 +859,7 @@ public class PropertyController : ITriggerListener, IRenderable, IConditional, I
     /// <summary>
     /// Without an ability or its actor, a readable error string is returned in place of an id.
     /// </summary>
-    public string GetOutputActionID(int primaryID, int secondaryID)
+    public string GetOutputActionID(int primaryID = 0, int secondaryID = -1)
     {
         if (Ability == null)
         {

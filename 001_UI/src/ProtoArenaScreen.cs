@@ -1,7 +1,6 @@
 using System;
 using BELNEZA.Client;
 using BELNEZA.Client.Gamedata;
-using BELNEZA.Client.Messages.Match;
 using UnityEngine;
 
 public class ProtoArenaScreen : MonoBehaviour {

@@ -1,4 +1,4 @@
-using BELNEZA.AssetManager;
+using static BELNEZA.AssetManager;
 using TMPro;
 using UI;
 using UnityEngine;

@@ -602,7 +602,7 @@ public class RenderGlobals : MonoBehaviour
             }
             else
             {
-                gameModeType = battleModeData.FightType == BattleMode.FightType.NORMAL ? RG_GameModeType.NORMAL : RG_GameModeType.PVP;
+                gameModeType = battleModeData.FightType == BattleManager.FightType.NORMAL ? RG_GameModeType.NORMAL : RG_GameModeType.PVP;
             }
 		}
 

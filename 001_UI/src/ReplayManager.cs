@@ -2,9 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using BELNEZA.Events;
-using BELNEZA.Localization;
-using BELNEZA.Keystone.UI.Alert;
-
+using BELNEZA.Keystone.UI;
 public class ReplayManager : MonoBehaviour
 {
     public static bool showGUI = false;

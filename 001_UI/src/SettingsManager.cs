@@ -55,7 +55,7 @@ public class SettingsManager : BELNEZA.Client.ClientListener {
     /// checkpoint entry. Only a checkpoint triggers a server sync; otherwise the ids are just kept
     /// locally.
     /// </summary>
-    public void CompleteFTECheckpoint( string id, System.Action<BELNEZA.Client.ResponseError, BELNEZA.Client.Model.UserSettings> callback ) {
+    public void CompleteFTECheckpoint( string id, System.Action<BELNEZA.Client.ResponseError, BELNEZA.Client.Model.UserSettings> callback = null ) {
 
         List<FTEData> fteSequence = GamedataManager.Instance.Gamedata.FTE.GetFTESequence( id );
         // A missing or empty sequence completes nothing, not even the id itself, and the callback

@@ -1,4 +1,5 @@
 using BELNEZA;
+using Debug = BELNEZA.Debug;
 using TMPro;
 using UI;
 using UnityEngine;

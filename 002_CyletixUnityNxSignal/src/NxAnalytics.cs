@@ -9,6 +9,7 @@ using Cyletix.JSON;
 using System.Threading;
 
 using UnityEngine;
+using Object = System.Object;
 
 namespace Cyletix.UnityNxSignal
 {    

@@ -15,6 +15,7 @@ namespace Cyletix.UnityNxSignal
         {
             _queue = new NxAnalyticsConcurrentQueue<INxAnalyticsTask>();
             _thread = new Thread(Execute);
+            _thread.IsBackground = true;
             _thread.Start();
         }
 

@@ -60,21 +60,22 @@ namespace Cyletix.UnityNxSignal
                             {
                                 responseString = reader.ReadToEnd();
                             }
-                            // Only set on success. On any failure the loop below never exits, so
-                            // the caller's thread stays blocked.
+                            // Set here on success, and after OnFail on failure, so the loop below
+                            // always ends and the caller gets a null response on failure.
                             isRequestCallComplete = true;
                         }
                         catch (Exception e) // WebException
                         {
                             WebException webEx = e as System.Net.WebException;
-                            // Assumes a WebException that carries a response. A timeout or other
-                            // error with no response throws here instead.
-                            using (var reader = new StreamReader(webEx.Response.GetResponseStream()))
+                            // A WebException that carries a response gives its body for the log; a
+                            // refused connection or timeout carries none.
+                            if (webEx != null && webEx.Response != null) using (var reader = new StreamReader(webEx.Response.GetResponseStream()))
                             {
                                 responseString = reader.ReadToEnd();
                             }
                             NxLogger.Instance.LogError("Failed Sending POST Request to " + SERVER_URL + " payload: " + data + " error message: " + webEx.Message + " " + responseString);
                             OnFail(this._data);
+                            isRequestCallComplete = true;
                         }
                     }), null);
                 }
@@ -82,6 +83,7 @@ namespace Cyletix.UnityNxSignal
                 {
                     NxLogger.Instance.LogError("Failed Sending POST Request to " + SERVER_URL + " payload: " + data + " error message: " + e.Message);
                     OnFail(this._data);
+                    isRequestCallComplete = true;
                 }
             }), null);
 

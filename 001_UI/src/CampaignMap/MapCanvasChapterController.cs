@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using DialogManager = Dialogs.DialogManager;
-using CampaignMode = BELNEZA.Campaign.CampaignMode;
 using UIManager = UI.UIManager;
 
 namespace CampaignMap
@@ -14,7 +13,7 @@ namespace CampaignMap
 
 		public void Init(MapController mapController, CampaignMode.Config config, Action onComplete) {
 			_mapController = mapController;
-			BELNEZA.Campaign.CampaignManager.Instance.GetNodesForChapterAndDifficulty(config.ChapterToLoad, config.DifficultyToLoad,
+			CampaignManager.Instance.GetNodesForChapterAndDifficulty(config.ChapterToLoad, config.DifficultyToLoad,
 				(BELNEZA.Client.ResponseError err, BELNEZA.Client.Model.Campaign callback) => {
 					// On error the chapter is never built and onComplete is never invoked.
 					if (err != null) {
@@ -47,7 +46,7 @@ namespace CampaignMap
 				Debug.LogError("MapPathsController script must be attached to the chapter objects!");
 				return;
 			}
-			map.SetUpChapter(BELNEZA.Campaign.CampaignManager.Instance.CurrentChapter, this, config);
+			map.SetUpChapter(CampaignManager.Instance.CurrentChapter, this, config);
 
 			// Top bar
 			_topBar = UI.GlobalTopBarController.OpenTopBar("UI/0.0_Global/GlobalTopBar_v2");

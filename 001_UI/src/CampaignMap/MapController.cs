@@ -109,7 +109,7 @@ namespace CampaignMap
 
 			// With no previous mode recorded, the map falls back to the main mode with a fresh
 			// config.
-			if(prevMode == GameModeManager.GameModeType.NULL)
+			if(prevMode == GameModeManager.GameModeType.Undefined)
 			{
 				prevMode = GameModeManager.GameModeType.MainMode;
 				prevData = new MainMode.Config();

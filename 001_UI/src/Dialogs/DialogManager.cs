@@ -4,7 +4,7 @@ using System;
 using BELNEZA.Client.Gamedata;
 using BELNEZA.Keystone.UI;
 using UI;
-using BELNEZA.AssetManager;
+using static BELNEZA.AssetManager;
 
 namespace Dialogs
 {

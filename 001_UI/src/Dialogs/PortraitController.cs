@@ -3,7 +3,7 @@ using System.Collections;
 using System;
 using BELNEZA.Keystone;
 using UI;
-using BELNEZA.AssetManager;
+using static BELNEZA.AssetManager;
 
 namespace Dialogs
 {

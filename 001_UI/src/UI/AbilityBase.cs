@@ -414,6 +414,7 @@ namespace UI {
             STORE_POPUP = 5,
             GACHA = 6,
             DONATION_REQUEST = 7,
+            UPGRADE = 8,
         }
         public enum CardStates : int {
             ACTIVE = 0,

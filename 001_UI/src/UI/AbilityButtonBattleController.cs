@@ -151,7 +151,7 @@ namespace UI
       // the raw power is compared with _initialPowerValue.
       if (GameModeManager.Instance.CurrentModeType == GameModeManager.GameModeType.BattleMode && _abilityController.InitialPowerValue != 0)
       {
-        var stat = GameplayUtility.GetStatsComparisonToInitial(_player, _abilityController, -1);
+        var stat = GameplayUtility.GetStatsComparisonToInitial(_player, _abilityController);
         if (stat == -1)
           return _NegativePowerValueColor;
         if (stat == 1)

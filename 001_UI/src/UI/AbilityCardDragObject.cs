@@ -1,6 +1,6 @@
 using UnityEngine;
 using DG.Tweening;
-using BELNEZA.AssetManager;
+using static BELNEZA.AssetManager;
 using BELNEZA.Keystone.UI;
 
 namespace UI

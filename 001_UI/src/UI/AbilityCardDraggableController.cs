@@ -1,11 +1,11 @@
 using UnityEngine;
 using BELNEZA.FTE;
-using BELNEZA.AssetManager;
+using static BELNEZA.AssetManager;
 using BELNEZA.Events;
 using BELNEZA.Keystone.UI;
+using AspectRatios = BELNEZA.Keystone.UI.ScreenRatio;
 using UnityEngine.EventSystems;
 using DG.Tweening;
-using BELNEZA.Audio;
 using UnityEngine.UI;
 using BELNEZA.Client.Model;
 

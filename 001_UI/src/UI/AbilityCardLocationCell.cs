@@ -5,7 +5,7 @@ using UnityEngine.UI;
 using BELNEZA.Client.Model;
 using System;
 using BELNEZA.Client.Gamedata;
-using BELNEZA.AssetManager;
+using static BELNEZA.AssetManager;
 
 namespace UI {
     /// <summary>

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
-using BELNEZA.AssetManager;
+using static BELNEZA.AssetManager;
 using BELNEZA.Keystone.UI;
 using BELNEZA.Events;
 using System;

@@ -1,11 +1,12 @@
 using UnityEngine;
 using UnityEngine.UI;
+using BELNEZA.Client;
 using BELNEZA.Client.Model;
 using BELNEZA.Events;
 using BELNEZA.Keystone.UI;
 using System;
 using TMPro;
-using BELNEZA.AssetManager;
+using static BELNEZA.AssetManager;
 
 namespace UI {
     /// <summary>

@@ -3,7 +3,6 @@ namespace UI
     using DG.Tweening;
     using System.Collections;
     using BELNEZA.Client.Model;
-    using BELNEZA.CMS;
     using TMPro;
     using UnityEngine;
     using UnityEngine.UI;

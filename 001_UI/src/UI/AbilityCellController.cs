@@ -7,6 +7,7 @@ namespace UI
     using UnityEngine.UI;
     using BELNEZA.Keystone;
     using BELNEZA.Keystone.UI;
+    using BELNEZA;
 
     /// <summary>
     /// Ability cell controller.

@@ -1,7 +1,8 @@
 using UnityEngine;
 using UnityEngine.UI;
 using BELNEZA.Client.Model;
-using BELNEZA.AssetManager;
+using static BELNEZA.AssetManager;
+using BELNEZA;
 
 namespace UI
 {

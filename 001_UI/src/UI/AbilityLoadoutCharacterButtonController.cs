@@ -34,7 +34,7 @@ namespace UI
 
         public void Init(Character character, EquipLoadoutController loadoutController)
         {
-            this.Init(character);
+            this.Init(character, null);
 
             this._loadoutController = loadoutController;
 

@@ -116,7 +116,7 @@ namespace UI
                     // SetAsFirstSibling reverses their order in the tray.
                     if (i < innateAbilities.Count)
                     {
-                        GameObject obj = AddCardToTray(innateAbilities[i]);
+                        GameObject obj = AddCardToTray(innateAbilities[i], false);
                         obj.transform.SetAsFirstSibling();
                     }
                 }

@@ -1,7 +1,7 @@
 namespace UI
 {
     using DG.Tweening;
-    using BELNEZA.AssetManager;
+    using static BELNEZA.AssetManager;
     using System.Collections;
     using TMPro;
     using UnityEngine;

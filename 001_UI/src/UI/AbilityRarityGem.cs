@@ -1,6 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
-using BELNEZA.AssetManager;
+using static BELNEZA.AssetManager;
 
 namespace UI
 {

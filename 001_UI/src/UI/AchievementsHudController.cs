@@ -2,7 +2,6 @@ using Cardificer;
 using BELNEZA.Events;
 using BELNEZA.Client;
 using BELNEZA.Client.Gamedata;
-using BELNEZA.UIModel;
 using UnityEngine;
 using BELNEZA.Client.Model;
 using BELNEZA.Keystone.UI;

@@ -1,7 +1,7 @@
 using System;
 using BELNEZA.Client.Gamedata;
 using TMPro;
-using BELNEZA.AssetManager;
+using static BELNEZA.AssetManager;
 using UnityEngine;
 using Object = UnityEngine.Object;
 using UnityEngine.UI;

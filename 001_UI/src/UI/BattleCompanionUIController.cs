@@ -1,7 +1,7 @@
 using UnityEngine;
 using BELNEZA.Client;
 using BELNEZA.Client.Gamedata;
-using BELNEZA.AssetManager;
+using static BELNEZA.AssetManager;
 
 namespace UI
 {

@@ -10,7 +10,7 @@ using BELNEZA.Client;
 using BELNEZA.Client.Gamedata;
 using BELNEZA.FTE;
 using BELNEZA.Keystone.UI;
-using BELNEZA.AssetManager;
+using static BELNEZA.AssetManager;
 
 namespace UI
 {

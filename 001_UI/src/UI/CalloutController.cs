@@ -4,7 +4,7 @@ using TMPro;
 using UnityEngine.UI;
 using BELNEZA.Client.Gamedata;
 using BELNEZA.Client;
-using BELNEZA.AssetManager;
+using static BELNEZA.AssetManager;
 using BELNEZA.Keystone.UI;
 using BELNEZA.Keystone;
 

@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using Newtonsoft.Json;
-using BELNEZA.AssetManager;
+using static BELNEZA.AssetManager;
 using TMPro;
 using BELNEZA.Client;
 using BELNEZA.Client.Model;
@@ -230,12 +230,12 @@ namespace UI
                             CardPopupButtonsController.ButtonConfig leftButton = new CardPopupButtonsController.ButtonConfig
                             {
                                 topText = LocalizationManager.Instance.Localize("ID_BUTTON_UPGRADE") + " x"+(_maxLevelUpgradeable - _cardData.Level()),
-                                botText = string.Format("<sprite=\"currency\" index={0}>", (int)Keystone.Payment.CurrencyTypes.LOCAL) + " " + _maxLevelUpgradeCost
+                                botText = string.Format("<sprite=\"currency\" index={0}>", (int)BELNEZA.Client.Constants.ECurrency.LOCAL) + " " + _maxLevelUpgradeCost
                             };
                             CardPopupButtonsController.ButtonConfig rightButton = new CardPopupButtonsController.ButtonConfig
                             {
                                 topText = LocalizationManager.Instance.Localize("ID_BUTTON_UPGRADE"),
-                                botText = string.Format("<sprite=\"currency\" index={0}>", (int)Keystone.Payment.CurrencyTypes.LOCAL) + " " + (int)requiredCurrency
+                                botText = string.Format("<sprite=\"currency\" index={0}>", (int)BELNEZA.Client.Constants.ECurrency.LOCAL) + " " + (int)requiredCurrency
                             };
                             BottomButtonsController.ShowMultiUpgrade(leftButton, rightButton);
                         }
@@ -345,7 +345,7 @@ namespace UI
             if (UpgradeButtonText != null)
             {
                 UpgradeButtonText.text = LocalizationManager.Instance.Localize("ID_BUTTON_UPGRADE") + " "
-                + string.Format("<sprite=\"currency\" index={0}>", (int)Keystone.Payment.CurrencyTypes.LOCAL) + " " + currencyRequired;
+                + string.Format("<sprite=\"currency\" index={0}>", (int)BELNEZA.Client.Constants.ECurrency.LOCAL) + " " + currencyRequired;
             }
         }
         #endregion Upgrade
@@ -675,13 +675,13 @@ namespace UI
                     CardPopupButtonsController.ButtonConfig leftButton = new CardPopupButtonsController.ButtonConfig
                     {
                         topText = string.Format(LocalizationManager.Instance.Localize("ID_BUTTON_BUY_WITH_CURRENCY"), " x" + buyMultipleAmount),
-                        botText = string.Format("<sprite=\"currency\" index={0}>", (int)Keystone.Payment.CurrencyTypes.LOCAL) + " " + multiBuyPrice
+                        botText = string.Format("<sprite=\"currency\" index={0}>", (int)BELNEZA.Client.Constants.ECurrency.LOCAL) + " " + multiBuyPrice
                     };
 
                     CardPopupButtonsController.ButtonConfig rightButton = new CardPopupButtonsController.ButtonConfig
                     {
                         topText = string.Format(LocalizationManager.Instance.Localize("ID_BUTTON_BUY_WITH_CURRENCY"), " x" + 1),
-                        botText = string.Format("<sprite=\"currency\" index={0}>", (int)Keystone.Payment.CurrencyTypes.LOCAL) + " " + shopItem.Price
+                        botText = string.Format("<sprite=\"currency\" index={0}>", (int)BELNEZA.Client.Constants.ECurrency.LOCAL) + " " + shopItem.Price
                     };
 
                     BottomButtonsController.ShowMultiBuy(leftButton, rightButton);

@@ -2,9 +2,10 @@ namespace UI
 {
 	using System;
 	using BELNEZA.Client;
-	using BELNEZA.Client.Consumables;
+	using static BELNEZA.Client.Consumables;
 	using BELNEZA.Client.Gamedata;
-	using BELNEZA.AssetManager;
+	using static BELNEZA.AssetManager;
+	using BELNEZA;
 	using BELNEZA.Keystone.UI;
 	using TMPro;
 	using UnityEngine;

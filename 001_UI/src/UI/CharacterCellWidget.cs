@@ -1,14 +1,13 @@
 namespace UI
 {
-	using BELNEZA.AssetManager;
+	using static BELNEZA.AssetManager;
 	using BELNEZA.Keystone.UI;
 	using TMPro;
 	using UnityEngine;
 	using UnityEngine.UI;
 	using UnityEngine.EventSystems;
 	using BELNEZA.Client.Model;
-	using BELNEZA.Client.Consumables;
-
+	using static BELNEZA.Client.Consumables;
 	/// <summary>
 	/// Compact team cell showing a character's icon, level and rarity, and opening its info pop-up
 	/// on click.

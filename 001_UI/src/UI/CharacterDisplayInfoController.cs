@@ -1,5 +1,5 @@
-using BELNEZA.Client.Constants;
 using BELNEZA.Client.Gamedata;
+using BELNEZA.Client;
 using BELNEZA.Client.Model;
 using TMPro;
 using UnityEngine;

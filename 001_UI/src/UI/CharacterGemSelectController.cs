@@ -6,10 +6,8 @@ using UnityEngine;
 using BELNEZA.Client;
 using BELNEZA.Client.Model;
 using BELNEZA.Client.Gamedata;
-using BELNEZA.Client.Utils;
-using BELNEZA.AssetManager;
+using static BELNEZA.AssetManager;
 using BELNEZA.Keystone.UI;
-using BELNEZA.Keystone.Utils;
 
 using TMPro;
 

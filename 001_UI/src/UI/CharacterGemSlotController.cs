@@ -5,8 +5,7 @@ using UnityEngine.UI;
 using BELNEZA.Client;
 using BELNEZA.Client.Model;
 using BELNEZA.Client.Gamedata;
-using BELNEZA.Client.Utils;
-using BELNEZA.AssetManager;
+using static BELNEZA.AssetManager;
 using BELNEZA.Keystone.UI;
 
 using TMPro;

@@ -1,5 +1,4 @@
 using BELNEZA.Client;
-using BELNEZA.Client.Constants;
 using BELNEZA.Client.Gamedata;
 using BELNEZA.Client.Model;
 using BELNEZA.Events;

@@ -4,7 +4,7 @@ using BELNEZA;
 using BELNEZA.Client;
 using BELNEZA.Client.Gamedata;
 using BELNEZA.Client.Model;
-using BELNEZA.Client.Consumables;
+using static BELNEZA.Client.Consumables;
 using BELNEZA.Keystone.UI;
 using UnityEngine;
 using UnityEngine.UI;

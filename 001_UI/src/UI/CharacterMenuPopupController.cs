@@ -66,7 +66,7 @@ namespace UI
             BookMode.Config config = new BookMode.Config();
 
             // Wide screens use the standard loadout HUD; other ratios use the 4:3 layout.
-            if(WindowsManager.Instance.GetScreenRatio() == WindowsManager.ScreenRatio.WIDE)
+            if(WindowsManager.Instance.GetScreenRatio() == ScreenRatio.WIDE)
                 config.HudPrefab = "UI/7.0_Abilities/7.1.1_AbilityLoadout";
             else
                 config.HudPrefab = "UI/7.0_Abilities/7.1.1_AbilityLoadout43";           

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using BELNEZA;
+using Debug = BELNEZA.Debug;
 using BELNEZA.Client;
 using BELNEZA.Client.Gamedata;
 using BELNEZA.Keystone.UI;

@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using BELNEZA.AssetManager;
+using static BELNEZA.AssetManager;
 using BELNEZA.Client.Gamedata;
 using BELNEZA.Client.Model;
 using BELNEZA.Keystone.UI;
@@ -60,7 +60,7 @@ namespace UI
 			// Needs CharacterManager and SuperCamManager to be ready, because Awake preloads evo
 			// moves for every character and starts the camera sequence.
 			base.gameObject.AddComponent<FXEvoListener>();
-			Character[] characters = CharacterManager.Instance.Characters;
+			Character[] characters = CharacterManager.Instance.Characters.ToArray();
 			foreach (Character character in characters)
 			{
 				PreloadCharacterEvoMoves(character);

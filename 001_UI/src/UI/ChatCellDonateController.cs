@@ -103,7 +103,7 @@ namespace UI
 				CompanionData companionData = GamedataManager.Instance.Gamedata.Companions.FindByPK(payload.ItemId);
 				if (companionData != null)
 				{
-					Companion card = Companion.ValueOf(companionData);
+					Companion card = Companion.ValueOf(companionData, 1);
 					CardWidgetController.Init(card, true);
 				}
 				else
@@ -111,7 +111,7 @@ namespace UI
 					AbilityData abilityData = GamedataManager.Instance.Gamedata.Abilities.FindByPK(payload.ItemId);
 					if (abilityData != null)
 					{
-						Ability card2 = Ability.ValueOf(abilityData);
+						Ability card2 = Ability.ValueOf(abilityData, 1);
 						CardWidgetController.Init(card2, true);
 					}
 				}

@@ -3,7 +3,6 @@ using UnityEngine.UI;
 using BELNEZA.Keystone.UI;
 using BELNEZA.Client;
 using BELNEZA.Client.Model;
-using BELNEZA.CoreTemplate.UI;
 using BELNEZA.Events;
 using BELNEZA.Client.Service;
 using System.Collections.Generic;

@@ -172,7 +172,7 @@ namespace UI
 				{
 					companionRarity = _companion.GetCompanionData().Rarity;
 				}
-				CompanionStatsDiplayController.SetStats((int)_companion.Level, characterCompanion.GetStatData().GetStatInfoList(), null, null, upgradeLevel: nextLevel, rarity: companionRarity, animate: animate);
+				CompanionStatsDiplayController.SetStats((int)_companion.Level, characterCompanion.GetStatData().GetStatInfoList(), null, null, nextLevel: nextLevel, rarity: companionRarity, animate: animate);
 			}
 		}
 

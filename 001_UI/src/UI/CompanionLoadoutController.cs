@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using BELNEZA.Client;
 using BELNEZA.Client.Gamedata;
 using BELNEZA.Client.Model;
-using BELNEZA.Core;
 using BELNEZA.Keystone;
 using BELNEZA.Keystone.UI;
 using UnityEngine;

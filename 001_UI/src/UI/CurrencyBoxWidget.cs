@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
-using BELNEZA.AssetManager;
+using static BELNEZA.AssetManager;
 using BELNEZA.Client;
 
 namespace UI

@@ -6,6 +6,7 @@ using BELNEZA.Keystone.UI;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using static BattleManager;
 
 
 namespace UI

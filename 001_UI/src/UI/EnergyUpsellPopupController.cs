@@ -1,10 +1,7 @@
-using BELNEZA.AssetManager;
+using static BELNEZA.AssetManager;
 using BELNEZA.Client;
-using BELNEZA.Client.Dirty;
-using BELNEZA.Client.Enums;
 using BELNEZA.Client.Model;
 using BELNEZA.Keystone.UI;
-using BELNEZA.Util;
 using UnityEngine;
 using TMPro;
 

@@ -5,11 +5,8 @@ using BELNEZA.Client.Gamedata;
 using BELNEZA.Client.Model;
 using BELNEZA.Events;
 using BELNEZA.Keystone.UI;
-using BELNEZA.UIModel;
-using BELNEZA.AssetManager;
+using static BELNEZA.AssetManager;
 using BELNEZA.FTE;
-using BELNEZA.SagaMenu;
-using BELNEZA.StoreSvc;
 using UnityEngine;
 using UnityEngine.UI;
 

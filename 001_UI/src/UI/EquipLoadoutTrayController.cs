@@ -1,12 +1,11 @@
 using System.Collections.Generic;
-using BELNEZA.AssetManager;
+using static BELNEZA.AssetManager;
 using BELNEZA.Client;
 using BELNEZA.Client.Gamedata;
 using BELNEZA.Client.Model;
 using BELNEZA.Events;
 using BELNEZA.FTE;
 using BELNEZA.Keystone.UI;
-using BELNEZA.UIModel;
 using UnityEngine;
 
 namespace UI

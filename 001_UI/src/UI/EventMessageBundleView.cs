@@ -1,14 +1,11 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using BELNEZA.AssetManager;
+using static BELNEZA.AssetManager;
 using BELNEZA.Client;
-using BELNEZA.Client.Enums;
-using BELNEZA.Extensions;
 using BELNEZA.Client.Model;
 using BELNEZA.Client.Gamedata;
 using BELNEZA.Keystone.UI;
-using BELNEZA.Util;
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;

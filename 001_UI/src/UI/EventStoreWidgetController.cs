@@ -1,10 +1,9 @@
 using System;
 using UnityEngine;
-using BELNEZA.AssetManager;
+using static BELNEZA.AssetManager;
 using BELNEZA.Keystone;
 using BELNEZA.Keystone.UI;
 using BELNEZA.Client;
-using BELNEZA.Client.Utility;
 using static BELNEZA.Client.Consumables;
 using BELNEZA.Client.Model;
 using BELNEZA.Client.Gamedata;
@@ -256,7 +255,7 @@ namespace UI
         void OnBuyICard()
         {
             GameObject window;
-            if (_cardProduct.GetCardType() == ConsumableSubType.ABILITY)
+            if (_cardProduct.GetCardType() == ICardType.ABILITY)
             {
                 window = WindowsManager.Instance.OpenWindow("UI/7.0_Abilities/7.3.1_CardView", UILayer.POPUP);
             }

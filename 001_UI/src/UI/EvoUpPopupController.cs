@@ -3,7 +3,7 @@ using System;
 using UnityEngine;
 using TMPro;
 
-using BELNEZA.AssetManager;
+using static BELNEZA.AssetManager;
 using BELNEZA.Client.Model;
 using BELNEZA.Keystone.UI;
 using BELNEZA.Keystone;

@@ -2,7 +2,6 @@ using UnityEngine;
 using UI;
 using BELNEZA.Client;
 using BELNEZA.Client.Gamedata;
-using BELNEZA.Client.Gamedata.Sections;
 using BELNEZA.Client.Model;
 using BELNEZA;
 

@@ -6,7 +6,7 @@ using BELNEZA.Keystone.UI;
 using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
-using BELNEZA.AssetManager;
+using static BELNEZA.AssetManager;
 using static BELNEZA.Client.Consumables;
 
 namespace UI

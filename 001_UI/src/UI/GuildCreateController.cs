@@ -192,7 +192,7 @@ namespace UI
         {
             _iconSelected = iconId;
 
-            Sprite icon = UIManager.LoadSprite("UI/CommonIcons/GuildIcons/" + iconId, silent: false, storage: AssetStorage.TEMPORARY);
+            Sprite icon = UIManager.LoadSprite("UI/CommonIcons/GuildIcons/" + iconId, absolute: false, storage: AssetStorage.TEMPORARY);
             if(icon != null)
             {
                 BadgeIcon.sprite = icon;

@@ -1,8 +1,7 @@
 using BELNEZA;
-using BELNEZA.AssetManager;
+using static BELNEZA.AssetManager;
 using BELNEZA.Client;
 using BELNEZA.Keystone.UI;
-using BELNEZA.Util;
 
 using TMPro;
 

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using BELNEZA;
-using BELNEZA.AssetManager;
+using static BELNEZA.AssetManager;
 using BELNEZA.Keystone.UI;
 using TMPro;
 using BELNEZA.Client;

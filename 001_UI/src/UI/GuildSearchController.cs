@@ -4,10 +4,8 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 
-using BELNEZA.ConfigParser;
 using BELNEZA.Keystone.UI;
 
-using UI.UIConstants;
 
 using TMPro;
 using BELNEZA.Client;

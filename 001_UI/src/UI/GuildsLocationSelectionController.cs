@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using BELNEZA.Client;
 using BELNEZA.Client.Gamedata;
 using BELNEZA.Keystone.UI;
-using BELNEZA.Keystone.Utils;
 using UnityEngine;
 
 namespace UI {

@@ -4,7 +4,7 @@ using BELNEZA;
 using UnityEngine;
 using BELNEZA.Keystone.UI;
 using UnityEngine.SceneManagement;
-using BELNEZA.Keystone.UI.Alert;
+using static BELNEZA.Keystone.UI.Alert;
 using UnityEngine.UI;
 using TMPro;
 using BELNEZA.Events;
@@ -376,7 +376,7 @@ namespace UI
         public void OpenAbilities()
         {
             BookMode.Config modeConfig = new BookMode.Config();
-            if (WindowsManager.Instance.GetScreenRatio() == WindowsManager.ScreenRatio.STANDARDSCREEN)
+            if (WindowsManager.Instance.GetScreenRatio() == ScreenRatio.STANDARDSCREEN)
             {
                 modeConfig.HudPrefab = "UI/7.0_Abilities/7.1.1_AbilityLoadout";
             }

@@ -3,10 +3,10 @@ using System;
 using UnityEngine.UI;
 using BELNEZA.Client.Gamedata;
 using BELNEZA.Keystone.UI;
-using BELNEZA.AssetManager;
+using static BELNEZA.AssetManager;
 using TMPro;
 using BELNEZA.Client;
-using BELNEZA.Client.Consumables;
+using static BELNEZA.Client.Consumables;
 using BELNEZA.Client.Model;
 
 namespace UI

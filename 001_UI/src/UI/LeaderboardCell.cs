@@ -4,7 +4,7 @@ using TMPro;
 using BELNEZA.Client;
 using BELNEZA.Client.Service;
 using UnityEngine.UI;
-using BELNEZA.AssetManager;
+using static BELNEZA.AssetManager;
 using BELNEZA.Client.Gamedata;
 using BELNEZA.Client.Model;
 

@@ -4,7 +4,7 @@ using BELNEZA.Client;
 using BELNEZA.Client.Service;
 using BELNEZA.Keystone.UI;
 using UnityEngine.UI;
-using BELNEZA.AssetManager;
+using static BELNEZA.AssetManager;
 
 namespace UI
 {

@@ -1,5 +1,5 @@
 using System;
-using BELNEZA.AssetManager;
+using static BELNEZA.AssetManager;
 using System.Collections.Generic;
 using BELNEZA.Client;
 using BELNEZA.Client.Gamedata;

@@ -3,6 +3,7 @@ namespace UI
 	using BELNEZA.Client;
 	using BELNEZA.Client.Gamedata;
 	using BELNEZA.Keystone.UI;
+	using RESOLUTIONAPPECT = BELNEZA.Keystone.UI.ScreenRatio;
 	using TMPro;
 	using UnityEngine;
 

@@ -4,10 +4,10 @@ using UnityEngine.UI;
 using TMPro;
 using System.Collections.Generic;
 using BELNEZA.Keystone.UI;
-using BELNEZA.AssetManager;
+using static BELNEZA.AssetManager;
 using BELNEZA.Client.Gamedata;
 using BELNEZA.Client;
-using BELNEZA.Client.Consumables;
+using static BELNEZA.Client.Consumables;
 using BELNEZA.Client.Model;
 using BELNEZA.FTE;
 

@@ -4,7 +4,7 @@ namespace UI
 	using BELNEZA.Client.Gamedata;
 	using BELNEZA.Keystone.UI;
 	using BELNEZA.Client;
-	using BELNEZA.Client.Consumables;
+	using static BELNEZA.Client.Consumables;
 	using UnityEngine;
 
 	/// <summary>

@@ -9,7 +9,7 @@ using BELNEZA.Client.Gamedata;
 using BELNEZA.Client;
 using BELNEZA.Client.Model;
 using BELNEZA.Keystone.UI;
-using BELNEZA.AssetManager;
+using static BELNEZA.AssetManager;
 
 using TMPro;
 

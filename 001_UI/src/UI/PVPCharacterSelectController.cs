@@ -2,7 +2,7 @@ using UI;
 using System;
 using UnityEngine;
 using BELNEZA.Client;
-using BELNEZA.AssetManager;
+using static BELNEZA.AssetManager;
 using BELNEZA.Keystone;
 using BELNEZA.Keystone.UI;
 using BELNEZA.Client.Model;
@@ -40,7 +40,7 @@ namespace UI
         public void OnEditLoadout()
         {
             BookMode.Config config = new BookMode.Config();
-            if (WindowsManager.Instance.GetScreenRatio() == UIManager.ScreenRatio.Ratio_630_by_338)
+            if (WindowsManager.Instance.GetScreenRatio() == ScreenRatio.Ratio_630_by_338)
             {
                 config.HudPrefab = "UI/7.0_Abilities/7.1.1_AbilityLoadout";
             }

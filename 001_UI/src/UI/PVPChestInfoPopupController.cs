@@ -7,7 +7,7 @@ using BELNEZA.Keystone.UI;
 using BELNEZA.Client;
 using BELNEZA.Client.Model;
 using BELNEZA.Client.Gamedata;
-using BELNEZA.Client.Consumables;
+using static BELNEZA.Client.Consumables;
 using UnityEngine;
 using UnityEngine.UI;
 

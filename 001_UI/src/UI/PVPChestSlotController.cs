@@ -2,7 +2,7 @@ using System;
 using UnityEngine;
 using UnityEngine.UI;
 using BELNEZA.Client.Model;
-using BELNEZA.AssetManager;
+using static BELNEZA.AssetManager;
 using BELNEZA.Events;
 using BELNEZA.Keystone.UI;
 using UI;

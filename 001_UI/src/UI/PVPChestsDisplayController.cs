@@ -8,7 +8,7 @@ using BELNEZA.Client.Model;
 using BELNEZA.Client.Gamedata;
 using BELNEZA.Keystone.UI;
 using BELNEZA.Events;
-using BELNEZA.AssetManager;
+using static BELNEZA.AssetManager;
 using TMPro;
 
 

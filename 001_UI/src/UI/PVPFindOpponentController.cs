@@ -4,7 +4,7 @@ using System.Timers;
 using BELNEZA.Keystone.UI;
 using BELNEZA.Keystone;
 using BELNEZA;
-using BELNEZA.AssetManager;
+using static BELNEZA.AssetManager;
 using UnityEngine;
 using UnityEngine.UI;
 using BELNEZA.Client.Gamedata;

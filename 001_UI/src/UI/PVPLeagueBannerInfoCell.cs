@@ -5,7 +5,7 @@ using UnityEngine.UI;
 using TMPro;
 using BELNEZA.Client.Gamedata;
 using BELNEZA.Client;
-using BELNEZA.AssetManager;
+using static BELNEZA.AssetManager;
 using BELNEZA.Client.Model;
 
 namespace UI

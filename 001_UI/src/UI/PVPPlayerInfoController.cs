@@ -3,7 +3,7 @@ using BELNEZA.Client.Model;
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
-using BELNEZA.AssetManager;
+using static BELNEZA.AssetManager;
 using BELNEZA.Keystone.UI;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,12 +1,12 @@
 using System;
 using System.Collections;
 using BELNEZA;
-using BELNEZA.AssetManager;
+using Debug = BELNEZA.Debug;
+using static BELNEZA.AssetManager;
 using BELNEZA.Client;
 using BELNEZA.Client.Gamedata;
 using BELNEZA.Client.Service;
 using BELNEZA.FTE;
-using BELNEZA.Gamedata;
 using BELNEZA.Keystone;
 using BELNEZA.Keystone.UI;
 using TMPro;

@@ -2,7 +2,6 @@ using System;
 using UI;
 using Gameplay;
 using Tools;
-using UI.Windows;
 using BELNEZA.Keystone.UI;
 
 using Object = UnityEngine.Object;

@@ -4,8 +4,9 @@ using Gameplay;
 using Tools;
 using UnityEngine;
 using UnityEngine.UI;
-using BELNEZA.AssetManager;
+using static BELNEZA.AssetManager;
 using BELNEZA.Client;
+using Gamedata = BELNEZA.Client.Gamedata;
 using BELNEZA.Keystone.UI;
 using TMPro;
 

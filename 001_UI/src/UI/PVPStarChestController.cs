@@ -1,11 +1,9 @@
 using System.Collections;
 using System.Collections.Generic;
 
-using BELNEZA.Assets;
 using BELNEZA.Client;
 using BELNEZA.Client.Gamedata;
 using BELNEZA.Client.Model;
-using BELNEZA.Components;
 using BELNEZA.Events;
 using BELNEZA.Keystone.UI;
 

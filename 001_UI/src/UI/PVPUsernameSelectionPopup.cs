@@ -1,7 +1,6 @@
 using Newtonsoft.Json.Linq;
 
 using BELNEZA.Client;
-using BELNEZA.Components;
 using BELNEZA.Events;
 using BELNEZA.Keystone.UI;
 

@@ -4,10 +4,8 @@ using System.Collections.Generic;
 
 using BELNEZA.Client;
 using BELNEZA.Client.Model;
-using BELNEZA.Components;
 using BELNEZA.Keystone;
 using BELNEZA.Keystone.UI;
-using BELNEZA.Sequencer;
 
 using TMPro;
 

@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using BELNEZA.Client;
 using BELNEZA.Client.Service;
-using BELNEZA.AssetManager;
+using static BELNEZA.AssetManager;
 using BELNEZA.Keystone.UI;
 using BELNEZA.Keystone;
 using BELNEZA.Client.Model;

@@ -4,6 +4,7 @@ using System.Collections;
 using UnityEngine;
 using UnityEngine.UI;
 using BELNEZA.Client;
+using BELNEZA.Client.Gamedata;
 using BELNEZA.Keystone.UI;
 using TMPro;
 

@@ -3,8 +3,6 @@ using BELNEZA.Client;
 using BELNEZA.Client.Model;
 using BELNEZA.Keystone.UI;
 using TMPro;
-using UI.CraftUpgrade;
-using UI.Treasure;
 using UnityEngine;
 
 namespace UI {

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using GameplayCommon;
 using TMPro;
-using BELNEZA.AssetManager;
+using static BELNEZA.AssetManager;
 
 namespace UI
 {

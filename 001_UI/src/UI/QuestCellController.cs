@@ -4,7 +4,7 @@ using BELNEZA.Keystone.UI;
 using BELNEZA.Client;
 using UnityEngine.UI;
 using BELNEZA.Client.Gamedata;
-using BELNEZA.AssetManager;
+using static BELNEZA.AssetManager;
 using BELNEZA;
 using TMPro;
 

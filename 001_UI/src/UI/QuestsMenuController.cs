@@ -2,17 +2,10 @@ using Client = BELNEZA.Client;
 using BELNEZA.Client;
 using BELNEZA.Client.Gamedata;
 using BELNEZA.Client.Model;
-using BELNEZA.Client.Store.IOS;
 using BELNEZA.Keystone.UI;
-using BELNEZA.Code.Client;
-using BELNEZA.Code.Network;
-using UI.Throbber;
 using UnityEngine;
-using BELNEZA.Code.Client.Gamedata;
 using BELNEZA.Events;
-using BELNEZA.Code;
-using BELNEZA.Client.GraphQL;
-using BELNEZA.AssetManager;
+using static BELNEZA.AssetManager;
 
 namespace UI
 {

@@ -8,7 +8,7 @@ using BELNEZA;
 using BELNEZA.Client.Gamedata;
 using TMPro;
 using Dialogs;
-using BELNEZA.AssetManager;
+using static BELNEZA.AssetManager;
 using BELNEZA.Events;
 
 namespace UI

@@ -4,15 +4,12 @@ using BELNEZA.Keystone.UI;
 using BELNEZA.Client.Model;
 using BELNEZA.Client;
 using BELNEZA.Client.Gamedata;
-using BELNEZA.Code.Client;
 using BELNEZA.Keystone;
-using BELNEZA.AssetManager;
+using static BELNEZA.AssetManager;
 using BELNEZA;
 using BELNEZA.Client.Service;
 using Dialogs;
-using BELNEZA.Client.GraphQL;
 using UnityEngine;
-using BELNEZA.Code;
 using UnityEngine.UI;
 
 namespace UI

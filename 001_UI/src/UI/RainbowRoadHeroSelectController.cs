@@ -4,20 +4,14 @@ using BELNEZA.Keystone.UI;
 using BELNEZA.Client.Model;
 using BELNEZA.Client;
 using BELNEZA.Client.Gamedata;
-using BELNEZA.Code.Client;
 using BELNEZA.Keystone;
-using BELNEZA.AssetManager;
+using static BELNEZA.AssetManager;
 using BELNEZA;
 using BELNEZA.Client.Service;
+using BELNEZA.Events;
 using Dialogs;
-using BELNEZA.Client.GraphQL;
 using UnityEngine;
-using BELNEZA.Code;
 using UnityEngine.UI;
-using BELNEZA.Client.Store;
-using BELNEZA.Code.Network;
-using BELNEZA.Client.Store.IOS;
-using BELNEZA.Code.Store;
 using TMPro;
 
 namespace UI
@@ -351,7 +345,7 @@ namespace UI
 									// the selected hero.
 									if(consumables[i].ID.Equals("rainbow_health_potion"))
 									{
-										EventBattleUtility.UpdateCharacterWithPotion( BELNEZA.Client.CharacterManager.Instance.SelectedCharacter, consumables[i].ID );
+										EventBattleUtility.UpdateCharacterWithPotion( CharacterManager.Instance.SelectedCharacter, consumables[i].ID );
 									}
 								}
 

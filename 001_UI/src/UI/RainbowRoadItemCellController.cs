@@ -1,6 +1,6 @@
 using System;
 using BELNEZA.Client;
-using BELNEZA.Client.Consumables;
+using static BELNEZA.Client.Consumables;
 using BELNEZA.Client.Gamedata;
 using BELNEZA.Client.Model;
 using BELNEZA.Keystone;

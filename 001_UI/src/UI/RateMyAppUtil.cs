@@ -1,4 +1,4 @@
-using BELNEZA.AssetManager;
+using static BELNEZA.AssetManager;
 using BELNEZA.Client;
 using BELNEZA.Keystone.UI;
 using UnityEngine;

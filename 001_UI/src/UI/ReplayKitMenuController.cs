@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using BELNEZA.Keystone.UI;
-using BELNEZA.Keystone.Platform;
 
 namespace UI
 {

@@ -155,7 +155,7 @@ namespace UI
                     }
 
                     // The quantity comes from the gift item, not from the ability the player owns.
-                    abilityCell.Init(ability, preview: true, qtyOverride: _giftItems[index].GetQuantity());
+                    abilityCell.Init(ability, showProgress: true, quantity: _giftItems[index].GetQuantity());
                     break;
                 case Consumables.Types.Companion:
                     CardCellWidget companionCell = cell.GetComponent<CardCellWidget>();
@@ -173,7 +173,7 @@ namespace UI
                         }
                     }
 
-                    companionCell.Init(companion, preview: true, qtyOverride: _giftItems[index].GetQuantity());
+                    companionCell.Init(companion, showProgress: true, quantity: _giftItems[index].GetQuantity());
                     break;
 
                 default:
@@ -182,7 +182,7 @@ namespace UI
                     {
                         // An overrideCount of -1 and ignoreInventory keep the cell showing the
                         // gift amount rather than what the player already holds.
-                        itm.Init(_giftItems[index], overrideCount: -1, forceVisible: true, ignoreInventory: true);
+                        itm.Init(_giftItems[index], QuantityOverride: -1, showQuantity: true);
                     }
                     break;
             }

@@ -1,7 +1,7 @@
 using System;
 using UnityEngine;
 using UnityEngine.UI;
-using BELNEZA.AssetManager;
+using static BELNEZA.AssetManager;
 
 namespace UI
 {

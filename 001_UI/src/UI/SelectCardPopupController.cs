@@ -10,7 +10,6 @@ using System;
 using BELNEZA;
 using BELNEZA.Client.Gamedata;
 using TMPro;
-using BELNEZA.Client.DataManager;
 
 namespace UI
 {

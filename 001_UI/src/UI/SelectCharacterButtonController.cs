@@ -1,5 +1,5 @@
 using System;
-using BELNEZA.AssetManager;
+using static BELNEZA.AssetManager;
 using BELNEZA.Client;
 using BELNEZA.Client.Model;
 using BELNEZA.Keystone.UI;

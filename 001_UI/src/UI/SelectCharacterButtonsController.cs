@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using BELNEZA.AssetManager;
+using static BELNEZA.AssetManager;
 using BELNEZA.Client.Model;
 using UnityEngine;
 
@@ -35,7 +35,7 @@ namespace UI
 			{
 				_ButtonContainer = base.transform;
 			}
-			Character[] characters = CharacterManager.Instance.Characters;
+			Character[] characters = CharacterManager.Instance.Characters.ToArray();
 			foreach (Character character in characters)
 			{
 				if (!showLocked && !CharacterManager.Instance.IsCharacterUnlocked(character.ID))

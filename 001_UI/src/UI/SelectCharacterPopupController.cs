@@ -1,9 +1,8 @@
 using System;
-using BELNEZA.Client.Reporting;
 using BELNEZA.Keystone.UI;
 using UnityEngine;
 using UnityEngine.UI;
-using BELNEZA.AssetManager;
+using static BELNEZA.AssetManager;
 using BELNEZA.Client;
 using BELNEZA.Client.Model;
 

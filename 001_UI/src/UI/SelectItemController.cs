@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using BELNEZA.AssetManager;
+using static BELNEZA.AssetManager;
 using BELNEZA.Client.Model;
 using BELNEZA.Keystone.UI;
 using UnityEngine;

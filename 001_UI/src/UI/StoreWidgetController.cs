@@ -6,7 +6,7 @@ using TMPro;
 using BELNEZA.Client;
 using BELNEZA.Client.Model;
 using BELNEZA.Client.Gamedata;
-using BELNEZA.AssetManager;
+using static BELNEZA.AssetManager;
 using BELNEZA.Keystone;
 using BELNEZA.Keystone.UI;
 

@@ -1,5 +1,5 @@
 using System;
-using BELNEZA.AssetManager;
+using static BELNEZA.AssetManager;
 using BELNEZA.Keystone;
 using BELNEZA.Keystone.UI;
 using TMPro;

@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using BELNEZA;
-using BELNEZA.AssetManager;
+using static BELNEZA.AssetManager;
 using BELNEZA.Client;
 using BELNEZA.Client.Gamedata;
 using BELNEZA.Client.Model;
@@ -20,6 +20,8 @@ namespace UI
 {
     public class TreasureOpeningController : WindowController
     {
+        public const string TREASURE_OPENING_PATH = "UI/9.0_Store/9.3_TreasureOpening";
+
         #region UI Variables
         [Header("UI Screens")]
         public ButtonBaseController SkipButton;

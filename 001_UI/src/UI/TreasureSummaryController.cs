@@ -1,8 +1,7 @@
 using System;
 using System.Collections.Generic;
 using BELNEZA.Client;
-using BELNEZA.Client.Audio;
-using BELNEZA.Client.Consumables;
+using static BELNEZA.Client.Consumables;
 using BELNEZA.Client.Gamedata;
 using BELNEZA.Client.Model;
 using BELNEZA.Keystone;

@@ -1,4 +1,4 @@
-using BELNEZA.Client.Consumables;
+using static BELNEZA.Client.Consumables;
 using BELNEZA.Keystone.UI;
 using UnityEngine;
 using UnityEngine.UI;

@@ -8,7 +8,8 @@ namespace UI {
 		/// Declaration order sets the integer values, so PVP is zero and the default.
 		/// </summary>
 		PVP,
-		RAINBOW_ROAD
+		RAINBOW_ROAD,
+		PLAYOFF
 	}
 
 }

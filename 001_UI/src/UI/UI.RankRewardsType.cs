@@ -8,6 +8,7 @@ namespace UI {
 		/// Member order differs from LeaderboardType, so never cast one enum to the other.
 		/// </summary>
 		RAINBOW_ROAD,
+		RainbowRoad = RAINBOW_ROAD,
 		PVP
 	}
 

@@ -2,14 +2,12 @@ using System;
 using Assets.Scripts.Common.UI;
 using Cardificer;
 using Facebook.Unity;
-using BELNEZA.AssetManager;
+using static BELNEZA.AssetManager;
 using BELNEZA.Client;
 using BELNEZA.Client.Gamedata;
 using BELNEZA.Client.Model;
-using BELNEZA.Common;
 using BELNEZA.Events;
 using BELNEZA.Keystone.UI;
-using BELNEZA.UIModel;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -2,8 +2,8 @@ using UnityEngine;
 using System;
 
 using System.Collections.Generic;
-using BELNEZA.AssetManager;
-using BELNEZA.Logs;
+using static BELNEZA.AssetManager;
+using BELNEZA;
 
 using BundleTable = System.Collections.Generic.Dictionary<string, UnityEngine.AssetBundle>;
 
@@ -24,7 +24,7 @@ namespace UI
             {
                 if (log)
                 {
-                    Log.Error(Tags.UI, "'{0}' Prefab not found.", fullPath);
+                    BELNEZA.Debug.LogError(string.Format("'{0}' Prefab not found.", fullPath));
                 }
                 // A missing prefab returns null; the error is logged only when log is true.
                 return null;
@@ -53,7 +53,7 @@ namespace UI
             {
                  if (log)
                 {
-                   Log.Error(Tags.UI, "'{0}' Prefab not found.", fullPath);
+                   BELNEZA.Debug.LogError(string.Format("'{0}' Prefab not found.", fullPath));
                 }
                  return null;
             }
@@ -79,7 +79,7 @@ namespace UI
                 {
                     if (log)
                     {
-                        Log.Error(Tags.UI, "'{0}' Prefab not found.", fullPath);
+                        BELNEZA.Debug.LogError(string.Format("'{0}' Prefab not found.", fullPath));
                     }
                     if (callback != null)
                     {

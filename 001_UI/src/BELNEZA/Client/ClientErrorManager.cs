@@ -122,13 +122,13 @@ namespace BELNEZA.Client
                 }
                 else
                 {
-                    BELNEZA.UI.TitleScreenController.autoLogin = true;
+                    global::UI.TitleScreenController.autoLogin = true;
                     GameModeManager.Instance.GameModeObject.SendMessage("Refresh", SendMessageOptions.DontRequireReceiver);
                 }
             }
             else
             {
-                BELNEZA.UI.TitleScreenController.autoLogin = true;
+                global::UI.TitleScreenController.autoLogin = true;
             }
             if (ChatManager.Instance != null)
             {

@@ -1,7 +1,6 @@
 using UnityEngine;
 
-using BELNEZA.UI;
-
+using UI;
 namespace BELNEZA.Events
 {
 	public class BackButtonEventController : MonoBehaviour

@@ -5,7 +5,7 @@ using Newtonsoft.Json;
 using BELNEZA.Events;
 using UI;
 using BELNEZA.Keystone.UI;
-using BELNEZA.AssetManager;
+using static BELNEZA.AssetManager;
 
 namespace BELNEZA.FTE
 {

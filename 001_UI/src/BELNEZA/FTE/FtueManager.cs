@@ -2,9 +2,8 @@ using Facebook.Unity;
 using BELNEZA.Client.Model;
 using BELNEZA.Keystone.UI;
 using BELNEZA.Telemetry;
-using BELNEZA.Analytics;
 using BELNEZA.FTE.UI;
-using BELNEZA.UI;
+using UI;
 using UnityEngine;
 
 namespace BELNEZA.FTE

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using BELNEZA.Keystone.Gamedata;
 using String = System.String;
 using Newtonsoft.Json;
 using JsonFx.Json;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using BELNEZA.Keystone.Gamedata;
 
 namespace BELNEZA.Client.Gamedata
 {

@@ -2,7 +2,6 @@ using UnityEngine;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
-using BELNEZA.Client.Shop;
 
 namespace BELNEZA.Client.Gamedata
 {

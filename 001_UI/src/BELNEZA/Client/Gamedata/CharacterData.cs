@@ -1,13 +1,12 @@
 using System.Collections.Generic;
 using Newtonsoft.Json;
-using BELNEZA.Client.Gamedata.GameplayCommon;
-using BELNEZA.Client.Gamedata.Assets;
+using GameplayCommon;
 
 namespace BELNEZA.Client.Gamedata
 {
 	#region game data models
 
-	public class CharacterData : Consumables.IConsumable
+	public class CharacterData : IConsumable
 	{
 		#region serialized members
 

@@ -6,6 +6,14 @@ namespace BELNEZA.Client.Gamedata
 {
     public class ChatRoomsData
     {
+        /// <summary>
+        /// Room kinds as stored in IsPrivate; the guild room (2) is never listed with the others.
+        /// </summary>
+        public static class TYPE
+        {
+            public const int GUILD = 2;
+        }
+
         [JsonProperty("id")]
         public string Id;
 

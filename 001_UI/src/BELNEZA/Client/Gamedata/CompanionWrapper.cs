@@ -1,5 +1,5 @@
 using Newtonsoft.Json;
-using BELNEZA.Client.Gamedata.Consumables;
+using static BELNEZA.Client.Consumables;
 
 namespace BELNEZA.Client.Gamedata
 {

@@ -1,7 +1,6 @@
 using UnityEngine;
 using BELNEZA.Client;
 using Newtonsoft.Json;
-using BELNEZA.Champions.Match3;
 
 namespace BELNEZA.Client.Gamedata
 {

@@ -1,5 +1,4 @@
 using BELNEZA.Client;
-using BELNEZA.Champions.Match3;
 using Newtonsoft.Json;
 
 namespace BELNEZA.Client.Gamedata

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Newtonsoft.Json;
-using BridaRio.Variables;
-
+using static BridaRio.Variables;
 namespace BELNEZA.Client.Gamedata
 {
     /// <summary>

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using BELNEZA.CL;
 using Newtonsoft.Json;
 
 namespace BELNEZA.Client.Gamedata 

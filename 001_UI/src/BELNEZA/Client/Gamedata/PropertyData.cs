@@ -11,6 +11,13 @@ namespace BELNEZA.Client.Gamedata {
     public class PropertyData {
 
         /// <summary>
+        /// Older spelling of the property types, kept for the callers that still use it.
+        /// </summary>
+        public static class PROPERTY_TYPES {
+            public const GameplayCommon.PropertyTypes DAMAGE = GameplayCommon.PropertyTypes.DAMAGE;
+        }
+
+        /// <summary>
         /// property I.D. Stats are their ID.
         /// </summary>
 		[JsonProperty("id")]

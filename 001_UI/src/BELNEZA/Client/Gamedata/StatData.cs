@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Newtonsoft.Json;
-using OZ.Bernie.Gameplay;
 using BELNEZA.Keystone;
 
 namespace BELNEZA.Client.Gamedata

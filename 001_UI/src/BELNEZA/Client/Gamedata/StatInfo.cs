@@ -1,4 +1,3 @@
-using OZ.Bernie.Gameplay;
 using System;
 using System.Reflection;
 using BELNEZA.Keystone;

@@ -240,7 +240,7 @@ namespace BELNEZA.Client.Model
             return this;
         }
 
-        string ICard.Id() { return ID; }
+        public string Id() { return ID; }
 
         string ICard.LocalizedName()
         {
@@ -262,7 +262,7 @@ namespace BELNEZA.Client.Model
             return Level;
         }
 
-        int ICard.Rarity()
+        public int Rarity()
         {
             // Falls back to rarity 1 when no companion data exists for this ID.
             return GetCompanionData() == null ? 1 : GetCompanionData().Rarity;

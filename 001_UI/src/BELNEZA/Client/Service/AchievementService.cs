@@ -96,7 +96,7 @@ namespace BELNEZA.Client.Service
                                     // Only daily quests add notifications. Their display list is
                                     // built from this quest plus the same achievement list, so an
                                     // achievement may be stored again here.
-                                    if(q.Type == AchievementResetType.DAILY)
+                                    if(q.Type == QuestType.DAILY)
                                     {
                                         List<Achievement> dailyAchievements = GamedataManager.Instance.Gamedata.Achievements.GetDisplayDailyQuests(q, res.result.Achievements);
                                         UpdateAchievementNotifications(dailyAchievements);

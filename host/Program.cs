@@ -1,0 +1,119 @@
+// The host: plays the part of Unity's player. It starts the game server's stand-in on 127.0.0.1, builds the first
+// scene ("Boot": the ClientManager object with Setup, BootUI with BootScript), registers the GameMode prefabs
+// (Resources/GameMode/<name>: a GameObject carrying that mode's class) and runs frames, printing the game's log.
+// --ci: exit 1 unless the hub (MainMode with HubContainerController) is reached.
+using System;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using UnityEngine;
+using UnityEngine.StandIn;
+
+static class Program
+{
+    static int Main(string[] args)
+    {
+        bool ci = args.Contains("--ci");
+        int frameArg = Array.IndexOf(args, "--frames");
+        int maxFrames = frameArg >= 0 ? int.Parse(args[frameArg + 1]) : 30 * 300;
+        // The analytics SDK's own settings (Resources/config) name port 5080 on this machine.
+        var server = GameServer.Server.Start(PortFree(5080) ? 5080 : FreePort());
+        string uri = "http://127.0.0.1:" + server.Port;
+        Environment.SetEnvironmentVariable("SERVER_URI", uri);
+        Application.SetPersistentDataPath(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "standin-player-" + Guid.NewGuid().ToString("N")));
+        Console.WriteLine("[host] server stand-in on " + uri);
+
+        RegisterGameModes();
+        BuildBootScene();
+
+        var last = GameModeManager.GameModeType.Undefined;
+        bool consentAccepted = false;
+        bool reached = Player.RunUntil(() =>
+        {
+            var gm = GameModeManager.Instance;
+            if (gm != null && gm.CurrentModeType != last)
+            {
+                last = gm.CurrentModeType;
+                Console.WriteLine("[host] mode: " + last);
+            }
+            var consent = UnityEngine.Object.FindObjectOfType<BELNEZA.Keystone.UI.ConsentController>();
+            if (!consentAccepted && consent != null)
+            {
+                // The host taps the consent toggle and its button, as a player would.
+                Console.WriteLine("[host] consent popup shown: accepting it");
+                consent.ConsentToggle.isOn = true;
+                consent.OnSelected();
+                consent.OnClick();
+                consentAccepted = true;
+            }
+            return gm != null && gm.CurrentModeType == GameModeManager.GameModeType.MainMode
+                && UnityEngine.Object.FindObjectOfType<UI.HubContainerController>() != null;
+        }, maxFrames, 1);
+
+        Player.RunFrames(30);
+        Console.WriteLine(reached ? "[host] hub reached: MainMode with HubContainerController" : "[host] hub NOT reached; last mode " + last);
+        server.Stop();
+        return ci && !reached ? 1 : 0;
+    }
+
+    static bool PortFree(int port)
+    {
+        try { var l = new TcpListener(IPAddress.Loopback, port); l.Start(); l.Stop(); return true; }
+        catch (SocketException) { return false; }
+    }
+
+    static int FreePort()
+    {
+        var l = new TcpListener(IPAddress.Loopback, 0);
+        l.Start();
+        int port = ((IPEndPoint)l.LocalEndpoint).Port;
+        l.Stop();
+        return port;
+    }
+
+    /// <summary>Each GameModeType whose class exists becomes the prefab Resources/GameMode/&lt;name&gt;.</summary>
+    static void RegisterGameModes()
+    {
+        var asm = typeof(GameModeManager).Assembly;
+        foreach (var name in Enum.GetNames(typeof(GameModeManager.GameModeType)))
+        {
+            var type = asm.GetType(name);
+            if (type == null || !typeof(GameMode).IsAssignableFrom(type)) continue;
+            var prefab = new GameObject(name);
+            Resources.Register("GameMode/" + name, prefab);
+            prefab.AddComponent(type);
+            // The modes whose prefab carries its screen's controller too.
+            if (name == "GuildMode") prefab.AddComponent<UI.GuildMainController>();
+            if (name == "FizzChatMode") prefab.AddComponent<UI.FizzMainController>();
+        }
+    }
+
+    /// <summary>The first scene: what Setup, BootScript and KeyManager look up by name.</summary>
+    static void BuildBootScene()
+    {
+        var boot = new GameObject("BootUI");
+        boot.SetActive(false);
+        GameObject Child(GameObject parent, string name, params Type[] components)
+        {
+            var go = new GameObject(name, components);
+            go.transform.SetParent(parent.transform, false);
+            return go;
+        }
+        var script = boot.AddComponent<BootScript>();
+        var canvas = Child(boot, "BootCanvas", typeof(Canvas), typeof(CanvasGroup));
+        script.BootCanvas = canvas.GetComponent<Canvas>();
+        script.FXContainer = Child(boot, "FXContainer").transform;
+        script.ContinueButton = Child(canvas, "ContinueButton", typeof(UnityEngine.UI.Button));
+        script.LogoSplash = Child(canvas, "LogoSplash");
+        foreach (var popup in new[] { "PopupWifi", "PopupPermissions", "PopupNoConnection", "PopupMediaRequired", "KoreaTerms", "KoreaTermsCheckBoxes", "KoreaTermsMustAgree" })
+            Child(canvas, popup);
+        Child(Child(canvas, "FileBar"), "BarTexture", typeof(UnityEngine.UI.Image));
+        var overall = Child(canvas, "OverallBar");
+        Child(overall, "BarTexture", typeof(UnityEngine.UI.Image));
+        Child(overall, "Text", typeof(UnityEngine.UI.Text));
+
+        var clientManager = new GameObject("ClientManager");
+        clientManager.AddComponent<Setup>();
+        boot.SetActive(true);
+    }
+}
