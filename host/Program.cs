@@ -37,7 +37,8 @@ static class Program
                 Console.WriteLine("[host] mode: " + last);
             }
             var consent = UnityEngine.Object.FindObjectOfType<BELNEZA.Keystone.UI.ConsentController>();
-            if (!consentAccepted && consent != null)
+            // Like a player, the host taps only once the loading view has faded in.
+            if (!consentAccepted && consent != null && !BELNEZA.Keystone.UI.WindowsManager.Instance.Fading())
             {
                 // The host taps the consent toggle and its button, as a player would.
                 Console.WriteLine("[host] consent popup shown: accepting it");

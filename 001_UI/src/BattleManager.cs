@@ -1194,7 +1194,8 @@ public class BattleManager : MonoBehaviour, IBattleActorListener, IAbilityListen
 	private void ShowCampaignResults(bool win, CampaignCompletedResponse result)
 	{
 		UnityEngine.Debug.Log("[Battle] Results: " + (win ? "win" : "loss") + (result != null ? ", campaign completed" : string.Empty));
-		if (_config == null || _config.Campaign == null || WindowsManager.Instance == null)
+		// The win screen shows the server's rewards; without them (offline) the battle just returns.
+		if (_config == null || _config.Campaign == null || WindowsManager.Instance == null || (win && result == null))
 		{
 			ReturnFromBattle(result);
 			return;
@@ -1600,7 +1601,19 @@ public class BattleManager : MonoBehaviour, IBattleActorListener, IAbilityListen
 			return;
 		}
 		ActorController enemy = Factory.GetActorByOwnerAndPosition(OPPONENT, 0);
-		BattleHud.Init(player, enemy, _config.ModeData != null ? _config.ModeData.PvpInfo : null);
+		try
+		{
+			BattleHud.Init(player, enemy, _config.ModeData != null ? _config.ModeData.PvpInfo : null);
+		}
+		catch (Exception e)
+		{
+			// The battle is played without a HUD that cannot be set up (offline there is no user):
+			// the player's lead then acts like the other AI actors.
+			UnityEngine.Debug.LogError("[Battle] The HUD could not be set up, the battle goes on without it: " + e);
+			Destroy(hud);
+			BattleHud = null;
+			return;
+		}
 		BattleHud.RegisterHandlers(this);
 		BattleHud.SetUpRibbonBar();
 		BattleHud.UpdateHazardDisplay();
@@ -2119,7 +2132,7 @@ public class BattleManager : MonoBehaviour, IBattleActorListener, IAbilityListen
 				}
 				break;
 			case ActorController.ActorEvents.DAMAGED:
-				UnityEngine.Debug.Log("[Battle] " + a + " takes " + args.FloatAmount + " damage (hp " + a.Health + "/" + a.MaxHealth + ")");
+				UnityEngine.Debug.Log("[Battle] " + a + " takes " + (args.OutputInfo != null ? -args.OutputInfo.OutputValue : (int)args.FloatAmount) + " damage (hp " + a.Health + "/" + a.MaxHealth + ")");
 				if (BattleHud != null)
 				{
 					if (lead)

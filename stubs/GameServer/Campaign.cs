@@ -92,10 +92,10 @@ namespace GameServer
 
             int chapter = (int)row["chapter"], diff = (int)row["diff"], node = (int)row["node_id"];
             NodeState(c, Chapter(p, chapter, diff), node)["played"] = true;
-            string id2 = Guid.NewGuid().ToString("N");
-            battles[id2] = new Battle(chapter, diff, node, chr);
+            string battleId = Guid.NewGuid().ToString("N");
+            battles[battleId] = new Battle(chapter, diff, node, chr);
             var drops = Tier(row, "br_g", FreeDrops(NodeState(c, Chapter(p, chapter, diff), node))).Concat(Tier(row, "si_g", true)).Concat(Tier(row, "go_g", true));
-            return c.Ok(new JObject { ["battle_id"] = id2, ["drops"] = new JArray(drops.Select(d => d.Key).Distinct()) });
+            return c.Ok(new JObject { ["battle_id"] = battleId, ["drops"] = new JArray(drops.Select(d => d.Key).Distinct()) });
         }
 
         /// <summary>{campaign {chapter, difficulty, node, value}, chr_id, battle_id, char, healthUsed}: a won battle (with its

@@ -54,10 +54,12 @@ namespace GameServer
 
         /// <summary>A match against a stand-in. The team the client sends (a JSON list, which the route framework does not
         /// pass on) is the one the server holds: the selected character and its selected companions. A live match is
-        /// answered over the socket with matchFound; an async or training match in the answer itself.</summary>
+        /// answered over the socket with matchFound; an async or training match in the answer itself. Live opponents are
+        /// for ranked players: a player without a league yet is matched async, against the opponent's recorded team.</summary>
         Reply Request(Call c, bool async, bool trainer)
         {
             Player p = c.Player;
+            async |= !trainer && p.League == 0;
             JArray pchars = Team(c, p);
             var heroes = c.Data.Items("characters").Where(h => Cls(h) != "ENEMY" && Cls(h) != "COMPANION").ToList();
             var companions = c.Data.Items("characters").Where(h => Cls(h) == "COMPANION").ToList();
@@ -127,7 +129,8 @@ namespace GameServer
             return team;
         }
 
-        /// <summary>A hero of the game data as the client's Model.Character: its innate attack and first abilities.</summary>
+        /// <summary>A hero of the game data as the client's Model.Character: its innate attack and first abilities, all
+        /// selected (a hero's innate ability is always in its selection).</summary>
         static JObject Character(JObject hero, int level)
         {
             var abilities = new[] { (string)hero["base_abil"] }.Concat((hero["initial_abils"] as JArray ?? new JArray()).Select(t => (string)t))
@@ -136,7 +139,7 @@ namespace GameServer
             {
                 ["_id"] = Guid.NewGuid().ToString("N"), ["gamedata_id"] = hero["id"], ["level"] = level, ["xp"] = 0, ["evo"] = hero["eid"],
                 ["atyp"] = hero["atyp"], ["abilities"] = new JArray(abilities.Select(a => new JObject { ["id"] = a, ["level"] = 1 })),
-                ["sel_abilities"] = new JArray(abilities.Skip(1)), ["sel_companions"] = new JArray(), ["gems"] = new JArray(),
+                ["sel_abilities"] = new JArray(abilities), ["sel_companions"] = new JArray(), ["gems"] = new JArray(),
                 ["skins"] = new JArray(), ["rainbow_used_health"] = 0, ["unlocked"] = true,
             };
         }

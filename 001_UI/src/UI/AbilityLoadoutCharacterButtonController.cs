@@ -34,7 +34,7 @@ namespace UI
 
         public void Init(Character character, EquipLoadoutController loadoutController)
         {
-            this.Init(character, null);
+            this.Init(character, (System.Action<Character>)null);
 
             this._loadoutController = loadoutController;
 

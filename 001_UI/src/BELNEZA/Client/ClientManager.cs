@@ -58,7 +58,7 @@ namespace BELNEZA.Client
         private static readonly DateTime UnixEpoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
 
         private static ClientManager _instance;
-        private static string _uri = InitialURI();
+        private static string _uri;
 
         /// <summary>
         /// Set when the player accepted the data consent during this session; the next login
@@ -124,8 +124,15 @@ namespace BELNEZA.Client
             _uri = uri;
         }
 
+        /// <summary>
+        /// Until SetURI chooses one: the SERVER_URI environment variable, else Servers.LOCAL.
+        /// </summary>
         public static string GetURI()
         {
+            if (_uri == null)
+            {
+                _uri = InitialURI();
+            }
             return _uri;
         }
 

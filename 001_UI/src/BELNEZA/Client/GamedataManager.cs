@@ -146,8 +146,10 @@ namespace BELNEZA.Client
             {
                 return;
             }
+            // Every response names the data; only a change is looked at while connected.
+            bool changed = _serverGamedata == null || _serverGamedata.hash != response.gamedata.hash;
             _serverGamedata = response.gamedata;
-            if (SubSystemState == ConnectionState.CONNECTED)
+            if (changed && SubSystemState == ConnectionState.CONNECTED)
             {
                 CheckServerGamedata();
             }
@@ -160,8 +162,14 @@ namespace BELNEZA.Client
         private void CheckServerGamedata()
         {
             ResponseGameData server = _serverGamedata;
-            if (server == null || _downloading)
+            if (server == null)
             {
+                return;
+            }
+            if (_downloading)
+            {
+                // A reconnect during the download does not make the subsystem ready early.
+                OnSubSystemState(ConnectionState.CONNECTING);
                 return;
             }
 

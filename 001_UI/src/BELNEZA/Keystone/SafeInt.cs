@@ -66,7 +66,8 @@ namespace BELNEZA.Keystone
 
 		public static implicit operator int(SafeInt value)
 		{
-			return value.GetValue();
+			// A field never assigned reads 0, as the value type it stands for would.
+			return (object)value == null ? 0 : value.GetValue();
 		}
 
 		/// <summary>

@@ -1,0 +1,265 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using BELNEZA.Client;
+using BELNEZA.Client.Gamedata;
+using BELNEZA.Client.Model;
+using BELNEZA.Keystone.UI;
+using UI;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.StandIn;
+using Xunit;
+
+namespace Tests.Store
+{
+    /// <summary>Stands for MainMode, the mode the gacha and the store open in; the messages their screens send it are
+    /// not its concern here.</summary>
+    public class HubModeStandIn : GameMode
+    {
+        public override IEnumerator OnLoad() { yield break; }
+        public override IEnumerator OnUnload() { yield break; }
+        public override void OnReady() { }
+        public override IEnumerator FadeIn() { yield break; }
+        public override IEnumerator FadeOut() { yield break; }
+    }
+
+    /// <summary>The store through ProductsManager, the billing front and the gacha screens, against the server stand-in run
+    /// in-process, with the managers Core and Setup put in place.</summary>
+    public class StoreTests : IDisposable
+    {
+        readonly GameServer.Server server;
+        readonly ClientManager client;
+        readonly ProductsManager products;
+        readonly string uri = ClientManager.GetURI();
+        readonly string cwd = Directory.GetCurrentDirectory();
+
+        public StoreTests()
+        {
+            Directory.SetCurrentDirectory(RepoRoot());
+            Player.Reset();
+            Application.SetPersistentDataPath(Path.Combine(Path.GetTempPath(), "store-test-" + Guid.NewGuid().ToString("N")));
+            ClientErrorManager.FatalErrorActive = false;
+            GooglePlayBilling.PlayBilling.SetBillingAvailableForTest(false);
+            // As Setup.Start does before the managers come.
+            Setup.fromMenu = true;
+            GameplayUtility.Initialize();
+
+            server = GameServer.Server.Start(0);
+            ClientManager.SetURI(server.BaseUrl);
+            var core = new GameObject("ClientManager");
+            core.AddComponent<MainThreadManager>();
+            core.AddComponent<BELNEZA.AssetManager>();
+            core.AddComponent<LocalizationManager>();
+            client = core.AddComponent<ClientManager>();
+            core.AddComponent<GamedataManager>();
+            core.AddComponent<AudioManager>();
+            core.AddComponent<AnalyticsManager>();
+            core.AddComponent<SettingsManager>();
+            core.AddComponent<InventoryManager>();
+            core.AddComponent<CharacterManager>();
+            products = core.AddComponent<ProductsManager>();
+            core.AddComponent<BELNEZA.Telemetry.TelemetryManager>();
+            core.AddComponent<GameModeManager>();
+            new WindowsManager();
+
+            client.Connect();
+            Assert.True(Pump(() => client.IsClientReady), "login did not finish");
+            ResponseError error = null;
+            bool loaded = false;
+            products.GetProductsAndPrismShop((err, store) => { error = err; loaded = true; });
+            Assert.True(Pump(() => loaded), "the store did not load");
+            Assert.Null(error);
+        }
+
+        public void Dispose()
+        {
+            GooglePlayBilling.PlayBilling.SetBillingAvailableForTest(false);
+            Setup.fromMenu = false;
+            Player.Reset();
+            server.Stop();
+            ClientManager.SetURI(uri);
+            ClientErrorManager.FatalErrorActive = false;
+            Directory.SetCurrentDirectory(cwd);
+        }
+
+        static string RepoRoot([CallerFilePath] string file = "") => Path.GetFullPath(Path.Combine(Path.GetDirectoryName(file), "..", ".."));
+
+        static bool Pump(Func<bool> done, int seconds = 10) => Player.RunUntil(done, seconds * 100, 10);
+
+        GameServer.Player Account => server.State.Player;
+
+        /// <summary>Buys through ProductsManager.BuyProduct as the store's screens do and waits for the answer.</summary>
+        (ResponseError Error, ProductDropWrapper Drops) Buy(Product product)
+        {
+            ResponseError error = null;
+            ProductDropWrapper drops = null;
+            bool called = false;
+            products.BuyProduct(product, (err, res) => { error = err; drops = res; called = true; });
+            Assert.True(Pump(() => called), "no answer to the purchase");
+            return (error, drops);
+        }
+
+        [Fact]
+        public void BuyingWithEnoughCurrencyGrantsTheDropsAndTakesThePrice()
+        {
+            Product potion = products.GetProductById("revive_potion_1");
+            int soft = client.UserStat.SoftCurrency;
+            Assert.True(soft >= potion.Price);
+            Assert.True(products.UserCanBuy(potion));
+
+            var (error, result) = Buy(potion);
+
+            Assert.Null(error);
+            ProductDrop drop = Assert.Single(result.Drops);
+            Assert.Equal("revive_potion", drop.GetID());
+            Assert.Equal(soft - (int)potion.Price, (int)client.UserStat.SoftCurrency);
+            Assert.Equal(Account.Soft, (int)client.UserStat.SoftCurrency);
+            Assert.Equal(1, InventoryManager.Instance.GetQuantity("revive_potion"));
+            Assert.Equal(1, Account.Potions["revive_potion"]);
+        }
+
+        [Fact]
+        public void RealMoneyPurchaseWithBillingUnavailableIsNotMade()
+        {
+            Product pack = products.GetProductById("hc_pack_small");
+            Assert.True(pack.IsIAP());
+            int premium = client.UserStat.TotalPremiumCurrency;
+            Assert.False(InAppPurchaseManager.Instance.IsBillingAvailable);
+            Assert.DoesNotContain(pack, products.FilterByCategory(ProductsManager.ProductCategory.VAULT));
+
+            var (error, result) = Buy(pack);
+
+            Assert.Null(error);
+            Assert.Null(result);
+            Assert.Equal(premium, client.UserStat.TotalPremiumCurrency);
+            Assert.Equal(premium, Account.Premium + Account.Iap);
+            Assert.DoesNotContain("hc_pack_small", EncryptedPlayerPrefs.GetString("__local_purchases__"));
+        }
+
+        [Fact]
+        public void RealMoneyPurchaseTheStoreDoesNotPayForIsRefused()
+        {
+            GooglePlayBilling.PlayBilling.SetBillingAvailableForTest(true);
+            Product pack = products.GetProductById("hc_pack_small");
+            int premium = client.UserStat.TotalPremiumCurrency;
+
+            var (error, result) = Buy(pack);
+
+            Assert.Null(result);
+            Assert.Equal(GooglePlayBilling.PlayBilling.PurchaseNotMade, error.message);
+            Assert.True(error.silent);
+            Assert.Equal(premium, Account.Premium + Account.Iap);
+        }
+
+        [Fact]
+        public void ServerGrantsNothingForARealMoneyProductWithoutAValidatedReceipt()
+        {
+            Product pack = products.GetProductById("hc_pack_small");
+            int premium = Account.Premium + Account.Iap;
+            ResponseError error = null;
+            bool called = false;
+            products.CallBuyProduct(pack, false, "unvalidated-receipt", (err, res) => { error = err; called = true; });
+
+            Assert.True(Pump(() => called));
+            Assert.Equal(400, error.statusCode);
+            Assert.Equal(premium, Account.Premium + Account.Iap);
+            // A receipt the server refused is not kept to be sent again.
+            Assert.DoesNotContain("hc_pack_small", EncryptedPlayerPrefs.GetString("__local_purchases__"));
+        }
+
+        [Fact]
+        public void TheStoreListsTheProductsOfItsFilter()
+        {
+            EnterHub();
+            // As HubContainerController.OpenPrismShop opens it, on the essence tab.
+            StoreController store = WindowsManager.Instance.OpenWindow("UI/9.0_Store/9.2_Store", UILayer.POPUP).GetComponent<StoreController>();
+            store.Init(StoreController.StoreFilter.Essence);
+
+            Assert.True(Pump(() => store.CellCount() > 0), "the store listed nothing");
+            Assert.Equal(products.FilterByCategory(ProductsManager.ProductCategory.ESSENCE).Count, store.CellCount());
+            Assert.Equal("UI/Widgets/StoreWidget", store.GetCellPath(0));
+
+            store.FilterByPrism();
+            Assert.Equal(products.PrismShop.Products.Count, store.CellCount());
+            Assert.True(store.CellCount() > 0);
+        }
+
+        [Fact]
+        public void TooLittleCurrencyRefusesTheGachaPullAndOpensTheUpsell()
+        {
+            NewGachaWidgetController banner = OpenGachaBanner();
+            Product pull = products.GetProductById(banner.ProductId);
+            Assert.True(client.UserStat.TotalPremiumCurrency < pull.Price);
+            Assert.False(products.UserCanBuy(pull));
+            var buys = new List<string>();
+            client.Client.Middleware.BeforeRequest(req => { if (req.Path.StartsWith("/product/buy")) buys.Add(req.Path); });
+            int premium = Account.Premium;
+
+            banner.OnClick();
+            UnityEngine.Object.FindObjectOfType<GachaConfirmationPopupController>().OnClickBuy();
+            Player.Frame();
+
+            Assert.True(WindowsManager.Instance.IsWindowOpen("UI/9.0_Store/9.5.3_Upsell"));
+            Assert.True(UnityEngine.Object.FindObjectOfType<UpsellPopupController>().GoToStorePopup.gameObject.activeSelf);
+            Assert.Empty(buys);
+            Assert.Equal(premium, Account.Premium);
+        }
+
+        [Fact]
+        public void AGachaPullOpensTheTreasureAndItsSummaryListsTheDropsTheServerReturned()
+        {
+            lock (server.State) Account.Premium = 1000;
+            NewGachaWidgetController banner = OpenGachaBanner();
+            Product pull = products.GetProductById(banner.ProductId);
+            List<ProductDrop> returned = null;
+            client.Client.Middleware.AfterResponse((err, res) =>
+            {
+                if (res is OZResponseWrapper<ProductDropWrapper> bought && res.OriginalRequest.Path == "/product/buy")
+                    returned = bought.result.Drops;
+            });
+
+            banner.OnClick();
+            UnityEngine.Object.FindObjectOfType<GachaConfirmationPopupController>().OnClickBuy();
+            Assert.True(Pump(() => UnityEngine.Object.FindObjectOfType<TreasureOpeningController>() != null), "the treasure did not open");
+            Assert.Equal(pull.TotalDrops, returned.Count);
+            Assert.Equal(1000 - (int)pull.Price, client.UserStat.TotalPremiumCurrency);
+
+            // Skip All, as the player may: the summary comes next.
+            UnityEngine.Object.FindObjectOfType<TreasureOpeningController>().OnPressSkip();
+            TreasureSummaryController summary = null;
+            Assert.True(Pump(() => (summary = UnityEngine.Object.FindObjectOfType<TreasureSummaryController>()) != null), "no summary");
+            Assert.Equal(returned.Count, summary.CellCount());
+            var listed = Enumerable.Range(0, summary.CellCount()).Select(summary.GetCellPath).OrderBy(p => p);
+            var dropped = returned.Select(d => CardPrefabsHelper.GetCardPrefabPathForConsumable(d.ConsumableType(), d.GetID())).OrderBy(p => p);
+            Assert.Equal(dropped, listed);
+        }
+
+        /// <summary>The hub's mode, running (the gacha and the store send it messages).</summary>
+        void EnterHub()
+        {
+            SceneManager.LoadScene("Hubx_merged");
+            var mode = new GameObject("MainMode");
+            mode.AddComponent<HubModeStandIn>();
+            Resources.Register("GameMode/MainMode", mode);
+            GameModeManager.Instance.SetMode(GameModeManager.GameModeType.MainMode, new MainMode.Config { OpenGacha = true });
+            Assert.True(Pump(() => GameModeManager.Instance.GameModeObject != null), "the hub mode did not start");
+        }
+
+        /// <summary>What MainMode.OpenGacha opens: the summon screen, whose banners are the gacha packs the server listed.</summary>
+        NewGachaWidgetController OpenGachaBanner()
+        {
+            EnterHub();
+            client.gameObject.AddComponent<LevelInfoList>();
+            var gacha = WindowsManager.Instance.OpenWindow("UI/9.0_Store/9.1.1_GachaSummon02", UILayer.SCREEN).GetComponent<NewGachaController>();
+            gacha.Init(GameModeManager.Instance.CurrentModeData as MainMode.Config);
+            NewGachaWidgetController banner = null;
+            Assert.True(Pump(() => (banner = UnityEngine.Object.FindObjectOfType<NewGachaWidgetController>()) != null), "no gacha banner");
+            Assert.Equal(products.GetUniqueGachaPacks().Count, gacha.CellCount());
+            return banner;
+        }
+    }
+}
