@@ -1,7 +1,8 @@
 // The host: plays the part of Unity's player. It starts the game server's stand-in on 127.0.0.1, builds the first
 // scene ("Boot": the ClientManager object with Setup, BootUI with BootScript), registers the GameMode prefabs
 // (Resources/GameMode/<name>: a GameObject carrying that mode's class) and runs frames, printing the game's log.
-// --ci: exit 1 unless the hub (MainMode with HubContainerController) is reached.
+// --ci: exit 1 unless the hub (MainMode with HubContainerController) is reached. --fte: start with the tutorial.
+// --frames N: how many frames to run at most.
 using System;
 using System.Linq;
 using System.Net;
@@ -23,7 +24,11 @@ static class Program
         Application.SetPersistentDataPath(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "standin-player-" + Guid.NewGuid().ToString("N")));
         Console.WriteLine("[host] server stand-in on " + uri);
 
+        // The developer launcher's switch (SelectorMenu): without --fte the game starts without the tutorial,
+        // whose dialogues and battles wait for a player's taps.
+        Setup.FTEEnabled = args.Contains("--fte");
         RegisterGameModes();
+        RegisterAssets();
         BuildBootScene();
 
         var last = GameModeManager.GameModeType.Undefined;
@@ -51,7 +56,7 @@ static class Program
                 && UnityEngine.Object.FindObjectOfType<UI.HubContainerController>() != null;
         }, maxFrames, 1);
 
-        Player.RunFrames(30);
+        Player.RunFrames(150);
         Console.WriteLine(reached ? "[host] hub reached: MainMode with HubContainerController" : "[host] hub NOT reached; last mode " + last);
         server.Stop();
         return ci && !reached ? 1 : 0;
@@ -80,13 +85,28 @@ static class Program
         {
             var type = asm.GetType(name);
             if (type == null || !typeof(GameMode).IsAssignableFrom(type)) continue;
-            var prefab = new GameObject(name);
+            var prefab = GameObject.CreatePlaceholder(name);
             Resources.Register("GameMode/" + name, prefab);
             prefab.AddComponent(type);
             // The modes whose prefab carries its screen's controller too.
             if (name == "GuildMode") prefab.AddComponent<UI.GuildMainController>();
             if (name == "FizzChatMode") prefab.AddComponent<UI.FizzMainController>();
         }
+    }
+
+    /// <summary>Assets whose set-up the game relies on beyond blank art.</summary>
+    static void RegisterAssets()
+    {
+        // The hub scene's art is not here: only the blank anchors the hub code looks up by name.
+        UnityEngine.SceneManagement.SceneManager.RegisterSceneBuilder("Hubx_merged", () =>
+        {
+            new GameObject("HubTreeNode");
+            new GameObject("Gacha_Stage");
+        });
+        // The audio mixer: one category per AudioManager.AudioType, in that order.
+        var mix = GameObject.CreatePlaceholder("audio_mix");
+        Resources.Register("audio_bundle/audio_mix", mix);
+        mix.AddComponent<AudioMix>().AudioCategories = Enum.GetValues(typeof(AudioManager.AudioType)).Cast<object>().Select(_ => new AudioCategory()).ToArray();
     }
 
     /// <summary>The first scene: what Setup, BootScript and KeyManager look up by name.</summary>
@@ -112,6 +132,10 @@ static class Program
         var overall = Child(canvas, "OverallBar");
         Child(overall, "BarTexture", typeof(UnityEngine.UI.Image));
         Child(overall, "Text", typeof(UnityEngine.UI.Text));
+
+        // The texts shown before any game data is loaded (boot and connection errors).
+        var offlineLoc = new GameObject("offline_loc_en").AddComponent<BootOfflineLoc>();
+        offlineLoc.locData = Resources.Load<TextAsset>("OfflineData/offline_loc_en");
 
         var clientManager = new GameObject("ClientManager");
         clientManager.AddComponent<Setup>();

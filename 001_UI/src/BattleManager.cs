@@ -232,6 +232,7 @@ public class BattleManager : MonoBehaviour, IBattleActorListener, IAbilityListen
 	private const string OPPONENT = "opponent";
 	private const float RESULTS_DELAY = 2f;
 	private const float RUN_OUTRO_TIME = 1f;
+	private const float RUN_IN_LIMIT = 10f;
 
 	// ================================================================================================================
 	// MEMBERS ========================================================================================================
@@ -832,16 +833,16 @@ public class BattleManager : MonoBehaviour, IBattleActorListener, IAbilityListen
 		yield return StartCoroutine(BattleReady(actors));
 
 		SetIdleCamera();
-		if (BattleHud != null)
-		{
-			BattleHud.ToggleDisplay(true);
-		}
 		BeginFight();
 	}
 
 	private void BeginFight()
 	{
 		BattlePhase = BattlePhases.FIGHT;
+		if (BattleHud != null && !BattleHud.HudVisible)
+		{
+			BattleHud.ToggleDisplay(true);
+		}
 		PostBattleEvent(BattleManagerEvents.FIGHT);
 		UnityEngine.Debug.Log("[Battle] Fight!");
 
@@ -1000,11 +1001,29 @@ public class BattleManager : MonoBehaviour, IBattleActorListener, IAbilityListen
 		}
 	}
 
+	/// <summary>
+	/// Waits for the actors running to their marks. One still running after RUN_IN_LIMIT seconds (its
+	/// root motion never carried it there) is put back in its start state and drifts to its mark idle.
+	/// </summary>
 	private IEnumerator WaitForActorsIdle(List<ActorController> actors)
 	{
 		bool moving = true;
+		float waited = 0f;
 		while (moving)
 		{
+			if (waited > RUN_IN_LIMIT)
+			{
+				for (int i = 0; i < actors.Count; i++)
+				{
+					if (actors[i] != null && actors[i].ActorState == ActorController.ActorStates.MOVING)
+					{
+						UnityEngine.Debug.LogWarning("[Battle] " + actors[i] + " did not reach its mark");
+						actors[i].ResetToBattleStartState();
+					}
+				}
+				yield break;
+			}
+			waited += Time.deltaTime;
 			moving = false;
 			for (int i = 0; i < actors.Count; i++)
 			{

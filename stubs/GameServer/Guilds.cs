@@ -2,9 +2,9 @@
 // /chat/connect, /chat/disconnect, /guild/message/send and the socket push /chat/message-received). The server holds the
 // guilds, their members and their feeds. Besides the player, members are stand-in users: the guild seeded at the first
 // call has two, who hold a few card copies (every card up to the requestable rarity) and give one each to a card request
-// of the player's guild; a third, in no guild, joins (or asks to join) the next guild the player creates. Types, ranks and message kinds are the ints of 001_UI Model/GuildEnums.cs. Costs, name rules,
-// message length, donation rarity, rewards and the friendly battle timeout come from gamedata.json (constant,
-// donationrewards, playerexperience).
+// of the player's guild; a third, in no guild, joins (or asks to join) the next guild the player creates. Types, ranks
+// and message kinds are the ints of 001_UI Model/GuildEnums.cs. Costs, name rules, message length, donation rarity,
+// rewards and the friendly battle timeout come from gamedata.json (constant, donationrewards, playerexperience).
 using System;
 using System.Collections.Generic;
 using System.Linq;

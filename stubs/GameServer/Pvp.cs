@@ -21,7 +21,7 @@ namespace GameServer
         sealed class Match
         {
             public string Id;
-            public int Seed, PlayerActors, OppLead, LastTurn, LastIndex = -1;
+            public int Seed, PlayerActors, OppLead, LastTurn, LastIndex = -1, OppMana;
             public bool Async, Trainer, Over;
             public JObject Pc, Opponent, Result;
             public JArray PlayerChars, Turns = new(), Hands = new(), Empowered = new(), Properties = new(), TurnCounts = new();
@@ -225,26 +225,30 @@ namespace GameServer
             if (m == null)
                 return NoMatch(c);
             c.Server.Push("connectionVerified", new JObject { ["match_id"] = m.Id });
-            string ability = Move(c, m);
+            string move = Move(c, m);
             for (int turn = m.LastTurn + 1; turn <= m.LastTurn + TurnWindow; turn++)
                 c.Server.Push("pvpAction", new JObject
                 {
-                    ["match_id"] = m.Id, ["action_id"] = ability, ["pos_index"] = m.OppLead, ["srcUid"] = m.OppLead,
+                    ["match_id"] = m.Id, ["action_id"] = move, ["pos_index"] = m.OppLead, ["srcUid"] = m.OppLead,
                     // The player's lead: slot 0's side is built first, its lead first.
-                    ["target"] = 0,
-                    ["turn_count"] = turn, ["turn_index"] = -1,
+                    ["target"] = 0, ["turn_count"] = turn, ["turn_index"] = -1,
                 });
             return c.Ok();
         }
 
-        /// <summary>The opponent's choice: a card of its hand (as the client last reported it) that costs no mana, or else
-        /// its innate attack.</summary>
+        /// <summary>The opponent's choice on its turn, with the mana a lead gets each turn (2, at most 10): the costliest of
+        /// its attacking abilities it can pay for; with none, it lets the turn time out and keeps its mana.</summary>
         static string Move(Call c, Match m)
         {
+            m.OppMana = Math.Min(10, m.OppMana + 2);
             JObject lead = (JObject)((JArray)m.Opponent["characters"])[0];
-            var hand = (m.Hands.ElementAtOrDefault(1 - PlayerSlot)?["ability_ids"] as JArray)?.Select(t => (string)t) ?? Enumerable.Empty<string>();
-            var free = hand.Where(id => ((JArray)lead["abilities"]).Any(a => (string)a["id"] == id) && ((int?)c.Data.Find("abilities", id)?["mana"] ?? 1) == 0).ToList();
-            return free.Count > 0 ? free[Random.Shared.Next(free.Count)] : (string)lead["abilities"][0]["id"];
+            JObject best = ((JArray)lead["sel_abilities"]).Select(t => c.Data.Find("abilities", (string)t)).Where(a => a != null
+                    && (string)a["activation"] == "PLAYER" && (string)a["ability"] != "SHIELD" && (string)a["ability"] != "HEAL" && (int)a["mana"] <= m.OppMana)
+                .OrderByDescending(a => (int)a["mana"]).FirstOrDefault();
+            if (best == null)
+                return "timedout";
+            m.OppMana -= (int)best["mana"];
+            return (string)best["id"];
         }
 
         /// <summary>{match_id, id}: the stand-in answers an emote with the same emote.</summary>

@@ -96,6 +96,7 @@ namespace UnityEngine
                     if (rt != null && GetComponent(rt, false) == null) AddComponent(rt);
             var c = (Component)Activator.CreateInstance(type, true);
             AttachComponent(c);
+            Placeholders.Defaults(c);
             if (m_IsPlaceholder) Placeholders.Fill(c);
             if (c is MonoBehaviour mb) mb.RefreshState();
             return c;
@@ -219,6 +220,19 @@ namespace UnityEngine
     static class Placeholders
     {
         static readonly List<Type> s_Filling = new List<Type>();
+
+        /// <summary>As Unity's serializer does for a new component: serialized arrays and lists start empty, strings "".</summary>
+        internal static void Defaults(Component c)
+        {
+            foreach (var f in Object.SerializedFields(c.GetType(), false))
+            {
+                if (f.DeclaringType.Assembly == typeof(Object).Assembly || f.GetValue(c) != null) continue;
+                var ft = f.FieldType;
+                if (ft.IsArray && ft.GetArrayRank() == 1) f.SetValue(c, Array.CreateInstance(ft.GetElementType(), 0));
+                else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(c, Activator.CreateInstance(ft));
+                else if (ft == typeof(string)) f.SetValue(c, "");
+            }
+        }
 
         internal static void Fill(Component c)
         {

@@ -128,7 +128,15 @@ namespace UnityEngine
             foreach (var part in path.Split('/'))
             {
                 if (part.Length == 0) continue;
-                t = t.m_Children.FirstOrDefault(c => c.name == part);
+                var found = t.m_Children.FirstOrDefault(c => c.name == part);
+                if (found == null && t.gameObject.m_IsPlaceholder && !t.gameObject.m_IsAsset)
+                {
+                    // Blank art: a placeholder's child asked for by name is a blank placeholder too.
+                    var child = GameObject.CreatePlaceholder(part);
+                    child.transform.SetParent(t, false);
+                    found = child.transform;
+                }
+                t = found;
                 if (t == null) return null;
             }
             return t;

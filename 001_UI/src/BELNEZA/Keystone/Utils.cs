@@ -29,6 +29,12 @@ namespace BELNEZA.Keystone
 		public static GameObject FindGameObject(string name, GameObject root, bool logMissing = true)
 		{
 			GameObject found = root != null ? FindChild(root.transform, name) : null;
+			if (found == null && root != null)
+			{
+				// A direct child by name, as Transform.Find gives it.
+				Transform child = root.transform.Find(name);
+				found = child != null ? child.gameObject : null;
+			}
 			if (found == null && logMissing)
 			{
 				UnityEngine.Debug.LogWarning("Utils.FindGameObject: '" + name + "' not found under '" + (root != null ? root.name : "null") + "'.");

@@ -41,7 +41,7 @@ namespace BELNEZA.Telemetry
 			}
 			catch (Exception e)
 			{
-				Debug.LogWarning("Telemetry disabled: " + e.Message);
+				UnityEngine.Debug.LogWarning("Telemetry disabled: " + e.Message);
 			}
 		}
 
@@ -65,18 +65,14 @@ namespace BELNEZA.Telemetry
 			}
 			var values = JObject.FromObject(stat).ToObject<Dictionary<string, object>>();
 			values.Remove("eventType");
-			if (ClientManager.Instance != null && ClientManager.Instance.User != null)
-			{
-				values["user_id"] = ClientManager.Instance.User.Id;
-			}
 			try
 			{
 				NxAnalytics.Instance.SendMessage(stat.eventType, values);
-				Debug.Log("Telemetry sent: " + stat.eventType + " " + stat.str_1);
+				UnityEngine.Debug.Log("Telemetry sent: " + stat.eventType + " " + stat.str_1);
 			}
 			catch (Exception e)
 			{
-				Debug.LogWarning("Telemetry event " + stat.eventType + " refused: " + e.Message);
+				UnityEngine.Debug.LogWarning("Telemetry event " + stat.eventType + " refused: " + e.Message);
 			}
 		}
 

@@ -1,0 +1,473 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using BELNEZA;
+using BELNEZA.Client;
+using BELNEZA.Client.Gamedata;
+using BELNEZA.Client.Model;
+using BELNEZA.Keystone.DynamicAI;
+using BELNEZA.Keystone.UI;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+using UnityEngine.StandIn;
+using Xunit;
+
+namespace Tests.Battle
+{
+    /// <summary>
+    /// The engine assets a battle loads (actor template, character models, ability prefabs, the AI's tasks and
+    /// weightings, audio mix, UI colours), built here and registered by path as a build ships them, and test
+    /// properties (a hit, a shield, a stun) and a hazard added to the shipped data. The abilities play no move:
+    /// their property starts from a BridaRio trigger on the relayed ACTIVATE event and lands on their targets.
+    /// </summary>
+    static class BattleAssets
+    {
+        /// <summary>The build folder may lie outside the repository: the resources are found from this file.</summary>
+        internal static void UseRepositoryResources([System.Runtime.CompilerServices.CallerFilePath] string file = "")
+        {
+            string resources = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(file), "..", "..", "001_UI", "Resources"));
+            if (!Resources.Roots.Contains(resources)) Resources.Roots.Insert(0, resources);
+        }
+
+        internal static GamedataWrapper Data => GamedataManager.Instance.Gamedata;
+
+        // ------------------------------------------------------------------ data and assets
+
+        internal const string Hit = "test_hit", Shield = "test_shield", Stun = "test_stun", ManaStorm = "test_mana_storm";
+
+        internal static void AddTestData()
+        {
+            JObject data = JObject.Parse(((TextAsset)Resources.Load("gamedata")).text);
+            JObject Property(string id, string family, string type, string tid, int power, int duration) => JObject.FromObject(new Dictionary<string, object>
+            {
+                ["id"] = id, ["fam"] = family, ["mtyp"] = "ADD", ["ptyp"] = type, ["tid"] = tid, ["base_pow"] = power, ["max_pow"] = power * 4,
+                ["hitval"] = 100, ["attribute"] = "str", ["att_bas"] = 100, ["att_mult"] = 100, ["att_src"] = "", ["dur"] = duration, ["stack"] = 0,
+                ["hitchance"] = 100, ["crit_rate"] = 0, ["crit_dmg"] = 0, ["precise"] = true, ["modable"] = true, ["mid"] = 0, ["mwt"] = 0, ["mmod"] = 0,
+            });
+            var properties = (JArray)data["properties"]["items"];
+            properties.Add(Property(Hit, "damage", "DAMAGE", "hp", -100, 0));
+            properties.Add(Property(Shield, "shield", "SHIELD", "shld", 60, 2));
+            properties.Add(Property(Stun, "stun", "AILMENT", "stun", 1, 1));
+            ((JArray)data["families"]["items"]).Add(JObject.FromObject(new Dictionary<string, object>
+            {
+                ["id"] = "stun", ["class"] = "stun", ["callout"] = "", ["fid"] = "ID_FAMILY_STUN_NAME", ["showmod"] = false, ["icon"] = new[] { "stun" }, ["desc"] = "ID_FAMILY_STUN_DESC",
+            }));
+            ((JArray)data["hazards"]["items"]).Add(JObject.FromObject(new Dictionary<string, object>
+            {
+                ["id"] = ManaStorm, ["fid"] = "ID_HAZARD_MANA_STORM", ["icon"] = "", ["family"] = "", ["hpbar"] = "", ["htype"] = "FILL_MANA", ["tid"] = "", ["mod"] = 5, ["dur"] = 1, ["tfilter"] = "opponent",
+            }));
+            Assert.True(GamedataManager.Instance.Load(data.ToString(), "battle-tests", null, ""));
+        }
+
+        /// <summary>Assets that singletons load when they wake.</summary>
+        internal static void RegisterEngineAssets()
+        {
+            var mix = Prefab("audio_mix", typeof(AudioMix));
+            mix.GetComponent<AudioMix>().AudioCategories = Enumerable.Range(0, 5).Select(i => new AudioCategory()).ToArray();
+            Resources.Register("audio_bundle/audio_mix", mix);
+
+            var colors = Prefab("UIColors", typeof(global::UI.UIColors)).GetComponent<global::UI.UIColors>();
+            colors.RarityColors = new[] { Color.white };
+            colors.HealthColors = new List<global::UI.UIColors.HealthColor> { new global::UI.UIColors.HealthColor { StartValue = 0f, Color = Color.green } };
+            Resources.Register("ui_bundle/UI/0.0_Global/UIColors", colors.gameObject);
+        }
+
+        internal static void RegisterBattleAssets()
+        {
+            Resources.Register("GameMode/BattleMode", Prefab("BattleMode", typeof(BattleMode)));
+
+            var template = Prefab("ActorController", typeof(ActorController));
+            var model = new GameObject("ModelContainer");
+            model.transform.SetParent(template.transform, false);
+            template.GetComponent<ActorController>().ModelContainer = model;
+            Resources.Register("Gameplay/ActorController", template);
+
+            foreach (CharacterData c in Data.Characters.Items)
+            {
+                Resources.Register("characters_bundle/" + c.ModelID, Model(c.ModelID));
+            }
+            foreach (AbilityData a in Data.Abilities.Items)
+            {
+                Resources.Register("abilities_bundle/" + a.ID.Substring(0, a.ID.IndexOf('_')) + "/" + a.ID, Ability(a));
+            }
+
+            Resources.Register("DynamicAI/Tasks/AbilityTask", Prefab("AbilityTask", typeof(AIGetAbilityTask)));
+            Resources.Register("DynamicAI/Tasks/TargetTask", Prefab("TargetTask", typeof(AIGetTargetTask)));
+
+            // Abilities weigh by how much of the enemies' health they take; targets by missing health.
+            var abilityWeighting = Prefab("AbilityWeighting", typeof(AIAbilityWeighting)).GetComponent<AIAbilityWeighting>();
+            abilityWeighting.HighVariance = abilityWeighting.LowVariance = 0;
+            abilityWeighting.Schemes = new[] { new AIAbilityScheme
+            {
+                AbilityTypeSet = new[] { new AIAbilityScheme.AttributeSetAbilityTypePair
+                {
+                    AbilityType = GameplayCommon.AbilityTypes.NONE,
+                    InfoSets = new[] { new AIAbilityScheme.AttributeSet { TargetTypeFilter = AIAbilityScheme.AttributeSetIDs.ENEMY, Attributes = new[]
+                    {
+                        new AIAbilityScheme.AttributeCurvePair { Attribute = AIAbilityScheme.AttributeIDs.ABIL_OUTPUT_STRENGTH, Curve = Line(0f, 100f) },
+                    } } },
+                } },
+            } };
+            Resources.Register("DynamicAI/Weightings/Ability", abilityWeighting.gameObject);
+
+            var targetWeighting = Prefab("TargetWeighting", typeof(AITargetWeighting)).GetComponent<AITargetWeighting>();
+            targetWeighting.HighVariance = targetWeighting.LowVariance = 0;
+            targetWeighting.Schemes = new[] { new AITargetScheme
+            {
+                AbilityType = GameplayCommon.AbilityTypes.NONE,
+                AttributeSets = new[] { new AITargetScheme.AttributeSet { PlayerType = AITargetScheme.PlayerTypes.ANY, ID = AITargetScheme.AttributeSetIDs.ENEMY, Attribute = AITargetScheme.AttributeIDs.ACTOR_HP, Curve = Line(100f, 0f) } },
+            } };
+            Resources.Register("DynamicAI/Weightings/Target", targetWeighting.gameObject);
+        }
+
+        internal static GameObject Prefab(string name, params Type[] components)
+        {
+            var go = new GameObject(name);
+            foreach (var t in components) go.AddComponent(t);
+            return go;
+        }
+
+        static AnimationCurve Line(float from, float to) => AnimationCurve.Linear(0f, from, 100f, to);
+
+        /// <summary>A character model: animator, root motion, specs, camera target, collider and renderer.</summary>
+        static GameObject Model(string name)
+        {
+            var go = new GameObject(name);
+            go.AddComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController();
+            go.AddComponent<ActorRootMotion>().RunUsesRootMotion = false;
+            go.AddComponent<ActorAnimationControl>();
+            var spec = go.AddComponent<ActorSpecifications>();
+            spec.RunToStartingPosition = false;
+            spec.HasIntroECFX = false;
+            spec.DeathFadeOutTime = 0.2f;
+            spec.DeathFadeOutMoveTime = 0.2f;
+            go.AddComponent<SuperCamTarget>();
+            go.AddComponent<CapsuleCollider>();
+            go.AddComponent<MeshRenderer>();
+            return go;
+        }
+
+        static GameObject Ability(AbilityData data)
+        {
+            var go = new GameObject(data.ID);
+            var ability = go.AddComponent<AbilityController>();
+            ability.ActivateMoveAndAnim = false;
+            bool friendly = data.AbilityType == GameplayCommon.AbilityTypes.HEAL || data.AbilityType == GameplayCommon.AbilityTypes.SHIELD;
+            ability.AbilityFactionType = friendly ? GameplayCommon.FactionTypes.FRIENDLY : GameplayCommon.FactionTypes.ENEMY;
+            ability.AbilityTargetType = GameplayCommon.TargetTypes.SINGLE;
+            ability.SelfCastOnly = data.AbilityType == GameplayCommon.AbilityTypes.SHIELD;
+            string property = data.AbilityType == GameplayCommon.AbilityTypes.HEAL ? "heal_basic" : data.AbilityType == GameplayCommon.AbilityTypes.SHIELD ? Shield : Hit;
+            ability.PropertyControllers.Add(Property(property));
+            return go;
+        }
+
+        internal static PropertyController Property(string id)
+        {
+            var p = new PropertyController { ID = id };
+            p.ActivationTriggers.Add(new BridaRio.Trigger
+            {
+                EventCategory = BattleManager.BattleManagerEventCategories.ABILITY,
+                AbilityEvent = AbilityController.AbilityEvents.ACTIVATE,
+            });
+            return p;
+        }
+
+    }
+
+    /// <summary>Battles run by BattleMode and BattleManager on the shipped game data, offline.</summary>
+    public class BattleTests : IDisposable
+    {
+        readonly string dir = Path.Combine(Path.GetTempPath(), "battle-tests-" + Guid.NewGuid().ToString("N"));
+        readonly List<string> log = new List<string>();
+
+        public BattleTests()
+        {
+            Player.Reset();
+            BattleAssets.UseRepositoryResources();
+            Application.SetPersistentDataPath(dir);
+            Application.logMessageReceived += OnLog;
+            Setup.OfflineMode = true;
+            Setup.fromMenu = true;
+            Setup.FTEEnabled = false;
+            BattleManager.PlayerAIActive = true;
+            BattleAssets.RegisterEngineAssets();
+
+            var core = new GameObject("Core");
+            UnityEngine.Object.DontDestroyOnLoad(core);
+            core.AddComponent<AssetManager>();
+            core.AddComponent<ClientManager>();
+            core.AddComponent<GamedataManager>();
+            core.AddComponent<LocalizationManager>();
+            core.AddComponent<CharacterManager>();
+            core.AddComponent<LevelInfoList>();
+            core.AddComponent<AudioManager>();
+            core.AddComponent<SuperCamManager>();
+            core.AddComponent<GameModeManager>();
+            core.AddComponent<BELNEZA.Telemetry.TelemetryManager>();
+            new WindowsManager();
+
+            BattleAssets.AddTestData();
+            BattleAssets.RegisterBattleAssets();
+        }
+
+        void OnLog(string message, string stack, LogType type)
+        {
+            lock (log) log.Add(message);
+        }
+
+        static GamedataWrapper Data => BattleAssets.Data;
+        const string Hit = BattleAssets.Hit, Stun = BattleAssets.Stun, ManaStorm = BattleAssets.ManaStorm;
+
+        public void Dispose()
+        {
+            Application.logMessageReceived -= OnLog;
+            Setup.OfflineMode = false;
+            Setup.fromMenu = false;
+            BattleManager.PlayerAIActive = false;
+            Time.timeScale = 1f;
+            Player.Reset();
+            try { Directory.Delete(dir, true); } catch (IOException) { }
+        }
+
+        // ------------------------------------------------------------------ battles
+
+        internal static Character Hero(string id, int level = 1)
+        {
+            var c = Character.CreateById(id, level);
+            CharacterManager.Instance.Characters.Add(c);
+            CharacterManager.Instance.SelectCharacterById(id);
+            return c;
+        }
+
+        internal static BattleMode.ModeData CampaignBattle(string campaignId, params string[] extraEnemies) => CampaignBattle(campaignId, 1, extraEnemies);
+
+        internal static BattleMode.ModeData CampaignBattle(string campaignId, int companionLevel, params string[] extraEnemies)
+        {
+            CampaignData campaign = Data.Campaign.FindByPK(campaignId);
+            BattleData battle = campaign.GetBattle();
+            List<Character> enemies = battle.GetAdjustedEnemies(1);
+            foreach (string e in extraEnemies) enemies.Add(Character.CreateEnemyById(e, 1));
+            return new BattleMode.ModeData
+            {
+                LevelID = battle.SceneID,
+                HazardIDs = new List<string>(battle.Hazards),
+                SelectedCampaign = campaign,
+                Companions = new List<Character> { Character.CreateEnemyById("comp_toto", companionLevel) },
+                Waves = BattleMode.ConstructWaves(enemies),
+            };
+        }
+
+        /// <summary>Starts the battle as the game does and runs frames until the fight begins.</summary>
+        internal static BattleManager StartBattle(BattleMode.ModeData data, bool holdTurns = false)
+        {
+            GameModeManager.Instance.SetMode(GameModeManager.GameModeType.BattleMode, data);
+            Assert.True(Player.RunUntil(() => BattleManager.Instance != null && BattleManager.Instance.BattlePhase == BattleManager.BattlePhases.FIGHT, 30 * 60), "the fight never began");
+            // The first turn starts on the next frame; holding turns keeps the actors waiting.
+            BattleManager.Instance.PauseTurns = holdTurns;
+            return BattleManager.Instance;
+        }
+
+        internal static bool RunUntilOver(int seconds) => Player.RunUntil(() => BattleManager.Instance == null || BattleManager.Instance.BattleState != BattleManager.BattleStates.RUNNING, 30 * seconds);
+
+        static ActorController Actor(string owner, int position) => BattleManager.Instance.Factory.ActorPool.Concat(BattleManager.Instance.Factory.Inactive).First(a => a.OwnerID == owner && a.PositionIndex == position);
+
+        /// <summary>Records what BattleManager relays.</summary>
+        class Relay : IBattleManagerListener
+        {
+            public readonly List<BattleManager.BattleManagerEventArgs> Events = new List<BattleManager.BattleManagerEventArgs>();
+            public void OnBattleManagerEvent(BattleManager.BattleManagerEventArgs args) => Events.Add(args);
+            public IEnumerable<ActorController.ActorEventArgs> Actor(ActorController.ActorEvents e) => Events
+                .Where(a => a.BattleManagerEventCategory == BattleManager.BattleManagerEventCategories.ACTOR && a.ActorEvent == e)
+                .Select(a => (ActorController.ActorEventArgs)a.Args);
+        }
+
+        /// <summary>The actor uses the ability on target, as an AI or a PVP action does.</summary>
+        static void Use(ActorController source, string abilityId, ActorController target)
+        {
+            AbilityController ability = source.GetAbility(abilityId);
+            Assert.NotNull(ability);
+            BattleManager.Instance.SelectNewTarget(target, false);
+            source.ActivateAbility(source.GetAbilityConfig(ability), ability);
+        }
+
+        /// <summary>A test ability of the given property, added to the actor like a hazard's ability.</summary>
+        static AbilityController GiveAbility(ActorController actor, string id, string property, GameplayCommon.FactionTypes faction)
+        {
+            var go = new GameObject(id);
+            go.transform.SetParent(actor.transform, false);
+            var ability = go.AddComponent<AbilityController>();
+            ability.ActivateMoveAndAnim = false;
+            ability.AbilityFactionType = faction;
+            ability.AbilityTargetType = GameplayCommon.TargetTypes.SINGLE;
+            ability.PropertyControllers.Add(BattleAssets.Property(property));
+            ability.Init(BELNEZA.Client.Model.Ability.ValueOf(Data.Abilities.FindByPK("enemy_monkey_attack"), 1), actor);
+            ability.RegisterForEvents(BattleManager.Instance);
+            ability.PropertyControllers[0].RegisterForEvents(BattleManager.Instance);
+            actor.AbilityControllers.Add(ability);
+            return ability;
+        }
+
+        [Fact]
+        public void CampaignBattleRunsTurnsWithTheAIOnBothSidesToAResult()
+        {
+            Hero("lion", 10);
+            BattleManager bm = StartBattle(CampaignBattle("c0_n2", 10, "enemy_monkey", "enemy_wolf"));
+            Assert.Equal(BattleManager.FightType.TYPE_NORMAL, bm.GetFightType());
+            Assert.Equal(2, bm.WaveCount);
+            // Lion and Toto against the first wave of three.
+            Assert.Equal(5, bm.Factory.ActorPool.Count);
+
+            Assert.True(RunUntilOver(900), "the battle never ended");
+            Assert.Equal(BattleManager.BattleStates.RESULTS, bm.BattleState);
+            Assert.True(bm.AreAllDead(bm.PlayerWon ? "opponent" : "player"));
+            Assert.False(bm.AreAllDead(bm.PlayerWon ? "player" : "opponent"));
+            Assert.True(bm.TurnCount > 4);
+
+            lock (log)
+            {
+                Assert.Contains(log, l => l.StartsWith("[Battle] Turn "));
+                Assert.Contains(log, l => l.Contains(" uses lion_"));
+                Assert.Contains(log, l => l.Contains(" uses enemy_"));
+                Assert.Contains(log, l => l.Contains(" takes ") && l.Contains(" damage"));
+                Assert.Contains(log, l => l.StartsWith("[Battle] Victory") || l.StartsWith("[Battle] Defeat"));
+                if (bm.PlayerWon) Assert.Contains(log, l => l.StartsWith("[Battle] Wave 2/2"));
+            }
+        }
+
+        [Fact]
+        public void AbilityDamageGoesThroughTheShieldThenHealth()
+        {
+            Hero("lion");
+            BattleManager bm = StartBattle(CampaignBattle("c0_n1"), holdTurns: true);
+            var relay = new Relay();
+            bm.RegisterBattleEventHandler(relay);
+            ActorController lion = Actor("player", 0), monkey = Actor("opponent", 0);
+
+            int health = lion.Health;
+            Use(monkey, "enemy_monkey_attack", lion);
+            ActorController.ActorEventArgs hit = relay.Actor(ActorController.ActorEvents.DAMAGED).Single();
+            Assert.Same(lion, hit.Source);
+            Assert.Equal(Hit, hit.OutputInfo.PropertyID);
+            int damage = -hit.OutputInfo.OutputValue;
+            Assert.True(damage > 0);
+            Assert.Equal(health - damage, (int)lion.Health);
+
+            // A shield takes the hit first; only what is left reaches health.
+            Player.RunUntil(() => !monkey.InAction, 30);
+            lion.AddShield(damage / 2);
+            health = lion.Health;
+            relay.Events.Clear();
+            Use(monkey, "enemy_monkey_attack", lion);
+            int second = -relay.Actor(ActorController.ActorEvents.DAMAGED).Single().OutputInfo.OutputValue;
+            Assert.Equal(health - (second - damage / 2), (int)lion.Health);
+            Assert.Equal(0, (int)lion.Shield);
+        }
+
+        [Fact]
+        public void StunnedActorLosesItsNextTurn()
+        {
+            Hero("lion");
+            BattleManager bm = StartBattle(CampaignBattle("c0_n1"), holdTurns: true);
+            var relay = new Relay();
+            bm.RegisterBattleEventHandler(relay);
+            ActorController lion = Actor("player", 0), monkey = Actor("opponent", 0);
+
+            GiveAbility(lion, "test_stunner", Stun, GameplayCommon.FactionTypes.ENEMY);
+            Use(lion, "enemy_monkey_attack", monkey);
+            Assert.True(monkey.Stunned);
+            Assert.Contains(relay.Events, e => e.BattleManagerEventCategory == BattleManager.BattleManagerEventCategories.PROPERTY && e.PropertyEvent == PropertyController.PropertyEvents.ACTIVATED);
+
+            // The monkey's next turn is lost; the stun then wears off.
+            bm.PauseTurns = false;
+            Assert.True(Player.RunUntil(() => relay.Actor(ActorController.ActorEvents.TURN_READY_STUNNED).Any(), 30 * 60));
+            Assert.Same(monkey, relay.Actor(ActorController.ActorEvents.TURN_READY_STUNNED).First().Source);
+            Assert.DoesNotContain(relay.Actor(ActorController.ActorEvents.ABILITY_STARTED), a => a.Source == monkey);
+            Assert.True(Player.RunUntil(() => relay.Actor(ActorController.ActorEvents.TURN_COMPLETED).Any(a => a.Source == monkey), 30 * 60));
+            Assert.False(monkey.Stunned);
+        }
+
+        [Fact]
+        public void HazardFillsManaOnItsSidesTurnsOnly()
+        {
+            Hero("lion");
+            var data = CampaignBattle("c0_n1");
+            data.HazardIDs.Add(ManaStorm);
+            BattleManager bm = StartBattle(data);
+            var relay = new Relay();
+            bm.RegisterBattleEventHandler(relay);
+
+            // Each turn fills 2 mana; the storm makes it 5 on the opponent's turns while it lasts.
+            Assert.True(Player.RunUntil(() => relay.Actor(ActorController.ActorEvents.TURN_READY).Count() >= 4 || bm.BattleState != BattleManager.BattleStates.RUNNING, 30 * 120));
+            var fills = relay.Actor(ActorController.ActorEvents.MANA_FILLED).ToList();
+            Assert.Contains(fills, f => f.Source.OwnerID == "opponent" && f.IntAmount == 5);
+            Assert.Contains(fills, f => f.Source.OwnerID == "player" && f.IntAmount == 2);
+            Assert.DoesNotContain(fills, f => f.Source.OwnerID == "player" && f.IntAmount == 5);
+            Assert.Same(HazardManager.GetFirstHazard().HazardData, Data.Hazards.FindByPK(ManaStorm));
+        }
+
+        /// <summary>A trigger listening for DAMAGED fires on the relayed event of any actor.</summary>
+        class Counter : ITriggerListener
+        {
+            public readonly List<BridaRio.Trigger.TriggerPayload> Payloads = new List<BridaRio.Trigger.TriggerPayload>();
+            public void OnTriggered(BridaRio.Trigger.TriggerPayload payload) => Payloads.Add(payload);
+        }
+
+        [Fact]
+        public void BridaRioTriggerReactsToARelayedEvent()
+        {
+            Hero("lion");
+            BattleManager bm = StartBattle(CampaignBattle("c0_n1"), holdTurns: true);
+            ActorController lion = Actor("player", 0), monkey = Actor("opponent", 0);
+            var trigger = new BridaRio.Trigger
+            {
+                EventCategory = BattleManager.BattleManagerEventCategories.ACTOR,
+                ActorEvent = ActorController.ActorEvents.DAMAGED,
+                ReceiveLocalEventsOnly = false,
+                TriggerThreshold = 2,
+            };
+            var counter = new Counter();
+            trigger.Init(counter, lion, null);
+
+            Use(monkey, "enemy_monkey_attack", lion);
+            Assert.Empty(counter.Payloads);
+            Player.RunUntil(() => !monkey.InAction, 30);
+            Use(monkey, "enemy_monkey_attack", lion);
+            BridaRio.Trigger.TriggerPayload payload = Assert.Single(counter.Payloads);
+            Assert.Same(trigger, payload.TriggerSource);
+            Assert.Equal(ActorController.ActorEvents.DAMAGED, payload.EventData.ActorEvent);
+            Assert.Same(lion, payload.EventData.Initiator);
+
+            trigger.Unitialize(counter);
+            Player.RunUntil(() => !monkey.InAction, 30);
+            Use(monkey, "enemy_monkey_attack", lion);
+            Use(monkey, "enemy_monkey_attack", lion);
+            Assert.Single(counter.Payloads);
+        }
+
+        [Fact]
+        public void AIPicksTheAbilityAndTargetItsSchemesWeighHighest()
+        {
+            Hero("lion");
+            BattleManager bm = StartBattle(CampaignBattle("c0_n2"), holdTurns: true);
+            ActorController lion = Actor("player", 0), monkey = Actor("opponent", 0), wolf = Actor("opponent", 1);
+            lion.CurrentMana = 10;
+
+            // Strike takes more of the enemies' health than guard: the ability scheme weighs it highest.
+            var abilities = (AIAbilityTaskResult)AIManager.Instance.StartTask<AIGetAbilityTask>(new AIActorInterest(lion));
+            Assert.True(abilities.WeightedInterests.Count >= 2);
+            var best = abilities.GetClosestInterest<AIAbilityInterest>(100);
+            Assert.Equal(abilities.WeightedInterests.Max(w => w.Value), abilities.WeightedInterests[best]);
+            Assert.Equal(GameplayCommon.AbilityTypes.COMBAT, best.Ability.AbilityBase.GetAbilityData().AbilityType);
+
+            // The wounded wolf weighs most as a target.
+            wolf.Health = 60;
+            var targets = (AITargetTaskResult)AIManager.Instance.StartTask<AIGetTargetTask>(new AIAbilityInterest(best.Ability));
+            Assert.Same(wolf, targets.GetClosestInterest<AIActorInterest>(100).Actor);
+            wolf.Health = wolf.MaxHealth;
+            monkey.Health = 30;
+            targets = (AITargetTaskResult)AIManager.Instance.StartTask<AIGetTargetTask>(new AIAbilityInterest(best.Ability));
+            Assert.Same(monkey, targets.GetClosestInterest<AIActorInterest>(100).Actor);
+        }
+    }
+}

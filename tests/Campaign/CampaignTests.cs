@@ -1,0 +1,271 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using BELNEZA.Client;
+using BELNEZA.Client.Gamedata;
+using BELNEZA.Client.Model;
+using BELNEZA.Client.Service;
+using BELNEZA.Keystone.UI;
+using Newtonsoft.Json.Linq;
+using UI;
+using UnityEngine;
+using UnityEngine.StandIn;
+using Xunit;
+
+namespace Tests.Campaign
+{
+    /// <summary>The campaign, Rainbow Road and the timed events through CampaignManager, EventManager and their screens,
+    /// against the server stand-in run in-process, with the managers Core and Setup put in place.</summary>
+    public class CampaignTests : IDisposable
+    {
+        readonly GameServer.Server server;
+        readonly ClientManager client;
+        readonly CampaignManager campaigns;
+        readonly string uri = ClientManager.GetURI();
+        readonly string cwd = Directory.GetCurrentDirectory();
+        readonly bool fte = Setup.FTEEnabled;
+
+        public CampaignTests()
+        {
+            Directory.SetCurrentDirectory(RepoRoot());
+            Player.Reset();
+            Application.SetPersistentDataPath(Path.Combine(Path.GetTempPath(), "campaign-test-" + Guid.NewGuid().ToString("N")));
+            ClientErrorManager.FatalErrorActive = false;
+            Setup.FTEEnabled = false;
+
+            server = GameServer.Server.Start(0);
+            ClientManager.SetURI(server.BaseUrl);
+            var core = new GameObject("ClientManager");
+            core.AddComponent<MainThreadManager>();
+            core.AddComponent<BELNEZA.AssetManager>();
+            core.AddComponent<LocalizationManager>();
+            client = core.AddComponent<ClientManager>();
+            core.AddComponent<GamedataManager>();
+            core.AddComponent<AudioManager>();
+            core.AddComponent<AnalyticsManager>();
+            core.AddComponent<BELNEZA.Telemetry.TelemetryManager>();
+            core.AddComponent<InventoryManager>();
+            core.AddComponent<CharacterManager>();
+            core.AddComponent<ProductsManager>();
+            core.AddComponent<EventManager>();
+            campaigns = core.AddComponent<CampaignManager>();
+            new WindowsManager();
+
+            client.Connect();
+            Assert.True(Pump(() => client.IsClientReady && CharacterManager.Instance.Characters.Count > 0), "login did not finish");
+            CharacterManager.Instance.SelectCharacterById("lion");
+        }
+
+        public void Dispose()
+        {
+            Setup.FTEEnabled = fte;
+            Player.Reset();
+            server.Stop();
+            ClientManager.SetURI(uri);
+            ClientErrorManager.FatalErrorActive = false;
+            Directory.SetCurrentDirectory(cwd);
+        }
+
+        static string RepoRoot([CallerFilePath] string file = "") => Path.GetFullPath(Path.Combine(Path.GetDirectoryName(file), "..", ".."));
+
+        static bool Pump(Func<bool> done, int seconds = 10) => Player.RunUntil(done, seconds * 100, 10);
+
+        GameServer.Player Account => server.State.Player;
+
+        static CampaignData Data(string id) => GamedataManager.Instance.Gamedata.Campaign.FindByPK(id);
+
+        /// <summary>Runs a call that answers through a callback and waits for the answer.</summary>
+        static T Await<T>(Action<Action<T>> call) where T : class
+        {
+            T result = null;
+            bool called = false;
+            call(r => { result = r; called = true; });
+            Assert.True(Pump(() => called), "no answer");
+            return result;
+        }
+
+        void LoadChapter(int chapter)
+        {
+            Assert.Null(Await<ResponseError>(done => campaigns.GetOverallProgress((err, list) => done(err))));
+            Assert.Null(Await<ResponseError>(done => campaigns.GetNodesForChapterAndDifficulty(chapter, 1, (err, c) => done(err))));
+        }
+
+        /// <summary>Starts the node's battle and reports it won with the stars, as the battle does.</summary>
+        CampaignCompletedResponse Win(string node, int stars, int healthUsed = -1)
+        {
+            CampaignData data = Data(node);
+            Assert.Null(Await<ResponseError>(done => campaigns.StartCampaign(data, (err, drops) => done(err))));
+            var config = new CampaignManager.CompleteCampaignConfig { Data = data, IsEventBattle = healthUsed >= 0, HealthUsed = healthUsed };
+            ResponseError error = null;
+            CampaignCompletedResponse res = Await<CampaignCompletedResponse>(done => campaigns.CompleteCampaign(config, stars, (err, r) => { error = err; done(r); }));
+            Assert.Null(error);
+            return res;
+        }
+
+        /// <summary>Takes all the player's energy on the server and lets the client hear of it with the next answer.</summary>
+        void DrainEnergy()
+        {
+            lock (server.State)
+                Account.PveRecover = GameServer.State.Now() + Account.PveMax * 5 * 60;
+            Assert.Null(Await<ResponseError>(done => campaigns.GetOverallProgress((err, list) => done(err))));
+            Assert.Equal(0, client.UserStat.PVE.EnergyLeft());
+        }
+
+        [Fact]
+        public void CompletingANodeRecordsItsStarsAndUnlocksTheNext()
+        {
+            LoadChapter(0);
+            Assert.Equal(new[] { 0 }, campaigns.OverallProgress.Select(c => c.Chapter));
+            Assert.False(campaigns.IsNodeUnlocked(0, 1, 2));
+            Assert.Null(campaigns.CurrentChapter.FindNode(2));
+            int soft = Account.Soft;
+
+            CampaignCompletedResponse res = Win("c0_n1", 2);
+
+            Assert.Equal(2, campaigns.GetNodeStars(0, 1, 1));
+            Assert.True(campaigns.IsNodeUnlocked(0, 1, 2));
+            Assert.NotNull(campaigns.CurrentChapter.FindNode(2));
+            Assert.Equal(2, campaigns.CurrentChapter.FindNode(1).Value);
+            // The node's drops from the game data: its one-time 50 essence and the won 50 essence.
+            Assert.Equal(new[] { "sc:50", "sc:50" }, res.DropsKeyValue.Select(d => d.Key + ":" + d.GetValue()));
+            Assert.Equal(soft + 100, Account.Soft);
+            Assert.Equal(Account.Soft, (int)client.UserStat.SoftCurrency);
+
+            // The last node of chapter 0 opens chapter 1.
+            res = Win("c0_n2", 3);
+            Assert.True(res.NewChapterUnlocked);
+            Assert.True(campaigns.IsChapterUnlocked(1));
+        }
+
+        [Fact]
+        public void ANodeStartedWithTooLittleEnergyOpensTheEnergyUpsell()
+        {
+            Assert.Null(Await<ResponseError>(done => ProductsManager.Instance.GetProductsAndPrismShop((err, store) => done(err))));
+            LoadChapter(0);
+            Win("c0_n1", 3);
+            Win("c0_n2", 3);
+            LoadChapter(1);
+            DrainEnergy();
+
+            GameObject go = WindowsManager.Instance.OpenWindow("UI/2.0_Campaign/2.2.5_SelectHero", UILayer.POPUP);
+            var popup = go.GetComponent<CampaignNodePopupController>();
+            popup.SetUpPopup(Data("c1_n1"), campaigns.CurrentChapter.FindNode(1));
+            Player.Frame();
+            popup.OnClickFight();
+            Player.RunFrames(5);
+
+            Assert.True(WindowsManager.Instance.IsWindowOpen("UI/9.0_Store/9.5.3.5_EnergyUpsell"));
+            Assert.False(WindowsManager.Instance.Fading(), "no battle is loading");
+            // The server keeps to the same rule when asked directly.
+            ResponseError error = Await<ResponseError>(done => campaigns.StartCampaign(Data("c1_n1"), (err, drops) => done(err)));
+            Assert.Equal("ID_ERROR_NOT_ENOUGH_ENERGY", error.message);
+        }
+
+        [Fact]
+        public void ARaidOnANodeWithFewerThanThreeStarsIsRefused()
+        {
+            LoadChapter(0);
+            Win("c0_n1", 2);
+            GameObject go = WindowsManager.Instance.OpenWindow("UI/2.0_Campaign/2.2.5_BattleNode_1", UILayer.POPUP);
+            var popup = go.GetComponent<CampaignNodePopupController>();
+            popup.SetUpPopup(Data("c0_n1"), campaigns.CurrentChapter.FindNode(1));
+            Player.Frame();
+
+            Assert.False(popup.RaidButton.GetComponent<UnityEngine.UI.Button>().interactable);
+            Assert.Equal(LocalizationManager.Instance.Localize("ID_2_2_5_CANNOT_RAID"), popup.RaidText.text);
+            ResponseError error = null;
+            Await<CampaignCompletedResponse>(done => campaigns.Raid(Data("c0_n1"), (err, res) => { error = err; done(res); }));
+            Assert.Equal("ID_2_2_5_CANNOT_RAID", error.message);
+
+            // Three stars open the raid: it grants the node's win without a battle.
+            Win("c0_n1", 3);
+            popup.SetUpPopup(Data("c0_n1"), campaigns.CurrentChapter.FindNode(1));
+            Assert.True(popup.RaidButton.GetComponent<UnityEngine.UI.Button>().interactable);
+            int soft = Account.Soft;
+            CampaignCompletedResponse raid = Await<CampaignCompletedResponse>(done => campaigns.Raid(Data("c0_n1"), (err, res) => { error = err; done(res); }));
+            Assert.Null(error);
+            Assert.Equal(soft + 50, Account.Soft);
+            Assert.Equal(3, campaigns.GetNodeStars(0, 1, 1));
+        }
+
+        [Fact]
+        public void AGateOpensOnceThePlayerHoldsTheItemsItAsksFor()
+        {
+            LoadChapter(0);
+            Win("c0_n1", 3);
+            Win("c0_n2", 3);
+            LoadChapter(1);
+            foreach (string node in new[] { "c1_n1", "c1_n2", "c1_n3" })
+                Win(node, 3);
+            lock (server.State) Account.Recipes["evo_pearl"] = 1;
+
+            ResponseError error = null;
+            Await<CampaignCompletedResponse>(done => campaigns.CompleteGate(Data("c1_n4"), 1, (err, res) => { error = err; done(res); }));
+            Assert.Equal("ID_2_2_3_GATELOCK_TEXT", error.message);
+
+            lock (server.State) Account.Recipes["evo_pearl"] = 2;
+            Await<CampaignCompletedResponse>(done => campaigns.CompleteGate(Data("c1_n4"), 1, (err, res) => { error = err; done(res); }));
+            Assert.Null(error);
+            Assert.True(campaigns.IsNodeCompleted(1, 1, 4));
+        }
+
+        [Fact]
+        public void RainbowRoadCarriesAHerosHealthToTheNextWave()
+        {
+            Assert.Null(Await<ResponseError>(done => campaigns.GetOverallProgress((err, list) => done(err))));
+            GetRainbowRoadCampaignsResponse road = Await<GetRainbowRoadCampaignsResponse>(done => campaigns.GetEventCampaigns((err, r) => done(r)));
+            Assert.True(road.HealthReset, "a new event starts the heroes' health over");
+            Assert.Equal(new[] { 1 }, road.Campaigns.Single().Nodes.Select(n => n.Id));
+            // The road's screen lists every wave of the game data, as EventCampaignMode opens it.
+            var main = WindowsManager.Instance.OpenWindow("UI/23.0_RainbowRoad/23.0_RainbowMain", UILayer.SCREEN).GetComponent<RainbowRoadMainController>();
+            main.Init(new EventCampaignMode.Config { AvailableCampaignList = road.Campaigns, Positions = road.Positions });
+            Assert.Equal(3, main.CellCount());
+            Assert.False(WindowsManager.Instance.IsWindowOpen("UI/Windows/GenericPopupDialogue"), "the event is running");
+            Character lion = CharacterManager.Instance.SelectedCharacter;
+            int max = lion.GetMaxHealth();
+
+            // Wave 1 is won with the hero fallen: the battle reports the health it used and leaves it on the hero.
+            EventBattleUtility.SetCharacterHealthUsed(lion.ID, max);
+            Win("c1001_n1", 1, max);
+            lock (server.State)
+                Assert.Equal(max, (int)Account.Characters.OfType<JObject>().Single(h => (string)h["gamedata_id"] == "lion")["rainbow_used_health"]);
+
+            // The results screen heals the standing heroes only; the fallen one stays down.
+            var colors = new GameObject("UIColors").AddComponent<UIColors>();
+            colors.HealthColors = new List<UIColors.HealthColor> { new UIColors.HealthColor { StartValue = 0f, Color = Color.red } };
+            Resources.Register("ui_bundle/UI/0.0_Global/UIColors", colors.gameObject);
+            var results = WindowsManager.Instance.OpenWindow("UI/23.0_RainbowRoad/23.1.4_PostBattleResultsWin", UILayer.POPUP).GetComponent<RainbowRoadBattleResultsController>();
+            results.Init(new ResultsConfig { Win = true, CampaignData = Data("c1001_n1") }, null);
+            Assert.Equal(max, EventBattleUtility.GetCharacterHealthUsed(lion.ID));
+
+            // Back on the road wave 2 is next, and the hero comes to it with the health it has left: it must be revived.
+            road = Await<GetRainbowRoadCampaignsResponse>(done => campaigns.GetEventCampaigns((err, r) => done(r)));
+            Assert.False(road.HealthReset);
+            Node wave2 = road.Campaigns.Single().Nodes.Single(n => !n.IsCompleted());
+            Assert.Equal(2, wave2.Id);
+            var select = WindowsManager.Instance.OpenWindow("UI/23.0_RainbowRoad/23.1.1_RainbowCharacterSelect", UILayer.POPUP).GetComponent<RainbowRoadHeroSelectController>();
+            select.SetUpPopup(Data("c1001_n2"), wave2, 2, 3);
+            Assert.True(select.ReviveLayout.activeSelf);
+            Assert.False(select.LoadoutLayout.activeSelf);
+            Assert.False(select.NextButton.GetComponent<UnityEngine.UI.Button>().interactable);
+        }
+
+        [Fact]
+        public void ListEventsReturnsTheServersEvents()
+        {
+            List<EventInfo> events = Await<List<EventInfo>>(done => EventManager.Instance.ListEvents(done));
+            Assert.Equal(2, events.Count);
+            Assert.NotNull(EventManager.Instance.GetCurrentEvent());
+
+            // A won match in the running event puts the player on its leaderboard.
+            MatchStartResponse match = Await<MatchStartResponse>(done => EventManager.Instance.RequestMatch("lion", (err, r) => done(r)));
+            Assert.NotEqual("lion", match.Opponent.Character.ID);
+            Assert.NotNull(Await<MatchCompleteResponse>(done => EventManager.Instance.CompleteMatch("lion", 1, (err, r) => done(r))));
+            LeaderboardWrapper board = Await<LeaderboardWrapper>(done => EventManager.Instance.GetLeaderboard((err, r) => done(r)));
+            Assert.Equal(1, board.Position);
+            Assert.Equal(client.User.Nickname, board.Leaderboards.Single().UserFriendlyName);
+        }
+    }
+}
