@@ -103,6 +103,18 @@ static class Program
             new GameObject("HubTreeNode");
             new GameObject("Gacha_Stage");
         });
+        // The generic alert: a title, a message and three buttons with their labels.
+        var alert = GameObject.CreatePlaceholder("GenericPopupDialogue");
+        Resources.Register("ui_bundle/UI/Windows/GenericPopupDialogue", alert);
+        var alertController = alert.AddComponent<BELNEZA.Keystone.UI.AlertController>();
+        for (int i = 0; i < 3; i++)
+        {
+            var button = new GameObject("Button" + i, typeof(UnityEngine.UI.Button));
+            button.transform.SetParent(alert.transform, false);
+            new GameObject("Label", typeof(TMPro.TextMeshProUGUI)).transform.SetParent(button.transform, false);
+            alertController.ActionButtons.Add(button.GetComponent<UnityEngine.UI.Button>());
+        }
+
         // The audio mixer: one category per AudioManager.AudioType, in that order.
         var mix = GameObject.CreatePlaceholder("audio_mix");
         Resources.Register("audio_bundle/audio_mix", mix);

@@ -4,7 +4,6 @@
 // opponent's turn has waited its timeout) it answers connectionVerified and the opponent's move as pvpAction. Trophies,
 // leagues and chests are settled on /match/complete or /match/forfeit from gamedata.json (pvpleagues, items, constant).
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 
@@ -24,7 +23,7 @@ namespace GameServer
             public int Seed, PlayerActors, OppLead, LastTurn, LastIndex = -1, OppMana;
             public bool Async, Trainer, Over;
             public JObject Pc, Opponent, Result;
-            public JArray PlayerChars, Turns = new(), Hands = new(), Empowered = new(), Properties = new(), TurnCounts = new();
+            public JArray Turns = new(), Hands = new(), Empowered = new(), Properties = new(), TurnCounts = new();
         }
 
         /// <summary>The player's open match; the server holds one player.</summary>
@@ -78,7 +77,7 @@ namespace GameServer
             var m = new Match
             {
                 Id = Guid.NewGuid().ToString("N"), Seed = Random.Shared.Next(1, int.MaxValue), Async = async, Trainer = trainer,
-                PlayerChars = pchars, PlayerActors = 1 + companionCount,
+                PlayerActors = 1 + companionCount,
             };
             m.OppLead = m.PlayerActors;
             m.Pc = Info(p.Nickname, p.Trophies, p.Level, p.GuildId, p.GuildIcon, new JArray(pchars.Where(t => t.Type != JTokenType.Null).Select(t => t.DeepClone())));

@@ -221,7 +221,8 @@ namespace UnityEngine
     {
         static readonly List<Type> s_Filling = new List<Type>();
 
-        /// <summary>As Unity's serializer does for a new component: serialized arrays and lists start empty, strings "".</summary>
+        /// <summary>As Unity's serializer does for a new component: serialized arrays and lists start empty, strings "",
+        /// serializable classes as new instances.</summary>
         internal static void Defaults(Component c)
         {
             foreach (var f in Object.SerializedFields(c.GetType(), false))
@@ -231,6 +232,8 @@ namespace UnityEngine
                 if (ft.IsArray && ft.GetArrayRank() == 1) f.SetValue(c, Array.CreateInstance(ft.GetElementType(), 0));
                 else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(c, Activator.CreateInstance(ft));
                 else if (ft == typeof(string)) f.SetValue(c, "");
+                else if (ft.IsClass && !ft.IsAbstract && !typeof(Object).IsAssignableFrom(ft) && ft.IsDefined(typeof(SerializableAttribute), false)
+                         && ft.GetConstructor(Type.EmptyTypes) != null) f.SetValue(c, Activator.CreateInstance(ft));
             }
         }
 

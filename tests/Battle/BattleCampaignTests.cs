@@ -75,14 +75,14 @@ namespace Tests.Battle
 
         static string RepoRoot([CallerFilePath] string file = "") => Path.GetFullPath(Path.Combine(Path.GetDirectoryName(file), "..", ".."));
 
-        /// <summary>The lion the player owns, on the server and in CharacterManager, with its two cards selected.</summary>
+        /// <summary>The lion the player owns, on the server and in CharacterManager, with its class's mandatory card and two more selected.</summary>
         void GiveLion()
         {
             var hero = new JObject
             {
                 ["_id"] = "h-lion", ["gamedata_id"] = "lion", ["level"] = 10, ["xp"] = 0, ["evo"] = "lion_evo_0",
-                ["abilities"] = new JArray(new[] { "lion_attack", "lion_strike", "lion_guard" }.Select(a => new JObject { ["id"] = a, ["level"] = 1 })),
-                ["sel_abilities"] = new JArray("lion_strike", "lion_guard"),
+                ["abilities"] = new JArray(new[] { "lion_courageousclaw", "lion_strike", "lion_guard" }.Select(a => new JObject { ["id"] = a, ["level"] = 1 })),
+                ["sel_abilities"] = new JArray("lion_courageousclaw", "lion_strike", "lion_guard"),
                 ["sel_companions"] = new JArray(), ["gems"] = new JArray(), ["skins"] = new JArray(), ["rainbow_used_health"] = 0,
             };
             lock (server.State) server.State.Player.Characters.Add(hero);

@@ -17,9 +17,9 @@ namespace Tests.Battle
 {
     /// <summary>
     /// The engine assets a battle loads (actor template, character models, ability prefabs, the AI's tasks and
-    /// weightings, audio mix, UI colours), built here and registered by path as a build ships them, and test
-    /// properties (a hit, a shield, a stun) and a hazard added to the shipped data. The abilities play no move:
-    /// their property starts from a BridaRio trigger on the relayed ACTIVATE event and lands on their targets.
+    /// weightings, audio mix, UI colours), built here and registered by path as a build ships them, and a test
+    /// stun and hazard added to the shipped data. The abilities play no move: their shipped property (a hit, a heal
+    /// or a shield) starts from a BridaRio trigger on the relayed ACTIVATE event and lands on their targets.
     /// </summary>
     static class BattleAssets
     {
@@ -34,21 +34,17 @@ namespace Tests.Battle
 
         // ------------------------------------------------------------------ data and assets
 
-        internal const string Hit = "test_hit", Shield = "test_shield", Stun = "test_stun", ManaStorm = "test_mana_storm";
+        internal const string Stun = "test_stun", ManaStorm = "test_mana_storm";
 
         internal static void AddTestData()
         {
             JObject data = JObject.Parse(((TextAsset)Resources.Load("gamedata")).text);
-            JObject Property(string id, string family, string type, string tid, int power, int duration) => JObject.FromObject(new Dictionary<string, object>
+            ((JArray)data["properties"]["items"]).Add(JObject.FromObject(new Dictionary<string, object>
             {
-                ["id"] = id, ["fam"] = family, ["mtyp"] = "ADD", ["ptyp"] = type, ["tid"] = tid, ["base_pow"] = power, ["max_pow"] = power * 4,
-                ["hitval"] = 100, ["attribute"] = "str", ["att_bas"] = 100, ["att_mult"] = 100, ["att_src"] = "", ["dur"] = duration, ["stack"] = 0,
+                ["id"] = Stun, ["fam"] = "stun", ["mtyp"] = "ADD", ["ptyp"] = "AILMENT", ["tid"] = "stun", ["base_pow"] = 1, ["max_pow"] = 4,
+                ["hitval"] = 100, ["attribute"] = "str", ["att_bas"] = 100, ["att_mult"] = 100, ["att_src"] = "", ["dur"] = 1, ["stack"] = 0,
                 ["hitchance"] = 100, ["crit_rate"] = 0, ["crit_dmg"] = 0, ["precise"] = true, ["modable"] = true, ["mid"] = 0, ["mwt"] = 0, ["mmod"] = 0,
-            });
-            var properties = (JArray)data["properties"]["items"];
-            properties.Add(Property(Hit, "damage", "DAMAGE", "hp", -100, 0));
-            properties.Add(Property(Shield, "shield", "SHIELD", "shld", 60, 2));
-            properties.Add(Property(Stun, "stun", "AILMENT", "stun", 1, 1));
+            }));
             ((JArray)data["families"]["items"]).Add(JObject.FromObject(new Dictionary<string, object>
             {
                 ["id"] = "stun", ["class"] = "stun", ["callout"] = "", ["fid"] = "ID_FAMILY_STUN_NAME", ["showmod"] = false, ["icon"] = new[] { "stun" }, ["desc"] = "ID_FAMILY_STUN_DESC",
@@ -157,7 +153,7 @@ namespace Tests.Battle
             ability.AbilityFactionType = friendly ? GameplayCommon.FactionTypes.FRIENDLY : GameplayCommon.FactionTypes.ENEMY;
             ability.AbilityTargetType = GameplayCommon.TargetTypes.SINGLE;
             ability.SelfCastOnly = data.AbilityType == GameplayCommon.AbilityTypes.SHIELD;
-            string property = data.AbilityType == GameplayCommon.AbilityTypes.HEAL ? "heal_basic" : data.AbilityType == GameplayCommon.AbilityTypes.SHIELD ? Shield : Hit;
+            string property = data.AbilityType == GameplayCommon.AbilityTypes.HEAL ? "heal_basic" : data.AbilityType == GameplayCommon.AbilityTypes.SHIELD ? "shield_basic" : "dmg_basic";
             ability.PropertyControllers.Add(Property(property));
             return go;
         }
@@ -217,7 +213,7 @@ namespace Tests.Battle
         }
 
         static GamedataWrapper Data => BattleAssets.Data;
-        const string Hit = BattleAssets.Hit, Stun = BattleAssets.Stun, ManaStorm = BattleAssets.ManaStorm;
+        const string Stun = BattleAssets.Stun, ManaStorm = BattleAssets.ManaStorm;
 
         public void Dispose()
         {
@@ -348,20 +344,44 @@ namespace Tests.Battle
             Use(monkey, "enemy_monkey_attack", lion);
             ActorController.ActorEventArgs hit = relay.Actor(ActorController.ActorEvents.DAMAGED).Single();
             Assert.Same(lion, hit.Source);
-            Assert.Equal(Hit, hit.OutputInfo.PropertyID);
+            Assert.Equal("dmg_basic", hit.OutputInfo.PropertyID);
             int damage = -hit.OutputInfo.OutputValue;
             Assert.True(damage > 0);
             Assert.Equal(health - damage, (int)lion.Health);
 
-            // A shield takes the hit first; only what is left reaches health.
+            // The guard's shield takes the hit first; only what is left reaches health.
             Player.RunUntil(() => !monkey.InAction, 30);
-            lion.AddShield(damage / 2);
+            Use(lion, "lion_guard", lion);
+            int shield = lion.Shield;
+            Assert.True(shield > 0);
+            Player.RunUntil(() => !lion.InAction, 30);
             health = lion.Health;
             relay.Events.Clear();
             Use(monkey, "enemy_monkey_attack", lion);
             int second = -relay.Actor(ActorController.ActorEvents.DAMAGED).Single().OutputInfo.OutputValue;
-            Assert.Equal(health - (second - damage / 2), (int)lion.Health);
+            Assert.Equal(health - (second - shield), (int)lion.Health);
             Assert.Equal(0, (int)lion.Shield);
+        }
+
+        [Fact]
+        public void TwoLeadersAloneFightToAResultWithTheirClassesMandatoryCards()
+        {
+            // As in an async or training PVP match: a leader on each side, no companions, the AI playing both.
+            Hero("lion");
+            var data = CampaignBattle("c0_n1");
+            data.Companions.Clear();
+            data.Waves = BattleMode.ConstructWaves(new List<Character> { Character.CreateById("tinman", 1) });
+            BattleManager bm = StartBattle(data);
+            Assert.Contains(Actor("player", 0).EquippedAbilities, a => a.AbilityBase.Id == LionClass.MANDATORY_ABILITY);
+            Assert.Contains(Actor("opponent", 0).EquippedAbilities, a => a.AbilityBase.Id == TinmanClass.MANDATORY_ABILITY);
+
+            Assert.True(RunUntilOver(900), "the battle never ended");
+            Assert.InRange(bm.TurnCount, 2, 60);
+            lock (log)
+            {
+                Assert.Contains(log, l => l.Contains(" uses " + LionClass.MANDATORY_ABILITY) || l.Contains(" uses " + TinmanClass.MANDATORY_ABILITY));
+                Assert.Contains(log, l => l.StartsWith("[Battle] Victory") || l.StartsWith("[Battle] Defeat"));
+            }
         }
 
         [Fact]

@@ -52,20 +52,13 @@ namespace Tests.Characters
                 colors.RarityColors = new[] { Color.white };
                 colors.HealthColors = new List<UIColors.HealthColor> { new UIColors.HealthColor { StartValue = 0f, Color = Color.green } };
             });
-            // The cards' art holds the group their status icons go in (AbilityBase looks it up by name).
-            foreach (string card in new[] { "Card_Ability", "Card_Companion", "Button_Ability", "Button_Companion" })
-            {
-                var prefab = GameObject.CreatePlaceholder(card);
-                GameObject.CreatePlaceholder("StatusGroup").transform.SetParent(prefab.transform, false);
-                Resources.Register("ui_bundle/UI/7.0_Abilities/" + card, prefab);
-            }
             foreach (string book in new[] { "UI/7.0_Abilities/7.1.1_AbilityLoadout", "UI/7.0_Abilities/7.1.1_AbilityLoadout43" })
                 Prefab<EquipLoadoutController>(book, equip =>
                 {
                     equip._abilityTray = Tray<AbilityLoadoutController>(equip);
                     equip._companionTray = Tray<CompanionLoadoutController>(equip);
                 });
-            Prefab<AbilityCardPopupController>("UI/7.0_Abilities/7.3.1_CardView", popup => popup.ObjsToHideInPreview = new GameObject[0]);
+            Prefab<AbilityCardPopupController>("UI/7.0_Abilities/7.3.1_CardView");
 
             var core = new GameObject("ClientManager");
             core.AddComponent<MainThreadManager>();
@@ -193,7 +186,7 @@ namespace Tests.Characters
 
             OnServer(p => { });
             var loadout = ServerHero("lion")["sel_abilities"].Select(t => (string)t).ToList();
-            Assert.Equal(new[] { "lion_attack", "lion_roar", "lion_guard" }.OrderBy(x => x), loadout.OrderBy(x => x));
+            Assert.Equal(new[] { lion.GetCharacterData().BaseAbility, "lion_roar", "lion_guard" }.OrderBy(x => x), loadout.OrderBy(x => x));
             Assert.Equal(loadout, CharacterManager.Instance.GetCharacterByID("lion").Selected);
         }
 

@@ -1,0 +1,310 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using BELNEZA.Client;
+using BELNEZA.Client.Model;
+using BELNEZA.Client.Service;
+using BELNEZA.Events;
+using BELNEZA.FTE;
+using BELNEZA.FTE.UI;
+using BELNEZA.Keystone.UI;
+using UI;
+using UnityEngine;
+using UnityEngine.StandIn;
+using Xunit;
+
+namespace Tests.Misc
+{
+    /// <summary>Notes the messages a reward chest gets from its FX listener, and the end of the effect it listens to.</summary>
+    public class ChestProbe : MonoBehaviour
+    {
+        public readonly List<string> Messages = new List<string>();
+        public readonly List<float> Times = new List<float>();
+        void OnChestFall() => Note("fall");
+        void OnChestOpened() => Note("open");
+        void OnFXEvent(FXBase.FXEventPayload payload) { if (payload.EventType == FXBase.FXEventType.END && !Messages.Contains("end")) Note("end"); }
+        void Note(string message) { Messages.Add(message); Times.Add(Time.time); }
+    }
+
+    /// <summary>Quests, the tutorial's checkpoints, options and audio, FX, the mailbox and the leaderboards through the
+    /// game's managers, services and screens, against the server stand-in run in-process, with the managers Core and
+    /// Setup put in place.</summary>
+    public class MiscTests : IDisposable
+    {
+        readonly GameServer.Server server;
+        readonly string uri = ClientManager.GetURI();
+        readonly string cwd = Directory.GetCurrentDirectory();
+        ClientManager client;
+
+        public MiscTests()
+        {
+            Directory.SetCurrentDirectory(RepoRoot());
+            server = GameServer.Server.Start(0);
+            ClientManager.SetURI(server.BaseUrl);
+            StartGame();
+        }
+
+        public void Dispose()
+        {
+            FtueManager.Instance.Destroy();
+            Player.Reset();
+            Setup.fromMenu = false;
+            server.Stop();
+            ClientManager.SetURI(uri);
+            ClientErrorManager.FatalErrorActive = false;
+            Directory.SetCurrentDirectory(cwd);
+        }
+
+        /// <summary>A start of the game on a fresh device: the managers Setup adds, the audio mixer asset, the login and the
+        /// gifts MainMode asks for when it logs in.</summary>
+        void StartGame()
+        {
+            FtueManager.Instance.Destroy();
+            Player.Reset();
+            // A listener destroyed by the reset after the FX manager asks FXManager.Instance for a new one, which the reset
+            // then leaves out of the player loop; it goes now, so that the next FXManager.Instance is a live one.
+            UnityEngine.Object.DestroyImmediate(FXManager.Instance.gameObject);
+            Application.SetPersistentDataPath(Path.Combine(Path.GetTempPath(), "misc-test-" + Guid.NewGuid().ToString("N")));
+            ClientErrorManager.FatalErrorActive = false;
+            Setup.fromMenu = true;
+            GameplayUtility.Initialize();
+
+            // The mixer of audio_bundle: one category per AudioManager.AudioType, in that order.
+            var mix = GameObject.CreatePlaceholder("audio_mix");
+            Resources.Register("audio_bundle/audio_mix", mix);
+            mix.AddComponent<AudioMix>().AudioCategories = Enumerable.Range(0, 5).Select(i => new AudioCategory()).ToArray();
+
+            var core = new GameObject("ClientManager");
+            core.AddComponent<MainThreadManager>();
+            core.AddComponent<BELNEZA.AssetManager>();
+            core.AddComponent<LocalizationManager>();
+            client = core.AddComponent<ClientManager>();
+            core.AddComponent<GamedataManager>();
+            core.AddComponent<AudioManager>();
+            core.AddComponent<AnalyticsManager>();
+            core.AddComponent<BELNEZA.Telemetry.TelemetryManager>();
+            core.AddComponent<AchievementsManager>();
+            core.AddComponent<SettingsManager>();
+            core.AddComponent<InventoryManager>();
+            core.AddComponent<CharacterManager>();
+            core.AddComponent<ProductsManager>();
+            new WindowsManager();
+
+            client.Connect();
+            Assert.True(Pump(() => client.IsClientReady), "login did not finish");
+            bool ready = false;
+            client.StartCoroutine(Ready(() => ready = true));
+            Assert.True(Pump(() => ready), "the subsystems did not get ready");
+            Assert.NotNull(Await<List<Gift>>(done => client.GiftService.GetGifts((err, gifts) => done(gifts))));
+        }
+
+        IEnumerator Ready(Action done)
+        {
+            yield return client.AreAllSubsystemsReady();
+            done();
+        }
+
+        static string RepoRoot([CallerFilePath] string file = "") => Path.GetFullPath(Path.Combine(Path.GetDirectoryName(file), "..", ".."));
+
+        static bool Pump(Func<bool> done, int seconds = 10) => Player.RunUntil(done, seconds * 100, 10);
+
+        GameServer.Player Account => server.State.Player;
+
+        /// <summary>Runs a call that answers through a callback and waits for the answer.</summary>
+        static T Await<T>(Action<Action<T>> call) where T : class
+        {
+            T result = null;
+            bool called = false;
+            call(r => { result = r; called = true; });
+            Assert.True(Pump(() => called), "no answer");
+            return result;
+        }
+
+        static bool Notified(NotificationType type, string id) => NotificationsManager.Instance.GetNotificationsForType(type)?.ContainsKey(id) == true;
+
+        /// <summary>A screen's prefab, registered as an asset so that nothing on it wakes before it is opened.</summary>
+        static T Prefab<T>(string path) where T : Component
+        {
+            var prefab = GameObject.CreatePlaceholder(path.Substring(path.LastIndexOf('/') + 1));
+            Resources.Register(path, prefab);
+            return prefab.AddComponent<T>();
+        }
+
+        static T Child<T>(Component parent, string name) where T : Component
+        {
+            var go = GameObject.CreatePlaceholder(name);
+            go.transform.SetParent(parent.transform, false);
+            return go.AddComponent<T>();
+        }
+
+        [Fact]
+        public void CompletedDailyQuestIsClaimedOnceAndItsRewardAdded()
+        {
+            // A PvP battle won today, as /match/complete records it.
+            lock (server.State) Account.PvpWins++;
+            AchievementsQuestsResponse quests = Await<AchievementsQuestsResponse>(done => client.AchievementService.GetAchievements((err, res) => done(res)));
+            Achievement daily = quests.Quests.Single(q => q.Type == QuestType.DAILY).Achievements.Single(a => a.ID == "daily_pvp");
+            Assert.True(daily.Completed);
+            Assert.False(daily.Claimed);
+            Assert.True(Notified(NotificationType.DAILY_QUESTS, "daily_pvp"));
+            Achievement firstWin = quests.Achievements.Single(a => a.ID == "ach_first_win");
+            Assert.False(firstWin.Completed);
+            int prism = client.UserStat.PrismCurrency;
+            int reward = GamedataManager.Instance.Gamedata.Achievements.FindByPK("daily_pvp").Rewards.Single(r => r.ConsumableType() == Consumables.Types.PrismCurrency).GetQuantity();
+
+            Assert.Null(Await<ResponseError>(done => client.AchievementService.ClaimAchievement(daily, done)));
+            Assert.Equal(prism + reward, (int)client.UserStat.PrismCurrency);
+            Assert.Equal(Account.Prism, (int)client.UserStat.PrismCurrency);
+
+            // Claimed once: a second claim, and the claim of an achievement not completed, are refused and grant nothing.
+            Assert.NotNull(Await<ResponseError>(done => client.AchievementService.ClaimAchievement(daily, done)));
+            Assert.NotNull(Await<ResponseError>(done => client.AchievementService.ClaimAchievement(firstWin, done)));
+            Assert.Equal(prism + reward, Account.Prism);
+            quests = Await<AchievementsQuestsResponse>(done => client.AchievementService.GetAchievements((err, res) => done(res)));
+            Assert.True(quests.Quests.Single(q => q.Type == QuestType.DAILY).Achievements.Single(a => a.ID == "daily_pvp").Claimed);
+            Assert.False(Notified(NotificationType.DAILY_QUESTS, "daily_pvp"));
+        }
+
+        [Fact]
+        public void TutorialCheckpointSavedIsSkippedOnTheNextStart()
+        {
+            FtueManager ftue = FtueManager.Instance;
+            Assert.Equal("fte_battle_01", ftue.GetNextAvailableFTE("fte_battle"));
+            ftue.StartFTE("fte_battle_01");
+            Assert.True(ftue.InTutorial);
+
+            // The player taps through the lines of the tutorial's dialog; the last one completes its checkpoint.
+            for (int line = 0; line < GamedataManager.Instance.Gamedata.FTE.GetFTESequence("fte_battle_01").Count; line++)
+            {
+                FTEDialogController dialog = null;
+                Assert.True(Pump(() => (dialog = UnityEngine.Object.FindObjectOfType<FTEDialogController>()) != null && dialog.ActiveTrigger), "no tutorial line " + line);
+                dialog.OnTap();
+            }
+            Assert.True(Pump(() => Account.CompletedFte.Contains("fte_battle_01") && !ftue.InTutorial), "the checkpoint was not saved");
+
+            // The next start, on a device that has not kept it: the server's settings skip the tutorial done.
+            StartGame();
+            Assert.Null(FtueManager.Instance.GetNextAvailableFTE("fte_battle"));
+            Assert.Equal("fte_hub_01", FtueManager.Instance.GetNextAvailableFTE("fte"));
+        }
+
+        [Fact]
+        public void MusicVolumeChangedInOptionsIsSavedAndAppliedByAudioManager()
+        {
+            // The options screen as its prefab holds it; the top bar opens it.
+            var options = Prefab<OptionsController>("ui_bundle/UI/18.0_Options/18.1_Options");
+            options.userName = Child<TextController>(options, "UserName");
+            options.GFXSelector = Child<ArrowListSelectorWidget>(options, "GFXSelector");
+            options.accountButton = Child<ButtonBaseController>(options, "AccountButton");
+            options.vipButton = Child<ButtonBaseController>(options, "VipButton");
+            options.optionsButton = Child<ButtonBaseController>(options, "OptionsButton");
+            options.notSignedIn_Android = Child<ButtonBaseController>(options, "SignIn").gameObject;
+            options.signedIn_Android = Child<ButtonBaseController>(options, "Disconnect").gameObject;
+
+            GameObject window = WindowsManager.Instance.OpenWindow("UI/18.0_Options/18.1_Options");
+            OptionsController opened = window.GetComponent<OptionsController>();
+            Player.RunFrames(2);
+            Assert.Equal(1f, opened.musicSlider.value);
+
+            opened.musicSlider.value = 0.25f;
+            opened.OnMusicVolumeChanged();
+            AudioCategory music = GameObject.Find("Audio_Mix").GetComponent<AudioMix>().AudioCategories[(int)AudioManager.AudioType.MUSIC];
+            Assert.Equal(0.25f, music.VolumeScalar);
+            Assert.Equal(0.25f, AudioManager.Instance.GetVolume(AudioManager.AudioType.MUSIC));
+
+            opened.Close();
+            Assert.True(Pump(() => Math.Abs(Account.MusicVolume - 0.25f) < 1e-6), "the volume was not saved");
+            Assert.Equal(1f, Account.SfxVolume);
+        }
+
+        [Fact]
+        public void FxEventFromTheDatabaseRunsItsTracksInOrder()
+        {
+            // A chest effect of the fx bundle: its first track opens the chest at 0.5 s, its second drops it at 0.2 s.
+            var fx = Prefab<FX>("fx_bundle/EC/ec_test_chest");
+            fx.length = 1f;
+            fx.loop = false;
+            foreach (var (id, time) in new[] { ("OpenChest", 0.5f), ("SpawnChest", 0.2f) })
+            {
+                var track = fx.gameObject.AddComponent<FXMessageTrack>();
+                var e = ScriptableObject.CreateInstance<FXBroadcastMessageEvent>();
+                e.messageEventId = id;
+                e.TriggerTime = time;
+                track.events.Add(e);
+                fx.fxTrackList.Add(track);
+            }
+            var chest = new GameObject("RewardChest");
+            var probe = chest.AddComponent<ChestProbe>();
+            chest.AddComponent<FXRewardChestEventListener>();
+
+            FX played = FXManager.Instance.LoadFX("ec_test_chest", chest);
+            played.RegisterListener(chest);
+            played.Play();
+            Assert.True(Pump(() => probe.Messages.Contains("end")), "the effect did not end: " + string.Join(",", probe.Messages));
+
+            Assert.Equal(new[] { "fall", "open", "end" }, probe.Messages);
+            Assert.InRange(probe.Times[1] - probe.Times[0], 0.29f, 0.34f);
+            Assert.True(Pump(() => played == null), "the effect was not destroyed");
+        }
+
+        [Fact]
+        public void GiftClaimedLeavesTheMailbox()
+        {
+            string uid = GameServer.MiscRoutes.Mail(server, "reward", "ID_10_MAIL", "ID_9_PRISMKEEPER_NAME", "",
+                new[] { new KeyValuePair<string, int>("sc", 150), new KeyValuePair<string, int>("evo_pearl", 2) });
+            int soft = client.UserStat.SoftCurrency;
+            var mailbox = Prefab<MailboxController>("ui_bundle/UI/10.0_Mailbox/10_Mailbox");
+            mailbox.ScrollView = Child<ScrollView>(mailbox, "ScrollView");
+            Prefab<MailboxWidgetController>("ui_bundle/UI/10.0_Mailbox/MailboxWidget");
+
+            // The hub's mail button opens the mailbox; the player opens the letter and claims it.
+            MailboxController opened = WindowsManager.Instance.OpenWindow("UI/10.0_Mailbox/10_Mailbox", UILayer.POPUP).GetComponent<MailboxController>();
+            MailboxWidgetController row = null;
+            Assert.True(Pump(() => (row = UnityEngine.Object.FindObjectOfType<MailboxWidgetController>()) != null), "the gift is not listed");
+            Assert.Equal(1, opened.CellCount());
+            row.OnOpenMessage();
+            LetterController letter = UnityEngine.Object.FindObjectOfType<LetterController>();
+            letter.OnClaimGift();
+            Assert.True(Pump(() => opened.NoMailObject.activeSelf), "the mailbox did not empty");
+
+            Assert.Equal(0, opened.CellCount());
+            Assert.Equal(soft + 150, (int)client.UserStat.SoftCurrency);
+            Assert.Equal(2, InventoryManager.Instance.GetQuantity("evo_pearl"));
+            Assert.Equal(2, Account.Recipes["evo_pearl"]);
+            Assert.False(Notified(NotificationType.MAIL, uid));
+            Assert.Empty(Await<List<Gift>>(done => client.GiftService.GetGifts((err, gifts) => done(gifts))));
+
+            // Claimed once: the gift is no longer there to claim.
+            var gift = new Gift { UID = uid, Items = new List<GiftItem>() };
+            Assert.NotNull(Await<ResponseError>(done => client.GiftService.ClaimGift(gift, (err, res) => done(err))));
+            Assert.Equal(2, Account.Recipes["evo_pearl"]);
+        }
+
+        [Fact]
+        public void LeaderboardListsTheUsersRanked()
+        {
+            lock (server.State)
+            {
+                Account.Trophies = 300;
+                Account.Country = "NL";
+            }
+            UserLeaderboardResponse global = Await<UserLeaderboardResponse>(done => client.GuildService.GetGlobalUserLeaderboard((err, res) => done(res)));
+            Assert.Equal(new[] { "Glinda#1001", Account.Nickname, "Dorothy#1002" }, global.TopLeaderboardList.Select(u => u.Id));
+            Assert.Equal(new[] { 1, 2, 3 }, global.TopLeaderboardList.Select(u => u.Position));
+            Assert.Equal(new long[] { 640, 300, 210 }, global.TopLeaderboardList.Select(u => u.Trophies));
+            Assert.Equal(2, global.User.Position);
+
+            UserLeaderboardResponse local = Await<UserLeaderboardResponse>(done => client.GuildService.GetLocalUserLeaderboard((err, res) => done(res)));
+            Assert.Equal(Account.Nickname, Assert.Single(local.TopLeaderboardList).Id);
+            Assert.Equal(1, local.User.Position);
+
+            GuildsLeaderboardResponse guilds = Await<GuildsLeaderboardResponse>(done => client.GuildService.GetGlobalGuildLeaderboard((err, res) => done(res)));
+            GuildsLeaderboardInfo emerald = Assert.Single(guilds.TopGuildsLeaderboardList);
+            Assert.Equal(("Emerald City", 1, 850L, 2), (emerald.Id, emerald.Position, emerald.Trophies, emerald.TotalMembers));
+            Assert.Empty(Await<GuildsLeaderboardResponse>(done => client.GuildService.GetLocalGuildLeaderboard((err, res) => done(res))).TopGuildsLeaderboardList);
+        }
+    }
+}

@@ -1,0 +1,235 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using BELNEZA.Client;
+using BELNEZA.Client.Model;
+using BELNEZA.Client.Service;
+using BELNEZA.Keystone.UI;
+using Tests.Battle;
+using UI;
+using UnityEngine;
+using UnityEngine.StandIn;
+using Xunit;
+
+namespace Tests.Pvp
+{
+    /// <summary>PVP through PVPMode's screens, PVPService and BattleManager against the server stand-in run in-process, with
+    /// the managers Core and the first scene put in place and the GameMode prefabs the host registers.</summary>
+    public class PvpTests : IDisposable
+    {
+        readonly GameServer.Server server;
+        readonly ClientManager client;
+        readonly string uri = ClientManager.GetURI();
+        readonly string cwd = Directory.GetCurrentDirectory();
+
+        public PvpTests()
+        {
+            Directory.SetCurrentDirectory(RepoRoot());
+            Player.Reset();
+            Application.SetPersistentDataPath(Path.Combine(Path.GetTempPath(), "pvp-test-" + Guid.NewGuid().ToString("N")));
+            ClientErrorManager.FatalErrorActive = false;
+            Setup.FTEEnabled = false;
+            Setup.fromMenu = true;
+            BattleManager.PlayerAIActive = false;
+
+            server = GameServer.Server.Start(0);
+            ClientManager.SetURI(server.BaseUrl);
+            // The engine assets a battle loads, as the battle tests register them.
+            BattleAssets.RegisterEngineAssets();
+            var pvpMode = new GameObject("PVPMode");
+            pvpMode.AddComponent<PVPMode>();
+            Resources.Register("GameMode/PVPMode", pvpMode);
+
+            GameplayUtility.Initialize();
+            var core = new GameObject("Core");
+            client = core.AddComponent<BELNEZA.Keystone.Core>().GetComponent<ClientManager>();
+            core.AddComponent<AudioManager>();
+            core.AddComponent<AnalyticsManager>();
+            core.AddComponent<SettingsManager>();
+            core.AddComponent<InventoryManager>();
+            core.AddComponent<ProductsManager>();
+            core.AddComponent<LevelInfoList>();
+            core.AddComponent<SuperCamManager>();
+            core.AddComponent<GameModeManager>();
+            new WindowsManager();
+
+            client.Connect();
+            Assert.True(Pump(() => client.IsClientReady && CharacterManager.Instance.SelectedCharacter != null), "login did not finish");
+            bool loaded = false;
+            ProductsManager.Instance.GetProductsAndPrismShop((err, store) => loaded = true);
+            Assert.True(Pump(() => loaded), "the store did not load");
+            BattleAssets.AddTestData();
+            BattleAssets.RegisterBattleAssets();
+        }
+
+        public void Dispose()
+        {
+            Player.Reset();
+            server.Stop();
+            ClientManager.SetURI(uri);
+            ClientErrorManager.FatalErrorActive = false;
+            Setup.FTEEnabled = true;
+            Setup.fromMenu = false;
+            Directory.SetCurrentDirectory(cwd);
+        }
+
+        static string RepoRoot([CallerFilePath] string file = "") => Path.GetFullPath(Path.Combine(Path.GetDirectoryName(file), "..", ".."));
+
+        static bool Pump(Func<bool> done, int seconds = 20) => Player.RunUntil(done, seconds * 500, 2);
+
+        GameServer.Player Account => server.State.Player;
+
+        /// <summary>Opens the PVP screen as the hub does and starts the search from its battle button.</summary>
+        void FindOpponent(bool training = false)
+        {
+            GameModeManager.Instance.SetMode(GameModeManager.GameModeType.PVPMode, new PVPMode.Config());
+            Assert.True(Pump(() => UnityEngine.Object.FindObjectOfType<PVPMainController>() != null), "the PVP screen did not open");
+            Player.RunFrames(60);
+            var main = UnityEngine.Object.FindObjectOfType<PVPMainController>();
+            if (training)
+                // What the practice alert's confirm button does.
+                WindowsManager.Instance.OpenWindow("UI/17.0_DailyPvp/17.4_SearchOpponent", UILayer.POPUP).GetComponent<PVPFindOpponentController>().Init(null, true);
+            else
+                main.OnClickBattle();
+            Assert.True(Pump(() => BattleManager.Instance != null && BattleManager.Instance.BattlePhase == BattleManager.BattlePhases.FIGHT), "the battle did not start");
+        }
+
+        static T Find<T>() where T : UnityEngine.Object => UnityEngine.Object.FindObjectOfType<T>();
+
+        static PVPService Pvp => ClientManager.Instance.PVPService;
+
+        /// <summary>Waits for the post-battle screen, which opens once the match has its result.</summary>
+        static void WaitForResults(int seconds) => Assert.True(Pump(() => Find<PVPPostBattleController>() != null, seconds), "the match never reached its result");
+
+        /// <summary>Waits for the post-battle screen, which opens once the match has its result; meanwhile the player's
+        /// lead is played from the HUD as a player would: it taps an opponent, then its costliest attacking card it can pay
+        /// for, or with none it lets the turn go to save mana.</summary>
+        static void PlayToTheResult(int seconds) => Assert.True(Pump(() =>
+        {
+            BattleManager bm = BattleManager.Instance;
+            ActorController lead = bm == null ? null : bm.GetPlayerActor(false);
+            if (lead != null && ActorController.CurrentTurn == lead && lead.ActionPhase == ActorController.ActionPhases.PLAYER_ACTIONS && !lead.InAction)
+            {
+                AbilityController card = lead.EquippedAbilities.Where(a => bm.CanActorActivateAbility(lead, a) && a.AbilityBase.GetAbilityData().AbilityType != GameplayCommon.AbilityTypes.SHIELD)
+                    .OrderByDescending(a => a.AbilityBase.GetAbilityData().ManaCost).FirstOrDefault();
+                ActorController foe = bm.Factory.GetActorsByOwner("opponent").FirstOrDefault(a => !a.Dying);
+                if (card != null && foe != null)
+                {
+                    bm.SelectNewTarget(foe, true);
+                    bm.OnAbilitySelected(card.AbilityBase.Id);
+                }
+                else
+                    lead.TurnTimedOut();
+            }
+            return Find<PVPPostBattleController>() != null;
+        }, seconds), "the match never reached its result");
+
+        [Fact]
+        public void ALiveMatchAppliesTheOpponentsMoveFromTheSocketAsTheSameAbility()
+        {
+            lock (server.State) Account.League = 1;
+            FindOpponent();
+            Assert.Equal(BattleManager.FightType.PVP, BattleManager.Instance.GetFightType());
+            Assert.False(Pvp.IsAsync);
+            ActorController enemy = BattleManager.Instance.Factory.GetActorByOwnerAndPosition("opponent", 0);
+            Assert.False(enemy.AIActive);
+            var moves = new Dictionary<int, string>();
+            client.Client.Socket.On("pvpAction", (socket, packet, args) =>
+            {
+                var move = (Dictionary<string, object>)((Dictionary<string, object>)args[1])["payload"];
+                moves[Convert.ToInt32(move["turn_count"])] = (string)move["action_id"];
+            });
+
+            // The opponent's turn waits for its move; the stand-in sends it when the client checks its connection.
+            Assert.True(Pump(() => enemy.CurrentAbilityUsed != null, 120), "the opponent never played a card");
+            int turn = BattleManager.Instance.TurnCount;
+            Assert.Equal(moves[turn], enemy.CurrentAbilityUsed.AbilityBase.Id);
+            Assert.Contains(Pvp.OpponentInfo.characters[0].Selected, id => id == moves[turn]);
+
+            // The match runs on to its result, which the server settles.
+            PlayToTheResult(240);
+            Assert.Equal(BattleManager.Instance.PlayerWon ? 30 : 0, Account.Trophies);
+            Assert.Equal(Account.Trophies, (int)client.UserStat.Trophies);
+        }
+
+        [Fact]
+        public void AnOpponentWhoQuitsEndsTheMatchAsAWin()
+        {
+            lock (server.State) Account.League = 1;
+            FindOpponent();
+            int trophies = client.UserStat.Trophies;
+
+            server.Push("oppQuit", new Newtonsoft.Json.Linq.JObject { ["match_id"] = Pvp.MatchID });
+            WaitForResults(20);
+
+            Assert.True(BattleManager.Instance.PVPOpponentHasQuit);
+            Assert.True(BattleManager.Instance.PlayerWon);
+            Assert.Equal(trophies + 30, Account.Trophies);
+            Assert.Equal(Account.Trophies, (int)client.UserStat.Trophies);
+            Assert.Equal(1, Account.PvpWins);
+        }
+
+        [Fact]
+        public void AnAsyncMatchCompletesWithTheTrophiesTheServerReturns()
+        {
+            // A player without a league is matched async.
+            FindOpponent();
+            Assert.Equal(BattleManager.FightType.ASYNC_PVP, BattleManager.Instance.GetFightType());
+            Assert.True(Pvp.IsAsync);
+
+            PlayToTheResult(120);
+            bool won = BattleManager.Instance.PlayerWon;
+            Assert.Equal(won ? 30 : 0, Account.Trophies);
+            Assert.Equal(Account.Trophies, (int)client.UserStat.Trophies);
+            Assert.Equal(1, (int)client.UserStat.League);
+            Assert.Equal(won ? 1 : 0, InventoryManager.Instance.GetQuantity("pvp_chest_wood_1"));
+        }
+
+        [Fact]
+        public void ATrainingMatchRunsAgainstTheTrainerWithoutChangingTrophies()
+        {
+            FindOpponent(training: true);
+            Assert.Equal(BattleManager.FightType.TRAINING, BattleManager.Instance.GetFightType());
+            Assert.True(Pvp.IsTrainerMatch);
+            Assert.False(Pvp.OpponentInfo.Nickname.StartsWith("ID_"), "the trainer's name is localized");
+
+            PlayToTheResult(120);
+            Assert.Equal(0, Account.Trophies);
+            Assert.Equal(0, Account.PvpWins + Account.PvpStreak);
+        }
+
+        [Fact]
+        public void AChestTimerStartedIsNotClaimableBeforeItsTime()
+        {
+            lock (server.State) Account.Recipes["pvp_chest_wood_1"] = 1;
+            bool loaded = false;
+            InventoryManager.Instance.GetInventory((err, inventory) => loaded = true);
+            Assert.True(Pump(() => loaded));
+            var display = new GameObject("PVPChests").AddComponent<PVPChestsDisplayController>();
+            display.ChestSlotsGroup = new GameObject("Slots").transform;
+            display.Refresh();
+            PVPChestSlotController slot = display.ChestSlotsGroup.GetComponentsInChildren<PVPChestSlotController>()[0];
+            Assert.Equal(PVPChestSlotController.ChestState.IDLE, slot.State);
+
+            // The chest's popup starts its unlock timer; the player then closes it.
+            slot.OnClickChest();
+            var popup = Find<PVPChestInfoPopupController>();
+            popup.OnClickStartUnlock();
+            popup.Close();
+            Assert.True(Pump(() => slot.State == PVPChestSlotController.ChestState.OPENING), "the timer did not start");
+            Assert.True(InventoryManager.Instance.GetPVPChestsConfig().TimerInProgress);
+
+            // Opening it for free, as a READY chest is opened, is refused while the timer runs.
+            ResponseError error = null;
+            bool called = false;
+            Product chest = ProductsManager.Instance.GetProductById("pvp_chest_wood_1");
+            ProductsManager.Instance.CallBuyProduct(chest, true, null, (err, drops) => { error = err; called = true; });
+            Assert.True(Pump(() => called));
+            Assert.Equal("ID_17_5_CHEST_NOT_READY", error?.message);
+            Assert.Equal(1, Account.Recipes["pvp_chest_wood_1"]);
+            Assert.Equal(PVPChestSlotController.ChestState.OPENING, slot.State);
+        }
+    }
+}
