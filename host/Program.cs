@@ -2,7 +2,7 @@
 // scene ("Boot": the ClientManager object with Setup, BootUI with BootScript), registers the GameMode prefabs
 // (Resources/GameMode/<name>: a GameObject carrying that mode's class) and runs frames, printing the game's log.
 // --ci: exit 1 unless the hub (MainMode with HubContainerController) is reached. --fte: start with the tutorial.
-// --frames N: how many frames to run at most.
+// --frames N: how many frames to run at most. --tour: once at the hub, visit the hub's jobs (host/Tour.cs) and report.
 using System;
 using System.Linq;
 using System.Net;
@@ -33,6 +33,7 @@ static class Program
 
         var last = GameModeManager.GameModeType.Undefined;
         bool consentAccepted = false;
+        string titleText = "";
         bool reached = Player.RunUntil(() =>
         {
             var gm = GameModeManager.Instance;
@@ -40,6 +41,12 @@ static class Program
             {
                 last = gm.CurrentModeType;
                 Console.WriteLine("[host] mode: " + last);
+            }
+            var title = UnityEngine.Object.FindObjectOfType<UI.TitleScreenController>();
+            if (title != null && title.LoadingText != null && title.LoadingText.text != titleText)
+            {
+                titleText = title.LoadingText.text;
+                Console.WriteLine("[host] title screen: " + titleText);
             }
             var consent = UnityEngine.Object.FindObjectOfType<BELNEZA.Keystone.UI.ConsentController>();
             // Like a player, the host taps only once the loading view has faded in.
@@ -58,6 +65,7 @@ static class Program
 
         Player.RunFrames(150);
         Console.WriteLine(reached ? "[host] hub reached: MainMode with HubContainerController" : "[host] hub NOT reached; last mode " + last);
+        if (reached && args.Contains("--tour")) Tour.Run();
         server.Stop();
         return ci && !reached ? 1 : 0;
     }

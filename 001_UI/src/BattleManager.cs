@@ -360,6 +360,7 @@ public class BattleManager : MonoBehaviour, IBattleActorListener, IAbilityListen
 			ConstructSide(config.PlayerLayout, PLAYER);
 			ConstructWave(0);
 		}
+		ApplyEventHealth();
 
 		InitTurnOrder(config.CurrentTurnIndex);
 		SetupHud();
@@ -817,6 +818,7 @@ public class BattleManager : MonoBehaviour, IBattleActorListener, IAbilityListen
 	private IEnumerator IntroRoutine()
 	{
 		BattlePhase = BattlePhases.INTRO;
+		UI.PVPVSController vsScreen = OpenVSScreen();
 		bool introDone = false;
 		SuperCamManager.PlaySequence(GetLevelSequence(LevelSequence.INTRO), sequence => { introDone = true; });
 
@@ -833,7 +835,50 @@ public class BattleManager : MonoBehaviour, IBattleActorListener, IAbilityListen
 		yield return StartCoroutine(BattleReady(actors));
 
 		SetIdleCamera();
+		// A PVP fight begins when the VS screen has played its turn callout and outro.
+		if (vsScreen != null)
+		{
+			vsScreen.OnBattleReadyToStart(() =>
+			{
+				if (this != null && BattleState == BattleStates.RUNNING)
+				{
+					BeginFight();
+				}
+			});
+			yield break;
+		}
 		BeginFight();
+	}
+
+	/// <summary>
+	/// A PVP battle opens on the VS screen (BattleMode preloads it): both teams and who moves
+	/// first, over the intro. Null for other battles or when it cannot be shown.
+	/// </summary>
+	private UI.PVPVSController OpenVSScreen()
+	{
+		if (!IsPVP() || WindowsManager.Instance == null || _config == null || _config.ModeData == null)
+		{
+			return null;
+		}
+		GameObject window = WindowsManager.Instance.OpenWindow(CM.PVP_VS_SCREEN_PREFAB, UILayer.CRITICAL);
+		UI.PVPVSController vsScreen = window != null ? window.GetComponent<UI.PVPVSController>() : null;
+		if (vsScreen == null)
+		{
+			return null;
+		}
+		try
+		{
+			vsScreen.Init(_config.ModeData);
+			vsScreen.Intro();
+		}
+		catch (Exception e)
+		{
+			// Offline there is no user to show: the battle starts without the VS screen.
+			UnityEngine.Debug.LogError("[Battle] The VS screen could not be set up: " + e);
+			vsScreen.Close();
+			return null;
+		}
+		return vsScreen;
 	}
 
 	private void BeginFight()
@@ -1169,6 +1214,7 @@ public class BattleManager : MonoBehaviour, IBattleActorListener, IAbilityListen
 			BattleHud.ToggleDisplay(false);
 		}
 		ToggleAllHeathBars(false);
+		StoreEventHealth();
 		ReportBattleResult(win);
 		StartCoroutine(ResultsRoutine(win));
 	}
@@ -1246,7 +1292,9 @@ public class BattleManager : MonoBehaviour, IBattleActorListener, IAbilityListen
 		config.win = win;
 		config.playerStars = CountDead(OPPONENT);
 		config.opponentStars = CountDead(PLAYER);
-		config.StarsReceived = config.playerStars;
+		// What the server settled: the trophies won or lost and the stars added to the star chest.
+		config.TrophyDelta = response != null ? response.TrophyDelta : 0;
+		config.StarsReceived = response != null ? response.StarsReceived : 0;
 		config.matchResponse = response;
 		config.sceneID = _config != null ? _config.LevelID : string.Empty;
 		config.oldPvpInfo = _config != null && _config.ModeData != null ? _config.ModeData.PvpInfo : null;
@@ -1346,7 +1394,57 @@ public class BattleManager : MonoBehaviour, IBattleActorListener, IAbilityListen
 		{
 			return 0;
 		}
-		return Mathf.Max(0, (int)lead.MaxHealth - (int)lead.Health);
+		return GetHealthUsed(lead);
+	}
+
+	/// <summary>
+	/// Health the actor is missing; all of it once fallen.
+	/// </summary>
+	private static int GetHealthUsed(ActorController actor)
+	{
+		if (actor.Dead || actor.Dying)
+		{
+			return (int)actor.MaxHealth;
+		}
+		return Mathf.Max(0, (int)actor.MaxHealth - (int)actor.Health);
+	}
+
+	/// <summary>
+	/// A Rainbow Road battle: each hero comes in with the health it has left on the road
+	/// (the hero select lets only standing heroes in).
+	/// </summary>
+	private void ApplyEventHealth()
+	{
+		if (_config.ModeData == null || !_config.ModeData.IsEventBattle)
+		{
+			return;
+		}
+		List<ActorController> players = Factory.GetActorsByOwner(PLAYER);
+		for (int i = 0; i < players.Count; i++)
+		{
+			int used = EventBattleUtility.GetCharacterHealthUsed(players[i].CharacterBase.ID);
+			players[i].Health = Mathf.Clamp((int)players[i].MaxHealth - used, 1, (int)players[i].MaxHealth);
+		}
+	}
+
+	/// <summary>
+	/// A Rainbow Road battle leaves on each hero the health it used, for the road's next waves.
+	/// </summary>
+	private void StoreEventHealth()
+	{
+		if (_config == null || _config.ModeData == null || !_config.ModeData.IsEventBattle)
+		{
+			return;
+		}
+		List<ActorController> actors = new List<ActorController>(Factory.ActorPool);
+		actors.AddRange(Factory.Inactive);
+		for (int i = 0; i < actors.Count; i++)
+		{
+			if (actors[i] != null && actors[i].OwnerID == PLAYER && actors[i].CharacterBase != null)
+			{
+				EventBattleUtility.SetCharacterHealthUsed(actors[i].CharacterBase.ID, GetHealthUsed(actors[i]));
+			}
+		}
 	}
 
 	private int CountDead(string owner)
@@ -1405,6 +1503,32 @@ public class BattleManager : MonoBehaviour, IBattleActorListener, IAbilityListen
 	public void SelectNewTarget(int uniqueId)
 	{
 		SelectNewTarget(Factory.GetActorByUniqueID(uniqueId), false);
+	}
+
+	/// <summary>
+	/// The player's cards aim at the opponent the player last picked, or else at the first one
+	/// standing, as the ability previews do.
+	/// </summary>
+	private void SelectPlayerTarget()
+	{
+		if (BattleState != BattleStates.RUNNING)
+		{
+			return;
+		}
+		ActorController target = GetLastTargetOfPC();
+		if (target == null || target.Dying)
+		{
+			target = null;
+			List<ActorController> opponents = Factory.GetActorsByOwner(OPPONENT);
+			for (int i = 0; i < opponents.Count && target == null; i++)
+			{
+				if (!opponents[i].Dying)
+				{
+					target = opponents[i];
+				}
+			}
+		}
+		SelectNewTarget(target, false);
 	}
 
 	/// <summary>
@@ -1800,7 +1924,14 @@ public class BattleManager : MonoBehaviour, IBattleActorListener, IAbilityListen
 		{
 			SelectNewTarget(target, false);
 		}
-		source.ActivateAbility(source.GetAbilityConfig(ability), ability);
+		AbilityController.Config config = source.GetAbilityConfig(ability);
+		config.OnComplete = (used, success) =>
+		{
+			source.OnAbilityComplete(used, success);
+			// The opponent's move is over: the player's cards aim at the player's choice again.
+			SelectPlayerTarget();
+		};
+		source.ActivateAbility(config, ability);
 	}
 
 	/// <summary>
@@ -2088,6 +2219,10 @@ public class BattleManager : MonoBehaviour, IBattleActorListener, IAbilityListen
 			case ActorController.ActorEvents.TURN_READY:
 				UnityEngine.Debug.Log("[Battle] Turn " + TurnCount + ": " + a + " (hp " + a.Health + "/" + a.MaxHealth + ", mana " + a.CurrentMana + ")");
 				SelectDefaultTargets();
+				if (lead)
+				{
+					SelectPlayerTarget();
+				}
 				if (BattleHud != null)
 				{
 					BattleHud.OnActorTurnReady(a);
@@ -2099,6 +2234,18 @@ public class BattleManager : MonoBehaviour, IBattleActorListener, IAbilityListen
 				break;
 			case ActorController.ActorEvents.TURN_READY_STUNNED:
 				UnityEngine.Debug.Log("[Battle] " + a + " is stunned and loses the turn");
+				// The opponent's client learns that the lead's turn is lost.
+				if (CanSendPVPActions(a))
+				{
+					ClientManager.Instance.PVPService.SendAction(PVPService.ACTION_STUNNED, (int)a.UniqueGameID, (int)a.UniqueGameID);
+				}
+				break;
+			case ActorController.ActorEvents.TURN_TIMED_OUT:
+				UnityEngine.Debug.Log("[Battle] " + a + " ran out of time");
+				if (CanSendPVPActions(a))
+				{
+					ClientManager.Instance.PVPService.SendAction(PVPService.ACTION_TIMEDOUT, (int)a.UniqueGameID, (int)a.UniqueGameID);
+				}
 				break;
 			case ActorController.ActorEvents.TURN_COMPLETED:
 				if (lead && BattleHud != null)

@@ -165,6 +165,18 @@ public class CampaignManager : ClientListener {
 	}
 
 
+	/// <summary>
+	/// Sent by ClientManager once the user's data has arrived: the progress (and the Rainbow Road events) load then.
+	/// </summary>
+	private void OnClientDataDownloaded()
+	{
+		GetOverallProgress(delegate(ResponseError err, List<Campaign> campaigns) {
+			if(err != null) {
+				Debug.LogError("Campaign progress not loaded: " + err.message);
+			}
+		});
+	}
+
 	public void GetOverallProgress(Action<ResponseError,List<Campaign>> callback)
 	{
 		ClientManager.Instance.CampaignService.GetOverallProgress(delegate(ResponseError err, Campaigns response) {

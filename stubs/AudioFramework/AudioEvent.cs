@@ -3,7 +3,7 @@ using UnityEngine;
 
 public class AudioEvent : MonoBehaviour
 {
-    public AudioClip[] m_AudioClips = new AudioClip[1];
+    public AudioClip[] m_AudioClips = { new AudioClip() }; // blank art: one blank clip
     public float m_VolumeDB;
     public bool destroyClipsOnDelete;
 

@@ -16,6 +16,7 @@ namespace UnityEngine
     public class AnimationCurve
     {
         private Keyframe[] _keys;
+        public AnimationCurve() : this(new Keyframe[0]) { }
         public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
         public Keyframe[] keys { get => (Keyframe[])_keys.Clone(); set => _keys = (value ?? new Keyframe[0]).OrderBy(k => k.time).ToArray(); }
         public int length => _keys.Length;

@@ -67,12 +67,14 @@ namespace UnityEngine.StandIn
             return cond();
         }
 
-        /// <summary>Destroys every object and clears the player's state (time, scenes, registered assets, queues, cached prefs).</summary>
+        /// <summary>Destroys every object and clears the player's state (time, scenes, registered assets, queues, cached prefs, the random seed).</summary>
         public static void Reset()
         {
-            foreach (var go in GameObject.s_All.ToList())
-                if (go.transform.parent == null)
-                    try { Object.DestroyImmediate(go); } catch (Exception e) { Debug.LogException(e); }
+            // An OnDestroy may create objects (a singleton asked for again): destroy until none is left.
+            for (int pass = 0; pass < 5 && GameObject.s_All.Count > 0; pass++)
+                foreach (var go in GameObject.s_All.ToList())
+                    if (go.transform.parent == null)
+                        try { Object.DestroyImmediate(go); } catch (Exception e) { Debug.LogException(e); }
             GameObject.s_All.Clear();
             s_Behaviours.Clear();
             Scheduler.Clear();
@@ -82,6 +84,7 @@ namespace UnityEngine.StandIn
             SceneManager.Reset();
             Resources.Reset();
             PlayerPrefs.Reset();
+            Random.InitState(0); // the same draws in every test
         }
 
         static IEnumerable<MonoBehaviour> Live() => s_Behaviours.ToArray();

@@ -115,6 +115,15 @@ namespace Tests.Battle
                 AttributeSets = new[] { new AITargetScheme.AttributeSet { PlayerType = AITargetScheme.PlayerTypes.ANY, ID = AITargetScheme.AttributeSetIDs.ENEMY, Attribute = AITargetScheme.AttributeIDs.ACTOR_HP, Curve = Line(100f, 0f) } },
             } };
             Resources.Register("DynamicAI/Weightings/Target", targetWeighting.gameObject);
+
+            // The HUD's turn ribbon shows each actor's icon, or this one where it has none.
+            var icon = Prefab("icon_spider_toxic", typeof(UnityEngine.UI.Image));
+            icon.GetComponent<UnityEngine.UI.Image>().sprite = Sprite.Create(new Texture2D(64, 64) { name = icon.name }, new Rect(0, 0, 64, 64), new Vector2(0.5f, 0.5f));
+            Resources.Register("ui_bundle/UI/CommonIcons/Ribbon/icon_spider_toxic", icon);
+            // A ribbon slides along its curve to its next place in the turn order.
+            var ribbon = GameObject.CreatePlaceholder("TurnRibbon").GetComponent<global::UI.RibbonController>();
+            ribbon.MoveCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+            Resources.Register("ui_bundle/UI/Hud/TurnRibbon", ribbon.gameObject);
         }
 
         internal static GameObject Prefab(string name, params Type[] components)
@@ -187,6 +196,8 @@ namespace Tests.Battle
             Setup.fromMenu = true;
             Setup.FTEEnabled = false;
             BattleManager.PlayerAIActive = true;
+            // Hits, misses and critical hits are rolled from this seed, as a PVP match's are: every run fights alike.
+            RandomUtility.SetSeed(1);
             BattleAssets.RegisterEngineAssets();
 
             var core = new GameObject("Core");
@@ -288,7 +299,7 @@ namespace Tests.Battle
         }
 
         /// <summary>A test ability of the given property, added to the actor like a hazard's ability.</summary>
-        static AbilityController GiveAbility(ActorController actor, string id, string property, GameplayCommon.FactionTypes faction)
+        internal static AbilityController GiveAbility(ActorController actor, string id, string property, GameplayCommon.FactionTypes faction)
         {
             var go = new GameObject(id);
             go.transform.SetParent(actor.transform, false);
@@ -329,6 +340,29 @@ namespace Tests.Battle
                 Assert.Contains(log, l => l.StartsWith("[Battle] Victory") || l.StartsWith("[Battle] Defeat"));
                 if (bm.PlayerWon) Assert.Contains(log, l => l.StartsWith("[Battle] Wave 2/2"));
             }
+        }
+
+        [Fact]
+        public void TheHudShowsTheLeadsHandAndATapOnACardPlaysIt()
+        {
+            BattleManager.PlayerAIActive = false;
+            Hero("lion", 20);
+            var data = CampaignBattle("c0_n1");
+            data.Companions.Clear();
+            BattleManager bm = StartBattle(data);
+            Assert.NotNull(bm.BattleHud);
+            ActorController lion = Actor("player", 0);
+            var buttons = bm.BattleHud.GetComponentsInChildren<global::UI.AbilityButtonBattleController>(true).Where(b => b.GetAbilityController() != null).ToList();
+            Assert.Equal(lion.EquippedAbilities.Select(a => a.AbilityBase.Id).OrderBy(id => id), buttons.Select(b => b.GetAbilityController().AbilityBase.Id).OrderBy(id => id));
+
+            // On the lion's turn its cards light up; a tap plays the card.
+            Assert.True(Player.RunUntil(() => buttons.Any(b => b.CanClick()), 30 * 60), "no card became playable");
+            Assert.True(bm.BattleHud.HudVisible);
+            var card = buttons.First(b => b.CanClick());
+            card.OnPointerDown(null);
+            card.OnPointerUp(null);
+            Assert.Same(card.GetAbilityController(), lion.CurrentAbilityUsed);
+            lock (log) Assert.Contains(log, l => l.StartsWith("[Battle] " + lion + " uses " + card.GetAbilityController().AbilityBase.Id));
         }
 
         [Fact]
@@ -488,6 +522,46 @@ namespace Tests.Battle
             monkey.Health = 30;
             targets = (AITargetTaskResult)AIManager.Instance.StartTask<AIGetTargetTask>(new AIAbilityInterest(best.Ability));
             Assert.Same(monkey, targets.GetClosestInterest<AIActorInterest>(100).Actor);
+        }
+
+        [Fact]
+        public void AfterTheOpponentsPvpMoveThePlayersTargetIsThePlayersChoiceAgain()
+        {
+            Hero("lion");
+            BattleManager bm = StartBattle(CampaignBattle("c0_n2"), holdTurns: true);
+            ActorController lion = Actor("player", 0), monkey = Actor("opponent", 0), wolf = Actor("opponent", 1);
+            bm.SelectNewTarget(wolf, true);
+
+            // The opponent's move from the match aims at the lion; once it is over the player aims at the wolf again.
+            int health = lion.Health;
+            bm.DoPVPAbility(new BELNEZA.Client.Service.PVPAction { pos_index = monkey.UniqueGameID, action_id = "enemy_monkey_attack", target = lion.UniqueGameID });
+            Assert.True(lion.Health < health);
+            Assert.True(Player.RunUntil(() => !monkey.InAction, 30 * 5));
+            Assert.Same(wolf, bm.GetCurrentlyTargetedActor());
+            Assert.True(wolf.Targeted);
+        }
+
+        [Fact]
+        public void ARainbowRoadBattleStartsTheHeroWithItsCarriedHealthAndLeavesItTheDamageTaken()
+        {
+            Hero("lion");
+            var data = CampaignBattle("c0_n1");
+            data.IsEventBattle = true;
+            data.Companions.Clear();
+            EventBattleUtility.SetCharacterHealthUsed("lion", 25);
+            BattleManager bm = StartBattle(data, holdTurns: true);
+            ActorController lion = Actor("player", 0), monkey = Actor("opponent", 0);
+            Assert.Equal(lion.MaxHealth - 25, (int)lion.Health);
+
+            Use(monkey, "enemy_monkey_attack", lion);
+            int left = lion.Health;
+            Assert.True(left < lion.MaxHealth - 25);
+            Player.RunUntil(() => !monkey.InAction, 30);
+            monkey.Kill();
+            bm.PauseTurns = false;
+            Assert.True(Player.RunUntil(() => bm.BattleState != BattleManager.BattleStates.RUNNING, 30 * 10), "the wave was not won");
+            Assert.True(bm.PlayerWon);
+            Assert.Equal(lion.MaxHealth - left, EventBattleUtility.GetCharacterHealthUsed("lion"));
         }
     }
 }

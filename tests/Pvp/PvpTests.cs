@@ -84,6 +84,12 @@ namespace Tests.Pvp
         /// <summary>Opens the PVP screen as the hub does and starts the search from its battle button.</summary>
         void FindOpponent(bool training = false)
         {
+            SearchOpponent(training);
+            Assert.True(Pump(() => BattleManager.Instance != null && BattleManager.Instance.BattlePhase == BattleManager.BattlePhases.FIGHT), "the battle did not start");
+        }
+
+        void SearchOpponent(bool training)
+        {
             GameModeManager.Instance.SetMode(GameModeManager.GameModeType.PVPMode, new PVPMode.Config());
             Assert.True(Pump(() => UnityEngine.Object.FindObjectOfType<PVPMainController>() != null), "the PVP screen did not open");
             Player.RunFrames(60);
@@ -93,7 +99,6 @@ namespace Tests.Pvp
                 WindowsManager.Instance.OpenWindow("UI/17.0_DailyPvp/17.4_SearchOpponent", UILayer.POPUP).GetComponent<PVPFindOpponentController>().Init(null, true);
             else
                 main.OnClickBattle();
-            Assert.True(Pump(() => BattleManager.Instance != null && BattleManager.Instance.BattlePhase == BattleManager.BattlePhases.FIGHT), "the battle did not start");
         }
 
         static T Find<T>() where T : UnityEngine.Object => UnityEngine.Object.FindObjectOfType<T>();
@@ -102,6 +107,14 @@ namespace Tests.Pvp
 
         /// <summary>Waits for the post-battle screen, which opens once the match has its result.</summary>
         static void WaitForResults(int seconds) => Assert.True(Pump(() => Find<PVPPostBattleController>() != null, seconds), "the match never reached its result");
+
+        /// <summary>The results screen's continue button: back to the PVP screen with what the match brought.</summary>
+        static PVPMode.Config ContinueFromResults()
+        {
+            Find<PVPPostBattleController>().OnClickContinue();
+            Assert.True(Pump(() => GameModeManager.Instance.CurrentModeData is PVPMode.Config), "the PVP screen did not come back");
+            return (PVPMode.Config)GameModeManager.Instance.CurrentModeData;
+        }
 
         /// <summary>Waits for the post-battle screen, which opens once the match has its result; meanwhile the player's
         /// lead is played from the HUD as a player would: it taps an opponent, then its costliest attacking card it can pay
@@ -169,6 +182,58 @@ namespace Tests.Pvp
             Assert.Equal(trophies + 30, Account.Trophies);
             Assert.Equal(Account.Trophies, (int)client.UserStat.Trophies);
             Assert.Equal(1, Account.PvpWins);
+
+            // The results screen shows the trophies the server settled and carries them back to the PVP screen.
+            Assert.Equal(30, ContinueFromResults().TrophiesReceived);
+        }
+
+        [Fact]
+        public void AForfeitedMatchCarriesTheStarsTheServerSettled()
+        {
+            FindOpponent();
+            // The opponent's lead falls, but the player gives the match up before it is settled: a forfeit earns no stars.
+            BattleManager.Instance.Factory.GetActorByOwnerAndPosition("opponent", 0).Kill();
+            BattleManager.Instance.QuitBattle();
+            WaitForResults(20);
+            Assert.Equal(0, Account.PvpWins);
+
+            Assert.Equal(0, ContinueFromResults().StarsReceived);
+        }
+
+        [Fact]
+        public void AMatchOpensOnTheVSScreenAndItsFightBeginsWhenTheScreenIsDone()
+        {
+            SearchOpponent(false);
+            Assert.True(Pump(() => Find<PVPVSController>() != null), "the VS screen did not open");
+            Assert.Equal(BattleManager.BattlePhases.INTRO, BattleManager.Instance.BattlePhase);
+            Assert.True(Pump(() => BattleManager.Instance.BattlePhase == BattleManager.BattlePhases.FIGHT), "the battle did not start");
+            Assert.Null(Find<PVPVSController>());
+        }
+
+        [Fact]
+        public void TheLeadsLostTurnsAreReportedToTheMatch()
+        {
+            var acts = new List<string>();
+            client.Client.Middleware.BeforeRequest(r =>
+            {
+                if (r.Path == "/match/act")
+                    lock (acts) acts.Add((string)Newtonsoft.Json.Linq.JObject.Parse(r.BodyStr())["action_id"]);
+            });
+            FindOpponent();
+            BattleManager bm = BattleManager.Instance;
+            ActorController lead = bm.GetPlayerActor(false), enemy = bm.Factory.GetActorByOwnerAndPosition("opponent", 0);
+
+            // The lead's turn runs out, as the turn timer's countdown ends it.
+            Assert.True(Pump(() => ActorController.CurrentTurn == lead && lead.ActionPhase == ActorController.ActionPhases.PLAYER_ACTIONS && !lead.InAction), "the lead's turn never came");
+            lead.TurnTimedOut();
+            lock (acts) Assert.Equal(PVPService.ACTION_TIMEDOUT, acts.Last());
+
+            // Then the opponent stuns it: its next turn is lost.
+            AbilityController stun = BattleTests.GiveAbility(enemy, "test_stunner", BattleAssets.Stun, GameplayCommon.FactionTypes.ENEMY);
+            bm.SelectNewTarget(lead, false);
+            enemy.ActivateAbility(enemy.GetAbilityConfig(stun), stun);
+            Assert.True(lead.Stunned);
+            Assert.True(Pump(() => { lock (acts) return acts.Contains(PVPService.ACTION_STUNNED); }), "the lost turn was not reported");
         }
 
         [Fact]

@@ -244,7 +244,7 @@ namespace UI {
         public bool IsCardUpgradeable() {
             // Upgrades are offered only in loadout and pre-battle modes, and only when all level,
             // duplicate and unlock conditions hold together.
-            return TeamHasEnoughLevelToUpgrade() && HasEnoughDuplicatesToUpgrade() && !IsMaxLevel() && (_cardMode == AbilityBase.CardMode.LOADOUT || _cardMode == AbilityBase.CardMode.PRE_BATTLE) && CharacterUnlocked();
+            return (_cardMode == AbilityBase.CardMode.LOADOUT || _cardMode == AbilityBase.CardMode.PRE_BATTLE) && TeamHasEnoughLevelToUpgrade() && HasEnoughDuplicatesToUpgrade() && !IsMaxLevel() && CharacterUnlocked();
         }
         public bool CharacterUnlocked() {
             if (_iCardData.GetCardType() == ICardType.ABILITY) {

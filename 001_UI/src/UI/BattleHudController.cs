@@ -110,7 +110,7 @@ namespace UI
 
 
             _player = player;
-			PlayerBattleHudController.Init(_player, true, ClientManager.Instance.User.Nickname);
+			PlayerBattleHudController.Init(_player, true, ClientManager.Instance.User != null ? ClientManager.Instance.User.Nickname : string.Empty);
 			if (EnemyPlayerBattleHudController != null)
 			{
 				string enemyName = string.Empty;
@@ -602,7 +602,7 @@ namespace UI
 				kvp.Value.GlowGameObject.transform.SetAsFirstSibling();
 			}
 
-			if(_nextAbilityButton != null)
+			if(_nextAbilityButton != null && _nextAbilityButton.GlowGameObject != null)
 			{
 				_nextAbilityButton.GlowGameObject.transform.SetParent(this.CardTray.parent, true);
 				_nextAbilityButton.GlowGameObject.transform.SetAsFirstSibling();

@@ -1,0 +1,221 @@
+// The host's --tour: once the hub is reached it visits the hub's jobs as a player's taps would, through the hub's own
+// methods (UI.HubContainerController, and the top bar's options), prints the mode and the screens each reached, and goes
+// back to the hub through that screen's own back path before the next. Each visit is bounded in frames; a visit that
+// fails prints why and the tour goes on. The tour reports; it never fails the run.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using BELNEZA.Keystone.UI;
+using UI;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.StandIn;
+using Mode = GameModeManager.GameModeType;
+
+static class Tour
+{
+    const int MaxFrames = 30 * 90;
+
+    /// <summary>A job of the hub: the tap that opens it, what shows it open, and the screen's own way back.</summary>
+    class Visit
+    {
+        public string Name;
+        public Func<string> Screen = () => "";
+        public Action<HubContainerController> Open;
+        public Func<bool> Opened;
+        public Action Back;
+    }
+
+    static readonly System.Reflection.FieldInfo s_Busy = typeof(GameModeManager).GetField("isBusy", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+    static HashSet<WindowController> s_Before = new HashSet<WindowController>();
+    static string s_Url;
+
+    static T Find<T>() where T : Component
+    {
+        return UnityEngine.Object.FindObjectsOfType<T>().FirstOrDefault(c => c.gameObject.activeInHierarchy);
+    }
+
+    /// <summary>The windows shown since the visit began.</summary>
+    static List<WindowController> NewWindows()
+    {
+        return UnityEngine.Object.FindObjectsOfType<WindowController>().Where(w => w.gameObject.activeInHierarchy && !s_Before.Contains(w)).ToList();
+    }
+
+    static string Describe(WindowController window)
+    {
+        var alert = window as AlertController;
+        return alert != null && alert.Title != null && !string.IsNullOrEmpty(alert.Title.text) ? "alert \"" + alert.Title.text + "\"" : window.GetType().Name;
+    }
+
+    static bool Settled()
+    {
+        return !(bool)s_Busy.GetValue(GameModeManager.Instance) && !WindowsManager.Instance.Fading();
+    }
+
+    static bool In(Mode mode) { return GameModeManager.Instance.CurrentModeType == mode && Settled(); }
+
+    static bool AtHub() { return In(Mode.MainMode) && Find<HubContainerController>() != null && Find<NewGachaController>() == null; }
+
+    /// <summary>A job that switches mode: open once the mode is in place and its screen is shown (and the window named, if any, is reported).</summary>
+    static Visit ModeVisit<T>(string name, Action<HubContainerController> open, Mode mode, Action<T> back, string window = null) where T : Component
+    {
+        return new Visit
+        {
+            Name = name, Open = open, Back = () => back(Find<T>()),
+            Opened = () => In(mode) && Find<T>() != null,
+            Screen = () => Find<T>().GetType().Name + " shown, "
+                + (window == null ? "" : "window " + window + (WindowsManager.Instance.IsWindowOpen(window) ? "" : " NOT") + " open, "),
+        };
+    }
+
+    /// <summary>A job that opens windows over the hub: open once one is shown; back is each window's own Close.</summary>
+    static Visit WindowVisit(string name, Action<HubContainerController> open)
+    {
+        return new Visit { Name = name, Open = open, Opened = () => NewWindows().Count > 0, Back = () => NewWindows().ForEach(w => w.Close()) };
+    }
+
+    public static void Run()
+    {
+        RegisterAssets();
+        var visits = new List<Visit>
+        {
+            ModeVisit<CampaignMap.MapCanvasController>("campaign", h => h.StartCampaign(), Mode.CampaignMode, map => map.BackToHub()),
+            ModeVisit<PVPMainController>("pvp", h => h.OpenPVP(), Mode.PVPMode, pvp => pvp.QuitPVP()),
+            ModeVisit<RainbowRoadMainController>("rainbow road", h => h.OpenRainbowRoad(), Mode.EventCampaignMode, road => road.OnBackButton()),
+            WindowVisit("store", h => h.OpenStore()),
+            WindowVisit("prism shop", h => h.OpenPrismShop()),
+            ModeVisit<NewGachaController>("gacha (StartGacha)", h => h.StartGacha(), Mode.MainMode, gacha => Find<GlobalTopBarController>().BackButton.onClick.Invoke()),
+            ModeVisit<NewGachaController>("gacha (OpenGacha)", h => h.OpenGacha(), Mode.MainMode, gacha => Find<GlobalTopBarController>().BackButton.onClick.Invoke()),
+            ModeVisit<CharacterManagementController>("heroes", h => h.OpenHeroes(), Mode.CharacterManagementMode, heroes => heroes.OnClickBack()),
+            ModeVisit<EquipLoadoutController>("abilities", h => h.OpenAbilities(), Mode.BookMode, book => book.OnAccept()),
+            ModeVisit<QuestsHudController>("quests", h => h.OpenQuests(), Mode.BookMode, quests => quests.OnBack()),
+            ModeVisit<QuestsHudController>("book of records", h => h.OpenBookOfRecords(), Mode.BookMode, quests => quests.OnBack(), "UI/3.0_Quests/3_BookOfRecords"),
+            WindowVisit("mailbox", h => h.OpenMailbox()),
+            ModeVisit<GuildMainController>("guilds", h => h.OpenGuilds(), Mode.GuildMode, guilds => guilds.QuitGuilds()),
+            ModeVisit<FizzMainController>("fizz chat", h => h.OpenFizzChat(), Mode.FizzChatMode, chat => chat.OnClickBack()),
+            WindowVisit("gem crafting", h => h.OpenGemCrafting()),
+            new Visit { Name = "more games", Open = h => { s_Url = null; h.OpenMoreGames(); }, Opened = () => s_Url != null, Back = () => { } },
+            WindowVisit("options (top bar)", h => Find<GlobalTopBarController>().OnSelectCharacter()),
+            WindowVisit("gems (top bar)", h => Find<GlobalTopBarController>().OnClickPlusGems()),
+            WindowVisit("energy (top bar)", h => Find<GlobalTopBarController>().OnClickPlusEnergy()),
+        };
+
+        string problem = null;
+        Application.LogCallback listen = (message, stack, type) =>
+        {
+            if (message.StartsWith("Application.OpenURL: ")) s_Url = message.Substring(21);
+            if (type == LogType.Exception || (type == LogType.Error && problem == null)) problem = message;
+        };
+        Application.logMessageReceived += listen;
+        foreach (var visit in visits)
+        {
+            var hub = Find<HubContainerController>();
+            if (!AtHub())
+            {
+                Console.WriteLine("[tour] not at the hub any more (mode " + GameModeManager.Instance.CurrentModeType + "); the tour stops");
+                break;
+            }
+            s_Before = new HashSet<WindowController>(UnityEngine.Object.FindObjectsOfType<WindowController>());
+            problem = null;
+            bool opened = Step(() => visit.Open(hub), visit.Opened, ref problem);
+            string mode = GameModeManager.Instance.CurrentModeType.ToString();
+            if (!opened)
+                Console.WriteLine("[tour] " + visit.Name + ": did not open (mode " + mode + "): " + (problem ?? "nothing happened"));
+            else if (s_Url != null)
+                Console.WriteLine("[tour] " + visit.Name + ": " + mode + ", opened the link " + s_Url);
+            else
+                Console.WriteLine("[tour] " + visit.Name + ": " + mode + ", " + visit.Screen()
+                    + "new windows: " + string.Join(", ", NewWindows().Select(Describe).Distinct().DefaultIfEmpty("none")));
+            s_Url = null;
+            problem = null;
+            if (opened && Step(visit.Back, AtHub, ref problem)) continue;
+            if (opened) Console.WriteLine("[tour] " + visit.Name + ": its back path did not reach the hub: " + (problem ?? "nothing happened"));
+            // The tour's rescue: a forced switch to the hub, which also ends a switch that hangs.
+            problem = null;
+            if (!AtHub() && !Step(() => GameModeManager.Instance.SetMode(Mode.MainMode, new MainMode.Config(), null, true), AtHub, ref problem))
+                Console.WriteLine("[tour] " + visit.Name + ": could not return to the hub: " + (problem ?? "nothing happened"));
+        }
+        Application.logMessageReceived -= listen;
+        Console.WriteLine("[tour] done; at the hub: " + AtHub());
+    }
+
+    /// <summary>Runs the action, then frames until done holds (at most MaxFrames); an exception is the problem.</summary>
+    static bool Step(Action action, Func<bool> done, ref string problem)
+    {
+        try { action(); }
+        catch (Exception e) { problem = e.GetType().Name + ": " + e.Message; return false; }
+        return Player.RunUntil(done, MaxFrames, 1);
+    }
+
+    /// <summary>What the visits need to open, beyond blank art: what the game's prefabs and scenes would carry.</summary>
+    static void RegisterAssets()
+    {
+        // The hub's flights (campaign, PvP, Rainbow Road): like the game's effect prefabs, an FX whose message track
+        // sends FadeToLoading at its time, which the hub's FXHubListener turns into FXFadeToLoading.
+        foreach (string id in new[] { "ec_hub_campaign_default", "ec_hub_pvp_default", "ec_hub_rainbow_road_default" })
+        {
+            var fx = Prefab<FX>("fx_bundle/EC/" + id);
+            fx.length = 1f;
+            fx.loop = false;
+            var track = fx.gameObject.AddComponent<FXMessageTrack>();
+            var fade = ScriptableObject.CreateInstance<FXBroadcastMessageEvent>();
+            fade.messageEventId = "FadeToLoading";
+            fade.Frame = 15;
+            track.events.Add(fade);
+            fx.fxTrackList.Add(track);
+        }
+        // The hub scene's render globals, which the gacha's lighting plays on.
+        SceneManager.sceneLoaded += (scene, mode) => { if (scene.name == "Hubx_merged") RenderGlobals(); };
+        RenderGlobals();
+        // The world map: its canvas and the map camera looking down on it.
+        // (Built from plain objects: the map camera and its canvas point at each other, which blank art would not.)
+        var map = new GameObject("WorldMap", typeof(RectTransform));
+        Resources.Register("ui_bundle/Gameboard/Prefabs/WorldMap", map);
+        var world = map.AddComponent<CampaignMap.MapCanvasWorldController>();
+        var camera = new GameObject("MapCamera", typeof(Camera));
+        camera.transform.SetParent(map.transform, false);
+        world.MapCamera = camera.AddComponent<CampaignMap.MapCameraController>();
+        world.MapCamera.MapCanvas = world;
+        world.MapCamera.transform.position = new Vector3(0f, 50f, 0f);
+        world.MapCamera.transform.eulerAngles = new Vector3(45f, 0f, 0f);
+        // The book's scene holds the canvas its pages go on; the loadout book holds its two trays.
+        SceneManager.RegisterSceneBuilder("Oz_Book_merged", () => new GameObject("Oz_Book_Canvas", typeof(Canvas)));
+        foreach (string book in new[] { "UI/7.0_Abilities/7.1.1_AbilityLoadout", "UI/7.0_Abilities/7.1.1_AbilityLoadout43" })
+        {
+            var equip = Prefab<EquipLoadoutController>("ui_bundle/" + book);
+            equip._abilityTray = Child<AbilityLoadoutController>(equip, "AbilityTray");
+            equip._companionTray = Child<CompanionLoadoutController>(equip, "CompanionTray");
+        }
+        // The top bar, its back button in a group of its own (which EnableBackButton hides; blank art would hide the bar).
+        var bar = Prefab<GlobalTopBarController>("ui_bundle/UI/0.0_Global/GlobalTopBar_v2");
+        var group = GameObject.CreatePlaceholder("BackButtonGroup");
+        group.transform.SetParent(bar.transform, false);
+        bar.BackButton.transform.SetParent(group.transform, false);
+        // The quests' book page, and the windows over the hub, each with its controller.
+        Prefab<QuestsHudController>("ui_bundle/UI/3.0_Quests/3.1_Quest");
+        Prefab<StoreController>("ui_bundle/UI/9.0_Store/9.2_Store");
+        Prefab<GemCraftController>("ui_bundle/UI/15.0_Gem_Crafting/15.1_CraftGems");
+        Prefab<MailboxController>("ui_bundle/UI/10.0_Mailbox/10_Mailbox");
+        Prefab<OptionsController>("ui_bundle/UI/18.0_Options/18.1_Options");
+    }
+
+    static void RenderGlobals()
+    {
+        new GameObject("RenderGlobals", typeof(Animator), typeof(global::RenderGlobals));
+    }
+
+    /// <summary>A prefab registered by path (an asset: nothing on it wakes before it is instantiated).</summary>
+    static T Prefab<T>(string path) where T : Component
+    {
+        var prefab = GameObject.CreatePlaceholder(path.Substring(path.LastIndexOf('/') + 1));
+        Resources.Register(path, prefab);
+        return prefab.AddComponent<T>();
+    }
+
+    static T Child<T>(Component parent, string name) where T : Component
+    {
+        var go = GameObject.CreatePlaceholder(name);
+        go.transform.SetParent(parent.transform, false);
+        return go.AddComponent<T>();
+    }
+}
