@@ -1,5 +1,5 @@
 // Stand-in for the game's server: the store (the client's ProductService). Products, their prices and drops come from the
-// server's product table (001_UI/Resources/Server/products.json), the prism shop's offers from Server/prismshop.json, the
+// server's product table (stubs/GameServer/Data/products.json), the prism shop's offers from Data/prismshop.json, the
 // rules' numbers from the game data's constants. Purchases in the game's currencies are paid from the player's balance and
 // refused when it is short. A real-money product is granted only for a store receipt the server has validated; this
 // stand-in has no store to validate a receipt with, so it grants none. There is no ad network: ad rewards are never ready.
@@ -372,18 +372,14 @@ namespace GameServer
 
         static JObject ChestTimer(Call c) => c.Player.Tokens.OfType<JObject>().FirstOrDefault(t => (string)t["id"] == ChestTimerId(c));
 
-        /// <summary>A file of 001_UI/Resources/Server, found above the current folder or the program's; null if none.</summary>
+        /// <summary>A file of the server's own tables (stubs/GameServer/Data); null if none.</summary>
         static JToken ReadServerFile(string name)
         {
-            foreach (string start in new[] { Directory.GetCurrentDirectory(), AppContext.BaseDirectory })
-                for (var d = new DirectoryInfo(start); d != null; d = d.Parent)
-                {
-                    string file = Path.Combine(d.FullName, "001_UI", "Resources", "Server", name);
-                    if (File.Exists(file))
-                        return JToken.Parse(File.ReadAllText(file));
-                }
-            Server.Log("no " + name + "; the store has none of it");
-            return null;
+            // The server's own tables, beside its code (stubs/GameServer/Data).
+            var source = typeof(StoreRoutes).Assembly.GetCustomAttributes(typeof(System.Reflection.AssemblyMetadataAttribute), false)
+                .Cast<System.Reflection.AssemblyMetadataAttribute>().FirstOrDefault(a => a.Key == "SourceRoot")?.Value;
+            string file = Path.Combine(source ?? ".", "stubs", "GameServer", "Data", name);
+            return File.Exists(file) ? JToken.Parse(File.ReadAllText(file)) : null;
         }
     }
 }

@@ -190,7 +190,7 @@ namespace Tests.Client
             void Accept(IAsyncResult ar)
             {
                 try { lock (held) held.Add(silent.EndAcceptTcpClient(ar)); silent.BeginAcceptTcpClient(Accept, null); }
-                catch (ObjectDisposedException) { }
+                catch (Exception e) when (e is ObjectDisposedException || e is SocketException) { }
             }
 
             try
