@@ -61,6 +61,9 @@ namespace Tests.Campaign
         public void Dispose()
         {
             Setup.FTEEnabled = fte;
+            Setup.fromMenu = false;
+            BattleManager.PlayerAIActive = false;
+            Time.timeScale = 1f;
             Player.Reset();
             server.Stop();
             ClientManager.SetURI(uri);
@@ -250,6 +253,93 @@ namespace Tests.Campaign
             Assert.True(select.ReviveLayout.activeSelf);
             Assert.False(select.LoadoutLayout.activeSelf);
             Assert.False(select.NextButton.GetComponent<UnityEngine.UI.Button>().interactable);
+        }
+
+        /// <summary>A map prefab: registered before its components are added, so none wakes until the game instantiates it,
+        /// and, being an asset, it outlives the scene loads.</summary>
+        static GameObject MapPrefab(string path, params Type[] components)
+        {
+            var go = new GameObject(path.Substring(path.LastIndexOf('/') + 1), components.Where(t => t == typeof(RectTransform)).ToArray());
+            Resources.Register(path, go);
+            foreach (Type t in components) go.AddComponent(t);
+            return go;
+        }
+
+        [Fact]
+        public void ANodeWonFromTheChapterMapShowsCompletedWithItsStars()
+        {
+            // The battle's engine assets and managers; the audio mix is set up when AudioManager wakes from the menu.
+            Tests.Battle.BattleAssets.UseRepositoryResources();
+            Setup.fromMenu = true;
+            BattleManager.PlayerAIActive = true;
+            Tests.Battle.BattleAssets.RegisterEngineAssets();
+            UnityEngine.Object.DontDestroyOnLoad(client.gameObject);
+            client.gameObject.AddComponent<AudioManager>();
+            client.gameObject.AddComponent<LevelInfoList>();
+            client.gameObject.AddComponent<SuperCamManager>();
+            client.gameObject.AddComponent<GameModeManager>();
+            Tests.Battle.BattleAssets.RegisterBattleAssets();
+            Resources.Register("GameMode/CampaignMode", Tests.Battle.BattleAssets.Prefab("CampaignMode", typeof(CampaignMode)));
+            Assert.Null(Await<ResponseError>(done => ProductsManager.Instance.GetProductsAndPrismShop((err, store) => done(err))));
+            // A level 30 lion, on the server and here, wins the node's battle alone (at level 10 the monkey, striking first, outlasts it).
+            var hero = JObject.Parse("{_id:'h-lion',gamedata_id:'lion',level:30,xp:0,evo:'lion_evo_0',sel_companions:[],gems:[],skins:[],rainbow_used_health:0}");
+            hero["abilities"] = new JArray(new[] { "lion_courageousclaw", "lion_strike", "lion_guard" }.Select(a => new JObject { ["id"] = a, ["level"] = 1 }));
+            hero["sel_abilities"] = new JArray("lion_courageousclaw", "lion_strike", "lion_guard");
+            lock (server.State) { foreach (JObject h in Account.Characters.OfType<JObject>().Where(h => (string)h["gamedata_id"] == "lion").ToList()) h.Remove(); Account.Characters.Add(hero); }
+            CharacterManager.Instance.Characters.RemoveAll(c => c.ID == "lion");
+            CharacterManager.Instance.Characters.Add(Newtonsoft.Json.JsonConvert.DeserializeObject<Character>(hero.ToString()));
+            CharacterManager.Instance.SelectCharacterById("lion");
+
+            // The chapter map: a canvas with its camera, the chapter's one path (a loft with two layers), battle nodes.
+            GameObject canvas = MapPrefab("ui_bundle/Gameboard/Prefabs/GameMap00", typeof(RectTransform), typeof(CampaignMap.MapCanvasChapterController));
+            var camera = new GameObject("MapCamera");
+            camera.transform.SetParent(canvas.transform, false);
+            camera.AddComponent<Camera>();
+            camera.AddComponent<CampaignMap.MapCameraController>();
+            camera.GetComponent<CampaignMap.MapCameraController>().MapCanvas = canvas.GetComponent<CampaignMap.MapCanvasChapterController>();
+            canvas.GetComponent<CampaignMap.MapCanvasChapterController>().MapCamera = camera.GetComponent<CampaignMap.MapCameraController>();
+            GameObject chapter = MapPrefab("ui_bundle/Gameboard/ChapterMaps/ChapterMap_00", typeof(CampaignMap.MapPathsController));
+            var loft = new GameObject("Loft");
+            loft.transform.SetParent(chapter.transform, false);
+            foreach (Type t in new[] { typeof(MegaShapeLoft), typeof(MegaLoftLayerSimple), typeof(MegaLoftLayerSimple), typeof(MegaShape) }) loft.AddComponent(t);
+            loft.GetComponent<MegaShape>().splines.Add(new MegaSpline());
+            foreach (MegaLoftLayerSimple layer in loft.GetComponents<MegaLoftLayerSimple>()) layer.layerPath = loft.GetComponent<MegaShape>();
+            chapter.GetComponent<CampaignMap.MapPathsController>().Lofts = new List<MegaLoftLayerBase> { loft.GetComponent<MegaLoftLayerSimple>() };
+            foreach (string icon in new[] { Data("c0_n1").GetIconId(), Data("c0_n2").GetIconId() }.Distinct())
+            {
+                var prefab = GameObject.CreatePlaceholder("MapNode" + icon).GetComponent<CampaignMap.MapNodeBattleController>();
+                prefab.StarsController.StarAnimators.AddRange(Enumerable.Range(0, 3).Select(i => new GameObject("Star", typeof(Animator)).GetComponent<Animator>()));
+                foreach (Animator a in prefab.StarsController.StarAnimators) a.transform.SetParent(prefab.StarsController.transform, false);
+                Resources.Register("ui_bundle/Gameboard/Prefabs/MapNode" + icon, prefab.gameObject);
+            }
+
+            GameModeManager.Instance.SetMode(GameModeManager.GameModeType.CampaignMode, new CampaignMode.Config { ChapterToLoad = 0, DifficultyToLoad = 1 });
+            Func<CampaignMap.MapNodeBattleController> node = () => UnityEngine.Object.FindObjectsOfType<CampaignMap.MapNodeBattleController>().FirstOrDefault(n => n.name.StartsWith("c0_n1 "));
+            Assert.True(Pump(() => node() != null && !WindowsManager.Instance.Fading()), "the chapter map did not open");
+            Assert.False(node().CompleteImage.gameObject.activeSelf);
+
+            node().OnSelectNode();
+            Player.Frame();
+            Assert.True(WindowsManager.Instance.IsWindowOpen("UI/2.0_Campaign/2.2.5_BattleNode_1"));
+            UnityEngine.Object.FindObjectOfType<CampaignNodePopupController>().OnClickFight();
+            // The node's intro dialogue is tapped through; then the battle starts.
+            Assert.True(Pump(() =>
+            {
+                var dialog = UnityEngine.Object.FindObjectOfType<Dialogs.DialogController>();
+                if (dialog != null && dialog.gameObject.activeInHierarchy) dialog.OnTap();
+                return BattleManager.Instance != null && BattleManager.Instance.BattlePhase == BattleManager.BattlePhases.FIGHT;
+            }, 60), "the battle did not start");
+            Assert.True(Tests.Battle.BattleTests.RunUntilOver(600), "the battle never ended");
+            Assert.True(BattleManager.Instance.PlayerWon, "the level 30 lion lost");
+            Assert.True(Pump(() => campaigns.GetNodeStars(0, 1, 1) > 0 && UnityEngine.Object.FindObjectOfType<BattleResultsPopupController>() != null, 60), "no result");
+            int stars = campaigns.GetNodeStars(0, 1, 1);
+            lock (server.State) Assert.Equal(stars, (int)Account.Campaigns.OfType<JObject>().Single(k => (int)k["chapter"] == 0)["completed_node_map"]["1"]);
+
+            UnityEngine.Object.FindObjectOfType<BattleResultsPopupController>().OnClickContinue();
+            Assert.True(Pump(() => GameModeManager.Instance.CurrentModeType == GameModeManager.GameModeType.CampaignMode && node() != null && !WindowsManager.Instance.Fading(), 60), "the map did not come back");
+            Player.RunFrames(30);
+            Assert.True(node().CompleteImage.gameObject.activeSelf, "the node does not show completed");
+            Assert.Equal(stars, (int)typeof(StarRatingWidgetController).GetField("_startCount", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(node().StarsController));
         }
 
         [Fact]
