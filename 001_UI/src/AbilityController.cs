@@ -9,6 +9,7 @@ using BELNEZA.Client.Model;
 using BELNEZA.Keystone;
 using BridaRio;
 using static BridaRio.Variables;
+
 [Serializable]
 public class AbilityController : 
 	MonoBehaviour, 
@@ -323,7 +324,7 @@ public class AbilityController :
 		// The HUD hidden here is shown again in OnAbilityFinished unless the wave is complete.
 		if(HideHUD && BattleManager.Instance != null)
 		{
-			BattleManager.Instance.BattleHud?.ToggleDisplay(false);
+			BattleManager.Instance.BattleHud.ToggleDisplay(false);
 			BattleManager.Instance.ToggleAllHeathBars(false);
 		}
 
@@ -1417,7 +1418,7 @@ public class AbilityController :
 		Verbose("AbilityController -> OnAbilityFinished");
 		if(HideHUD && BattleManager.Instance != null && BattleManager.Instance.IsWaveComplete() == false)
 		{
-			BattleManager.Instance.BattleHud?.ToggleDisplay(true);
+			BattleManager.Instance.BattleHud.ToggleDisplay(true);
 			BattleManager.Instance.ToggleAllHeathBars(true);
 		}
 		if(OnComplete != null)
@@ -2140,7 +2141,7 @@ public class AbilityController :
 		{
 			if(a.OwnerID == "player")
 			{
-				if(BattleManager.Instance.BattleHud != null && BattleManager.Instance.BattleHud.IsAbilitySelectable(AbilityBase.Id) == false)
+				if(BattleManager.Instance.BattleHud.IsAbilitySelectable(AbilityBase.Id) == false)
 				{
 					return false;
 				}

@@ -2663,7 +2663,7 @@ public class ActorController : MonoBehaviour, IConditional, IAbilityListener
 		
 		var ai = task.GetClosestInterest<AIAbilityInterest>( 100 );
 		
-		AbilityController a = ai != null ? ai.Ability : null;
+		AbilityController a = ai.Ability;
 		
 		if( a == null )
 		{
@@ -2695,7 +2695,7 @@ public class ActorController : MonoBehaviour, IConditional, IAbilityListener
 		
 		// The player's leader on auto-battle acts through the HUD, as if the card had been
 		// clicked, once the HUD shows it ready.
-		if( IsPC() && BattleManager.Instance.BattleHud != null )
+		if( IsPC() )
 		{
 			StartCoroutine( HUDAbilityReadyRoutine( a, () =>
 			                                       {

@@ -86,7 +86,7 @@ public class JackClass : CharacterClassBase
     {
         _showingAwakenAbility = true;
         // The HUD card and the equipped ability change together so the two stay in step.
-        BattleManager.Instance.BattleHud?.SwapAbilityCard(Target.GetAbility(MANDATORY_ABILITY), Target.GetAbility(EMPOWERED_ABILITY));
+        BattleManager.Instance.BattleHud.SwapAbilityCard(Target.GetAbility(MANDATORY_ABILITY), Target.GetAbility(EMPOWERED_ABILITY));
         Target.UnEquipAbility(Target.GetAbility(MANDATORY_ABILITY));
         Target.EquipAbility(Target.GetAbility(EMPOWERED_ABILITY));
     }
@@ -97,7 +97,7 @@ public class JackClass : CharacterClassBase
         // Draining the meter first keeps the next UpdateThorns from swapping straight back to
         // thornblast.
         Target.UseSpecial(GetMaxSpecial());
-        BattleManager.Instance.BattleHud?.SwapAbilityCard(Target.GetAbility(EMPOWERED_ABILITY), Target.GetAbility(MANDATORY_ABILITY));
+        BattleManager.Instance.BattleHud.SwapAbilityCard(Target.GetAbility(EMPOWERED_ABILITY), Target.GetAbility(MANDATORY_ABILITY));
         Target.UnEquipAbility(Target.GetAbility(EMPOWERED_ABILITY));
         Target.EquipAbility(Target.GetAbility(MANDATORY_ABILITY));
     }

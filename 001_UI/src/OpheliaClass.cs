@@ -117,7 +117,7 @@ public class OpheliaClass : CharacterClassBase
         if (CanActivateSpecial() && !_showingAwakenAbility)
         {
             _showingAwakenAbility = true;
-            BattleManager.Instance.BattleHud?.SwapAbilityCard(Target.GetAbility(MANDATORY_ABILITY), Target.GetAbility(EMPOWERED_ABILITY));
+            BattleManager.Instance.BattleHud.SwapAbilityCard(Target.GetAbility(MANDATORY_ABILITY), Target.GetAbility(EMPOWERED_ABILITY));
             Target.UnEquipAbility(Target.GetAbility(MANDATORY_ABILITY));
             Target.EquipAbility(Target.GetAbility(EMPOWERED_ABILITY));
         }
@@ -185,7 +185,7 @@ public class OpheliaClass : CharacterClassBase
         Empowered = true;
         _recentlyActivated = true;
         _showingAwakenAbility = false;
-        BattleManager.Instance.BattleHud?.SwapAbilityCard(Target.GetAbility(EMPOWERED_ABILITY), Target.GetAbility("ophelia_blinkstrike"));
+        BattleManager.Instance.BattleHud.SwapAbilityCard(Target.GetAbility(EMPOWERED_ABILITY), Target.GetAbility("ophelia_blinkstrike"));
         Target.UnEquipAbility(Target.GetAbility(EMPOWERED_ABILITY));
         Target.EquipAbility(Target.GetAbility("ophelia_blinkstrike"));
     }
