@@ -10,7 +10,7 @@ using System.Net.Sockets;
 using UnityEngine;
 using UnityEngine.StandIn;
 
-static class Program
+static partial class Program
 {
     static int Main(string[] args)
     {
@@ -29,6 +29,7 @@ static class Program
         Setup.FTEEnabled = args.Contains("--fte");
         RegisterGameModes();
         RegisterAssets();
+        RegisterScreens();
         BuildBootScene();
 
         var last = GameModeManager.GameModeType.Undefined;
