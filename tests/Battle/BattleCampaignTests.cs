@@ -33,7 +33,7 @@ namespace Tests.Battle
             Setup.fromMenu = true;
             Setup.FTEEnabled = false;
             BattleManager.PlayerAIActive = true;
-            BattleAssets.RegisterEngineAssets();
+            Program.RegisterAssets();
 
             server = GameServer.Server.Start(0);
             ClientManager.SetURI(server.BaseUrl);
@@ -58,7 +58,8 @@ namespace Tests.Battle
             client.Connect();
             Assert.True(Player.RunUntil(() => client.IsClientReady, 1000, 10), "login did not finish");
             BattleAssets.AddTestData();
-            BattleAssets.RegisterBattleAssets();
+            Program.RegisterGameModes();
+            Program.RegisterBattle();
         }
 
         public void Dispose()

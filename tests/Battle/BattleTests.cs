@@ -15,12 +15,7 @@ using Xunit;
 
 namespace Tests.Battle
 {
-    /// <summary>
-    /// The engine assets a battle loads (actor template, character models, ability prefabs, the AI's tasks and
-    /// weightings, audio mix, UI colours), built here and registered by path as a build ships them, and a test
-    /// stun and hazard added to the shipped data. The abilities play no move: their shipped property (a hit, a heal
-    /// or a shield) starts from a BridaRio trigger on the relayed ACTIVATE event and lands on their targets.
-    /// </summary>
+    /// <summary>The shipped data, with a test stun and hazard added; the battle's assets are the host's (Program.RegisterBattle).</summary>
     static class BattleAssets
     {
         /// <summary>The build folder may lie outside the repository: the resources are found from this file.</summary>
@@ -55,129 +50,6 @@ namespace Tests.Battle
             }));
             Assert.True(GamedataManager.Instance.Load(data.ToString(), "battle-tests", null, ""));
         }
-
-        /// <summary>Assets that singletons load when they wake.</summary>
-        internal static void RegisterEngineAssets()
-        {
-            var mix = Prefab("audio_mix", typeof(AudioMix));
-            mix.GetComponent<AudioMix>().AudioCategories = Enumerable.Range(0, 5).Select(i => new AudioCategory()).ToArray();
-            Resources.Register("audio_bundle/audio_mix", mix);
-
-            var colors = Prefab("UIColors", typeof(global::UI.UIColors)).GetComponent<global::UI.UIColors>();
-            colors.RarityColors = new[] { Color.white };
-            colors.HealthColors = new List<global::UI.UIColors.HealthColor> { new global::UI.UIColors.HealthColor { StartValue = 0f, Color = Color.green } };
-            Resources.Register("ui_bundle/UI/0.0_Global/UIColors", colors.gameObject);
-        }
-
-        internal static void RegisterBattleAssets()
-        {
-            Resources.Register("GameMode/BattleMode", Prefab("BattleMode", typeof(BattleMode)));
-
-            var template = Prefab("ActorController", typeof(ActorController));
-            var model = new GameObject("ModelContainer");
-            model.transform.SetParent(template.transform, false);
-            template.GetComponent<ActorController>().ModelContainer = model;
-            Resources.Register("Gameplay/ActorController", template);
-
-            foreach (CharacterData c in Data.Characters.Items)
-            {
-                Resources.Register("characters_bundle/" + c.ModelID, Model(c.ModelID));
-            }
-            foreach (AbilityData a in Data.Abilities.Items)
-            {
-                Resources.Register("abilities_bundle/" + a.ID.Substring(0, a.ID.IndexOf('_')) + "/" + a.ID, Ability(a));
-            }
-
-            Resources.Register("DynamicAI/Tasks/AbilityTask", Prefab("AbilityTask", typeof(AIGetAbilityTask)));
-            Resources.Register("DynamicAI/Tasks/TargetTask", Prefab("TargetTask", typeof(AIGetTargetTask)));
-
-            // Abilities weigh by how much of the enemies' health they take; targets by missing health.
-            var abilityWeighting = Prefab("AbilityWeighting", typeof(AIAbilityWeighting)).GetComponent<AIAbilityWeighting>();
-            abilityWeighting.HighVariance = abilityWeighting.LowVariance = 0;
-            abilityWeighting.Schemes = new[] { new AIAbilityScheme
-            {
-                AbilityTypeSet = new[] { new AIAbilityScheme.AttributeSetAbilityTypePair
-                {
-                    AbilityType = GameplayCommon.AbilityTypes.NONE,
-                    InfoSets = new[] { new AIAbilityScheme.AttributeSet { TargetTypeFilter = AIAbilityScheme.AttributeSetIDs.ENEMY, Attributes = new[]
-                    {
-                        new AIAbilityScheme.AttributeCurvePair { Attribute = AIAbilityScheme.AttributeIDs.ABIL_OUTPUT_STRENGTH, Curve = Line(0f, 100f) },
-                    } } },
-                } },
-            } };
-            Resources.Register("DynamicAI/Weightings/Ability", abilityWeighting.gameObject);
-
-            var targetWeighting = Prefab("TargetWeighting", typeof(AITargetWeighting)).GetComponent<AITargetWeighting>();
-            targetWeighting.HighVariance = targetWeighting.LowVariance = 0;
-            targetWeighting.Schemes = new[] { new AITargetScheme
-            {
-                AbilityType = GameplayCommon.AbilityTypes.NONE,
-                AttributeSets = new[] { new AITargetScheme.AttributeSet { PlayerType = AITargetScheme.PlayerTypes.ANY, ID = AITargetScheme.AttributeSetIDs.ENEMY, Attribute = AITargetScheme.AttributeIDs.ACTOR_HP, Curve = Line(100f, 0f) } },
-            } };
-            Resources.Register("DynamicAI/Weightings/Target", targetWeighting.gameObject);
-
-            // The HUD's turn ribbon shows each actor's icon, or this one where it has none.
-            var icon = Prefab("icon_spider_toxic", typeof(UnityEngine.UI.Image));
-            icon.GetComponent<UnityEngine.UI.Image>().sprite = Sprite.Create(new Texture2D(64, 64) { name = icon.name }, new Rect(0, 0, 64, 64), new Vector2(0.5f, 0.5f));
-            Resources.Register("ui_bundle/UI/CommonIcons/Ribbon/icon_spider_toxic", icon);
-            // A ribbon slides along its curve to its next place in the turn order.
-            var ribbon = GameObject.CreatePlaceholder("TurnRibbon").GetComponent<global::UI.RibbonController>();
-            ribbon.MoveCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
-            Resources.Register("ui_bundle/UI/Hud/TurnRibbon", ribbon.gameObject);
-        }
-
-        internal static GameObject Prefab(string name, params Type[] components)
-        {
-            var go = new GameObject(name);
-            foreach (var t in components) go.AddComponent(t);
-            return go;
-        }
-
-        static AnimationCurve Line(float from, float to) => AnimationCurve.Linear(0f, from, 100f, to);
-
-        /// <summary>A character model: animator, root motion, specs, camera target, collider and renderer.</summary>
-        static GameObject Model(string name)
-        {
-            var go = new GameObject(name);
-            go.AddComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController();
-            go.AddComponent<ActorRootMotion>().RunUsesRootMotion = false;
-            go.AddComponent<ActorAnimationControl>();
-            var spec = go.AddComponent<ActorSpecifications>();
-            spec.RunToStartingPosition = false;
-            spec.HasIntroECFX = false;
-            spec.DeathFadeOutTime = 0.2f;
-            spec.DeathFadeOutMoveTime = 0.2f;
-            go.AddComponent<SuperCamTarget>();
-            go.AddComponent<CapsuleCollider>();
-            go.AddComponent<MeshRenderer>();
-            return go;
-        }
-
-        static GameObject Ability(AbilityData data)
-        {
-            var go = new GameObject(data.ID);
-            var ability = go.AddComponent<AbilityController>();
-            ability.ActivateMoveAndAnim = false;
-            bool friendly = data.AbilityType == GameplayCommon.AbilityTypes.HEAL || data.AbilityType == GameplayCommon.AbilityTypes.SHIELD;
-            ability.AbilityFactionType = friendly ? GameplayCommon.FactionTypes.FRIENDLY : GameplayCommon.FactionTypes.ENEMY;
-            ability.AbilityTargetType = GameplayCommon.TargetTypes.SINGLE;
-            ability.SelfCastOnly = data.AbilityType == GameplayCommon.AbilityTypes.SHIELD;
-            string property = data.AbilityType == GameplayCommon.AbilityTypes.HEAL ? "heal_basic" : data.AbilityType == GameplayCommon.AbilityTypes.SHIELD ? "shield_basic" : "dmg_basic";
-            ability.PropertyControllers.Add(Property(property));
-            return go;
-        }
-
-        internal static PropertyController Property(string id)
-        {
-            var p = new PropertyController { ID = id };
-            p.ActivationTriggers.Add(new BridaRio.Trigger
-            {
-                EventCategory = BattleManager.BattleManagerEventCategories.ABILITY,
-                AbilityEvent = AbilityController.AbilityEvents.ACTIVATE,
-            });
-            return p;
-        }
-
     }
 
     /// <summary>Battles run by BattleMode and BattleManager on the shipped game data, offline.</summary>
@@ -198,7 +70,7 @@ namespace Tests.Battle
             BattleManager.PlayerAIActive = true;
             // Hits, misses and critical hits are rolled from this seed, as a PVP match's are: every run fights alike.
             RandomUtility.SetSeed(1);
-            BattleAssets.RegisterEngineAssets();
+            Program.RegisterAssets();
 
             var core = new GameObject("Core");
             UnityEngine.Object.DontDestroyOnLoad(core);
@@ -215,7 +87,8 @@ namespace Tests.Battle
             new WindowsManager();
 
             BattleAssets.AddTestData();
-            BattleAssets.RegisterBattleAssets();
+            Program.RegisterGameModes();
+            Program.RegisterBattle();
         }
 
         void OnLog(string message, string stack, LogType type)
@@ -307,7 +180,7 @@ namespace Tests.Battle
             ability.ActivateMoveAndAnim = false;
             ability.AbilityFactionType = faction;
             ability.AbilityTargetType = GameplayCommon.TargetTypes.SINGLE;
-            ability.PropertyControllers.Add(BattleAssets.Property(property));
+            ability.PropertyControllers.Add(Program.Property(property));
             ability.Init(BELNEZA.Client.Model.Ability.ValueOf(Data.Abilities.FindByPK("enemy_monkey_attack"), 1), actor);
             ability.RegisterForEvents(BattleManager.Instance);
             ability.PropertyControllers[0].RegisterForEvents(BattleManager.Instance);

@@ -272,14 +272,14 @@ namespace Tests.Campaign
             Tests.Battle.BattleAssets.UseRepositoryResources();
             Setup.fromMenu = true;
             BattleManager.PlayerAIActive = true;
-            Tests.Battle.BattleAssets.RegisterEngineAssets();
+            Program.RegisterAssets();
             UnityEngine.Object.DontDestroyOnLoad(client.gameObject);
             client.gameObject.AddComponent<AudioManager>();
             client.gameObject.AddComponent<LevelInfoList>();
             client.gameObject.AddComponent<SuperCamManager>();
             client.gameObject.AddComponent<GameModeManager>();
-            Tests.Battle.BattleAssets.RegisterBattleAssets();
-            Resources.Register("GameMode/CampaignMode", Tests.Battle.BattleAssets.Prefab("CampaignMode", typeof(CampaignMode)));
+            Program.RegisterGameModes();
+            Program.RegisterBattle();
             Assert.Null(Await<ResponseError>(done => ProductsManager.Instance.GetProductsAndPrismShop((err, store) => done(err))));
             // A level 30 lion, on the server and here, wins the node's battle alone (at level 10 the monkey, striking first, outlasts it).
             var hero = JObject.Parse("{_id:'h-lion',gamedata_id:'lion',level:30,xp:0,evo:'lion_evo_0',sel_companions:[],gems:[],skins:[],rainbow_used_health:0}");

@@ -36,8 +36,9 @@ namespace Tests.Pvp
 
             server = GameServer.Server.Start(0);
             ClientManager.SetURI(server.BaseUrl);
-            // The engine assets a battle loads, as the battle tests register them.
-            BattleAssets.RegisterEngineAssets();
+            // The engine assets a battle loads, as the host registers them.
+            Program.RegisterAssets();
+            Program.RegisterGameModes();
             var pvpMode = new GameObject("PVPMode");
             pvpMode.AddComponent<PVPMode>();
             Resources.Register("GameMode/PVPMode", pvpMode);
@@ -61,7 +62,7 @@ namespace Tests.Pvp
             ProductsManager.Instance.GetProductsAndPrismShop((err, store) => loaded = true);
             Assert.True(Pump(() => loaded), "the store did not load");
             BattleAssets.AddTestData();
-            BattleAssets.RegisterBattleAssets();
+            Program.RegisterBattle();
         }
 
         public void Dispose()
