@@ -17,6 +17,8 @@ namespace GameServer
 
         readonly string baseUrl;
         readonly byte[] signingKey = RandomNumberGenerator.GetBytes(32);
+        /// <summary>The signatures api/create_sig handed out, with the device id each was made for.</summary>
+        readonly Dictionary<string, string> issued = new();
 
         /// <summary>Events received by api/raw, as posted (short column names, e.g. "et", "s1", "sig"). Lock it to read while serving.</summary>
         public List<JObject> Events { get; } = new();
@@ -47,13 +49,18 @@ namespace GameServer
                         response = "{\"success\":false}";
                         return true;
                     }
+                    string sig;
                     using (var hmac = new HMACSHA256(signingKey))
-                        response = new JObject { ["success"] = true, ["sig"] = Convert.ToHexString(hmac.ComputeHash(Encoding.UTF8.GetBytes(key + "\n" + device))).ToLowerInvariant() }.ToString(Formatting.None);
+                        sig = Convert.ToHexString(hmac.ComputeHash(Encoding.UTF8.GetBytes(key + "\n" + device))).ToLowerInvariant();
+                    lock (issued) issued[sig] = device;
+                    response = new JObject { ["success"] = true, ["sig"] = sig }.ToString(Formatting.None);
                     return true;
                 case "POST api/raw":
-                    // {nxa: app id, nxenv: environment, e: [events], nxv: payload version}; every event carries the signature.
+                    // {nxa: app id, nxenv: environment, e: [events], nxv: payload version}; every event carries the signature
+                    // handed out for its device (cdid).
                     var events = (Parse(body)?["e"] as JArray)?.ToList();
-                    if (events == null || events.Any(e => e is not JObject o || string.IsNullOrEmpty((string)o["sig"])))
+                    bool Signed(JToken e) { lock (issued) return e is JObject o && issued.TryGetValue((string)o["sig"] ?? "", out string d) && d == (string)o["cdid"]; }
+                    if (events == null || !events.All(Signed))
                     {
                         status = 400;
                         response = "{\"success\":false}";

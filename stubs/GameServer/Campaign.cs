@@ -182,15 +182,18 @@ namespace GameServer
             return c.Ok(state.DeepClone());
         }
 
-        /// <summary>{battle_id}: brings the hero of an open battle back; in a Rainbow Road wave with full health.</summary>
+        /// <summary>{battle_id}: uses a revive potion (constant revive_item_id) to bring the hero of an open battle back; in a
+        /// Rainbow Road wave with full health. The answer carries the inventory without that potion.</summary>
         Reply Revive(Call c)
         {
-            string battleId = c.Str("battle_id");
-            if (battleId == null || !battles.TryGetValue(battleId, out Battle b))
+            Player p = c.Player;
+            string battleId = c.Str("battle_id"), potion = c.Data.Constant("revive_item_id") ?? "";
+            if (battleId == null || !battles.TryGetValue(battleId, out Battle b) || !p.Potions.TryGetValue(potion, out int held) || held < 1)
                 return c.Error(400, "ID_ERROR_PROCESSING_REQUEST");
+            p.Potions[potion] = held - 1;
             if (b.Chapter >= RainbowFirstChapter)
-                SetHealth(c.Player, b.Character, 0);
-            return c.Ok(new JObject { ["campaigns"] = new JArray() });
+                SetHealth(p, b.Character, 0);
+            return c.Ok(new JObject { ["campaigns"] = new JArray() }, inventory: true);
         }
 
         // ---- Rainbow Road --------------------------------------------------------------------------------------
@@ -271,13 +274,15 @@ namespace GameServer
 
         // ---- timed events --------------------------------------------------------------------------------------
 
-        /// <summary>{chr_id}: a match in the running event against a hero of the game data other than the player's.</summary>
+        /// <summary>{chr_id}: a match in the running event, for a hero the player has unlocked, against a hero of the game data
+        /// other than the player's.</summary>
         Reply RequestMatch(Call c)
         {
             TimedEvent current = TimedEvents().FirstOrDefault(e => e.Running);
             string chr = c.Str("chr_id");
             var heroes = c.Data.Items("characters").Where(h => (string)h["cls"] != "ENEMY" && (string)h["cls"] != "COMPANION").ToList();
-            if (current == null || string.IsNullOrEmpty(chr) || heroes.Count == 0)
+            bool owned = c.Player.Characters.OfType<JObject>().Any(h => (string)h["gamedata_id"] == chr && (bool?)h["unlocked"] == true);
+            if (current == null || !owned || heroes.Count == 0)
                 return c.Error(400, "ID_ERROR_PROCESSING_REQUEST");
             JObject hero = heroes[(heroes.FindIndex(h => (string)h["id"] == chr) + 1) % heroes.Count];
             var abilities = new[] { (string)hero["base_abil"] }.Concat(((JArray)hero["initial_abils"] ?? new JArray()).Select(t => (string)t)).Where(a => a != null).ToList();
@@ -389,13 +394,14 @@ namespace GameServer
             return pre == null || Completed(Chapter(c.Player, (int)pre["chapter"], (int)pre["diff"])).ContainsKey((int)pre["node_id"]);
         }
 
-        /// <summary>The node may be played now: its chapter is open, it is unlocked, and a Rainbow Road wave needs the running
-        /// event it was opened in.</summary>
+        /// <summary>The node may be played now: its chapter is open, it is unlocked, a completed node only when it can be
+        /// replayed (never a Rainbow Road wave), and a Rainbow Road wave needs the running event it was opened in.</summary>
         bool Playable(Call c, JObject row)
         {
             int chapter = (int)row["chapter"];
-            if (chapter >= RainbowFirstChapter && (rainbowEvent == null || !RainbowEvents().Any(e => e.Running && e.Id == rainbowEvent)
-                || Completed(Chapter(c.Player, chapter, (int)row["diff"])).ContainsKey((int)row["node_id"])))
+            bool done = Completed(Chapter(c.Player, chapter, (int)row["diff"])).ContainsKey((int)row["node_id"]);
+            if (chapter >= RainbowFirstChapter && (rainbowEvent == null || !RainbowEvents().Any(e => e.Running && e.Id == rainbowEvent) || done)
+                || done && (bool?)row["replay"] != true)
                 return false;
             return ChapterOpen(c, chapter, (int)row["diff"]) && Unlocked(c, row);
         }

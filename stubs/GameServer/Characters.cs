@@ -292,11 +292,12 @@ namespace GameServer
                 case 8: p.Prism -= qty; return;
             }
             foreach (var d in new[] { p.Gems, p.Recipes, p.Potions })
-            {
-                int taken = Math.Min(d.GetValueOrDefault(key), qty);
-                d[key] = d.GetValueOrDefault(key) - taken;
-                qty -= taken;
-            }
+                if (d.TryGetValue(key, out int held))
+                {
+                    int taken = Math.Min(held, qty);
+                    d[key] = held - taken;
+                    qty -= taken;
+                }
         }
 
         static int ItemType(Call c, string key) => (int?)c.Data.Find("items", key ?? "")?["type"] ?? 0;

@@ -23,6 +23,8 @@ namespace GameServer
         const int MaxUsers = 50, FeedSize = 100, HistorySize = 50;
         /// <summary>The server's own rules: hours between two card requests; copies a request asks for, by rarity.</summary>
         const int DonationCooldownHours = 8;
+        /// <summary>Seconds before a stand-in member takes up the player's friendly battle challenge.</summary>
+        const int StandInAcceptSeconds = 3;
         static int DonationMax(int rarity, int highest) => 2 * (highest + 1 - rarity);
 
         const string BadRequest = "ID_ERROR_PROCESSING_REQUEST";
@@ -99,7 +101,8 @@ namespace GameServer
             guilds.Add(g);
             newcomer = StandIn("Toto#1003", 2, 40, 0, MemberRank, cards, 0);
             Post(c, g, NewMessage(g, glinda, Text, "Welcome to the Emerald City!"));
-            string wanted = cards.FirstOrDefault(id => c.Data.Find("abilities", id) is JObject row && (string)row["activation"] != "INNATE") ?? cards.FirstOrDefault();
+            // A card the players can ask for too (SelectCardPopupController offers ON_USE and INNATE abilities), so one can give.
+            string wanted = cards.FirstOrDefault(id => c.Data.Find("abilities", id) is JObject row && (string)row["activation"] is "ON_USE" or "INNATE") ?? cards.FirstOrDefault();
             if (wanted != null)
                 Post(c, g, DonationRequest(c, g, dorothy, wanted));
         }
@@ -444,7 +447,8 @@ namespace GameServer
         // ---- friendly battles ----------------------------------------------------------------------------------
 
         /// <summary>{chr_id}: the player's challenge to its guild (a previous open one is withdrawn); it stays open until a
-        /// member accepts it, the player cancels it or the game data's timeout passes.</summary>
+        /// member accepts it, the player cancels it or the game data's timeout passes. A stand-in member, the first in the
+        /// guild, accepts it StandInAcceptSeconds later.</summary>
         Reply FriendlyRequest(Call c)
         {
             Guild g = GuildOf(c.Player);
@@ -458,6 +462,14 @@ namespace GameServer
             }
             JObject msg = NewMessage(g, me, Friendly, null);
             Post(c, g, msg);
+            Member standIn = g.Members.FirstOrDefault(m => m.Player == null);
+            if (standIn != null)
+                _ = System.Threading.Tasks.Task.Delay(TimeSpan.FromSeconds(StandInAcceptSeconds)).ContinueWith(_ =>
+                {
+                    lock (c.State)
+                        if ((int)msg["_c"] == 0 && g.Members.Contains(standIn) && g.Members.Any(m => m.Player == c.Player))
+                            Accepted(c, g, msg, standIn.Nickname);
+                });
             return c.Ok(new JObject { ["message"] = msg.DeepClone() });
         }
 
@@ -483,13 +495,22 @@ namespace GameServer
                 return c.Error(400, BadRequest);
             if ((long)msg["_t"] / 1000 + c.Data.IntConstant("friendly_match_request_max_timeout_seconds", 60) < State.Now())
                 return c.Error(400, "ID_20_GUILDS_FRIENDLYBATTLE_EXPIRED");
+            return Accepted(c, g, msg, c.Player.Nickname) ?? c.Ok();
+        }
+
+        /// <summary>Makes the match of an accepted challenge and announces it with matchFound (a PVP request answers a player
+        /// without a league in its answer, so that one is pushed here); marks the challenge taken by target. Null when made.</summary>
+        Reply Accepted(Call c, Guild g, JObject msg, string target)
+        {
             Reply match = c.Server.Routes.Handle(c.Server, "POST", "/match/request", "", c.Headers, "{}");
             if (match == null || match.Status != 200)
                 return match ?? c.Error(500, "ID_ERROR_SERVER_UNAVAIL");
+            if (Json.ParseObject(match.Text)?["result"] is JObject found && (bool?)found["async"] == true)
+                c.Server.Push("matchFound", found);
             msg["_c"] = 1;
-            msg["payload"]["target_id"] = c.Player.Nickname;
+            msg["payload"]["target_id"] = target;
             Post(c, g, msg);
-            return c.Ok();
+            return null;
         }
 
         // ---- chat ----------------------------------------------------------------------------------------------

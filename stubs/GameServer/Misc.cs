@@ -191,10 +191,7 @@ namespace GameServer
         static void SeasonReward(Call c, Record r)
         {
             Player p = c.Player;
-            var users = RankedUsers(c, false);
-            var guilds = RankedGuilds(c, false);
-            int userRank = users.FindIndex(u => u.Player) + 1;
-            int guildRank = string.IsNullOrEmpty(p.GuildId) ? 0 : guilds.FindIndex(g => (string)g["_id"] == p.GuildId) + 1;
+            var (userRank, guildRank) = Ranks(c);
             bool byTrophies = c.Data.Constant("pvp_trophy_rewards_enable") == "1";
             JObject Row(int rank) => byTrophies
                 ? c.Data.Items("pvpseasontrophiesrewards").FirstOrDefault(x => (int)x["trophies"] <= p.Trophies && p.Trophies <= (int)x["trophies_to"])
@@ -210,7 +207,15 @@ namespace GameServer
 
         // ---- leaderboards --------------------------------------------------------------------------------------------
 
-        sealed record User(string Name, int Trophies, int Level, string GuildId, string GuildIcon, string Region, bool Player);
+        internal sealed record User(string Name, int Trophies, int Level, string GuildId, string GuildIcon, string Region, bool Player, int Status);
+
+        /// <summary>The player's global rank and its guild's (0 outside a guild), as the leaderboards rank them.</summary>
+        internal static (int User, int Guild) Ranks(Call c)
+        {
+            string guild = c.Player.GuildId;
+            int guildRank = string.IsNullOrEmpty(guild) ? 0 : RankedGuilds(c, false).FindIndex(g => (string)g["_id"] == guild) + 1;
+            return (RankedUsers(c, false).FindIndex(u => u.Player) + 1, guildRank);
+        }
 
         /// <summary>An answer of another route of this server, asked as the player's session.</summary>
         static JToken Ask(Call c, string method, string path, string query, JObject body)
@@ -229,16 +234,16 @@ namespace GameServer
         }
 
         /// <summary>The player and the guilds' members, by trophies, then level.</summary>
-        static List<User> RankedUsers(Call c, bool local)
+        internal static List<User> RankedUsers(Call c, bool local)
         {
             Player p = c.Player;
-            var users = new List<User> { new(p.Nickname, p.Trophies, p.Level, p.GuildId, p.GuildIcon, p.Country, true) };
+            var users = new List<User> { new(p.Nickname, p.Trophies, p.Level, p.GuildId, p.GuildIcon, p.Country, true, p.GuildStatus) };
             foreach (JObject g in RankedGuilds(c, false))
             {
                 var members = Ask(c, "GET", "/guild/leaderboard", "guild=" + Uri.EscapeDataString((string)g["_id"]), new JObject())?["leaderboard"] as JArray;
                 foreach (JObject m in members?.OfType<JObject>() ?? Enumerable.Empty<JObject>())
                     if ((string)m["id"] != p.Nickname)
-                        users.Add(new User((string)m["id"], (int)m["trophies"], (int)m["level"], (string)g["_id"], (string)g["icon"], (string)g["region"], false));
+                        users.Add(new User((string)m["id"], (int)m["trophies"], (int)m["level"], (string)g["_id"], (string)g["icon"], (string)g["region"], false, (int)m["status"]));
             }
             return users.Where(u => !local || string.Equals(u.Region, p.Country, StringComparison.OrdinalIgnoreCase))
                 .OrderByDescending(u => u.Trophies).ThenByDescending(u => u.Level).ThenBy(u => u.Name, StringComparer.Ordinal).ToList();

@@ -130,7 +130,7 @@ namespace GameServer
 
         /// <summary>A hero of the game data as the client's Model.Character: its innate attack and first abilities, all
         /// selected (a hero's innate ability is always in its selection).</summary>
-        static JObject Character(JObject hero, int level)
+        internal static JObject Character(JObject hero, int level)
         {
             var abilities = new[] { (string)hero["base_abil"] }.Concat((hero["initial_abils"] as JArray ?? new JArray()).Select(t => (string)t))
                 .Where(a => a != null).ToList();

@@ -41,6 +41,7 @@ namespace GameServer
             if (c.Bool("consent"))
                 p.RequireConsent = false;
             Server.Log("login " + p.Nickname + " (" + p.Id + ")");
+            CountDay(c, p);
             return c.SignIn(p).Ok(p.UserJson(), user: true, inventory: true);
         }
 
@@ -81,20 +82,28 @@ namespace GameServer
             return c.Ok();
         }
 
-        /// <summary>The PVP season: season 1, which ends with the current month (UTC); ranks are 0 while unranked.</summary>
+        /// <summary>The PVP season: season 1, which ends with the current month (UTC); the player's and its guild's ranks as
+        /// the leaderboards have them (the guild's 0 outside a guild).</summary>
         static Reply PvpInfo(Call c)
         {
             DateTime now = DateTime.UtcNow;
             var end = new DateTimeOffset(now.Year, now.Month, 1, 0, 0, 0, TimeSpan.Zero).AddMonths(1);
-            return c.Ok(new JObject { ["season"] = 1, ["end_time"] = end.ToUnixTimeSeconds(), ["user_rank"] = 0, ["guild_rank"] = 0 });
+            var (user, guild) = MiscRoutes.Ranks(c);
+            return c.Ok(new JObject { ["season"] = 1, ["end_time"] = end.ToUnixTimeSeconds(), ["user_rank"] = user, ["guild_rank"] = guild });
         }
 
-        /// <summary>Counts the first call of each UTC day as a daily login and grants that day's calendar reward
-        /// (dailyrewardcalender); the monthly count starts again each month. The client adds the rewards' items itself, so
-        /// the answer carries the user and stats, not the inventory.</summary>
+        /// <summary>The day counted at login (CountDay) and the user with its counts. The client adds the rewards' items
+        /// itself, so the answer carries the user and stats, not the inventory.</summary>
         static Reply DailyRewards(Call c)
         {
-            Player p = c.Player;
+            CountDay(c, c.Player);
+            return c.Ok(c.Player.UserJson(), user: true);
+        }
+
+        /// <summary>Counts the first login or call of each UTC day as a daily login and grants that day's calendar reward
+        /// (dailyrewardcalender); the monthly count starts again each month.</summary>
+        static void CountDay(Call c, Player p)
+        {
             DateTime today = DateTime.UtcNow.Date;
             if (p.LastDailyLogin != today)
             {
@@ -111,7 +120,6 @@ namespace GameServer
                         Server.Log("daily reward " + key + " not granted");
                 }
             }
-            return c.Ok(p.UserJson(), user: true);
         }
 
         /// <summary>{nickname}: the name part, checked against the game data's nickname rules; the "#tag" stays.</summary>
@@ -126,12 +134,25 @@ namespace GameServer
             return c.Ok(c.Player.UserJson(), user: true);
         }
 
-        /// <summary>{nickname}: a player's profile; the server knows one player.</summary>
+        /// <summary>{nickname}: a player's profile: the player's, or a stand-in guild member's (its level, trophies and guild,
+        /// with the first hero of the game data at its level, no companions and no records).</summary>
         static Reply Profile(Call c)
         {
             Player p = c.State.Player;
             if (p == null || p.Nickname != c.Str("nickname"))
-                return c.Error(404, "ID_ERROR_PROCESSING_REQUEST");
+            {
+                MiscRoutes.User u = MiscRoutes.RankedUsers(c, false).FirstOrDefault(x => !x.Player && x.Name == c.Str("nickname"));
+                JObject hero = c.Data.Items("characters").FirstOrDefault(h => (string)h["cls"] != "ENEMY" && (string)h["cls"] != "COMPANION");
+                if (u == null || hero == null)
+                    return c.Error(404, "ID_ERROR_PROCESSING_REQUEST");
+                return c.Ok(new JObject
+                {
+                    ["user"] = new JObject { ["_id"] = u.Name, ["nickname"] = u.Name }, ["character"] = PvpRoutes.Character(hero, u.Level),
+                    ["stat"] = new JObject { ["level"] = u.Level, ["trophies"] = u.Trophies, ["guild_id"] = u.GuildId, ["guild_icon"] = u.GuildIcon, ["guild_status"] = u.Status },
+                    ["companions"] = new JArray(), ["pvp"] = new JObject { ["wins"] = 0, ["highest_trophies"] = u.Trophies },
+                    ["rr_campaign"] = new JObject { ["trophy"] = false, ["waves"] = 0 },
+                });
+            }
             JObject character = p.Characters.OfType<JObject>().FirstOrDefault(ch => (string)ch["gamedata_id"] == p.SelectedCharacter);
             var selected = (character?["sel_companions"] as JArray)?.Select(t => (string)t).ToHashSet();
             var companions = new JArray(p.Companions.OfType<JObject>().Where(co => selected != null && selected.Contains((string)co["id"])));
@@ -143,31 +164,29 @@ namespace GameServer
             });
         }
 
-        /// <summary>{nickname, min_level, in_guild}: players whose nickname contains the text, of at least that level;
-        /// players in a guild only with in_guild.</summary>
+        /// <summary>{nickname, min_level, in_guild}: the player and the guilds' stand-in members whose nickname contains the
+        /// text, of at least that level; those in a guild only with in_guild.</summary>
         static Reply Search(Call c)
         {
-            var users = new JArray();
-            Player p = c.State.Player;
             string text = c.Str("nickname") ?? "";
-            if (p != null && p.Nickname.Contains(text, StringComparison.OrdinalIgnoreCase) && p.Level >= c.Int("min_level")
-                && (c.Bool("in_guild") || string.IsNullOrEmpty(p.GuildId)))
-                users.Add(new JObject
+            var users = MiscRoutes.RankedUsers(c, false).Where(u => u.Name.Contains(text, StringComparison.OrdinalIgnoreCase) && u.Level >= c.Int("min_level")
+                                                                    && (c.Bool("in_guild") || string.IsNullOrEmpty(u.GuildId)))
+                .Select(u => new JObject
                 {
-                    ["nickname"] = p.Nickname, ["guild"] = p.GuildId, ["icon"] = p.GuildIcon, ["trophies"] = p.Trophies,
-                    ["level"] = p.Level, ["league"] = p.League,
+                    ["nickname"] = u.Name, ["guild"] = u.GuildId, ["icon"] = u.GuildIcon, ["trophies"] = u.Trophies,
+                    ["level"] = u.Level, ["league"] = u.Player ? c.Player.League : 0,
                 });
-            return c.Ok(new JObject { ["users"] = users });
+            return c.Ok(new JObject { ["users"] = new JArray(users) });
         }
 
-        /// <summary>{device_config}: the full-quality profile (the client's defaults) for a device with 3 GB of memory or
-        /// more, the low one below that.</summary>
+        /// <summary>{device_config}: the full-quality profile (the client's defaults, its "Highest") for a device with 3 GB
+        /// of memory or more, the low one below that; ids as the client's PlayerGFXLevel names them.</summary>
         static Reply RenderProfile(Call c)
         {
             int ram = (int?)c.Body["device_config"]?["ram"] ?? 0;
             if (ram >= 3072)
-                return c.Ok(new JObject { ["_id"] = "high" });
-            var low = new JObject { ["_id"] = "low" };
+                return c.Ok(new JObject { ["_id"] = "Highest" });
+            var low = new JObject { ["_id"] = "Low" };
             foreach (string flag in new[] { "character_fresnel", "character_specular", "character_emissive", "character_normalmap", "character_reflections",
                          "enviro_reflections", "enviro_fresnel", "enviro_specular", "enviro_emissive", "enviro_normalmap", "enviro_vertex_animation",
                          "postfx_bloom", "postfx_distortion", "postfx_shadows", "fx_flare" })

@@ -135,6 +135,8 @@ namespace Tests.Campaign
             Assert.Equal(new[] { "sc:50", "sc:50" }, res.DropsKeyValue.Select(d => d.Key + ":" + d.GetValue()));
             Assert.Equal(soft + 100, Account.Soft);
             Assert.Equal(Account.Soft, (int)client.UserStat.SoftCurrency);
+            // The node is not replayable: once completed it is refused.
+            Assert.NotNull(Await<ResponseError>(done => campaigns.StartCampaign(Data("c0_n1"), (err, drops) => done(err))));
 
             // The last node of chapter 0 opens chapter 1.
             res = Win("c0_n2", 3);
@@ -170,27 +172,41 @@ namespace Tests.Campaign
         public void ARaidOnANodeWithFewerThanThreeStarsIsRefused()
         {
             LoadChapter(0);
-            Win("c0_n1", 2);
+            Win("c0_n1", 3);
+            Win("c0_n2", 3);
+            LoadChapter(1);
+            Win("c1_n1", 2);
             GameObject go = WindowsManager.Instance.OpenWindow("UI/2.0_Campaign/2.2.5_BattleNode_1", UILayer.POPUP);
             var popup = go.GetComponent<CampaignNodePopupController>();
-            popup.SetUpPopup(Data("c0_n1"), campaigns.CurrentChapter.FindNode(1));
+            popup.SetUpPopup(Data("c1_n1"), campaigns.CurrentChapter.FindNode(1));
             Player.Frame();
 
             Assert.False(popup.RaidButton.GetComponent<UnityEngine.UI.Button>().interactable);
             Assert.Equal(LocalizationManager.Instance.Localize("ID_2_2_5_CANNOT_RAID"), popup.RaidText.text);
             ResponseError error = null;
-            Await<CampaignCompletedResponse>(done => campaigns.Raid(Data("c0_n1"), (err, res) => { error = err; done(res); }));
+            Await<CampaignCompletedResponse>(done => campaigns.Raid(Data("c1_n1"), (err, res) => { error = err; done(res); }));
             Assert.Equal("ID_2_2_5_CANNOT_RAID", error.message);
 
             // Three stars open the raid: it grants the node's win without a battle.
-            Win("c0_n1", 3);
-            popup.SetUpPopup(Data("c0_n1"), campaigns.CurrentChapter.FindNode(1));
+            Win("c1_n1", 3);
+            popup.SetUpPopup(Data("c1_n1"), campaigns.CurrentChapter.FindNode(1));
             Assert.True(popup.RaidButton.GetComponent<UnityEngine.UI.Button>().interactable);
             int soft = Account.Soft;
-            CampaignCompletedResponse raid = Await<CampaignCompletedResponse>(done => campaigns.Raid(Data("c0_n1"), (err, res) => { error = err; done(res); }));
+            CampaignCompletedResponse raid = Await<CampaignCompletedResponse>(done => campaigns.Raid(Data("c1_n1"), (err, res) => { error = err; done(res); }));
             Assert.Null(error);
-            Assert.Equal(soft + 50, Account.Soft);
-            Assert.Equal(3, campaigns.GetNodeStars(0, 1, 1));
+            Assert.Equal(soft + 80, Account.Soft);
+            Assert.Equal(3, campaigns.GetNodeStars(1, 1, 1));
+        }
+
+        [Fact]
+        public void AReviveUsesARevivePotionAndIsRefusedWithoutOne()
+        {
+            LoadChapter(0);
+            Assert.Null(Await<ResponseError>(done => campaigns.StartCampaign(Data("c0_n1"), (err, drops) => done(err))));
+            Assert.NotNull(Await<ResponseError>(campaigns.ReviveBattle));
+            lock (server.State) Account.Potions["revive_potion"] = 2;
+            Assert.Null(Await<ResponseError>(campaigns.ReviveBattle));
+            Assert.Equal(1, InventoryManager.Instance.GetQuantity("revive_potion"));
         }
 
         [Fact]
@@ -350,6 +366,7 @@ namespace Tests.Campaign
             Assert.NotNull(EventManager.Instance.GetCurrentEvent());
 
             // A won match in the running event puts the player on its leaderboard.
+            Assert.NotNull(Await<ResponseError>(done => EventManager.Instance.RequestMatch("enemy_monkey", (err, r) => done(err))));
             MatchStartResponse match = Await<MatchStartResponse>(done => EventManager.Instance.RequestMatch("lion", (err, r) => done(r)));
             Assert.NotEqual("lion", match.Opponent.Character.ID);
             Assert.NotNull(Await<MatchCompleteResponse>(done => EventManager.Instance.CompleteMatch("lion", 1, (err, r) => done(r))));

@@ -328,6 +328,7 @@ namespace Tests.Characters
 
             Assert.True(Pump(() => client.UserStat.SoftCurrency == soft + 2 * price), "the sale was not paid");
             Assert.Equal(1, InventoryManager.Instance.GetQuantity("evo_pearl"));
+            OnServer(p => Assert.False(p.Gems.ContainsKey("evo_pearl") || p.Potions.ContainsKey("evo_pearl"), "the sale wrote into other lists"));
             Assert.True(Pump(() => UnityEngine.Object.FindObjectsOfType<InventoryWidgetController>().Any(w => w.Name.text == "evo_pearl" && w.Amount.text == "x1")),
                 "the list does not show what is left");
         }

@@ -124,6 +124,8 @@ namespace Tests.Client
             Assert.Equal(player.Nickname, client.User.Nickname);
             Assert.Equal(player.Soft, (int)client.UserStat.SoftCurrency);
             Assert.Equal(player.Level, (int)client.UserStat.Level);
+            // The login counts the day, so the calendar shown at login has day 1 to claim.
+            Assert.Equal(1, client.User.MonthlyLogins);
             Assert.True(client.Client.Socket.IsOpen, "the login went over the socket");
             Assert.Equal(1, probe.Calls);
             Assert.Equal(new[] { ConnectionState.DISCONNECTED, ConnectionState.CONNECTING, ConnectionState.CONNECTED }, listener.States);
@@ -140,6 +142,7 @@ namespace Tests.Client
             Login();
             Assert.Equal(firstId, client.User.Id);
             Assert.Equal(2, probe.Calls);
+            Assert.Equal(1, client.User.MonthlyLogins);
         }
 
         System.Collections.IEnumerator Ready(Action done)

@@ -209,7 +209,13 @@ namespace Tests.Guilds
             Join(Seeded);
             ChatMessage dorothys = ChatManager.Instance.Messages.Single(m => m.MessageType == GuildMessageTypes.ASK_DONATION);
             string wanted = dorothys.Payload.ItemId;
-            lock (server.State) Account.Grant(server.Tables, wanted, 2);
+            // A card the request screen offers (SelectCardPopupController: ON_USE and INNATE): each stand-in member gives one.
+            Assert.Contains(GamedataManager.Instance.Gamedata.Abilities.FindByPK(wanted).ActivationType, new[] { GameplayCommon.ActivationTypes.ON_USE, GameplayCommon.ActivationTypes.INNATE });
+            Assert.Equal(0, CharacterManager.Instance.FindOwnedAbilityById(wanted).Accumulated);
+            var (askError, request) = Call<ChatMessage>(done => client.GuildService.AskDonation(wanted, done));
+            Assert.Null(askError);
+            Assert.Equal(2, request.StatusCounter);
+            Assert.True(request.StatusCounter <= request.Payload.DonationMax);
             Call<System.Collections.Generic.List<Character>>(done => CharacterManager.Instance.GetCharacters(done));
             Assert.Equal(2, CharacterManager.Instance.FindOwnedAbilityById(wanted).Accumulated);
             int soft = client.UserStat.SoftCurrency;
@@ -223,21 +229,20 @@ namespace Tests.Guilds
             Assert.Equal(soft + GamedataManager.Instance.Gamedata.DonationRewards.GetCurrencyRewardForRarity(rarity), (int)client.UserStat.SoftCurrency);
             Assert.Equal(1, (int)client.UserStat.Donations);
 
-            // The player's own request: each stand-in member holding a copy gives one.
-            const string asked = "lion_strike";
-            Assert.Equal(0, CharacterManager.Instance.FindOwnedAbilityById(asked).Accumulated);
-            var (askError, request) = Call<ChatMessage>(done => client.GuildService.AskDonation(asked, done));
-            Assert.Null(askError);
-            Assert.Equal(2, request.StatusCounter);
-            Assert.True(request.StatusCounter <= request.Payload.DonationMax);
-            Call<System.Collections.Generic.List<Character>>(done => CharacterManager.Instance.GetCharacters(done));
-            Assert.Equal(2, CharacterManager.Instance.FindOwnedAbilityById(asked).Accumulated);
-            Assert.Equal(1, CharacterManager.Instance.FindOwnedAbilityById(wanted).Accumulated);
-
             // Until the donation timer runs out, no further request.
             InventoryToken timer = InventoryManager.Instance.Inventory.GetToken(GamedataManager.Instance.Gamedata.Constants.GetCardDonationTimerTokenId());
             Assert.True(timer.ExpiresAt > client.GetUTCTime());
-            Assert.Equal("ID_ERROR_DONATION_TIMER_NOT_EXPIRED", Call<ChatMessage>(done => client.GuildService.AskDonation(asked, done)).Error.message);
+            Assert.Equal("ID_ERROR_DONATION_TIMER_NOT_EXPIRED", Call<ChatMessage>(done => client.GuildService.AskDonation(wanted, done)).Error.message);
+        }
+
+        [Fact]
+        public void AStandInMemberTakesUpAFriendlyBattleChallenge()
+        {
+            Join(Seeded);
+            var (error, match) = Call<MatchFoundResponse>(done => client.GuildService.FriendlyRequest("lion", (m, e) => done(e, m)));
+            Assert.Null(error);
+            Assert.Equal(client.User.Nickname, match.pc.Nickname);
+            Assert.Equal(1, ChatManager.Instance.Messages.Last(m => m.MessageType == GuildMessageTypes.FRIENDLY_BATTLE).StatusCounter);
         }
 
         [Fact]
@@ -255,6 +260,9 @@ namespace Tests.Guilds
             Assert.Null(error);
             Assert.Equal(1, approved.StatusCounter);
             Assert.Equal(2, Call<GuildInfoResponse>(done => client.GuildService.GetGuildInfo(guild.ID, done)).Result.Guild.TotalUsers);
+            // The member is found and its profile is in the leader's guild (where UserProfileController shows the kick).
+            Assert.Equal(asked.From, Assert.Single(Call<SearchUserResponse>(done => client.UserService.SearchUser(new SearchUserQuery { NickName = "toto", AlreadyInGuild = true }, done)).Result.Users).Nickname);
+            Assert.Equal(guild.ID, Call<UserProfileResponse>(done => client.UserService.GetUserProfile(asked.From, done)).Result.Stat.GuildId);
 
             var (kickError, kicked) = Call<ChatMessage>(done => client.GuildService.KickUser(asked.From, done));
             Assert.Null(kickError);

@@ -218,6 +218,9 @@ namespace Tests.Misc
             opened.Close();
             Assert.True(Pump(() => Math.Abs(Account.MusicVolume - 0.25f) < 1e-6), "the volume was not saved");
             Assert.Equal(1f, Account.SfxVolume);
+            // The graphics profiles the server picks carry ids the client knows.
+            foreach (int ram in new[] { 1024, 4096 })
+                Assert.NotEqual(-1, PlayerGFXLevel.GetGFXLevelFromProfile(Await<RenderProfile>(done => client.UserService.GetServerProfile(new DeviceConfig { Ram = ram }, (err, p) => done(p)))));
         }
 
         [Fact]
@@ -296,6 +299,9 @@ namespace Tests.Misc
             Assert.Equal(new[] { 1, 2, 3 }, global.TopLeaderboardList.Select(u => u.Position));
             Assert.Equal(new long[] { 640, 300, 210 }, global.TopLeaderboardList.Select(u => u.Trophies));
             Assert.Equal(2, global.User.Position);
+            // The PVP screen's season info ranks the player the same way.
+            Assert.Null(Await<ResponseError>(client.UserService.GetPvpInfo));
+            Assert.Equal((2, 0), (PVPMainController.SeasonInfo.UserRank, PVPMainController.SeasonInfo.GuildRank));
 
             UserLeaderboardResponse local = Await<UserLeaderboardResponse>(done => client.GuildService.GetLocalUserLeaderboard((err, res) => done(res)));
             Assert.Equal(Account.Nickname, Assert.Single(local.TopLeaderboardList).Id);

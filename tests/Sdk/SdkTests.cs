@@ -144,6 +144,18 @@ namespace Tests.Sdk
         }
 
         [Fact]
+        public void EventWithASignatureTheServerDidNotHandOut_IsRefused()
+        {
+            Directory.CreateDirectory(confDir);
+            File.WriteAllText(Path.Combine(confDir, "sig.json"), "forged");
+            NxAnalytics.Instance.init("test-key", "dev", null);
+            NxAnalytics.Instance.SendMessage("fte", new Dictionary<string, object> { { "str_1", tag } });
+            Assert.True(WaitUntil(() => Logged("api/raw"), 15), "no refused send");
+            Assert.Null(Received());
+            Assert.Single(Directory.GetFiles(dataDir));
+        }
+
+        [Fact]
         public void EventSavedWhileServerIsDown_IsSentWhenItAnswersAgain()
         {
             NxAnalytics.Instance.init("test-key", "dev", null);
@@ -154,7 +166,7 @@ namespace Tests.Sdk
             Assert.True(WaitUntil(() => Logged("api/raw"), 15), "no failed send");
             Assert.Single(Directory.GetFiles(dataDir));
 
-            host = new AnalyticsHost(port, new GameServer.Analytics(port));
+            host = new AnalyticsHost(port, host.Analytics);
             Assert.True(WaitUntil(() => Received() != null, 15), "event not sent after the server came back");
             Assert.Equal("fte", (string)Received()["et"]);
         }
