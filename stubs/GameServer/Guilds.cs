@@ -85,8 +85,8 @@ namespace GameServer
 
         // ---- guilds ----------------------------------------------------------------------------------------------
 
-        /// <summary>The guild to be found before anyone creates one: two stand-in members, the leader's welcome and the
-        /// other member's card request.</summary>
+        /// <summary>The guild to be found before anyone creates one: two stand-in members (at levels the game data's
+        /// playerexperience has a next level for, as a profile shows it), the leader's welcome and the other member's card request.</summary>
         void Seed(Call c)
         {
             if (guilds.Count > 0)
@@ -95,7 +95,7 @@ namespace GameServer
             var cards = c.Data.Items("abilities").Concat(c.Data.Items("companions"))
                 .Where(row => ((int?)row["rarity"] ?? 1) <= highest).Select(row => (string)row["id"]).ToList();
             var g = new Guild { Id = "Emerald City", Message = "Friends of the Emerald City", Icon = "guild_icon_default", Region = "global", Type = Open };
-            Member glinda = StandIn("Glinda#1001", 12, 640, 30, LeaderRank, cards, 2), dorothy = StandIn("Dorothy#1002", 6, 210, 8, MemberRank, cards, 1);
+            Member glinda = StandIn("Glinda#1001", 9, 640, 30, LeaderRank, cards, 2), dorothy = StandIn("Dorothy#1002", 6, 210, 8, MemberRank, cards, 1);
             g.Members.Add(glinda);
             g.Members.Add(dorothy);
             guilds.Add(g);
