@@ -148,7 +148,7 @@ namespace GameServer
                 return c.Ok(new JObject
                 {
                     ["user"] = new JObject { ["_id"] = u.Name, ["nickname"] = u.Name }, ["character"] = PvpRoutes.Character(hero, u.Level),
-                    ["stat"] = new JObject { ["level"] = u.Level, ["trophies"] = u.Trophies, ["guild_id"] = u.GuildId, ["guild_icon"] = u.GuildIcon, ["guild_status"] = u.Status },
+                    ["stat"] = new JObject { ["level"] = u.Level, ["trophies"] = u.Trophies, ["guild_id"] = u.GuildId, ["guild_icon"] = u.GuildIcon, ["guild_status"] = u.Status, ["league"] = League(c, u) },
                     ["companions"] = new JArray(), ["pvp"] = new JObject { ["wins"] = 0, ["highest_trophies"] = u.Trophies },
                     ["rr_campaign"] = new JObject { ["trophy"] = false, ["waves"] = 0 },
                 });
@@ -174,10 +174,14 @@ namespace GameServer
                 .Select(u => new JObject
                 {
                     ["nickname"] = u.Name, ["guild"] = u.GuildId, ["icon"] = u.GuildIcon, ["trophies"] = u.Trophies,
-                    ["level"] = u.Level, ["league"] = u.Player ? c.Player.League : 0,
+                    ["level"] = u.Level, ["league"] = League(c, u),
                 });
             return c.Ok(new JObject { ["users"] = new JArray(users) });
         }
+
+        /// <summary>The player's league; a stand-in's is the highest of the game data's pvpleagues its trophies reach.</summary>
+        static int League(Call c, MiscRoutes.User u) =>
+            u.Player ? c.Player.League : c.Data.Items("pvpleagues").Where(l => (int)l["req"] <= u.Trophies).Select(l => (int)l["num"]).DefaultIfEmpty().Max();
 
         /// <summary>{device_config}: the full-quality profile (the client's defaults, its "Highest") for a device with 3 GB
         /// of memory or more, the low one below that; ids as the client's PlayerGFXLevel names them.</summary>
