@@ -468,7 +468,7 @@ namespace GameServer
                 {
                     lock (c.State)
                         if ((int)msg["_c"] == 0 && g.Members.Contains(standIn) && g.Members.Any(m => m.Player == c.Player))
-                            Accepted(c, g, msg, standIn.Nickname);
+                            Accepted(c, g, msg, standIn.Nickname, standIn.Nickname);
                 });
             return c.Ok(new JObject { ["message"] = msg.DeepClone() });
         }
@@ -495,14 +495,15 @@ namespace GameServer
                 return c.Error(400, BadRequest);
             if ((long)msg["_t"] / 1000 + c.Data.IntConstant("friendly_match_request_max_timeout_seconds", 60) < State.Now())
                 return c.Error(400, "ID_20_GUILDS_FRIENDLYBATTLE_EXPIRED");
-            return Accepted(c, g, msg, c.Player.Nickname) ?? c.Ok();
+            return Accepted(c, g, msg, c.Player.Nickname, (string)msg["from"]) ?? c.Ok();
         }
 
-        /// <summary>Makes the match of an accepted challenge and announces it with matchFound (a PVP request answers a player
-        /// without a league in its answer, so that one is pushed here); marks the challenge taken by target. Null when made.</summary>
-        Reply Accepted(Call c, Guild g, JObject msg, string target)
+        /// <summary>Makes the match of an accepted challenge against the opponent and announces it with matchFound (a PVP
+        /// request answers a player without a league in its answer, so that one is pushed here); marks the challenge taken by
+        /// target. Null when made.</summary>
+        Reply Accepted(Call c, Guild g, JObject msg, string target, string opponent)
         {
-            Reply match = c.Server.Routes.Handle(c.Server, "POST", "/match/request", "", c.Headers, "{}");
+            Reply match = c.Server.Routes.Handle(c.Server, "POST", "/match/request", "", c.Headers, new JObject { ["opponent"] = opponent }.ToString());
             if (match == null || match.Status != 200)
                 return match ?? c.Error(500, "ID_ERROR_SERVER_UNAVAIL");
             if (Json.ParseObject(match.Text)?["result"] is JObject found && (bool?)found["async"] == true)

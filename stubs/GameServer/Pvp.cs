@@ -54,7 +54,8 @@ namespace GameServer
         /// <summary>A match against a stand-in. The team the client sends (a JSON list, which the route framework does not
         /// pass on) is the one the server holds: the selected character and its selected companions. A live match is
         /// answered over the socket with matchFound; an async or training match in the answer itself. Live opponents are
-        /// for ranked players: a player without a league yet is matched async, against the opponent's recorded team.</summary>
+        /// for ranked players: a player without a league yet is matched async, against the opponent's recorded team. A guild's
+        /// friendly battle (GuildRoutes) names the opponent, the member on the other side, in the body's "opponent".</summary>
         Reply Request(Call c, bool async, bool trainer)
         {
             Player p = c.Player;
@@ -82,7 +83,7 @@ namespace GameServer
             m.OppLead = m.PlayerActors;
             m.Pc = Info(p.Nickname, p.Trophies, p.Level, p.GuildId, p.GuildIcon, new JArray(pchars.Where(t => t.Type != JTokenType.Null).Select(t => t.DeepClone())));
             // A trainer's name is a localization key (the client localizes it); a player's name is "name#tag".
-            string name = trainer ? (string)hero["fid"] : Name(hero) + "#" + ((m.Seed % 9000) + 1000);
+            string name = trainer ? (string)hero["fid"] : c.Str("opponent") ?? Name(hero) + "#" + ((m.Seed % 9000) + 1000);
             m.Opponent = Info(name, trainer ? 0 : p.Trophies, p.Level, null, null, team);
             match = m;
             Server.Log("match " + m.Id + (async ? " (async)" : trainer ? " (training)" : "") + ": " + lead + " vs " + hero["id"]);

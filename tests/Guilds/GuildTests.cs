@@ -241,7 +241,7 @@ namespace Tests.Guilds
             Join(Seeded);
             var (error, match) = Call<MatchFoundResponse>(done => client.GuildService.FriendlyRequest("lion", (m, e) => done(e, m)));
             Assert.Null(error);
-            Assert.Equal(client.User.Nickname, match.pc.Nickname);
+            Assert.Equal((client.User.Nickname, "Glinda#1001"), (match.pc.Nickname, match.opponent.Nickname));
             Assert.Equal(1, ChatManager.Instance.Messages.Last(m => m.MessageType == GuildMessageTypes.FRIENDLY_BATTLE).StatusCounter);
         }
 
