@@ -71,7 +71,7 @@ public class AITargetScheme : AISchemeBase
     }
 
     /// <summary>
-    /// When GetFightType is not NONE, only position 0 counts as PC, whatever the owner. Otherwise
+    /// When GetFightType is not TYPE_NORMAL, only position 0 counts as PC, whatever the owner. Otherwise
     /// PC also requires the "player" owner.
     /// </summary>
     public bool IsPlayerType(ActorController actor, PlayerTypes t)

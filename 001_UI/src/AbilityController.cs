@@ -1475,7 +1475,7 @@ public class AbilityController :
 				for(int i = 0; i < ECFXActions.Count; ++i)
 				{
 					ECFXController ecfx = ECFXActions[i];
-					if(ecfx == null || ecfx.Target != GameplayCommon.TargetTypes.SINGLE || ecfx.SelfCastOnly == false)
+					if(ecfx == null || ecfx.Target != GameplayCommon.TargetTypes.SOURCE || ecfx.SelfCastOnly == false)
 					{
 						continue;
 					}

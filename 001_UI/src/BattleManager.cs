@@ -150,9 +150,6 @@ public class BattleManager : MonoBehaviour, IBattleActorListener, IAbilityListen
 	{
 		public int total_mana_used;
 		public int total_special_gained;
-		public int revives_used;
-		public int innate_abilities_used;
-		public int other_abilities_used;
 	}
 
 	/// <summary>
@@ -616,10 +613,6 @@ public class BattleManager : MonoBehaviour, IBattleActorListener, IAbilityListen
 		}
 		Factory.Reactivate(actor);
 		actor.Revive(onReady, refillHealth);
-		if (actor.OwnerID == PLAYER && actor.PositionIndex == 0)
-		{
-			battleStats.revives_used++;
-		}
 	}
 
 	// ================================================================================================================
@@ -1237,19 +1230,19 @@ public class BattleManager : MonoBehaviour, IBattleActorListener, IAbilityListen
 			yield break;
 		}
 
-		if (_config != null && _config.Campaign != null && win && Setup.ShouldCallServer() && CampaignManager.Instance != null)
+		if (_config != null && _config.Campaign != null && Setup.ShouldCallServer() && CampaignManager.Instance != null)
 		{
 			CampaignManager.CompleteCampaignConfig completeConfig = new CampaignManager.CompleteCampaignConfig();
 			completeConfig.Data = _config.Campaign;
 			completeConfig.IsEventBattle = _config.ModeData != null && _config.ModeData.IsEventBattle;
 			completeConfig.HealthUsed = GetHealthUsed();
-			CampaignManager.Instance.CompleteCampaign(completeConfig, GetStarRating(true), (err, res) =>
+			CampaignManager.Instance.CompleteCampaign(completeConfig, GetStarRating(win), (err, res) =>
 			{
 				if (err != null)
 				{
 					UnityEngine.Debug.LogError("[Battle] Campaign completion failed: " + err);
 				}
-				ShowCampaignResults(true, res);
+				ShowCampaignResults(win, res);
 			});
 			yield break;
 		}
@@ -2371,15 +2364,6 @@ public class BattleManager : MonoBehaviour, IBattleActorListener, IAbilityListen
 		if (a.IsPC() && a.OwnerID == PLAYER)
 		{
 			battleWaveStats.LogAbilityUsed(ability.AbilityBase);
-			AbilityData data = ability.AbilityBase.GetAbilityData();
-			if (data != null && data.ActivationType == GameplayCommon.ActivationTypes.INNATE)
-			{
-				battleStats.innate_abilities_used++;
-			}
-			else
-			{
-				battleStats.other_abilities_used++;
-			}
 		}
 	}
 
@@ -2478,9 +2462,6 @@ public class BattleManager : MonoBehaviour, IBattleActorListener, IAbilityListen
 		info.result_duration = (int)(Time.realtimeSinceStartup - _battleStartTime);
 		info.c_character = GetLeadCharacterID();
 		info.c_loadout = GetLeadLoadout();
-		info.c_innate_abilities_used = battleStats.innate_abilities_used;
-		info.c_other_abilities_used = battleStats.other_abilities_used;
-		info.c_revives_used = battleStats.revives_used;
 		info.c_mana_used = battleStats.total_mana_used;
 		info.c_energy_gained = battleStats.total_special_gained;
 		info.c_waves_cleared = (int)CurrentWaveIndex + (win ? 1 : 0);

@@ -175,12 +175,8 @@ namespace GameplayCommon
         ADJACENT_ALL,
         AOE,
         RANDOM,
-        CLOSEST
-    }
-
-    public enum WinType
-    {
-        NONE
+        CLOSEST,
+        SOURCE
     }
 
     /// <summary>

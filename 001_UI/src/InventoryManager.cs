@@ -78,7 +78,8 @@ public class InventoryManager : MonoBehaviour
                 return;
             }
             UpdateInventory(response.Inventory);
-            callback(null);
+            // The server's answer holds the inventory only: the heroes a potion changed are fetched again.
+            CharacterManager.Instance.GetCharacters((error, characters) => callback(error));
         });
     }
 

@@ -73,7 +73,7 @@ namespace Cyletix.UnityNxSignal
                             {
                                 responseString = reader.ReadToEnd();
                             }
-                            NxLogger.Instance.LogError("Failed Sending POST Request to " + SERVER_URL + " payload: " + data + " error message: " + webEx.Message + " " + responseString);
+                            NxLogger.Instance.LogError("Failed Sending POST Request to " + SERVER_URL + " payload: " + data + " error message: " + e.Message + " " + responseString);
                             OnFail(this._data);
                             isRequestCallComplete = true;
                         }

@@ -98,8 +98,8 @@ namespace GameServer
             return c.Ok(new JObject { ["battle_id"] = battleId, ["drops"] = new JArray(drops.Select(d => d.Key).Distinct()) });
         }
 
-        /// <summary>{campaign {chapter, difficulty, node, value}, chr_id, battle_id, char, healthUsed}: a won battle (with its
-        /// stars in value) or a visited treasure/dialogue node. Records the stars, grants the rewards and, for a Rainbow Road
+        /// <summary>{campaign {chapter, difficulty, node, value}, chr_id, battle_id, char, healthUsed}: a battle (with its
+        /// stars in value, 0 when lost) or a visited treasure/dialogue node. Records the stars, grants the rewards and, for a Rainbow Road
         /// wave, keeps the health the hero used.</summary>
         Reply Complete(Call c)
         {
@@ -118,8 +118,8 @@ namespace GameServer
                 battles.Remove(battleId);
                 chr = b.Character;
             }
-            int stars = battle ? Math.Clamp(Stars(c), 1, 3) : 1;
-            var drops = Reward(c, row, stars, true);
+            int stars = battle ? Math.Clamp(Stars(c), 0, 3) : 1;
+            var drops = stars > 0 ? Reward(c, row, stars, true) : Lost(c, row);
 
             if (chapter >= RainbowFirstChapter)
             {
@@ -130,7 +130,7 @@ namespace GameServer
                 p.RainbowWaves = Math.Max(p.RainbowWaves, waves);
                 p.RainbowTrophy |= waves == c.Data.Items("campaign").Count(r => (int)r["chapter"] >= RainbowFirstChapter);
             }
-            return Completion(c, row, drops, chr, (int?)row["chr_win_xp"] ?? 0);
+            return Completion(c, row, drops, chr, (int?)row[stars > 0 ? "chr_win_xp" : "chr_lose_xp"] ?? 0);
         }
 
         /// <summary>{campaign, chr_id}: opens a gate once the player holds the items it asks for (items_prereq).</summary>
@@ -504,6 +504,16 @@ namespace GameServer
                 foreach (var r in Pairs(next?["rewards"]))
                     p.Grant(c.Data, r.Key, r.Value);
             });
+            return drops;
+        }
+
+        /// <summary>A lost battle (no stars): the lost essence (l_gold), and no stars recorded.</summary>
+        static List<KeyValuePair<string, int>> Lost(Call c, JObject row)
+        {
+            string soft = (string)c.Data.Items("items").FirstOrDefault(i => (int?)i["type"] == 6)?["id"];
+            var drops = new List<KeyValuePair<string, int>>();
+            if (((int?)row["l_gold"] ?? 0) > 0 && soft != null && c.Player.Grant(c.Data, soft, (int)row["l_gold"]))
+                drops.Add(new KeyValuePair<string, int>(soft, (int)row["l_gold"]));
             return drops;
         }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using static BELNEZA.AssetManager;
@@ -41,14 +42,14 @@ namespace UI
             StopEC();
             if (string.IsNullOrEmpty(ECString) || FXManager.Instance == null)
             {
-                FireCallback();
+                StartCoroutine(FireCallbackNextFrame());
                 return;
             }
 
             _ec = FXManager.Instance.LoadFX(ECString, gameObject, AssetStorage.TEMPORARY);
             if (_ec == null)
             {
-                FireCallback();
+                StartCoroutine(FireCallbackNextFrame());
                 return;
             }
 
@@ -104,7 +105,7 @@ namespace UI
         }
 
         /// <summary>
-        /// Runs once, when the next EC played ends (or at once when there is none to play).
+        /// Runs once, when the next EC played ends (or on the next frame when there is none to play).
         /// </summary>
         public void RegisterCallback(Action callback)
         {
@@ -141,6 +142,15 @@ namespace UI
                     OccludingObjects[i].SetActive(!hide);
                 }
             }
+        }
+
+        /// <summary>
+        /// With no EC to play, the callback still comes after the call that played, as an END would.
+        /// </summary>
+        private IEnumerator FireCallbackNextFrame()
+        {
+            yield return null;
+            FireCallback();
         }
 
         private void FireCallback()

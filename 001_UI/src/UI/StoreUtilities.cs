@@ -84,7 +84,7 @@ namespace UI
         {
             // Balance is checked on the client only. The server call below can still fail, and
             // that failure comes back through err.
-            if (ClientManager.Instance.UserStat.SoftCurrency >= product.Price)
+            if (ClientManager.Instance.UserStat.GetCurrency((int)product.GenericProductCurrencyType) >= product.Price)
             {
                 WindowsManager.ShowThrobber("default_throbber", true);
                 ProductsManager.Instance.BuyPrismShopItem(product, (ResponseError err, PrismShop shop) =>
@@ -127,7 +127,7 @@ namespace UI
         /// </summary>
         public static void OnPurchaseMultiplePrism(PrismShopItem product, bool inStore, System.Action callback)
         {
-            if (ClientManager.Instance.UserStat.SoftCurrency >= product.PriceMulti)
+            if (ClientManager.Instance.UserStat.GetCurrency((int)product.GenericProductCurrencyType) >= product.PriceMulti)
             {
                 WindowsManager.ShowThrobber("default_throbber", true);
                 ProductsManager.Instance.BuyMultiplePrismShopItems(product, (ResponseError err, PrismShop shop) =>

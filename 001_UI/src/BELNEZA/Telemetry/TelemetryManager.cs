@@ -45,21 +45,13 @@ namespace BELNEZA.Telemetry
 			}
 		}
 
-		public bool IsEnabled(string eventType, string eventId = null)
-		{
-			if (!_started || GamedataManager.Instance == null || GamedataManager.Instance.Gamedata == null || GamedataManager.Instance.Gamedata.Telemetry == null)
-			{
-				return false;
-			}
-			return GamedataManager.Instance.Gamedata.Telemetry.GetEnabled(eventType, eventId);
-		}
-
 		/// <summary>
 		/// The event's fields become the event's values under their own names; eventType names the event.
 		/// </summary>
 		public void Send(RedshiftAnalytics stat)
 		{
-			if (stat == null || !IsEnabled(stat.eventType, stat.str_1))
+			if (stat == null || !_started || GamedataManager.Instance == null || GamedataManager.Instance.Gamedata == null || GamedataManager.Instance.Gamedata.Telemetry == null
+				|| !GamedataManager.Instance.Gamedata.Telemetry.GetEnabled(stat.eventType, stat.str_1))
 			{
 				return;
 			}

@@ -41,6 +41,8 @@ namespace BELNEZA.Keystone.UI
         private Dictionary<string, Stack<ScrollViewCell>> _pool = new Dictionary<string, Stack<ScrollViewCell>>();
         private Dictionary<string, float> _cellSizes = new Dictionary<string, float>();
         private Coroutine _scrolling;
+        private int? _pendingIndex;
+        private bool _pendingAnimated;
 
         public int PageCount
         {
@@ -141,11 +143,18 @@ namespace BELNEZA.Keystone.UI
         }
 
         /// <summary>
-        /// Scrolls so that the cell at index starts the viewport (as far as the content allows).
+        /// Scrolls so that the cell at index starts the viewport (as far as the content allows);
+        /// a list still to be rebuilt scrolls at its rebuild, once its Delegate has set its data.
         /// </summary>
         public void ScrollToIndex(int index, bool animated)
         {
-            Rebuild();
+            if (_dirty)
+            {
+                _pendingIndex = index;
+                _pendingAnimated = animated;
+                return;
+            }
+
             if (_offsets.Count == 0)
             {
                 return;
@@ -269,6 +278,12 @@ namespace BELNEZA.Keystone.UI
 
             Position = Position;
             UpdateCells();
+            if (_pendingIndex.HasValue)
+            {
+                int index = _pendingIndex.Value;
+                _pendingIndex = null;
+                ScrollToIndex(index, _pendingAnimated);
+            }
         }
 
         /// <summary>
