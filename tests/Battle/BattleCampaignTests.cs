@@ -90,8 +90,8 @@ namespace Tests.Battle
             CharacterManager.Instance.SelectCharacterById("lion");
         }
 
-        [Fact]
-        public void WonCampaignBattleIsCompletedOnTheServer()
+        /// <summary>The lion's battle on node c0_n1, started on the server as the campaign map starts it.</summary>
+        BattleMode.ModeData StartNode()
         {
             GiveLion();
             var campaigns = CampaignManager.Instance;
@@ -104,14 +104,42 @@ namespace Tests.Battle
             BattleMode.ModeData data = BattleTests.CampaignBattle("c0_n1", 10);
             campaigns.StartCampaign(data.SelectedCampaign, (err, drops) => { Assert.Null(err); started = true; });
             Assert.True(Player.RunUntil(() => started, 1000, 10));
+            return data;
+        }
 
-            BattleManager bm = BattleTests.StartBattle(data);
+        [Fact]
+        public void WonCampaignBattleIsCompletedOnTheServer()
+        {
+            var campaigns = CampaignManager.Instance;
+            BattleManager bm = BattleTests.StartBattle(StartNode());
             Assert.True(BattleTests.RunUntilOver(600), "the battle never ended");
             Assert.True(bm.PlayerWon, "the level 10 side lost to one monkey");
 
             // Two seconds after the win the result goes to /campaign/complete; the node then holds its stars.
             Assert.True(Player.RunUntil(() => campaigns.GetNodeStars(0, 1, 1) > 0, 3000, 5), "the completion did not reach the server");
             Assert.InRange(campaigns.GetNodeStars(0, 1, 1), 1, 3);
+        }
+
+        [Fact]
+        public void LostCampaignBattlePaysWhatTheDataGivesForALoss()
+        {
+            BattleMode.ModeData data = StartNode();
+            BattleManager bm = BattleTests.StartBattle(data);
+            int soft;
+            lock (server.State) soft = server.State.Player.Soft;
+
+            foreach (ActorController actor in bm.Factory.ActorPool.Where(a => a.OwnerID == "player").ToList()) actor.Kill();
+            global::UI.RevivePopupController revive = null;
+            Assert.True(Player.RunUntil(() => (revive = UnityEngine.Object.FindObjectOfType<global::UI.RevivePopupController>()) != null, 3000, 5), "no revive offered");
+            revive.OnClickGiveUp();
+
+            Assert.True(Player.RunUntil(() => { lock (server.State) return server.State.Player.Soft != soft; }, 3000, 5), "the loss was not reported");
+            lock (server.State)
+            {
+                Assert.Equal(soft + data.SelectedCampaign.CurrencyLose, server.State.Player.Soft);
+                Assert.Equal(data.SelectedCampaign.CharacterLoseXP, (int)server.State.Player.Characters.OfType<JObject>().First(h => (string)h["gamedata_id"] == "lion")["xp"]);
+            }
+            Assert.True(CampaignManager.Instance.GetNodeStars(0, 1, 1) < 1, "the lost node got stars");
         }
     }
 }

@@ -442,6 +442,29 @@ namespace Tests.Battle
         }
 
         [Fact]
+        public void AKilledCastersEffectsOnItselfEndWithItAndOthersGoOn()
+        {
+            Hero("lion");
+            BattleManager bm = StartBattle(CampaignBattle("c0_n1"), holdTurns: true);
+            ActorController lion = Actor("player", 0);
+            AbilityController ability = GiveAbility(lion, "test_stunner", Stun, GameplayCommon.FactionTypes.ENEMY);
+            // Two lasting effects the ability cast on the lion: one aimed at its source, one at a single target.
+            var own = new ECFXController { ID = "test_own", Target = GameplayCommon.TargetTypes.SOURCE, SelfCastOnly = true, Persistent = true };
+            var other = new ECFXController { ID = "test_other", Target = GameplayCommon.TargetTypes.SINGLE, SelfCastOnly = true, Persistent = true };
+            ability.ECFXActions.AddRange(new[] { own, other });
+            own.Activate(new List<ActorController> { lion });
+            other.Activate(new List<ActorController> { lion });
+            FX Effect(string id) => UnityEngine.Object.FindObjectsOfType<FX>().Single(f => f.name == "ec_" + id + "_default");
+            Assert.True(Effect("test_own").loop && Effect("test_other").loop);
+
+            lion.Kill();
+
+            Assert.True(Player.RunUntil(() => lion.Dead, 30 * 10), "the lion did not die");
+            Assert.False(Effect("test_own").loop);
+            Assert.True(Effect("test_other").loop);
+        }
+
+        [Fact]
         public void HazardFillsManaOnItsSidesTurnsOnly()
         {
             Hero("lion");

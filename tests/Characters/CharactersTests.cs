@@ -275,6 +275,26 @@ namespace Tests.Characters
         }
 
         [Fact]
+        public void ATalentPotionUsedOnTheHeroScreenGivesTheHeroItsNewTalent()
+        {
+            OnServer(p => p.Potions["talent_xp_potion"] = 1);
+            CharacterManagementController heroes = OpenHeroes();
+            Character hero = heroes.SelectedCharacter;
+            string before = (int)hero.TalentLevel + "/" + (int)hero.TalentXp;
+            heroes.OnTabBecameActive((int)CharacterManagementController.Tabs.Skills);
+
+            heroes.SkillsTab.OpenPotionSelect();
+            Find<SelectItemCellController>().OnSelect();
+            heroes.SkillsTab.UsePotion();
+
+            Assert.True(Pump(() => { lock (server.State) return Account.Potions["talent_xp_potion"] == 0; }), "the potion was not used");
+            string talent;
+            lock (server.State) talent = ServerHero(hero.ID)["talent_level"] + "/" + ServerHero(hero.ID)["talent_xp"];
+            Assert.NotEqual(before, talent);
+            Assert.True(Pump(() => (int)hero.TalentLevel + "/" + (int)hero.TalentXp == talent), "the hero keeps its talent " + before);
+        }
+
+        [Fact]
         public void EvolvingAHeroTakesItsItemsAndGivesItsSkinAndSlots()
         {
             OnServer(p => { p.Level = 5; p.Recipes["evo_pearl"] = 5; });
@@ -302,8 +322,10 @@ namespace Tests.Characters
             GemCraftController craft = Find<GemCraftController>();
 
             Player.RunFrames(2);
-            // What the gem's cell does when tapped.
-            craft.SelectGem(ruby2);
+            // It opens on the highest tier the player's level allows; the player then taps the tier-2 cell.
+            GemData shown = GamedataManager.Instance.Gamedata.Gems.Items.Last(g => g.Type == ruby2.Type && g.RequiredLevel <= client.UserStat.Level);
+            Assert.Equal(shown.GetLocalizedName(), craft.SelectedGemName.text);
+            Find<GemCraftCellController>(c => c.GemNameText.text == ruby2.GetLocalizedName()).OnClick();
             craft.OnCraftGem();
 
             Assert.True(Pump(() => InventoryManager.Instance.GetQuantity("gem_ruby_2") == 1), "the gem was not crafted");

@@ -251,6 +251,21 @@ namespace Tests.Misc
         }
 
         [Fact]
+        public void TheDaysLoginRewardIsClaimedFromTheMailboxsCalendar()
+        {
+            var mailbox = Prefab<MailboxController>("ui_bundle/UI/10.0_Mailbox/10_Mailbox");
+            mailbox.ScrollView = Child<ScrollView>(mailbox, "ScrollView");
+            WindowsManager.Instance.OpenWindow("UI/10.0_Mailbox/10_Mailbox", UILayer.POPUP).GetComponent<MailboxController>().OpenDailyLogin();
+            DailyLoginController daily = null;
+            Assert.True(Pump(() => (daily = UnityEngine.Object.FindObjectOfType<DailyLoginController>()) != null && daily.CellCount() > 0), "the calendar did not open");
+            Player.RunFrames(5);
+
+            daily.OnClaimReward();
+
+            Assert.True(Pump(() => WindowsManager.Instance.IsWindowOpen("UI/9.0_Store/9.3_TreasureOpening")), "the day's reward was not revealed");
+        }
+
+        [Fact]
         public void GiftClaimedLeavesTheMailbox()
         {
             string uid = GameServer.MiscRoutes.Mail(server, "reward", "ID_10_MAIL", "ID_9_PRISMKEEPER_NAME", "",

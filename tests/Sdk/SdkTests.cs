@@ -19,6 +19,8 @@ namespace Tests.Sdk
     {
         readonly HttpListener listener = new();
         public GameServer.Analytics Analytics { get; }
+        /// <summary>How many api/raw answers to cut off inside their body.</summary>
+        public int CutRaw;
 
         public AnalyticsHost(int port, GameServer.Analytics analytics)
         {
@@ -35,6 +37,14 @@ namespace Tests.Sdk
                 HttpListenerContext ctx;
                 try { ctx = listener.GetContext(); } catch (Exception) { return; }
                 string body = new StreamReader(ctx.Request.InputStream).ReadToEnd();
+                if (CutRaw > 0 && ctx.Request.Url.AbsolutePath.EndsWith("api/raw"))
+                {
+                    CutRaw--;
+                    ctx.Response.ContentLength64 = 100;
+                    ctx.Response.OutputStream.Write(new byte[1]);
+                    ctx.Response.Abort();
+                    continue;
+                }
                 bool handled = Analytics.TryHandle(ctx.Request.HttpMethod, ctx.Request.Url.PathAndQuery, body, out int status, out string response);
                 ctx.Response.StatusCode = handled ? status : 404;
                 ctx.Response.OutputStream.Write(Encoding.UTF8.GetBytes(response ?? ""));
@@ -157,6 +167,18 @@ namespace Tests.Sdk
             host = new AnalyticsHost(port, new GameServer.Analytics(port));
             Assert.True(WaitUntil(() => Received() != null, 15), "event not sent after the server came back");
             Assert.Equal("fte", (string)Received()["et"]);
+        }
+
+        [Fact]
+        public void AnAnswerCutOffInItsBodyIsAFailedSendAndTheEventGoesAgain()
+        {
+            NxAnalytics.Instance.init("test-key", "dev", null);
+            host.CutRaw = 1;
+
+            NxAnalytics.Instance.SendMessage("fte", new Dictionary<string, object> { { "str_1", tag } });
+
+            Assert.True(WaitUntil(() => Received() != null, 20), "the event was not sent again after the cut answer");
+            Assert.Equal(0, host.CutRaw);
         }
     }
 }

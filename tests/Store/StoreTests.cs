@@ -189,6 +189,34 @@ namespace Tests.Store
         }
 
         [Fact]
+        public void APrismOfferIsPaidInPrismsAndWithTooFewOpensTheUpsell()
+        {
+            PrismShopItem offer = products.PrismShop.Products.First();
+            int soft = client.UserStat.SoftCurrency;
+            Assert.True(soft >= offer.Price && client.UserStat.PrismCurrency < offer.Price);
+
+            StoreUtilities.OnPurchasePrism(offer, true, null);
+            Player.RunFrames(10);
+            Assert.True(WindowsManager.Instance.IsWindowOpen("UI/9.0_Store/9.5.3_Upsell"), "the upsell was not offered");
+
+            // Prisms as a player earns them (a quest's reward): on the server and in the client's stat.
+            lock (server.State) Account.Prism = offer.Price;
+            client.UserStat.PrismCurrency = offer.Price;
+            bool done = false;
+            StoreUtilities.OnPurchasePrism(offer, true, () => done = true);
+
+            Assert.True(Pump(() => done), "no answer to the purchase");
+            Assert.True(products.PrismShop.Products.Single(p => p.ID == offer.ID).Bought);
+            Assert.Equal(0, (int)client.UserStat.PrismCurrency);
+            lock (server.State)
+            {
+                Assert.Equal(0, Account.Prism);
+                Assert.Equal(soft, Account.Soft);
+                Assert.True(new[] { Account.Gems, Account.Cards, Account.Recipes, Account.Potions }.Any(held => held.ContainsKey(offer.GetID())), "the item was not given");
+            }
+        }
+
+        [Fact]
         public void TooLittleCurrencyRefusesTheGachaPullAndOpensTheUpsell()
         {
             NewGachaWidgetController banner = OpenGachaBanner();
