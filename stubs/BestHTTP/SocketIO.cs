@@ -1,4 +1,4 @@
-// Stand-in for Best HTTP (Pro)'s Socket.IO client: one WebSocket (System.Net.WebSockets) speaking the JSON frame protocol of notes/BRIEF.md; events and acks run on the Unity main thread.
+// Stand-in for Best HTTP (Pro)'s Socket.IO client: one WebSocket (System.Net.WebSockets) speaking JSON frames (emit, ack, event) to the server stand-in; events and acks run on the Unity main thread.
 using System;
 using System.Collections.Generic;
 using System.IO;

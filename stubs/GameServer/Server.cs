@@ -1,5 +1,5 @@
 // Stand-in for the game's server (the one behind 001_UI's BELNEZA/Client/Service): HTTP and the Socket.IO-like WebSocket
-// protocol of notes/BRIEF.md, on 127.0.0.1 only. Game routes live in Routes (a file per feature, see Routes.cs); other
+// protocol (JSON frames: emit, ack, event), on 127.0.0.1 only. Game routes live in Routes (a file per feature, see Routes.cs); other
 // parts plug in a TryHandle-shaped handler (the analytics SDK's Analytics, the game data files' Gamedata).
 using System;
 using System.Collections.Generic;
