@@ -19,14 +19,11 @@ namespace TMPro
         public Color32 faceColor { get; set; } = new Color32(255, 255, 255, 255);
         public TextAlignmentOptions alignment { get; set; } = TextAlignmentOptions.TopLeft;
         public TMP_FontAsset font { get; set; }
-        public float fontSize { get; set; } = 36f;
         public float fontSizeMax { get; set; } = 72f;
-        public bool enableAutoSizing { get; set; }
         public TMP_TextInfo textInfo => _textInfo;
     }
 
     public class TextMeshProUGUI : TMP_Text { }
-    public class TextMeshPro : TMP_Text { }
 
     public class TMP_TextInfo
     {
@@ -47,7 +44,6 @@ namespace TMPro
 
     public abstract class TMP_Asset : ScriptableObject
     {
-        public int hashCode;
     }
 
     public class TMP_FontAsset : TMP_Asset
@@ -68,33 +64,5 @@ namespace TMPro
     }
 
     public class TMP_SubMesh : MonoBehaviour { }
-    public class TMP_SubMeshUI : MaskableGraphic { }
     public class InlineGraphic : MaskableGraphic { }
-
-    public class TMP_InputField : Selectable
-    {
-        [Serializable] public class OnChangeEvent : UnityEvent<string> { }
-        [Serializable] public class SubmitEvent : UnityEvent<string> { }
-        [SerializeField] private string m_Text = "";
-        public OnChangeEvent onValueChanged = new OnChangeEvent();
-        public SubmitEvent onEndEdit = new SubmitEvent();
-        public int characterLimit { get; set; }
-        public TMP_Text textComponent { get; set; }
-
-        public string text
-        {
-            get => m_Text;
-            set
-            {
-                string v = value ?? "";
-                if (characterLimit > 0 && v.Length > characterLimit) v = v.Substring(0, characterLimit);
-                if (m_Text == v) return;
-                m_Text = v;
-                if (textComponent != null) textComponent.text = v;
-                onValueChanged.Invoke(v);
-            }
-        }
-        public void ActivateInputField() { }
-        public void DeactivateInputField() => onEndEdit.Invoke(m_Text);
-    }
 }

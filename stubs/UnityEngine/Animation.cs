@@ -13,9 +13,6 @@ namespace UnityEngine
 
     public struct MatchTargetWeightMask
     {
-        public MatchTargetWeightMask(Vector3 positionXYZWeight, float rotationWeight) { this.positionXYZWeight = positionXYZWeight; this.rotationWeight = rotationWeight; }
-        public Vector3 positionXYZWeight { get; set; }
-        public float rotationWeight { get; set; }
     }
 
     public class AnimationEvent

@@ -25,19 +25,12 @@ namespace UnityEngine
         static string s_PersistentDataPath;
 
         public static bool isPlaying => true;
-        public static bool isEditor => false;
         public static bool isMobilePlatform => true;
-        public static bool isFocused => true;
         public static RuntimePlatform platform => RuntimePlatform.Android;
         public static SystemLanguage systemLanguage => SystemLanguage.English;
         public static NetworkReachability internetReachability => NetworkReachability.ReachableViaLocalAreaNetwork;
         public static int targetFrameRate { get; set; } = -1;
         public static bool runInBackground { get; set; }
-        public static string version => "1.0";
-        public static string identifier => "com.standin.player";
-        public static string productName => "StandInPlayer";
-        public static string companyName => "StandIn";
-        public static string unityVersion => "2017.4.0f1";
 
         /// <summary>Env UNITY_PERSISTENT_DATA_PATH, else &lt;temp&gt;/standin-player, unless SetPersistentDataPath chose another.</summary>
         public static string persistentDataPath

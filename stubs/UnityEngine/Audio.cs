@@ -8,11 +8,5 @@ namespace UnityEngine
 
     public class AudioSource : Behaviour
     {
-        public AudioClip clip { get; set; }
-        public float volume { get; set; } = 1f;
-        public bool loop { get; set; }
-        public bool isPlaying => false;
-        public void Play() { }
-        public void Stop() { }
     }
 }

@@ -90,7 +90,6 @@ namespace UnityEngine
     {
         private Color _color = Color.white;
         public void SetColor(Color color) => _color = color;
-        public Color GetColor() => _color;
         public void EnableRectClipping(Rect rect) { }
     }
 }

@@ -31,42 +31,6 @@ namespace UnityEngine
     public sealed class WaitForEndOfFrame : YieldInstruction { }
     public sealed class WaitForFixedUpdate : YieldInstruction { }
 
-    public abstract class CustomYieldInstruction : IEnumerator
-    {
-        public abstract bool keepWaiting { get; }
-        public object Current => null;
-        public bool MoveNext() => keepWaiting;
-        public virtual void Reset() { }
-    }
-    public class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        float m_Until = -1f;
-        public float waitTime { get; set; }
-        public WaitForSecondsRealtime(float time) { waitTime = time; }
-        public override bool keepWaiting
-        {
-            get
-            {
-                if (m_Until < 0f) m_Until = Time.realtimeSinceStartup + waitTime;
-                if (Time.realtimeSinceStartup < m_Until) return true;
-                m_Until = -1f;
-                return false;
-            }
-        }
-    }
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> m_Predicate;
-        public WaitUntil(Func<bool> predicate) { m_Predicate = predicate; }
-        public override bool keepWaiting => !m_Predicate();
-    }
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> m_Predicate;
-        public WaitWhile(Func<bool> predicate) { m_Predicate = predicate; }
-        public override bool keepWaiting => m_Predicate();
-    }
-
     /// <summary>A background operation; stand-ins complete it with Finish() (from any thread): isDone at once, `completed` on the main thread.</summary>
     public class AsyncOperation : YieldInstruction
     {
@@ -78,12 +42,6 @@ namespace UnityEngine
         public float progress { get => m_Done ? 1f : m_Progress; internal set => m_Progress = value; }
         float m_Progress;
         public bool allowSceneActivation { get; set; } = true;
-        public int priority { get; set; }
-        public event Action<AsyncOperation> completed
-        {
-            add { bool now; lock (this) { now = m_Raised; if (!now) m_Completed += value; } if (now) value?.Invoke(this); }
-            remove { lock (this) m_Completed -= value; }
-        }
 
         internal void Finish()
         {
@@ -182,8 +140,6 @@ namespace UnityEngine
             s_Invokes.Add(new InvokeEntry { Owner = owner, Name = name, At = Time.time + time, Repeat = repeat });
         internal static void CancelInvokes(MonoBehaviour owner, string name) =>
             s_Invokes.RemoveAll(e => ReferenceEquals(e.Owner, owner) && (name == null || e.Name == name));
-        internal static bool IsInvoking(MonoBehaviour owner, string name) =>
-            s_Invokes.Any(e => ReferenceEquals(e.Owner, owner) && (name == null || e.Name == name));
 
         internal static void RunInvokes()
         {

@@ -39,7 +39,6 @@ namespace UnityEngine
         public Vector3 center { get; set; }
         public Vector3 extents { get; set; }
         public Vector3 size { get => extents * 2f; set => extents = value * 0.5f; }
-        public Vector3 min => center - extents;
         public Vector3 max => center + extents;
     }
 
@@ -72,8 +71,6 @@ namespace UnityEngine
     {
         private static readonly Dictionary<string, int> Layers = new Dictionary<string, int>
         { ["Default"] = 0, ["TransparentFX"] = 1, ["Ignore Raycast"] = 2, ["Water"] = 4, ["UI"] = 5 };
-
-        public int value { get; set; }
 
         public static int NameToLayer(string layerName)
         {

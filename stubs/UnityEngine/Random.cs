@@ -8,7 +8,6 @@ namespace UnityEngine
         static System.Random s_Rng = new System.Random(s_Seed);
 
         public static void InitState(int seed) { lock (s_Lock) { s_Seed = seed; s_Rng = new System.Random(seed); } }
-        public static int seed { get => s_Seed; set => InitState(value); }
         static float Next() { lock (s_Lock) return (float)s_Rng.NextDouble(); }
 
         /// <summary>A float in [0, 1] (both ends included, as in Unity).</summary>
@@ -17,10 +16,6 @@ namespace UnityEngine
         public static float Range(float min, float max) => min + (max - min) * value;
         /// <summary>min inclusive, max exclusive (min when max &lt;= min).</summary>
         public static int Range(int min, int max) { if (max <= min) return min; lock (s_Lock) return s_Rng.Next(min, max); }
-        public static Vector2 insideUnitCircle { get { Vector2 v; do v = new Vector2(Next() * 2f - 1f, Next() * 2f - 1f); while (v.sqrMagnitude > 1f); return v; } }
         public static Vector3 insideUnitSphere { get { Vector3 v; do v = new Vector3(Next() * 2f - 1f, Next() * 2f - 1f, Next() * 2f - 1f); while (v.sqrMagnitude > 1f); return v; } }
-        public static Vector3 onUnitSphere { get { Vector3 v; do v = insideUnitSphere; while (v.sqrMagnitude < 1e-6f); return v.normalized; } }
-        public static Quaternion rotation => Quaternion.Euler(Range(0f, 360f), Range(0f, 360f), Range(0f, 360f));
-        public static Color ColorHSV() => Color.HSVToRGB(value, value, value);
     }
 }

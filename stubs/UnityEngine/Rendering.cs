@@ -85,7 +85,6 @@ namespace UnityEngine
         private byte[] _encoded;
 
         public Texture2D(int width, int height) { this.width = width; this.height = height; }
-        public Texture2D(int width, int height, TextureFormat format, bool mipChain) : this(width, height) { }
 
         public void SetPixels(Color[] colors) { _pixels = (Color[])colors.Clone(); _encoded = null; }
         private Color[] GetPixels() => _pixels != null ? (Color[])_pixels.Clone() : new Color[width * height];
@@ -184,7 +183,6 @@ namespace UnityEngine
     {
         public Cubemap(int width, TextureFormat format, bool mipChain) { this.width = height = width; }
         public void SetPixel(CubemapFace face, int x, int y, Color color) { }
-        public void Apply() { }
     }
 
     public class Sprite : Object
@@ -204,7 +202,6 @@ namespace UnityEngine
     public class MeshFilter : Component
     {
         public Mesh sharedMesh { get; set; }
-        public Mesh mesh { get => sharedMesh ??= new Mesh(); set => sharedMesh = value; }
     }
 
     /// <summary>Keeps its materials; <c>material</c>/<c>materials</c> give per-renderer copies as in Unity (a blank material when none is set).</summary>
@@ -221,7 +218,6 @@ namespace UnityEngine
         public Vector4 lightmapScaleOffset { get; set; } = new Vector4(1, 1, 0, 0);
         public Matrix4x4 worldToLocalMatrix => Matrix4x4.identity;
 
-        public Material sharedMaterial { get => _shared.Length > 0 ? _shared[0] : null; set => sharedMaterials = new[] { value }; }
         public Material[] sharedMaterials { get => (Material[])_shared.Clone(); set { _shared = value != null ? (Material[])value.Clone() : new Material[0]; _instanced = false; } }
 
         public Material material
@@ -245,7 +241,6 @@ namespace UnityEngine
     public class MeshRenderer : Renderer { }
     public class SkinnedMeshRenderer : Renderer
     {
-        public Mesh sharedMesh { get; set; }
     }
     public class ParticleSystemRenderer : Renderer
     {

@@ -9,15 +9,12 @@ namespace UnityEngine
         public static float deltaTime { get; private set; } = StandIn.Player.FrameTime;
         public static float unscaledTime => (float)s_UnscaledTime;
         public static float unscaledDeltaTime { get; private set; } = StandIn.Player.FrameTime;
-        public static float smoothDeltaTime => deltaTime;
         /// <summary>Unscaled game time: the stand-in's clock is the frame loop, not the wall clock.</summary>
         public static float realtimeSinceStartup => unscaledTime;
-        public static float timeSinceLevelLoad => time - s_LevelLoadTime;
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; private set; }
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float fixedTime { get; internal set; }
-        public static float maximumDeltaTime { get; set; } = 0.3333333f;
 
         internal static void Advance()
         {

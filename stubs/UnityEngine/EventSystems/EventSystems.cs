@@ -8,14 +8,11 @@ namespace UnityEngine.EventSystems
         protected virtual void OnEnable() { }
         protected virtual void Start() { }
         protected virtual void OnDisable() { }
-        public virtual bool IsActive() => isActiveAndEnabled;
     }
 
     public class EventSystem : UIBehaviour
     {
         public static EventSystem current { get; set; }
-        public GameObject currentSelectedGameObject { get; private set; }
-        public void SetSelectedGameObject(GameObject selected) => currentSelectedGameObject = selected;
         protected override void OnEnable() { if (current == null) current = this; }
         protected override void OnDisable() { if (current == this) current = null; }
     }
@@ -29,9 +26,6 @@ namespace UnityEngine.EventSystems
     {
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
         public Vector2 position { get; set; }
-        public Vector2 delta { get; set; }
-        public GameObject pointerPress { get; set; }
-        public int pointerId { get; set; }
     }
 
     public interface IEventSystemHandler { }

@@ -28,8 +28,6 @@ namespace UnityEngine.Events
     [Serializable]
     public class UnityEvent<T0> : UnityEventBase
     {
-        public void AddListener(UnityAction<T0> call) => Add(call);
-        public void RemoveListener(UnityAction<T0> call) => Remove(call);
         public void Invoke(T0 a) { foreach (var d in Snapshot()) ((UnityAction<T0>)d)(a); }
     }
 }

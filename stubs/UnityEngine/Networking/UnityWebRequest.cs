@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine.Networking (UnityWebRequest, UnityWebRequestTexture, DownloadHandler(Buffer/Texture), UploadHandler(Raw)): real HTTP through HttpClient.
+// Stand-in for Unity's UnityEngine.Networking (UnityWebRequest, UnityWebRequestTexture, DownloadHandler(Buffer/Texture), UploadHandler): real HTTP through HttpClient.
 using System;
 using System.Collections.Generic;
 using System.Net.Http;
@@ -38,10 +38,6 @@ namespace UnityEngine.Networking
         public long responseCode { get; private set; }
         public string error { get; private set; }
         public bool isNetworkError { get; private set; }
-        public bool isHttpError => responseCode >= 400;
-        public bool isDone => _op != null && _op.isDone;
-
-        public void SetRequestHeader(string name, string value) => _headers[name] = value;
 
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
@@ -86,7 +82,6 @@ namespace UnityEngine.Networking
             finally { _op.Finish(); }
         }
 
-        public void Abort() => _abort.Cancel();
         public void Dispose() { if (_op != null && !_op.isDone) _abort.Cancel(); }
     }
 
@@ -95,7 +90,6 @@ namespace UnityEngine.Networking
         private volatile byte[] _data;
         public byte[] data => _data;
         public string text => _data == null ? null : Encoding.UTF8.GetString(_data);
-        public bool isDone => _data != null;
         internal virtual void Receive(byte[] body) => _data = body;
     }
 
@@ -128,11 +122,6 @@ namespace UnityEngine.Networking
     {
         public byte[] data { get; protected set; }
         public string contentType { get; set; }
-    }
-
-    public class UploadHandlerRaw : UploadHandler
-    {
-        public UploadHandlerRaw(byte[] data) { this.data = data; }
     }
 
     public static class UnityWebRequestTexture

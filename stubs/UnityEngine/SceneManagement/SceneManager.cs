@@ -22,15 +22,7 @@ namespace UnityEngine.SceneManagement
         readonly SceneData m_Data;
         internal Scene(SceneData data) { m_Data = data; }
         public string name => m_Data?.Name;
-        public string path => m_Data == null ? "" : "Assets/Scenes/" + m_Data.Name + ".unity";
-        public int buildIndex => m_Data?.BuildIndex ?? -1;
         public int handle => m_Data?.Handle ?? 0;
-        public bool isLoaded => m_Data != null && m_Data.Loaded;
-        public bool IsValid() => m_Data != null;
-        public GameObject[] GetRootGameObjects() { var d = m_Data; return GameObject.SceneObjects().Where(g => g.transform.parent == null && g.m_Scene == d).ToArray(); }
-        public int rootCount => GetRootGameObjects().Length;
-        public static bool operator ==(Scene a, Scene b) => a.m_Data == b.m_Data;
-        public static bool operator !=(Scene a, Scene b) => a.m_Data != b.m_Data;
         public bool Equals(Scene other) => m_Data == other.m_Data;
         public override bool Equals(object o) => o is Scene s && Equals(s);
         public override int GetHashCode() => handle;
@@ -48,7 +40,6 @@ namespace UnityEngine.SceneManagement
 
         public static event Action<Scene, LoadSceneMode> sceneLoaded;
         public static event Action<Scene> sceneUnloaded;
-        public static event Action<Scene, Scene> activeSceneChanged;
 
         static SceneData Initial() { var s = new SceneData("", -1); s_Loaded.Add(s); return s; }
 
@@ -60,41 +51,16 @@ namespace UnityEngine.SceneManagement
         }
 
         public static int sceneCount => s_Loaded.Count;
-        public static int sceneCountInBuildSettings => s_BuildOrder.Count;
         public static Scene GetActiveScene() => new Scene(ActiveSceneData);
         public static Scene GetSceneAt(int index) => new Scene(s_Loaded[index]);
-        public static Scene GetSceneByName(string name) => new Scene(s_Loaded.FirstOrDefault(s => s.Name == name));
-        public static bool SetActiveScene(Scene scene)
-        {
-            var data = s_Loaded.FirstOrDefault(s => new Scene(s) == scene);
-            if (data == null) return false;
-            var old = GetActiveScene();
-            ActiveSceneData = data;
-            activeSceneChanged?.Invoke(old, scene);
-            return true;
-        }
 
         /// <summary>Like Unity, the load happens at the start of the next frame.</summary>
         public static void LoadScene(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);
-        public static void LoadScene(string sceneName, LoadSceneMode mode) => LoadSceneAsync(sceneName, mode);
-        public static void LoadScene(int sceneBuildIndex) => LoadScene(NameOf(sceneBuildIndex));
         public static AsyncOperation LoadSceneAsync(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) => LoadSceneAsync(NameOf(sceneBuildIndex), LoadSceneMode.Single);
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
         {
             var op = new AsyncOperation { progress = 0.9f };
             s_Pending.Add(new Pending { Name = sceneName.Split('/').Last(), Mode = mode, Op = op });
-            return op;
-        }
-        static string NameOf(int buildIndex) => buildIndex >= 0 && buildIndex < s_BuildOrder.Count ? s_BuildOrder[buildIndex] : "Scene" + buildIndex;
-
-        public static AsyncOperation UnloadSceneAsync(string sceneName) => UnloadSceneAsync(GetSceneByName(sceneName));
-        public static AsyncOperation UnloadSceneAsync(Scene scene)
-        {
-            var op = new AsyncOperation();
-            var data = s_Loaded.FirstOrDefault(s => new Scene(s) == scene);
-            if (data != null) Unload(data);
-            op.Finish();
             return op;
         }
 

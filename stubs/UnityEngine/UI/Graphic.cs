@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine.UI (uGUI) graphics: Graphic, MaskableGraphic, Image, RawImage, Text, VertexHelper. Values are kept; nothing is drawn.
+// Stand-in for Unity's UnityEngine.UI (uGUI) graphics: Graphic, MaskableGraphic, Image, Text, VertexHelper. Values are kept; nothing is drawn.
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
@@ -10,7 +10,6 @@ namespace UnityEngine.UI
 
         public virtual Color color { get => m_Color; set { m_Color = value; SetVerticesDirty(); } }
         public virtual Material material { get => m_Material; set { m_Material = value; SetMaterialDirty(); } }
-        public bool raycastTarget { get; set; } = true;
         public RectTransform rectTransform => transform as RectTransform ?? GetComponent<RectTransform>();
 
         public virtual void SetAllDirty() { SetVerticesDirty(); SetMaterialDirty(); }
@@ -21,24 +20,15 @@ namespace UnityEngine.UI
 
     public abstract class MaskableGraphic : Graphic
     {
-        public bool maskable { get; set; } = true;
     }
 
     public class Image : MaskableGraphic
     {
-        public enum Type { Simple, Sliced, Tiled, Filled }
         [SerializeField] private Sprite m_Sprite;
         [SerializeField] private float m_FillAmount = 1f;
 
         public Sprite sprite { get => m_Sprite; set { m_Sprite = value; SetAllDirty(); } }
         public float fillAmount { get => m_FillAmount; set { m_FillAmount = Mathf.Clamp01(value); SetVerticesDirty(); } }
-        public Type type { get; set; }
-        public bool preserveAspect { get; set; }
-    }
-
-    public class RawImage : MaskableGraphic
-    {
-        public Texture texture { get; set; }
     }
 
     public class Text : MaskableGraphic

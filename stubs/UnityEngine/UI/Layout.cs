@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine.UI (uGUI) layout, masking and canvas helpers: LayoutElement, LayoutGroup, LayoutRebuilder, AspectRatioFitter, ContentSizeFitter, CanvasScaler, GraphicRaycaster, Mask, RectMask2D. Settings are kept; no layout is computed.
+// Stand-in for Unity's UnityEngine.UI (uGUI) layout, masking and canvas helpers: LayoutElement, LayoutGroup, LayoutRebuilder, AspectRatioFitter, CanvasScaler, GraphicRaycaster, RectMask2D. Settings are kept; no layout is computed.
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
@@ -6,10 +6,8 @@ namespace UnityEngine.UI
     public class LayoutElement : UIBehaviour
     {
         public virtual float minWidth { get; set; } = -1;
-        public virtual float minHeight { get; set; } = -1;
         public virtual float preferredWidth { get; set; } = -1;
         public virtual float preferredHeight { get; set; } = -1;
-        public virtual bool ignoreLayout { get; set; }
     }
 
     public abstract class LayoutGroup : UIBehaviour { }
@@ -26,13 +24,6 @@ namespace UnityEngine.UI
         public float aspectRatio { get; set; } = 1f;
     }
 
-    public class ContentSizeFitter : UIBehaviour
-    {
-        public enum FitMode { Unconstrained, MinSize, PreferredSize }
-        public FitMode horizontalFit { get; set; }
-        public FitMode verticalFit { get; set; }
-    }
-
     public class CanvasScaler : UIBehaviour
     {
         public enum ScaleMode { ConstantPixelSize, ScaleWithScreenSize, ConstantPhysicalSize }
@@ -42,11 +33,6 @@ namespace UnityEngine.UI
     }
 
     public class GraphicRaycaster : UIBehaviour { }
-
-    public class Mask : UIBehaviour
-    {
-        public bool showMaskGraphic { get; set; } = true;
-    }
 
     public class RectMask2D : UIBehaviour
     {

@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine.UI (uGUI) widgets: Selectable, Button, Toggle, ToggleGroup, Slider, Scrollbar, InputField, ScrollRect. They keep their values and fire their events; there is no pointer input.
+// Stand-in for Unity's UnityEngine.UI (uGUI) widgets: Selectable, Button, Toggle, ToggleGroup, Slider, InputField, ScrollRect. They keep their values and fire their events; there is no pointer input.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -12,7 +12,6 @@ namespace UnityEngine.UI
         [SerializeField] private bool m_Interactable = true;
         public bool interactable { get => m_Interactable; set => m_Interactable = value; }
         public Graphic targetGraphic { get; set; }
-        public virtual bool IsInteractable() => m_Interactable && isActiveAndEnabled;
     }
 
     public class Button : Selectable
@@ -31,7 +30,6 @@ namespace UnityEngine.UI
 
         public ToggleGroup group { get => m_Group; set { m_Group = value; if (m_IsOn) m_Group?.NotifyToggleOn(this); } }
         public bool isOn { get => m_IsOn; set => Set(value, true); }
-        public void SetIsOnWithoutNotify(bool value) => Set(value, false);
 
         internal void Set(bool value, bool notify)
         {
@@ -45,11 +43,8 @@ namespace UnityEngine.UI
     /// <summary>Turning one member on turns the others off (members are the toggles whose group is this one).</summary>
     public class ToggleGroup : UIBehaviour
     {
-        public bool allowSwitchOff { get; set; }
         private IEnumerable<Toggle> Members() => Object.FindObjectsOfType<Toggle>().Where(t => t.group == this);
         internal void NotifyToggleOn(Toggle on) { foreach (var t in Members().ToList()) if (t != on) t.Set(false, true); }
-        public bool AnyTogglesOn() => Members().Any(t => t.isOn);
-        public void SetAllTogglesOff() { foreach (var t in Members().ToList()) t.Set(false, true); }
     }
 
     public class Slider : Selectable
@@ -61,16 +56,7 @@ namespace UnityEngine.UI
         [SerializeField] private float m_Value;
         public SliderEvent onValueChanged = new SliderEvent();
 
-        public float minValue { get => m_MinValue; set { m_MinValue = value; Set(m_Value, true); } }
-        public float maxValue { get => m_MaxValue; set { m_MaxValue = value; Set(m_Value, true); } }
-        public bool wholeNumbers { get => m_WholeNumbers; set { m_WholeNumbers = value; Set(m_Value, true); } }
         public float value { get => m_Value; set => Set(value, true); }
-        public float normalizedValue
-        {
-            get => Mathf.Approximately(m_MinValue, m_MaxValue) ? 0f : Mathf.InverseLerp(m_MinValue, m_MaxValue, m_Value);
-            set => this.value = Mathf.Lerp(m_MinValue, m_MaxValue, value);
-        }
-        public void SetValueWithoutNotify(float input) => Set(input, false);
 
         private void Set(float input, bool notify)
         {
@@ -82,26 +68,11 @@ namespace UnityEngine.UI
         }
     }
 
-    public class Scrollbar : Selectable
-    {
-        [Serializable] public class ScrollEvent : UnityEvent<float> { }
-        [SerializeField] private float m_Value;
-        public ScrollEvent onValueChanged = new ScrollEvent();
-        public float size { get; set; } = 0.2f;
-        public float value
-        {
-            get => m_Value;
-            set { float v = Mathf.Clamp01(value); if (m_Value == v) return; m_Value = v; onValueChanged.Invoke(v); }
-        }
-    }
-
     public class InputField : Selectable
     {
         [Serializable] public class OnChangeEvent : UnityEvent<string> { }
-        [Serializable] public class SubmitEvent : UnityEvent<string> { }
         [SerializeField] private string m_Text = "";
         public OnChangeEvent onValueChanged = new OnChangeEvent();
-        public SubmitEvent onEndEdit = new SubmitEvent();
         public int characterLimit { get; set; }
         public bool wasCanceled { get; private set; }
         public bool isFocused { get; private set; }
@@ -120,7 +91,6 @@ namespace UnityEngine.UI
         }
 
         public void ActivateInputField() { isFocused = true; wasCanceled = false; }
-        public void DeactivateInputField() { if (!isFocused) return; isFocused = false; onEndEdit.Invoke(m_Text); }
     }
 
     public class ScrollRect : UIBehaviour
@@ -130,17 +100,12 @@ namespace UnityEngine.UI
         public ScrollRectEvent onValueChanged = new ScrollRectEvent();
         public RectTransform content;
         public RectTransform viewport;
-        public bool horizontal = true;
-        public bool vertical = true;
-        public Vector2 velocity { get; set; }
 
         public Vector2 normalizedPosition
         {
             get => m_NormalizedPosition;
             set { var v = new Vector2(Mathf.Clamp01(value.x), Mathf.Clamp01(value.y)); if (v == m_NormalizedPosition) return; m_NormalizedPosition = v; onValueChanged.Invoke(v); }
         }
-        public float horizontalNormalizedPosition { get => m_NormalizedPosition.x; set => normalizedPosition = new Vector2(value, m_NormalizedPosition.y); }
         public float verticalNormalizedPosition { get => m_NormalizedPosition.y; set => normalizedPosition = new Vector2(m_NormalizedPosition.x, value); }
-        public void StopMovement() => velocity = Vector2.zero;
     }
 }
