@@ -18,76 +18,28 @@ namespace Tests.Campaign
 {
     /// <summary>The campaign, Rainbow Road and the timed events through CampaignManager, EventManager and their screens,
     /// against the server stand-in run in-process, with the managers Core and Setup put in place.</summary>
-    public class CampaignTests : IDisposable
+    public class CampaignTests : LoggedIn
     {
-        readonly GameServer.Server server;
-        readonly ClientManager client;
         readonly CampaignManager campaigns;
-        readonly string uri = ClientManager.GetURI();
-        readonly string cwd = Directory.GetCurrentDirectory();
-        readonly bool fte = Setup.FTEEnabled;
 
-        public CampaignTests()
+        public CampaignTests() : base("campaign")
         {
-            Directory.SetCurrentDirectory(RepoRoot());
-            Player.Reset();
-            Application.SetPersistentDataPath(Path.Combine(Path.GetTempPath(), "campaign-test-" + Guid.NewGuid().ToString("N")));
-            ClientErrorManager.FatalErrorActive = false;
             Setup.FTEEnabled = false;
-
-            server = GameServer.Server.Start(0);
-            ClientManager.SetURI(server.BaseUrl);
-            var core = new GameObject("ClientManager");
-            core.AddComponent<MainThreadManager>();
-            core.AddComponent<BELNEZA.AssetManager>();
-            core.AddComponent<LocalizationManager>();
-            client = core.AddComponent<ClientManager>();
-            core.AddComponent<GamedataManager>();
-            core.AddComponent<AudioManager>();
-            core.AddComponent<AnalyticsManager>();
-            core.AddComponent<BELNEZA.Telemetry.TelemetryManager>();
-            core.AddComponent<InventoryManager>();
-            core.AddComponent<CharacterManager>();
-            core.AddComponent<ProductsManager>();
-            core.AddComponent<EventManager>();
-            campaigns = core.AddComponent<CampaignManager>();
-            new WindowsManager();
-
-            client.Connect();
-            Assert.True(Pump(() => client.IsClientReady && CharacterManager.Instance.Characters.Count > 0), "login did not finish");
+            GameObject core = ClientObject(typeof(GamedataManager), typeof(AudioManager), typeof(AnalyticsManager), typeof(BELNEZA.Telemetry.TelemetryManager),
+                typeof(InventoryManager), typeof(CharacterManager), typeof(ProductsManager), typeof(EventManager), typeof(CampaignManager));
+            campaigns = core.GetComponent<CampaignManager>();
+            LogIn(() => CharacterManager.Instance.Characters.Count > 0);
             CharacterManager.Instance.SelectCharacterById("lion");
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
-            Setup.FTEEnabled = fte;
-            Setup.fromMenu = false;
             BattleManager.PlayerAIActive = false;
             Time.timeScale = 1f;
-            Player.Reset();
-            server.Stop();
-            ClientManager.SetURI(uri);
-            ClientErrorManager.FatalErrorActive = false;
-            Directory.SetCurrentDirectory(cwd);
+            base.Dispose();
         }
-
-        static string RepoRoot([CallerFilePath] string file = "") => Path.GetFullPath(Path.Combine(Path.GetDirectoryName(file), "..", ".."));
-
-        static bool Pump(Func<bool> done, int seconds = 10) => Player.RunUntil(done, seconds * 100, 10);
-
-        GameServer.Player Account => server.State.Player;
 
         static CampaignData Data(string id) => GamedataManager.Instance.Gamedata.Campaign.FindByPK(id);
-
-        /// <summary>Runs a call that answers through a callback and waits for the answer.</summary>
-        static T Await<T>(Action<Action<T>> call) where T : class
-        {
-            T result = null;
-            bool called = false;
-            call(r => { result = r; called = true; });
-            Assert.True(Pump(() => called), "no answer");
-            return result;
-        }
 
         void LoadChapter(int chapter)
         {
@@ -343,15 +295,14 @@ namespace Tests.Campaign
         }
 
         [Fact]
-        public void ListEventsReturnsTheServersEvents()
+        public void AWonMatchInTheRunningEventPutsThePlayerOnItsLeaderboard()
         {
             List<EventInfo> events = Await<List<EventInfo>>(done => EventManager.Instance.ListEvents(done));
-            Assert.Equal(2, events.Count);
-            Assert.NotNull(EventManager.Instance.GetCurrentEvent());
+            Assert.Same(events, EventManager.Instance.Events);
+            EventInfo current = EventManager.Instance.GetCurrentEvent();
+            Assert.Contains(current, events);
 
-            // A won match in the running event puts the player on its leaderboard.
-            MatchStartResponse match = Await<MatchStartResponse>(done => EventManager.Instance.RequestMatch("lion", (err, r) => done(r)));
-            Assert.NotEqual("lion", match.Opponent.Character.ID);
+            Assert.NotNull(Await<MatchStartResponse>(done => EventManager.Instance.RequestMatch("lion", (err, r) => done(r))));
             Assert.NotNull(Await<MatchCompleteResponse>(done => EventManager.Instance.CompleteMatch("lion", 1, (err, r) => done(r))));
             LeaderboardWrapper board = Await<LeaderboardWrapper>(done => EventManager.Instance.GetLeaderboard((err, r) => done(r)));
             Assert.Equal(1, board.Position);

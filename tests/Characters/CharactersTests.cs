@@ -17,27 +17,15 @@ namespace Tests.Characters
 {
     /// <summary>The heroes, the loadout book, gem crafting and the inventory through their screens and managers, against the
     /// server stand-in run in-process, with the managers Core and Setup put in place and the hub running.</summary>
-    public class CharactersTests : IDisposable
+    public class CharactersTests : LoggedIn
     {
-        readonly GameServer.Server server;
-        readonly ClientManager client;
         readonly List<string> requests = new();
-        readonly string uri = ClientManager.GetURI();
-        readonly string cwd = Directory.GetCurrentDirectory();
-        readonly bool fte = Setup.FTEEnabled;
 
-        public CharactersTests()
+        public CharactersTests() : base("characters")
         {
-            Directory.SetCurrentDirectory(RepoRoot());
-            Player.Reset();
-            Application.SetPersistentDataPath(Path.Combine(Path.GetTempPath(), "characters-test-" + Guid.NewGuid().ToString("N")));
-            ClientErrorManager.FatalErrorActive = false;
             Setup.FTEEnabled = false;
             Setup.fromMenu = true;
             GameplayUtility.Initialize();
-
-            server = GameServer.Server.Start(0);
-            ClientManager.SetURI(server.BaseUrl);
             foreach (var mode in new[] { typeof(CharacterManagementMode), typeof(BookMode) })
                 Resources.Register("GameMode/" + mode.Name, new GameObject(mode.Name, mode));
             Resources.Register("GameMode/MainMode", new GameObject("MainMode", typeof(Tests.Store.HubModeStandIn)));
@@ -60,26 +48,10 @@ namespace Tests.Characters
                 });
             Prefab<AbilityCardPopupController>("UI/7.0_Abilities/7.3.1_CardView");
 
-            var core = new GameObject("ClientManager");
-            core.AddComponent<MainThreadManager>();
-            core.AddComponent<BELNEZA.AssetManager>();
-            core.AddComponent<LocalizationManager>();
-            client = core.AddComponent<ClientManager>();
-            core.AddComponent<GamedataManager>();
-            core.AddComponent<AudioManager>();
-            core.AddComponent<AnalyticsManager>();
-            core.AddComponent<InventoryManager>();
-            core.AddComponent<CharacterManager>();
-            core.AddComponent<ProductsManager>();
-            core.AddComponent<FXUIManager>();
-            core.AddComponent<FizzManager>();
-            core.AddComponent<BELNEZA.Telemetry.TelemetryManager>();
-            core.AddComponent<GameModeManager>();
-            new WindowsManager();
-
-            client.Connect();
+            ClientObject(typeof(GamedataManager), typeof(AudioManager), typeof(AnalyticsManager), typeof(InventoryManager), typeof(CharacterManager),
+                typeof(ProductsManager), typeof(FXUIManager), typeof(FizzManager), typeof(BELNEZA.Telemetry.TelemetryManager), typeof(GameModeManager));
             // ClientManager's OnClientDataDownloaded makes CharacterManager fetch the roster.
-            Assert.True(Pump(() => client.IsClientReady && CharacterManager.Instance.SelectedCharacter != null), "login did not bring the heroes");
+            LogIn(() => CharacterManager.Instance.SelectedCharacter != null);
             bool store = false;
             ProductsManager.Instance.GetProductsAndPrismShop((err, shop) => store = true);
             Assert.True(Pump(() => store), "the store did not load");
@@ -87,21 +59,6 @@ namespace Tests.Characters
             GameModeManager.Instance.SetMode(GameModeManager.GameModeType.MainMode, new MainMode.Config());
             Assert.True(Pump(() => GameModeManager.Instance.CurrentModeType == GameModeManager.GameModeType.MainMode && GameModeManager.Instance.GameModeObject != null));
         }
-
-        public void Dispose()
-        {
-            Setup.fromMenu = false;
-            Setup.FTEEnabled = fte;
-            Player.Reset();
-            server.Stop();
-            ClientManager.SetURI(uri);
-            ClientErrorManager.FatalErrorActive = false;
-            Directory.SetCurrentDirectory(cwd);
-        }
-
-        static string RepoRoot([CallerFilePath] string file = "") => Path.GetFullPath(Path.Combine(Path.GetDirectoryName(file), "..", ".."));
-
-        static bool Pump(Func<bool> done, int seconds = 10) => Player.RunUntil(done, seconds * 100, 10);
 
         static void Prefab<T>(string path, Action<T> setUp = null) where T : Component
         {
@@ -120,8 +77,6 @@ namespace Tests.Characters
             tray.transform.SetParent(parent.transform, false);
             return tray.AddComponent<T>();
         }
-
-        GameServer.Player Account => server.State.Player;
 
         JObject ServerHero(string id) => Account.Characters.OfType<JObject>().First(h => (string)h["gamedata_id"] == id);
 

@@ -31,52 +31,29 @@ namespace Tests.Client
 
     /// <summary>ClientManager, its services and the project's Client/RequestBuilder against the server stand-in, run
     /// in-process on a free port, frames driven by the stand-in Player.</summary>
-    public class ClientTests : IDisposable
+    public class ClientTests : LoggedIn
     {
-        readonly GameServer.Server server;
-        readonly ClientManager client;
         readonly DataDownloadedProbe probe;
         readonly int timeoutMs = BELNEZA.Client.Client.DEFAULT_TIMEOUT_MS;
         readonly int retryDelay = BELNEZA.Client.Client.DEFAULT_DELAY_RETRY_SECONDS;
-        readonly string uri = ClientManager.GetURI();
-        readonly string cwd = Directory.GetCurrentDirectory();
 
-        public ClientTests()
+        public ClientTests() : base("client")
         {
-            // The server and the engine find 001_UI/Resources above the current folder, also when the build is elsewhere.
-            Directory.SetCurrentDirectory(RepoRoot());
-            Player.Reset();
-            Application.SetPersistentDataPath(Path.Combine(Path.GetTempPath(), "client-test-" + Guid.NewGuid().ToString("N")));
-            ClientErrorManager.FatalErrorActive = false;
             ClientErrorManager.ResetErrorCounter();
             Setup.ForceHTTP = Setup.ForceSocketIO = false;
             BELNEZA.Client.Client.DEFAULT_DELAY_RETRY_SECONDS = 1;
-
-            server = GameServer.Server.Start(0);
-            ClientManager.SetURI(server.BaseUrl);
-
             // What Core and Setup put in place for the client: the managers it reaches and the window manager that shows
             // ClientErrorManager's dialog.
-            var go = new GameObject("ClientManager");
-            go.AddComponent<MainThreadManager>();
-            go.AddComponent<BELNEZA.AssetManager>();
-            go.AddComponent<LocalizationManager>();
-            client = go.AddComponent<ClientManager>();
-            probe = go.AddComponent<DataDownloadedProbe>();
-            new WindowsManager();
+            probe = ClientObject(typeof(DataDownloadedProbe)).GetComponent<DataDownloadedProbe>();
             RegisterErrorDialog();
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
-            Player.Reset();
-            server.Stop();
-            ClientManager.SetURI(uri);
             BELNEZA.Client.Client.DEFAULT_TIMEOUT_MS = timeoutMs;
             BELNEZA.Client.Client.DEFAULT_DELAY_RETRY_SECONDS = retryDelay;
             Setup.ForceHTTP = Setup.ForceSocketIO = false;
-            ClientErrorManager.FatalErrorActive = false;
-            Directory.SetCurrentDirectory(cwd);
+            base.Dispose();
         }
 
         /// <summary>The dialog ClientErrorManager opens (UI/Windows/GenericPopupDialogue): a title, a message and one button,
@@ -103,21 +80,11 @@ namespace Tests.Client
         /// <summary>The error dialog that is open, if any.</summary>
         static AlertController OpenDialog() => UnityEngine.Object.FindObjectOfType<AlertController>();
 
-        static string RepoRoot([CallerFilePath] string file = "") => Path.GetFullPath(Path.Combine(Path.GetDirectoryName(file), "..", ".."));
-
-        static bool Pump(Func<bool> done, int seconds = 10) => Player.RunUntil(done, seconds * 100, 10);
-
-        void Login()
-        {
-            client.Connect();
-            Assert.True(Pump(() => client.IsClientReady), "login did not finish");
-        }
-
         [Fact]
         public void LoginAgainstTheServerFillsUserAndStat()
         {
             var listener = client.gameObject.AddComponent<ProbeListener>();
-            Login();
+            LogIn();
 
             GameServer.Player player = server.State.Player;
             Assert.Equal(player.Id, client.User.Id);
@@ -137,7 +104,7 @@ namespace Tests.Client
             string firstId = client.User.Id;
             client.Disconnect(false);
             Assert.False(client.IsClientReady);
-            Login();
+            LogIn();
             Assert.Equal(firstId, client.User.Id);
             Assert.Equal(2, probe.Calls);
         }
@@ -151,7 +118,7 @@ namespace Tests.Client
         [Fact]
         public void AFailedRequestIsRetriedUpToMaxAttemptsAndEndsInTheErrorPath()
         {
-            Login();
+            LogIn();
             var attempts = new List<string>();
             client.Client.Middleware.BeforeRequest(req => { if (req.Path == "/user/stat") attempts.Add(req.Path); });
 
@@ -181,7 +148,7 @@ namespace Tests.Client
         [Fact]
         public void ARequestThatTimesOutIsRetriedWithLongerTimeouts()
         {
-            Login();
+            LogIn();
             // A server that takes the connection and never answers.
             var silent = new TcpListener(IPAddress.Loopback, 0);
             silent.Start();
@@ -223,7 +190,7 @@ namespace Tests.Client
         [InlineData(true)]
         public void AServerErrorReachesTheCallbackAsAResponseError(bool http)
         {
-            Login();
+            LogIn();
             Setup.ForceHTTP = http;
             ResponseError error = null;
             bool called = false;
@@ -247,7 +214,7 @@ namespace Tests.Client
         [Fact]
         public void MiddlewareRunsBeforeAndAfterRequests()
         {
-            Login();
+            LogIn();
             var order = new List<string>();
             BaseResponseWrapper seen = null;
             int softSeenByCallback = 0;

@@ -15,62 +15,20 @@ namespace Tests.Guilds
 {
     /// <summary>Guilds, their feed and the chats through GuildService, ChatManager, FizzManager and the guild and chat
     /// screens, against the server stand-in run in-process, with the managers Core and Setup put in place.</summary>
-    public class GuildTests : IDisposable
+    public class GuildTests : LoggedIn
     {
         /// <summary>The guild the server holds from the start, with its two stand-in members.</summary>
         const string Seeded = "Emerald City";
 
-        readonly GameServer.Server server;
-        readonly ClientManager client;
-        readonly string uri = ClientManager.GetURI();
-        readonly string cwd = Directory.GetCurrentDirectory();
-
-        public GuildTests()
+        public GuildTests() : base("guild")
         {
-            Directory.SetCurrentDirectory(RepoRoot());
-            Player.Reset();
-            Application.SetPersistentDataPath(Path.Combine(Path.GetTempPath(), "guild-test-" + Guid.NewGuid().ToString("N")));
-            ClientErrorManager.FatalErrorActive = false;
-
-            server = GameServer.Server.Start(0);
-            ClientManager.SetURI(server.BaseUrl);
-            var core = new GameObject("ClientManager");
-            core.AddComponent<MainThreadManager>();
-            core.AddComponent<BELNEZA.AssetManager>();
-            core.AddComponent<LocalizationManager>();
-            client = core.AddComponent<ClientManager>();
-            core.AddComponent<GamedataManager>();
-            core.AddComponent<AudioManager>();
-            core.AddComponent<AnalyticsManager>();
-            core.AddComponent<BELNEZA.Telemetry.TelemetryManager>();
-            core.AddComponent<InventoryManager>();
-            core.AddComponent<CharacterManager>();
-            core.AddComponent<ChatManager>();
-            core.AddComponent<FizzManager>();
-            core.AddComponent<GameModeManager>();
-            new WindowsManager();
-
-            client.Connect();
-            Assert.True(Pump(() => client.IsClientReady), "login did not finish");
+            ClientObject(typeof(GamedataManager), typeof(AudioManager), typeof(AnalyticsManager), typeof(BELNEZA.Telemetry.TelemetryManager),
+                typeof(InventoryManager), typeof(CharacterManager), typeof(ChatManager), typeof(FizzManager), typeof(GameModeManager));
+            LogIn();
             Assert.Null(Call<System.Collections.Generic.List<Character>>(done => CharacterManager.Instance.GetCharacters(done)).Error);
         }
 
-        public void Dispose()
-        {
-            Player.Reset();
-            server.Stop();
-            ClientManager.SetURI(uri);
-            ClientErrorManager.FatalErrorActive = false;
-            Directory.SetCurrentDirectory(cwd);
-        }
-
-        static string RepoRoot([CallerFilePath] string file = "") => Path.GetFullPath(Path.Combine(Path.GetDirectoryName(file), "..", ".."));
-
-        static bool Pump(Func<bool> done, int seconds = 10) => Player.RunUntil(done, seconds * 100, 10);
-
         static T Find<T>() where T : UnityEngine.Object => UnityEngine.Object.FindObjectOfType<T>();
-
-        GameServer.Player Account => server.State.Player;
 
         /// <summary>Runs a service call that answers (error, result) and waits for the answer.</summary>
         static (ResponseError Error, T Result) Call<T>(Action<Action<ResponseError, T>> call)

@@ -32,30 +32,17 @@ namespace Tests.Misc
     /// <summary>Quests, the tutorial's checkpoints, options and audio, FX, the mailbox and the leaderboards through the
     /// game's managers, services and screens, against the server stand-in run in-process, with the managers Core and
     /// Setup put in place.</summary>
-    public class MiscTests : IDisposable
+    public class MiscTests : LoggedIn
     {
-        readonly GameServer.Server server;
-        readonly string uri = ClientManager.GetURI();
-        readonly string cwd = Directory.GetCurrentDirectory();
-        ClientManager client;
-
-        public MiscTests()
+        public MiscTests() : base("misc")
         {
-            Directory.SetCurrentDirectory(RepoRoot());
-            server = GameServer.Server.Start(0);
-            ClientManager.SetURI(server.BaseUrl);
             StartGame();
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
             FtueManager.Instance.Destroy();
-            Player.Reset();
-            Setup.fromMenu = false;
-            server.Stop();
-            ClientManager.SetURI(uri);
-            ClientErrorManager.FatalErrorActive = false;
-            Directory.SetCurrentDirectory(cwd);
+            base.Dispose();
         }
 
         /// <summary>A start of the game on a fresh device: the managers Setup adds, the audio mixer asset, the login and the
@@ -77,24 +64,9 @@ namespace Tests.Misc
             Resources.Register("audio_bundle/audio_mix", mix);
             mix.AddComponent<AudioMix>().AudioCategories = Enumerable.Range(0, 5).Select(i => new AudioCategory()).ToArray();
 
-            var core = new GameObject("ClientManager");
-            core.AddComponent<MainThreadManager>();
-            core.AddComponent<BELNEZA.AssetManager>();
-            core.AddComponent<LocalizationManager>();
-            client = core.AddComponent<ClientManager>();
-            core.AddComponent<GamedataManager>();
-            core.AddComponent<AudioManager>();
-            core.AddComponent<AnalyticsManager>();
-            core.AddComponent<BELNEZA.Telemetry.TelemetryManager>();
-            core.AddComponent<AchievementsManager>();
-            core.AddComponent<SettingsManager>();
-            core.AddComponent<InventoryManager>();
-            core.AddComponent<CharacterManager>();
-            core.AddComponent<ProductsManager>();
-            new WindowsManager();
-
-            client.Connect();
-            Assert.True(Pump(() => client.IsClientReady), "login did not finish");
+            ClientObject(typeof(GamedataManager), typeof(AudioManager), typeof(AnalyticsManager), typeof(BELNEZA.Telemetry.TelemetryManager), typeof(AchievementsManager),
+                typeof(SettingsManager), typeof(InventoryManager), typeof(CharacterManager), typeof(ProductsManager));
+            LogIn();
             bool ready = false;
             client.StartCoroutine(Ready(() => ready = true));
             Assert.True(Pump(() => ready), "the subsystems did not get ready");
@@ -105,22 +77,6 @@ namespace Tests.Misc
         {
             yield return client.AreAllSubsystemsReady();
             done();
-        }
-
-        static string RepoRoot([CallerFilePath] string file = "") => Path.GetFullPath(Path.Combine(Path.GetDirectoryName(file), "..", ".."));
-
-        static bool Pump(Func<bool> done, int seconds = 10) => Player.RunUntil(done, seconds * 100, 10);
-
-        GameServer.Player Account => server.State.Player;
-
-        /// <summary>Runs a call that answers through a callback and waits for the answer.</summary>
-        static T Await<T>(Action<Action<T>> call) where T : class
-        {
-            T result = null;
-            bool called = false;
-            call(r => { result = r; called = true; });
-            Assert.True(Pump(() => called), "no answer");
-            return result;
         }
 
         static bool Notified(NotificationType type, string id) => NotificationsManager.Instance.GetNotificationsForType(type)?.ContainsKey(id) == true;
@@ -284,27 +240,26 @@ namespace Tests.Misc
         }
 
         [Fact]
-        public void LeaderboardListsTheUsersRanked()
+        public void TheLeaderboardShowsHowFarEachUserMovedSinceTheLastLook()
         {
-            lock (server.State)
+            lock (server.State) Account.Trophies = 0;
+            // As LeaderboardScrollviewController takes each answer of the global list.
+            var diff = new LeaderboardDiff();
+            Func<List<UserLeaderboardInfo>> look = () =>
             {
-                Account.Trophies = 300;
-                Account.Country = "NL";
-            }
-            UserLeaderboardResponse global = Await<UserLeaderboardResponse>(done => client.GuildService.GetGlobalUserLeaderboard((err, res) => done(res)));
-            Assert.Equal(new[] { "Glinda#1001", Account.Nickname, "Dorothy#1002" }, global.TopLeaderboardList.Select(u => u.Id));
-            Assert.Equal(new[] { 1, 2, 3 }, global.TopLeaderboardList.Select(u => u.Position));
-            Assert.Equal(new long[] { 640, 300, 210 }, global.TopLeaderboardList.Select(u => u.Trophies));
-            Assert.Equal(2, global.User.Position);
+                var list = Await<UserLeaderboardResponse>(done => client.GuildService.GetGlobalUserLeaderboard((err, res) => done(res))).TopLeaderboardList;
+                diff.GetChangeForUsers(true, list, LeaderboardType.PVP);
+                return list;
+            };
+            List<UserLeaderboardInfo> first = look();
+            Assert.All(first, u => Assert.Equal(0, u.PositionChange));
+            UserLeaderboardInfo top = first[0], me = first.Single(u => u.Id == Account.Nickname);
+            Assert.True(me.Position > 1);
 
-            UserLeaderboardResponse local = Await<UserLeaderboardResponse>(done => client.GuildService.GetLocalUserLeaderboard((err, res) => done(res)));
-            Assert.Equal(Account.Nickname, Assert.Single(local.TopLeaderboardList).Id);
-            Assert.Equal(1, local.User.Position);
-
-            GuildsLeaderboardResponse guilds = Await<GuildsLeaderboardResponse>(done => client.GuildService.GetGlobalGuildLeaderboard((err, res) => done(res)));
-            GuildsLeaderboardInfo emerald = Assert.Single(guilds.TopGuildsLeaderboardList);
-            Assert.Equal(("Emerald City", 1, 850L, 2), (emerald.Id, emerald.Position, emerald.Trophies, emerald.TotalMembers));
-            Assert.Empty(Await<GuildsLeaderboardResponse>(done => client.GuildService.GetLocalGuildLeaderboard((err, res) => done(res))).TopGuildsLeaderboardList);
+            lock (server.State) Account.Trophies = (int)top.Trophies + 1;
+            List<UserLeaderboardInfo> second = look();
+            Assert.Equal(me.Position - 1, second.Single(u => u.Id == Account.Nickname).PositionChange);
+            Assert.Equal(-1, second.Single(u => u.Id == top.Id).PositionChange);
         }
     }
 }

@@ -17,25 +17,13 @@ namespace Tests.Pvp
 {
     /// <summary>PVP through PVPMode's screens, PVPService and BattleManager against the server stand-in run in-process, with
     /// the managers Core and the first scene put in place and the GameMode prefabs the host registers.</summary>
-    public class PvpTests : IDisposable
+    public class PvpTests : LoggedIn
     {
-        readonly GameServer.Server server;
-        readonly ClientManager client;
-        readonly string uri = ClientManager.GetURI();
-        readonly string cwd = Directory.GetCurrentDirectory();
-
-        public PvpTests()
+        public PvpTests() : base("pvp")
         {
-            Directory.SetCurrentDirectory(RepoRoot());
-            Player.Reset();
-            Application.SetPersistentDataPath(Path.Combine(Path.GetTempPath(), "pvp-test-" + Guid.NewGuid().ToString("N")));
-            ClientErrorManager.FatalErrorActive = false;
             Setup.FTEEnabled = false;
             Setup.fromMenu = true;
             BattleManager.PlayerAIActive = false;
-
-            server = GameServer.Server.Start(0);
-            ClientManager.SetURI(server.BaseUrl);
             // The engine assets a battle loads, as the battle tests register them.
             BattleAssets.RegisterEngineAssets();
             var pvpMode = new GameObject("PVPMode");
@@ -55,8 +43,7 @@ namespace Tests.Pvp
             core.AddComponent<GameModeManager>();
             new WindowsManager();
 
-            client.Connect();
-            Assert.True(Pump(() => client.IsClientReady && CharacterManager.Instance.SelectedCharacter != null), "login did not finish");
+            LogIn(() => CharacterManager.Instance.SelectedCharacter != null);
             bool loaded = false;
             ProductsManager.Instance.GetProductsAndPrismShop((err, store) => loaded = true);
             Assert.True(Pump(() => loaded), "the store did not load");
@@ -64,22 +51,7 @@ namespace Tests.Pvp
             BattleAssets.RegisterBattleAssets();
         }
 
-        public void Dispose()
-        {
-            Player.Reset();
-            server.Stop();
-            ClientManager.SetURI(uri);
-            ClientErrorManager.FatalErrorActive = false;
-            Setup.FTEEnabled = true;
-            Setup.fromMenu = false;
-            Directory.SetCurrentDirectory(cwd);
-        }
-
-        static string RepoRoot([CallerFilePath] string file = "") => Path.GetFullPath(Path.Combine(Path.GetDirectoryName(file), "..", ".."));
-
-        static bool Pump(Func<bool> done, int seconds = 20) => Player.RunUntil(done, seconds * 500, 2);
-
-        GameServer.Player Account => server.State.Player;
+        new static bool Pump(Func<bool> done, int seconds = 20) => Player.RunUntil(done, seconds * 500, 2);
 
         /// <summary>Opens the PVP screen as the hub does and starts the search from its battle button.</summary>
         void FindOpponent(bool training = false)

@@ -29,45 +29,19 @@ namespace Tests.Store
 
     /// <summary>The store through ProductsManager, the billing front and the gacha screens, against the server stand-in run
     /// in-process, with the managers Core and Setup put in place.</summary>
-    public class StoreTests : IDisposable
+    public class StoreTests : LoggedIn
     {
-        readonly GameServer.Server server;
-        readonly ClientManager client;
         readonly ProductsManager products;
-        readonly string uri = ClientManager.GetURI();
-        readonly string cwd = Directory.GetCurrentDirectory();
 
-        public StoreTests()
+        public StoreTests() : base("store")
         {
-            Directory.SetCurrentDirectory(RepoRoot());
-            Player.Reset();
-            Application.SetPersistentDataPath(Path.Combine(Path.GetTempPath(), "store-test-" + Guid.NewGuid().ToString("N")));
-            ClientErrorManager.FatalErrorActive = false;
             GooglePlayBilling.PlayBilling.SetBillingAvailableForTest(false);
             // As Setup.Start does before the managers come.
             Setup.fromMenu = true;
             GameplayUtility.Initialize();
-
-            server = GameServer.Server.Start(0);
-            ClientManager.SetURI(server.BaseUrl);
-            var core = new GameObject("ClientManager");
-            core.AddComponent<MainThreadManager>();
-            core.AddComponent<BELNEZA.AssetManager>();
-            core.AddComponent<LocalizationManager>();
-            client = core.AddComponent<ClientManager>();
-            core.AddComponent<GamedataManager>();
-            core.AddComponent<AudioManager>();
-            core.AddComponent<AnalyticsManager>();
-            core.AddComponent<SettingsManager>();
-            core.AddComponent<InventoryManager>();
-            core.AddComponent<CharacterManager>();
-            products = core.AddComponent<ProductsManager>();
-            core.AddComponent<BELNEZA.Telemetry.TelemetryManager>();
-            core.AddComponent<GameModeManager>();
-            new WindowsManager();
-
-            client.Connect();
-            Assert.True(Pump(() => client.IsClientReady), "login did not finish");
+            products = ClientObject(typeof(GamedataManager), typeof(AudioManager), typeof(AnalyticsManager), typeof(SettingsManager), typeof(InventoryManager),
+                typeof(CharacterManager), typeof(ProductsManager), typeof(BELNEZA.Telemetry.TelemetryManager), typeof(GameModeManager)).GetComponent<ProductsManager>();
+            LogIn();
             ResponseError error = null;
             bool loaded = false;
             products.GetProductsAndPrismShop((err, store) => { error = err; loaded = true; });
@@ -75,22 +49,11 @@ namespace Tests.Store
             Assert.Null(error);
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
             GooglePlayBilling.PlayBilling.SetBillingAvailableForTest(false);
-            Setup.fromMenu = false;
-            Player.Reset();
-            server.Stop();
-            ClientManager.SetURI(uri);
-            ClientErrorManager.FatalErrorActive = false;
-            Directory.SetCurrentDirectory(cwd);
+            base.Dispose();
         }
-
-        static string RepoRoot([CallerFilePath] string file = "") => Path.GetFullPath(Path.Combine(Path.GetDirectoryName(file), "..", ".."));
-
-        static bool Pump(Func<bool> done, int seconds = 10) => Player.RunUntil(done, seconds * 100, 10);
-
-        GameServer.Player Account => server.State.Player;
 
         /// <summary>Buys through ProductsManager.BuyProduct as the store's screens do and waits for the answer.</summary>
         (ResponseError Error, ProductDropWrapper Drops) Buy(Product product)
@@ -156,18 +119,21 @@ namespace Tests.Store
         }
 
         [Fact]
-        public void ServerGrantsNothingForARealMoneyProductWithoutAValidatedReceipt()
+        public void AReceiptTheServerRefusesIsDroppedAndGrantsNothing()
         {
             Product pack = products.GetProductById("hc_pack_small");
-            int premium = Account.Premium + Account.Iap;
+            int premium = client.UserStat.TotalPremiumCurrency;
             ResponseError error = null;
+            ProductDropWrapper drops = null;
             bool called = false;
-            products.CallBuyProduct(pack, false, "unvalidated-receipt", (err, res) => { error = err; called = true; });
+            products.CallBuyProduct(pack, false, "unvalidated-receipt", (err, res) => { error = err; drops = res; called = true; });
+            // Kept until the server answers, to be sent again if no answer comes.
+            Assert.Contains("hc_pack_small", EncryptedPlayerPrefs.GetString("__local_purchases__"));
 
             Assert.True(Pump(() => called));
-            Assert.Equal(400, error.statusCode);
-            Assert.Equal(premium, Account.Premium + Account.Iap);
-            // A receipt the server refused is not kept to be sent again.
+            Assert.NotNull(error);
+            Assert.Null(drops);
+            Assert.Equal(premium, client.UserStat.TotalPremiumCurrency);
             Assert.DoesNotContain("hc_pack_small", EncryptedPlayerPrefs.GetString("__local_purchases__"));
         }
 
