@@ -1,7 +1,5 @@
 using System;
-using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using BELNEZA.Client;
 using BELNEZA.Client.Model;
 using BELNEZA.Client.Service;

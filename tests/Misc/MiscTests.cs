@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using BELNEZA.Client;
 using BELNEZA.Client.Model;
 using BELNEZA.Client.Service;
