@@ -13,7 +13,6 @@ namespace UnityEngine
     {
         internal MonoBehaviour m_Owner;
         internal IEnumerator m_Routine;
-        internal string m_MethodName;
         internal readonly Stack<IEnumerator> m_Stack = new Stack<IEnumerator>();
         internal readonly List<Coroutine> m_Waiters = new List<Coroutine>();
         internal object m_Wait;
@@ -31,28 +30,17 @@ namespace UnityEngine
     public sealed class WaitForEndOfFrame : YieldInstruction { }
     public sealed class WaitForFixedUpdate : YieldInstruction { }
 
-    /// <summary>A background operation; stand-ins complete it with Finish() (from any thread): isDone at once, `completed` on the main thread.</summary>
+    /// <summary>A background operation; stand-ins complete it with Finish() (from any thread): isDone at once.</summary>
     public class AsyncOperation : YieldInstruction
     {
         volatile bool m_Done;
-        bool m_Raised;
-        Action<AsyncOperation> m_Completed;
 
         public bool isDone => m_Done;
         public float progress { get => m_Done ? 1f : m_Progress; internal set => m_Progress = value; }
         float m_Progress;
         public bool allowSceneActivation { get; set; } = true;
 
-        internal void Finish()
-        {
-            lock (this) { if (m_Done) return; m_Done = true; }
-            Player.Post(() =>
-            {
-                Action<AsyncOperation> handlers;
-                lock (this) { m_Raised = true; handlers = m_Completed; m_Completed = null; }
-                handlers?.Invoke(this);
-            });
-        }
+        internal void Finish() => m_Done = true;
     }
 
     /// <summary>Runs coroutines and Invoke timers for the Player loop.</summary>
@@ -63,9 +51,9 @@ namespace UnityEngine
         static readonly List<Coroutine> s_Running = new List<Coroutine>();
         static readonly List<InvokeEntry> s_Invokes = new List<InvokeEntry>();
 
-        internal static Coroutine Start(MonoBehaviour owner, IEnumerator routine, string methodName)
+        internal static Coroutine Start(MonoBehaviour owner, IEnumerator routine)
         {
-            var co = new Coroutine { m_Owner = owner, m_Routine = routine, m_MethodName = methodName };
+            var co = new Coroutine { m_Owner = owner, m_Routine = routine };
             co.m_Stack.Push(routine);
             s_Running.Add(co);
             Step(co);

@@ -90,8 +90,7 @@ namespace UnityEngine
             if (type.IsAbstract || !typeof(Component).IsAssignableFrom(type)) { Debug.LogError("AddComponent: cannot add " + type); return null; }
             if (type.IsDefined(typeof(DisallowMultipleComponent), true) && GetComponent(type, false) != null) return null;
             foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (var rt in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
-                    if (rt != null && GetComponent(rt, false) == null) AddComponent(rt);
+                if (req.m_Type0 != null && GetComponent(req.m_Type0, false) == null) AddComponent(req.m_Type0);
             var c = (Component)Activator.CreateInstance(type, true);
             AttachComponent(c);
             Placeholders.Defaults(c);

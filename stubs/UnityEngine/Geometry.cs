@@ -8,6 +8,7 @@ namespace UnityEngine
     [Serializable]
     public struct Matrix4x4
     {
+        // Unity's sixteen fields in column order: the indexer reads them by their layout, so each stays.
         public float m00, m10, m20, m30, m01, m11, m21, m31, m02, m12, m22, m32, m03, m13, m23, m33;
 
         public static Matrix4x4 zero => default;

@@ -47,8 +47,7 @@ namespace UnityEngine
         }
 
         // ---- coroutines ----
-        public Coroutine StartCoroutine(IEnumerator routine) => StartCoroutine(routine, null);
-        Coroutine StartCoroutine(IEnumerator routine, string methodName)
+        public Coroutine StartCoroutine(IEnumerator routine)
         {
             if (routine == null) throw new NullReferenceException("routine is null");
             if (!IsAlive(this) || m_GameObject == null || !m_GameObject.activeInHierarchy)
@@ -56,7 +55,7 @@ namespace UnityEngine
                 Debug.LogError("Coroutine couldn't be started because the the game object '" + name + "' is inactive!");
                 return null;
             }
-            return Scheduler.Start(this, routine, methodName);
+            return Scheduler.Start(this, routine);
         }
         public void StopCoroutine(IEnumerator routine) => Scheduler.Stop(this, c => c.m_Routine == routine);
         public void StopCoroutine(Coroutine routine) => Scheduler.Stop(this, c => c == routine);

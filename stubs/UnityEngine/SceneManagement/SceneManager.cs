@@ -13,7 +13,6 @@ namespace UnityEngine.SceneManagement
         static int s_NextHandle;
         internal readonly string Name;
         internal readonly int BuildIndex, Handle = ++s_NextHandle;
-        internal bool Loaded = true;
         internal SceneData(string name, int buildIndex) { Name = name; BuildIndex = buildIndex; }
     }
 
@@ -65,7 +64,6 @@ namespace UnityEngine.SceneManagement
         static void Unload(SceneData data)
         {
             foreach (var go in GameObject.SceneObjects().Where(g => g.transform.parent == null && g.m_Scene == data).ToList()) Object.DestroyNow(go);
-            data.Loaded = false;
             s_Loaded.Remove(data);
             if (ActiveSceneData == data) ActiveSceneData = s_Loaded.FirstOrDefault() ?? Initial();
             sceneUnloaded?.Invoke(new Scene(data));
