@@ -8,6 +8,7 @@ namespace UnityEngine
     [Serializable]
     public struct Matrix4x4
     {
+        // Unity's sixteen fields in column order: the indexer reads them by their layout, so each stays.
         public float m00, m10, m20, m30, m01, m11, m21, m31, m02, m12, m22, m32, m03, m13, m23, m33;
 
         public static Matrix4x4 zero => default;
@@ -39,7 +40,6 @@ namespace UnityEngine
         public Vector3 center { get; set; }
         public Vector3 extents { get; set; }
         public Vector3 size { get => extents * 2f; set => extents = value * 0.5f; }
-        public Vector3 min => center - extents;
         public Vector3 max => center + extents;
     }
 
@@ -72,8 +72,6 @@ namespace UnityEngine
     {
         private static readonly Dictionary<string, int> Layers = new Dictionary<string, int>
         { ["Default"] = 0, ["TransparentFX"] = 1, ["Ignore Raycast"] = 2, ["Water"] = 4, ["UI"] = 5 };
-
-        public int value { get; set; }
 
         public static int NameToLayer(string layerName)
         {
