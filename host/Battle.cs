@@ -2,6 +2,7 @@
 // the character models, the ability prefabs (their property and no move, so an ability ends on its activation), the
 // AI's tasks and weightings, the turn ribbon and the UI colours. Registered at the start, before anything wakes.
 using System.Collections.Generic;
+using System.Linq;
 using BELNEZA.Client.Gamedata;
 using BELNEZA.Keystone.DynamicAI;
 using Newtonsoft.Json;
@@ -12,7 +13,7 @@ static partial class Program
     /// <summary>The battle's assets, one per character model and ability of the shipped game data.</summary>
     internal static void RegisterBattle()
     {
-        var data = JsonConvert.DeserializeObject<GamedataWrapper>(Resources.Load<TextAsset>("gamedata").text);
+        var data = ShippedData();
 
         var colors = Asset<UI.UIColors>("ui_bundle/UI/0.0_Global/UIColors");
         colors.RarityColors = new[] { Color.white };
@@ -79,6 +80,89 @@ static partial class Program
         icon.sprite = Sprite.Create(new Texture2D(64, 64) { name = icon.name }, new Rect(0, 0, 64, 64), new Vector2(0.5f, 0.5f));
         // A ribbon slides along its curve to its next place in the turn order.
         Prefab<UI.RibbonController>("ui_bundle/UI/Hud/TurnRibbon").MoveCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+        // The HUD's options (its quit button opens them).
+        Prefab<UI.BattleOptionsController>("ui_bundle/UI/18.0_Options/18.2_HUDOptions");
+        // The results show the battle's stars.
+        Stars(Prefab<UI.BattleResultsPopupController>("ui_bundle/UI/1.0_Results/1_PostBattleResults").StarsController);
+        // A PVP match's results: each side's card with its stars.
+        var pvpResults = Prefab<UI.PVPPostBattleController>("ui_bundle/UI/17.0_DailyPvp/17.4.2_PostBattle");
+        foreach (string side in new[] { "_PlayerWidget", "_OpponentWidget" })
+            Stars(Serialized<UI.StarRatingWidgetController>(Serialized<UI.PVPPostBattlePlayerWidget>(pvpResults, side), "_StarRatingWidget"));
+    }
+
+    /// <summary>The campaign's maps, one per chapter of the shipped game data: the chapter's canvas with its camera,
+    /// the chapter map with its path (a loft of two layers), the node prefabs with their three stars; and the world
+    /// map's chapter objects (numbered from 1, as MapCanvasWorldController counts them).</summary>
+    internal static void RegisterCampaignMap()
+    {
+        var data = ShippedData();
+        var chapters = data.Campaign.Items.Where(c => c.Chapter < 1000).Select(c => c.Chapter).Distinct().ToList();
+        foreach (int chapter in chapters)
+        {
+            string chap = chapter.ToString("00");
+            var canvas = Asset<CampaignMap.MapCanvasChapterController>("ui_bundle/Gameboard/Prefabs/GameMap" + chap, typeof(RectTransform));
+            var camera = new GameObject("MapCamera");
+            camera.transform.SetParent(canvas.transform, false);
+            camera.AddComponent<Camera>();
+            canvas.MapCamera = camera.AddComponent<CampaignMap.MapCameraController>();
+            canvas.MapCamera.MapCanvas = canvas;
+
+            var paths = Asset<CampaignMap.MapPathsController>("ui_bundle/Gameboard/ChapterMaps/ChapterMap_" + chap);
+            var loft = new GameObject("Loft");
+            loft.transform.SetParent(paths.transform, false);
+            loft.AddComponent<MegaShapeLoft>();
+            var layer = loft.AddComponent<MegaLoftLayerSimple>();
+            loft.AddComponent<MegaLoftLayerSimple>();
+            var shape = loft.AddComponent<MegaShape>();
+            shape.splines.Add(new MegaSpline());
+            foreach (MegaLoftLayerSimple l in loft.GetComponents<MegaLoftLayerSimple>()) l.layerPath = shape;
+            paths.Lofts = new List<MegaLoftLayerBase> { layer };
+        }
+        // A node's prefab is named by its icon: its node type, or its battle's type (CampaignData.GetIconId).
+        var icons = new HashSet<string>();
+        foreach (CampaignData c in data.Campaign.Items)
+        {
+            BattleData battle = c.NodeType == "Battle" ? data.Battle.FindByPK(c.NodeTypeID) : null;
+            string icon = battle != null && !string.IsNullOrEmpty(battle.BattleType) ? battle.BattleType : c.NodeType;
+            if (!icons.Add(icon)) continue;
+            var node = GameObject.CreatePlaceholder("MapNode" + icon);
+            Resources.Register("ui_bundle/Gameboard/Prefabs/MapNode" + icon, node);
+            Stars((c.NodeType == "Gate" ? node.GetComponent<CampaignMap.MapNodeGateController>() : (CampaignMap.MapNodeBaseController)node.GetComponent<CampaignMap.MapNodeBattleController>()).StarsController);
+        }
+        // A node's popups show its stars.
+        foreach (string popup in new[] { "2.2.5_BattleNode_1", "2.2.5_SelectHero" })
+            Stars(Prefab<UI.CampaignNodePopupController>("ui_bundle/UI/2.0_Campaign/" + popup).StarsController);
+        // The world map, its camera looking down on it, and a chapter object per chapter after the first.
+        var world = Asset<CampaignMap.MapCanvasWorldController>("ui_bundle/Gameboard/Prefabs/WorldMap", typeof(RectTransform));
+        var worldCamera = new GameObject("MapCamera", typeof(Camera));
+        worldCamera.transform.SetParent(world.transform, false);
+        world.MapCamera = worldCamera.AddComponent<CampaignMap.MapCameraController>();
+        world.MapCamera.MapCanvas = world;
+        world.MapCamera.transform.position = new Vector3(0f, 50f, 0f);
+        world.MapCamera.transform.eulerAngles = new Vector3(45f, 0f, 0f);
+        world.ChapterObjects = chapters.Where(c => c > 0).Select(c => Child<CampaignMap.MapObjectController>(world, "Chapter" + c)).ToList();
+    }
+
+    /// <summary>A star widget's three stars.</summary>
+    static void Stars(UI.StarRatingWidgetController stars)
+    {
+        for (int i = 0; i < 3; i++)
+        {
+            var star = new GameObject("Star", typeof(Animator));
+            star.transform.SetParent(stars.transform, false);
+            stars.StarAnimators.Add(star.GetComponent<Animator>());
+        }
+    }
+
+    /// <summary>A private serialized field, as the prefab holds it.</summary>
+    static T Serialized<T>(object owner, string field)
+    {
+        return (T)owner.GetType().GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(owner);
+    }
+
+    static GamedataWrapper ShippedData()
+    {
+        return JsonConvert.DeserializeObject<GamedataWrapper>(Resources.Load<TextAsset>("gamedata").text);
     }
 
     /// <summary>A property that starts when its ability is activated.</summary>
@@ -94,9 +178,9 @@ static partial class Program
     }
 
     /// <summary>A prefab built from plain objects, registered before its component is added (so it does not wake).</summary>
-    static T Asset<T>(string path) where T : Component
+    static T Asset<T>(string path, params System.Type[] with) where T : Component
     {
-        var go = new GameObject(path.Substring(path.LastIndexOf('/') + 1));
+        var go = new GameObject(path.Substring(path.LastIndexOf('/') + 1), with);
         Resources.Register(path, go);
         return go.AddComponent<T>();
     }

@@ -5,6 +5,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using BELNEZA.Client;
 using BELNEZA.Keystone.UI;
 using UI;
 using UnityEngine;
@@ -77,7 +78,12 @@ static class Tour
     {
         var visits = new List<Visit>
         {
-            ModeVisit<CampaignMap.MapCanvasController>("campaign", h => h.StartCampaign(), Mode.CampaignMode, map => map.BackToHub()),
+            new Visit
+            {
+                Name = "campaign", Open = h => h.StartCampaign(), Back = () => Find<CampaignMap.MapCanvasController>().BackToHub(),
+                Opened = () => In(Mode.CampaignMode) && Find<CampaignMap.MapCanvasWorldController>() != null,
+                Screen = () => "world map with " + Find<CampaignMap.MapCanvasWorldController>().ChapterObjects.Count + " chapter object(s), " + FightFirstNode(0) + ", ",
+            },
             ModeVisit<PVPMainController>("pvp", h => h.OpenPVP(), Mode.PVPMode, pvp => pvp.QuitPVP()),
             ModeVisit<RainbowRoadMainController>("rainbow road", h => h.OpenRainbowRoad(), Mode.EventCampaignMode, road => road.OnBackButton()),
             WindowVisit("store", h => h.OpenStore()),
@@ -134,6 +140,38 @@ static class Tour
         }
         Application.logMessageReceived -= listen;
         Console.WriteLine("[tour] done; at the hub: " + AtHub());
+    }
+
+    /// <summary>From the world map: opens the chapter, fights its first node with the developer switch "Player AI" on
+    /// (tapping through the intro dialogue), and goes back to the chapter map from the results.</summary>
+    static string FightFirstNode(int chapter)
+    {
+        string id = "c" + chapter + "_n1";
+        Func<CampaignMap.MapNodeBaseController> node = () => UnityEngine.Object.FindObjectsOfType<CampaignMap.MapNodeBaseController>().FirstOrDefault(n => n.name.StartsWith(id + " "));
+        Find<CampaignMap.MapCanvasWorldController>().OnChapterSelected(chapter, 1);
+        if (!Player.RunUntil(() => In(Mode.CampaignMode) && node() != null, MaxFrames, 1)) return "chapter " + chapter + " did not open";
+        node().OnSelectNode();
+        Player.RunFrames(5);
+        var popup = Find<CampaignNodePopupController>();
+        if (popup == null) return id + " opened no popup";
+        int soft = ClientManager.Instance.UserStat.SoftCurrency;
+        BattleManager.PlayerAIActive = true;
+        popup.OnClickFight();
+        bool over = Player.RunUntil(() =>
+        {
+            var dialog = Find<Dialogs.DialogController>();
+            if (dialog != null) dialog.OnTap();
+            return BattleManager.Instance != null && BattleManager.Instance.BattleState == BattleManager.BattleStates.RESULTS && Find<BattleResultsPopupController>() != null;
+        }, 30 * 600, 1);
+        BattleManager.PlayerAIActive = false;
+        if (!over) return id + ": the battle did not reach its results";
+        string result = id + " " + (BattleManager.Instance.PlayerWon ? "won" : "lost") + " in " + BattleManager.Instance.TurnCount + " turns";
+        Player.RunFrames(30 * 3);
+        Find<BattleResultsPopupController>().OnClickContinue();
+        if (!Player.RunUntil(() => In(Mode.CampaignMode) && node() != null, MaxFrames, 1)) return result + ", the chapter map did not come back";
+        Player.RunFrames(30);
+        return result + " (" + CampaignManager.Instance.GetNodeStars(chapter, 1, 1) + " stars, soft currency " + soft + " -> " + (int)ClientManager.Instance.UserStat.SoftCurrency
+            + "); on the chapter map " + id + " completed: " + node().CompleteImage.gameObject.activeSelf + ", c" + chapter + "_n2 open: " + CampaignManager.Instance.IsNodeUnlocked(chapter, 1, 2);
     }
 
     /// <summary>Runs the action, then frames until done holds (at most MaxFrames); an exception is the problem.</summary>

@@ -255,16 +255,6 @@ namespace Tests.Campaign
             Assert.False(select.NextButton.GetComponent<UnityEngine.UI.Button>().interactable);
         }
 
-        /// <summary>A map prefab: registered before its components are added, so none wakes until the game instantiates it,
-        /// and, being an asset, it outlives the scene loads.</summary>
-        static GameObject MapPrefab(string path, params Type[] components)
-        {
-            var go = new GameObject(path.Substring(path.LastIndexOf('/') + 1), components.Where(t => t == typeof(RectTransform)).ToArray());
-            Resources.Register(path, go);
-            foreach (Type t in components) go.AddComponent(t);
-            return go;
-        }
-
         [Fact]
         public void ANodeWonFromTheChapterMapShowsCompletedWithItsStars()
         {
@@ -280,6 +270,7 @@ namespace Tests.Campaign
             client.gameObject.AddComponent<GameModeManager>();
             Program.RegisterGameModes();
             Program.RegisterBattle();
+            Program.RegisterCampaignMap();
             Assert.Null(Await<ResponseError>(done => ProductsManager.Instance.GetProductsAndPrismShop((err, store) => done(err))));
             // A level 30 lion, on the server and here, wins the node's battle alone (at level 10 the monkey, striking first, outlasts it).
             var hero = JObject.Parse("{_id:'h-lion',gamedata_id:'lion',level:30,xp:0,evo:'lion_evo_0',sel_companions:[],gems:[],skins:[],rainbow_used_health:0}");
@@ -289,29 +280,6 @@ namespace Tests.Campaign
             CharacterManager.Instance.Characters.RemoveAll(c => c.ID == "lion");
             CharacterManager.Instance.Characters.Add(Newtonsoft.Json.JsonConvert.DeserializeObject<Character>(hero.ToString()));
             CharacterManager.Instance.SelectCharacterById("lion");
-
-            // The chapter map: a canvas with its camera, the chapter's one path (a loft with two layers), battle nodes.
-            GameObject canvas = MapPrefab("ui_bundle/Gameboard/Prefabs/GameMap00", typeof(RectTransform), typeof(CampaignMap.MapCanvasChapterController));
-            var camera = new GameObject("MapCamera");
-            camera.transform.SetParent(canvas.transform, false);
-            camera.AddComponent<Camera>();
-            camera.AddComponent<CampaignMap.MapCameraController>();
-            camera.GetComponent<CampaignMap.MapCameraController>().MapCanvas = canvas.GetComponent<CampaignMap.MapCanvasChapterController>();
-            canvas.GetComponent<CampaignMap.MapCanvasChapterController>().MapCamera = camera.GetComponent<CampaignMap.MapCameraController>();
-            GameObject chapter = MapPrefab("ui_bundle/Gameboard/ChapterMaps/ChapterMap_00", typeof(CampaignMap.MapPathsController));
-            var loft = new GameObject("Loft");
-            loft.transform.SetParent(chapter.transform, false);
-            foreach (Type t in new[] { typeof(MegaShapeLoft), typeof(MegaLoftLayerSimple), typeof(MegaLoftLayerSimple), typeof(MegaShape) }) loft.AddComponent(t);
-            loft.GetComponent<MegaShape>().splines.Add(new MegaSpline());
-            foreach (MegaLoftLayerSimple layer in loft.GetComponents<MegaLoftLayerSimple>()) layer.layerPath = loft.GetComponent<MegaShape>();
-            chapter.GetComponent<CampaignMap.MapPathsController>().Lofts = new List<MegaLoftLayerBase> { loft.GetComponent<MegaLoftLayerSimple>() };
-            foreach (string icon in new[] { Data("c0_n1").GetIconId(), Data("c0_n2").GetIconId() }.Distinct())
-            {
-                var prefab = GameObject.CreatePlaceholder("MapNode" + icon).GetComponent<CampaignMap.MapNodeBattleController>();
-                prefab.StarsController.StarAnimators.AddRange(Enumerable.Range(0, 3).Select(i => new GameObject("Star", typeof(Animator)).GetComponent<Animator>()));
-                foreach (Animator a in prefab.StarsController.StarAnimators) a.transform.SetParent(prefab.StarsController.transform, false);
-                Resources.Register("ui_bundle/Gameboard/Prefabs/MapNode" + icon, prefab.gameObject);
-            }
 
             GameModeManager.Instance.SetMode(GameModeManager.GameModeType.CampaignMode, new CampaignMode.Config { ChapterToLoad = 0, DifficultyToLoad = 1 });
             Func<CampaignMap.MapNodeBattleController> node = () => UnityEngine.Object.FindObjectsOfType<CampaignMap.MapNodeBattleController>().FirstOrDefault(n => n.name.StartsWith("c0_n1 "));
