@@ -127,7 +127,10 @@ static partial class Program
             if (!icons.Add(icon)) continue;
             var node = GameObject.CreatePlaceholder("MapNode" + icon);
             Resources.Register("ui_bundle/Gameboard/Prefabs/MapNode" + icon, node);
-            Stars((c.NodeType == "Gate" ? node.GetComponent<CampaignMap.MapNodeGateController>() : (CampaignMap.MapNodeBaseController)node.GetComponent<CampaignMap.MapNodeBattleController>()).StarsController);
+            var controller = c.NodeType == "Gate" ? node.GetComponent<CampaignMap.MapNodeGateController>()
+                : c.NodeType == "Dialogue" ? node.GetComponent<CampaignMap.MapNodeDialogueController>()
+                : (CampaignMap.MapNodeBaseController)node.GetComponent<CampaignMap.MapNodeBattleController>();
+            Stars(controller.StarsController);
         }
         // A node's popups show its stars.
         foreach (string popup in new[] { "2.2.5_BattleNode_1", "2.2.5_SelectHero" })
