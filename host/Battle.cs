@@ -1,6 +1,7 @@
 // The host's part: what a battle loads beyond blank art, as the game's prefabs would carry it: the actor template,
 // the character models, the ability prefabs (their property and no move, so an ability ends on its activation), the
-// AI's tasks and weightings, the turn ribbon and the UI colours. Registered at the start, before anything wakes.
+// AI's tasks and weightings, the turn ribbon, the UI colours, the HUD's options and the results' stars; and the campaign's
+// maps (RegisterCampaignMap). Registered at the start, before anything wakes.
 using System.Collections.Generic;
 using System.Linq;
 using BELNEZA.Client.Gamedata;
