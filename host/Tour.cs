@@ -156,15 +156,19 @@ static class Tour
         if (popup == null) return id + " opened no popup";
         int soft = ClientManager.Instance.UserStat.SoftCurrency;
         BattleManager.PlayerAIActive = true;
+        // Hits and critical hits are rolled from a fixed seed, as a PVP match's are: every run fights alike.
+        BELNEZA.RandomUtility.SetSeed(1);
         popup.OnClickFight();
         bool over = Player.RunUntil(() =>
         {
             var dialog = Find<Dialogs.DialogController>();
             if (dialog != null) dialog.OnTap();
-            return BattleManager.Instance != null && BattleManager.Instance.BattleState == BattleManager.BattleStates.RESULTS && Find<BattleResultsPopupController>() != null;
+            return Find<RevivePopupController>() != null
+                || (BattleManager.Instance != null && BattleManager.Instance.BattleState == BattleManager.BattleStates.RESULTS && Find<BattleResultsPopupController>() != null);
         }, 30 * 600, 1);
         BattleManager.PlayerAIActive = false;
         if (!over) return id + ": the battle did not reach its results";
+        if (Find<RevivePopupController>() != null) return id + " lost: the revive popup is offered";
         string result = id + " " + (BattleManager.Instance.PlayerWon ? "won" : "lost") + " in " + BattleManager.Instance.TurnCount + " turns";
         Player.RunFrames(30 * 3);
         Find<BattleResultsPopupController>().OnClickContinue();
