@@ -27,7 +27,7 @@ namespace Tests.Battle
 
         internal static GamedataWrapper Data => GamedataManager.Instance.Gamedata;
 
-        // ------------------------------------------------------------------ data and assets
+        // ------------------------------------------------------------------ data
 
         internal const string Stun = "test_stun", ManaStorm = "test_mana_storm";
 
