@@ -218,6 +218,9 @@ namespace Tests.Misc
             opened.Close();
             Assert.True(Pump(() => Math.Abs(Account.MusicVolume - 0.25f) < 1e-6), "the volume was not saved");
             Assert.Equal(1f, Account.SfxVolume);
+            // The graphics profiles the server picks carry ids the client knows.
+            foreach (int ram in new[] { 1024, 4096 })
+                Assert.NotEqual(-1, PlayerGFXLevel.GetGFXLevelFromProfile(Await<RenderProfile>(done => client.UserService.GetServerProfile(new DeviceConfig { Ram = ram }, (err, p) => done(p)))));
         }
 
         [Fact]
@@ -248,6 +251,21 @@ namespace Tests.Misc
             Assert.Equal(new[] { "fall", "open", "end" }, probe.Messages);
             Assert.InRange(probe.Times[1] - probe.Times[0], 0.29f, 0.34f);
             Assert.True(Pump(() => played == null), "the effect was not destroyed");
+        }
+
+        [Fact]
+        public void TheDaysLoginRewardIsClaimedFromTheMailboxsCalendar()
+        {
+            var mailbox = Prefab<MailboxController>("ui_bundle/UI/10.0_Mailbox/10_Mailbox");
+            mailbox.ScrollView = Child<ScrollView>(mailbox, "ScrollView");
+            WindowsManager.Instance.OpenWindow("UI/10.0_Mailbox/10_Mailbox", UILayer.POPUP).GetComponent<MailboxController>().OpenDailyLogin();
+            DailyLoginController daily = null;
+            Assert.True(Pump(() => (daily = UnityEngine.Object.FindObjectOfType<DailyLoginController>()) != null && daily.CellCount() > 0), "the calendar did not open");
+            Player.RunFrames(5);
+
+            daily.OnClaimReward();
+
+            Assert.True(Pump(() => WindowsManager.Instance.IsWindowOpen("UI/9.0_Store/9.3_TreasureOpening")), "the day's reward was not revealed");
         }
 
         [Fact]
@@ -296,6 +314,9 @@ namespace Tests.Misc
             Assert.Equal(new[] { 1, 2, 3 }, global.TopLeaderboardList.Select(u => u.Position));
             Assert.Equal(new long[] { 640, 300, 210 }, global.TopLeaderboardList.Select(u => u.Trophies));
             Assert.Equal(2, global.User.Position);
+            // The PVP screen's season info ranks the player the same way.
+            Assert.Null(Await<ResponseError>(client.UserService.GetPvpInfo));
+            Assert.Equal((2, 0), (PVPMainController.SeasonInfo.UserRank, PVPMainController.SeasonInfo.GuildRank));
 
             UserLeaderboardResponse local = Await<UserLeaderboardResponse>(done => client.GuildService.GetLocalUserLeaderboard((err, res) => done(res)));
             Assert.Equal(Account.Nickname, Assert.Single(local.TopLeaderboardList).Id);
