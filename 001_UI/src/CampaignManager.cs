@@ -166,14 +166,17 @@ public class CampaignManager : ClientListener {
 
 
 	/// <summary>
-	/// Sent by ClientManager once the user's data has arrived: the progress (and the Rainbow Road events) load then.
+	/// Sent by ClientManager once the user's data has arrived: the progress (and the Rainbow Road events) load then,
+	/// and this subsystem is ready (AreAllSubsystemsReady) only once they are in.
 	/// </summary>
 	private void OnClientDataDownloaded()
 	{
+		OnSubSystemState(ConnectionState.CONNECTING);
 		GetOverallProgress(delegate(ResponseError err, List<Campaign> campaigns) {
 			if(err != null) {
 				Debug.LogError("Campaign progress not loaded: " + err.message);
 			}
+			OnSubSystemState(ConnectionState.CONNECTED);
 		});
 	}
 
