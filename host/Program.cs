@@ -60,8 +60,15 @@ static partial class Program
                 consent.OnClick();
                 consentAccepted = true;
             }
+            if (Setup.FTEEnabled)
+            {
+                string[] completed;
+                lock (server.State) completed = server.State.Player != null ? server.State.Player.CompletedFte.ToArray() : new string[0];
+                Tutorial.Play(completed);
+            }
             return gm != null && gm.CurrentModeType == GameModeManager.GameModeType.MainMode
-                && UnityEngine.Object.FindObjectOfType<UI.HubContainerController>() != null;
+                && UnityEngine.Object.FindObjectOfType<UI.HubContainerController>() != null
+                && !(Setup.FTEEnabled && BELNEZA.FTE.FtueManager.Instance.InTutorial);
         }, maxFrames, 1);
 
         Player.RunFrames(150);

@@ -1314,7 +1314,7 @@ public class BattleManager : MonoBehaviour, IBattleActorListener, IAbilityListen
 	}
 
 	/// <summary>
-	/// Back to the campaign (with the completed node) or to the PVP screen.
+	/// Back to the campaign (with the completed node) or to the PVP screen; in the tutorial, on to its next battle or the hub.
 	/// </summary>
 	private void ReturnFromBattle(CampaignCompletedResponse result)
 	{
@@ -1338,6 +1338,12 @@ public class BattleManager : MonoBehaviour, IBattleActorListener, IAbilityListen
 			EventCampaignMode.Config eventConfig = new EventCampaignMode.Config();
 			eventConfig.CompletedCampaign = PlayerWon ? campaign : null;
 			GameModeManager.Instance.SetMode(GameModeManager.GameModeType.EventCampaignMode, eventConfig, null);
+			return;
+		}
+		// The tutorial's battles (chapter 0) follow one another, then the hub: FtueManager picks which.
+		if (Setup.FTEEnabled && campaign.Chapter == 0)
+		{
+			FtueManager.Instance.LoadNextFTEBattle();
 			return;
 		}
 		CampaignMode.Config config = new CampaignMode.Config();

@@ -1,0 +1,77 @@
+// The host's part for the tutorial (--fte): a player's taps through it, as the host taps consent. It reads each story
+// and tutorial line and taps on, taps the results' Continue, and in its battles turns on the developer launcher's
+// Player AI (SelectorMenu's switch). It prints each step and the steps the server holds as completed.
+using System.Collections.Generic;
+using System.Linq;
+using BELNEZA.FTE;
+using UnityEngine;
+
+static class Tutorial
+{
+    /// <summary>Frames a player takes to read a line (2 s), then taps.</summary>
+    const int READ_FRAMES = 60;
+
+    static int _frame;
+    static string _step = string.Empty;
+    static string _completed = string.Empty;
+    static GameObject _results;
+    static int _resultsFrame;
+
+    /// <summary>One frame of the player: what a tap is due on, and what changed.</summary>
+    internal static void Play(IEnumerable<string> completedOnServer)
+    {
+        _frame++;
+        string step = FtueManager.Instance.InTutorial ? FtueManager.Instance.CurrentFunnelId : string.Empty;
+        if (step != _step)
+        {
+            _step = step;
+            Say("step " + (step.Length > 0 ? step : "none"));
+        }
+        string completed = string.Join(",", completedOnServer);
+        if (completed != _completed)
+        {
+            _completed = completed;
+            Say("server's completed steps: [" + completed + "]");
+        }
+
+        if (BattleManager.Instance != null && !BattleManager.PlayerAIActive)
+        {
+            BattleManager.PlayerAIActive = true;
+            Say("battle: Player AI on");
+        }
+        if (_frame % READ_FRAMES != 0)
+        {
+            return;
+        }
+
+        var story = Object.FindObjectsOfType<Dialogs.DialogController>().FirstOrDefault(d => d.gameObject.activeInHierarchy);
+        if (story != null)
+        {
+            Say("dialogue: " + story.SpeakerName.text + ": " + story.DialogueText.text);
+            story.OnTap();
+        }
+        var line = Object.FindObjectsOfType<BELNEZA.FTE.UI.FTEDialogController>().FirstOrDefault(d => d.ActiveTrigger && d.HitBox.activeInHierarchy);
+        if (line != null)
+        {
+            Say("tutorial line: " + line.SpeakerName.text + ": " + line.DialogueText.text);
+            line.OnTap();
+        }
+        var results = Object.FindObjectOfType<UI.BattleResultsPopupController>();
+        if (results != null && results.gameObject != _results)
+        {
+            _results = results.gameObject;
+            _resultsFrame = _frame;
+        }
+        else if (results != null && _frame - _resultsFrame >= 2 * READ_FRAMES)
+        {
+            Say("results: Continue");
+            _resultsFrame = int.MaxValue;
+            results.OnClickContinue();
+        }
+    }
+
+    static void Say(string what)
+    {
+        System.Console.WriteLine("[host] tutorial: " + what);
+    }
+}
