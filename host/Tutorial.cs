@@ -14,6 +14,8 @@ static class Tutorial
     static int _frame;
     static string _step = string.Empty;
     static string _completed = string.Empty;
+    static string _line;
+    static int _lineFrame;
     static GameObject _results;
     static int _resultsFrame;
 
@@ -39,22 +41,28 @@ static class Tutorial
             BattleManager.PlayerAIActive = true;
             Say("battle: Player AI on");
         }
-        if (_frame % READ_FRAMES != 0)
-        {
-            return;
-        }
-
+        // A line is read once it has stood still that long (a story line types itself out first), then tapped.
         var story = Object.FindObjectsOfType<Dialogs.DialogController>().FirstOrDefault(d => d.gameObject.activeInHierarchy);
-        if (story != null)
+        var tutorial = Object.FindObjectsOfType<BELNEZA.FTE.UI.FTEDialogController>().FirstOrDefault(d => d.ActiveTrigger && d.HitBox.activeInHierarchy);
+        string line = story != null ? story.SpeakerName.text + ": " + story.DialogueText.text
+            : tutorial != null ? tutorial.SpeakerName.text + ": " + tutorial.DialogueText.text : null;
+        if (line != _line)
         {
-            Say("dialogue: " + story.SpeakerName.text + ": " + story.DialogueText.text);
-            story.OnTap();
+            _line = line;
+            _lineFrame = _frame;
         }
-        var line = Object.FindObjectsOfType<BELNEZA.FTE.UI.FTEDialogController>().FirstOrDefault(d => d.ActiveTrigger && d.HitBox.activeInHierarchy);
-        if (line != null)
+        else if (line != null && _frame - _lineFrame >= READ_FRAMES)
         {
-            Say("tutorial line: " + line.SpeakerName.text + ": " + line.DialogueText.text);
-            line.OnTap();
+            _lineFrame = _frame;
+            Say((story != null ? "dialogue: " : "tutorial line: ") + line);
+            if (story != null)
+            {
+                story.OnTap();
+            }
+            else
+            {
+                tutorial.OnTap();
+            }
         }
         var results = Object.FindObjectOfType<UI.BattleResultsPopupController>();
         if (results != null && results.gameObject != _results)
