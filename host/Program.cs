@@ -94,7 +94,7 @@ static partial class Program
     }
 
     /// <summary>Each GameModeType whose class exists becomes the prefab Resources/GameMode/&lt;name&gt;.</summary>
-    static void RegisterGameModes()
+    internal static void RegisterGameModes()
     {
         var asm = typeof(GameModeManager).Assembly;
         foreach (var name in Enum.GetNames(typeof(GameModeManager.GameModeType)))
@@ -111,7 +111,7 @@ static partial class Program
     }
 
     /// <summary>Assets whose set-up the game relies on beyond blank art.</summary>
-    static void RegisterAssets()
+    internal static void RegisterAssets()
     {
         // The hub scene's art is not here: only the blank anchors the hub code looks up by name.
         UnityEngine.SceneManagement.SceneManager.RegisterSceneBuilder("Hubx_merged", () =>
@@ -138,7 +138,7 @@ static partial class Program
     }
 
     /// <summary>The first scene: what Setup, BootScript and KeyManager look up by name.</summary>
-    static void BuildBootScene()
+    internal static void BuildBootScene()
     {
         var boot = new GameObject("BootUI");
         boot.SetActive(false);

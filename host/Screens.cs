@@ -8,7 +8,7 @@ using UnityEngine.SceneManagement;
 static partial class Program
 {
     /// <summary>What the hub's screens need beyond blank art: what the game's prefabs and scenes would carry.</summary>
-    static void RegisterScreens()
+    internal static void RegisterScreens()
     {
         // The hub's flights (campaign, PvP, Rainbow Road): like the game's effect prefabs, an FX whose message track
         // sends FadeToLoading at its time, which the hub's FXHubListener turns into FXFadeToLoading.
