@@ -1,6 +1,6 @@
 // The host's part for the tutorial (--fte): a player's taps through it, as the host taps consent. It reads each story
-// and tutorial line and taps on, taps the results' Continue, and in its battles turns on the developer launcher's
-// Player AI (SelectorMenu's switch). It prints each step and the steps the server holds as completed.
+// and tutorial line and taps on, taps the HUD's cards in its battles and the results' Continue. It prints each step
+// and the steps the server holds as completed.
 using System.Collections.Generic;
 using System.Linq;
 using BELNEZA.FTE;
@@ -36,11 +36,6 @@ static class Tutorial
             Say("server's completed steps: [" + completed + "]");
         }
 
-        if (BattleManager.Instance != null && !BattleManager.PlayerAIActive)
-        {
-            BattleManager.PlayerAIActive = true;
-            Say("battle: Player AI on");
-        }
         // A line is read once it has stood still that long (a story line types itself out first), then tapped.
         var story = Object.FindObjectsOfType<Dialogs.DialogController>().FirstOrDefault(d => d.gameObject.activeInHierarchy);
         var tutorial = Object.FindObjectsOfType<BELNEZA.FTE.UI.FTEDialogController>().FirstOrDefault(d => d.ActiveTrigger && d.HitBox.activeInHierarchy);
@@ -63,6 +58,13 @@ static class Tutorial
             {
                 tutorial.OnTap();
             }
+        }
+        // In a battle, with no line to read, the player taps a card of the HUD that can be played.
+        var card = Object.FindObjectsOfType<UI.AbilityButtonBattleController>().FirstOrDefault(b => b.gameObject.activeInHierarchy && b.CanClick());
+        if (line == null && card != null && _frame % (READ_FRAMES / 2) == 0)
+        {
+            Say("battle: card " + card.GetAbilityController().AbilityBase.Id + " tapped");
+            card.ActivateAbility();
         }
         var results = Object.FindObjectOfType<UI.BattleResultsPopupController>();
         if (results != null && results.gameObject != _results)
