@@ -30,6 +30,7 @@ static partial class Program
         RegisterGameModes();
         RegisterAssets();
         RegisterScreens();
+        RegisterTutorial();
         BuildBootScene();
 
         var last = GameModeManager.GameModeType.Undefined;

@@ -1,10 +1,22 @@
-// The host's part for the tutorial (--fte): a player's taps through it, as the host taps consent. It reads each story
+// The host's part for the tutorial (--fte): what its start needs registered, and a player's taps through it, as the
+// host taps consent. It reads each story
 // and tutorial line and taps on, taps the HUD's cards in its battles and the results' Continue. It prints each step
 // and the steps the server holds as completed.
 using System.Collections.Generic;
 using System.Linq;
 using BELNEZA.FTE;
 using UnityEngine;
+
+static partial class Program
+{
+    /// <summary>What the tutorial's start needs beyond blank art.</summary>
+    internal static void RegisterTutorial()
+    {
+        // The title screen's prefab carries its controller: on a start with consent already given (the same player
+        // again), Setup's StartGame comes before the title screen is up, and the reloaded screen logs in by itself.
+        Prefab<UI.TitleScreenController>("ui_bundle/UI/16.0_FTUE/16.1_TitleScreen");
+    }
+}
 
 static class Tutorial
 {
