@@ -1,0 +1,103 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using BELNEZA.Client;
+using BELNEZA.FTE;
+using BELNEZA.FTE.UI;
+using BELNEZA.Keystone.UI;
+using UnityEngine;
+using UnityEngine.StandIn;
+using Xunit;
+
+namespace Tests.Tutorial
+{
+    /// <summary>The tutorial from the host's start with --fte (Setup.FTEEnabled), the host's set-up and its player's taps,
+    /// against the server stand-in run in-process.</summary>
+    public class TutorialTests : IDisposable
+    {
+        readonly GameServer.Server server = GameServer.Server.Start(0);
+        readonly string device = Path.Combine(Path.GetTempPath(), "tutorial-test-" + Guid.NewGuid().ToString("N"));
+        readonly string uri = ClientManager.GetURI();
+        readonly string cwd = Directory.GetCurrentDirectory();
+        readonly bool fte = Setup.FTEEnabled;
+
+        public TutorialTests()
+        {
+            Directory.SetCurrentDirectory(RepoRoot());
+            ClientManager.SetURI(server.BaseUrl);
+            Setup.FTEEnabled = true;
+        }
+
+        public void Dispose()
+        {
+            FtueManager.Instance.Destroy();
+            Player.Reset();
+            server.Stop();
+            ClientManager.SetURI(uri);
+            ClientErrorManager.FatalErrorActive = false;
+            Setup.FTEEnabled = fte;
+            BattleManager.PlayerAIActive = false;
+            Directory.SetCurrentDirectory(cwd);
+        }
+
+        static string RepoRoot([CallerFilePath] string file = "") => Path.GetFullPath(Path.Combine(Path.GetDirectoryName(file), "..", ".."));
+
+        GameServer.Player Account => server.State.Player;
+
+        string[] Completed()
+        {
+            lock (server.State) return Account != null ? Account.CompletedFte.ToArray() : new string[0];
+        }
+
+        /// <summary>Starts the game on this device as the host does, and plays until done.</summary>
+        bool Start(Func<bool> done)
+        {
+            FtueManager.Instance.Destroy();
+            Player.Reset();
+            Application.SetPersistentDataPath(device);
+            Program.RegisterGameModes();
+            Program.RegisterAssets();
+            Program.RegisterScreens();
+            Program.RegisterBattle();
+            Program.RegisterTutorial();
+            Program.BuildBootScene();
+            return Play(done);
+        }
+
+        /// <summary>Plays as the host's player (consent, then the tutorial's taps) until done.</summary>
+        bool Play(Func<bool> done)
+        {
+            bool consented = false;
+            return Player.RunUntil(() =>
+            {
+                var consent = UnityEngine.Object.FindObjectOfType<ConsentController>();
+                if (!consented && consent != null && !WindowsManager.Instance.Fading())
+                {
+                    consent.ConsentToggle.isOn = true;
+                    consent.OnSelected();
+                    consent.OnClick();
+                    consented = true;
+                }
+                global::Tutorial.Play(Completed());
+                return done();
+            }, 30 * 300, 1);
+        }
+
+        static bool Fighting() => BattleManager.Instance != null && BattleManager.Instance.BattlePhase == BattleManager.BattlePhases.FIGHT;
+
+        [Fact]
+        public void ANewPlayersTutorialRunsByTapsAndASecondStartSkipsWhatWasCompleted()
+        {
+            // The story's intro, then the first battle with its tutorial lines, each tapped; the checkpoint reaches the server.
+            Assert.True(Start(() => BattleManager.Instance != null && FtueManager.Instance.InTutorial), "the tutorial's battle did not start");
+            Assert.True(Play(() => Completed().Contains("fte_battle_00") && !FtueManager.Instance.InTutorial), "the battle's tutorial was not completed");
+            Assert.Equal(GameModeManager.GameModeType.BattleMode, GameModeManager.Instance.CurrentModeType);
+
+            // The same player starts again: the battle not yet won comes back, its completed tutorial does not.
+            Assert.True(Start(Fighting), "the second start did not reach the battle");
+            Assert.False(FtueManager.Instance.InTutorial);
+            Assert.Null(UnityEngine.Object.FindObjectOfType<FTEDialogController>());
+        }
+    }
+}
