@@ -1,7 +1,8 @@
 // The host: plays the part of Unity's player. It starts the game server's stand-in on 127.0.0.1, builds the first
 // scene ("Boot": the ClientManager object with Setup, BootUI with BootScript), registers the GameMode prefabs
 // (Resources/GameMode/<name>: a GameObject carrying that mode's class) and runs frames, printing the game's log.
-// --ci: exit 1 unless the hub (MainMode with HubContainerController) is reached. --fte: start with the tutorial.
+// --ci: exit 1 unless the hub (MainMode with HubContainerController) is reached. --fte: start with the tutorial, tapped
+// through as a player (host/Tutorial.cs).
 // --frames N: how many frames to run at most. --tour: once at the hub, visit the hub's jobs (host/Tour.cs) and report.
 using System;
 using System.Linq;
