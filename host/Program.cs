@@ -31,8 +31,8 @@ static partial class Program
         RegisterGameModes();
         RegisterAssets();
         RegisterScreens();
-        RegisterBattle();
         RegisterTutorial();
+        RegisterBattle();
         BuildBootScene();
 
         var last = GameModeManager.GameModeType.Undefined;
