@@ -1,7 +1,6 @@
 // The host's part for the tutorial (--fte): what its start needs registered, and a player's taps through it, as the
-// host taps consent. It reads each story
-// and tutorial line and taps on, taps the HUD's cards in its battles and the results' Continue. It prints each step
-// and the steps the server holds as completed.
+// host taps consent. It reads each story and tutorial line and taps on, taps the HUD's cards in its battles, the
+// results' Continue and a revive offer's Give up. It prints each step and the steps the server holds as completed.
 using System.Collections.Generic;
 using System.Linq;
 using BELNEZA.FTE;
@@ -28,8 +27,8 @@ static class Tutorial
     static string _completed = string.Empty;
     static string _line;
     static int _lineFrame;
-    static GameObject _results;
-    static int _resultsFrame;
+    static GameObject _popup;
+    static int _popupFrame;
 
     /// <summary>One frame of the player: what a tap is due on, and what changed.</summary>
     internal static void Play(IEnumerable<string> completedOnServer)
@@ -78,17 +77,27 @@ static class Tutorial
             Say("battle: card " + card.GetAbilityController().AbilityBase.Id + " tapped");
             card.ActivateAbility();
         }
+        // A popup is read, then tapped once: the results' Continue, and Give up on a revive offer (the player has no potion).
         var results = Object.FindObjectOfType<UI.BattleResultsPopupController>();
-        if (results != null && results.gameObject != _results)
+        var revive = Object.FindObjectOfType<UI.RevivePopupController>();
+        GameObject popup = results != null ? results.gameObject : revive != null ? revive.gameObject : null;
+        if (popup != _popup)
         {
-            _results = results.gameObject;
-            _resultsFrame = _frame;
+            _popup = popup;
+            _popupFrame = _frame;
         }
-        else if (results != null && _frame - _resultsFrame >= 2 * READ_FRAMES)
+        else if (popup != null && _frame - _popupFrame >= 2 * READ_FRAMES)
         {
-            Say("results: Continue");
-            _resultsFrame = int.MaxValue;
-            results.OnClickContinue();
+            _popupFrame = int.MaxValue;
+            Say(results != null ? "results: Continue" : "revive offer: Give up");
+            if (results != null)
+            {
+                results.OnClickContinue();
+            }
+            else
+            {
+                revive.OnClickGiveUp();
+            }
         }
     }
 
