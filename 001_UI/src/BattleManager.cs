@@ -359,7 +359,8 @@ public class BattleManager : MonoBehaviour, IBattleActorListener, IAbilityListen
 		}
 		ApplyEventHealth();
 
-		InitTurnOrder(config.CurrentTurnIndex);
+		// The first turn goes to the first in the order; a reconnected match sets its own turn (ApplyPrevGameState).
+		InitTurnOrder(-1);
 		SetupHud();
 		SelectDefaultTargets();
 		PlayLevelMusic();
