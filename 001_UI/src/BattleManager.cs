@@ -1140,13 +1140,19 @@ public class BattleManager : MonoBehaviour, IBattleActorListener, IAbilityListen
 		{
 			_reviveOffered = true;
 			PostBattleEvent(BattleManagerEvents.SHOW_REVIVE);
-			GameObject window = WindowsManager.Instance.OpenWindow(CM.BATTLE_REVIVE_PREFAB, UILayer.POPUP);
-			UI.RevivePopupController popup = window != null ? window.GetComponent<UI.RevivePopupController>() : null;
-			if (popup != null)
+			// The offer prices the store's potions: the products are listed first (no store may have been opened yet).
+			ProductsManager.Instance.GetProductsList(products =>
 			{
-				popup.Init(() => EndBattle(false), RevivePlayerSide);
-				return;
-			}
+				GameObject window = WindowsManager.Instance.OpenWindow(CM.BATTLE_REVIVE_PREFAB, UILayer.POPUP);
+				UI.RevivePopupController popup = window != null ? window.GetComponent<UI.RevivePopupController>() : null;
+				if (popup != null)
+				{
+					popup.Init(() => EndBattle(false), RevivePlayerSide);
+					return;
+				}
+				EndBattle(false);
+			});
+			return;
 		}
 		EndBattle(false);
 	}
