@@ -29,6 +29,7 @@ static class Tutorial
     static int _lineFrame;
     static GameObject _popup;
     static int _popupFrame;
+    static bool _movie;
 
     /// <summary>One frame of the player: what a tap is due on, and what changed.</summary>
     internal static void Play(IEnumerable<string> completedOnServer)
@@ -39,6 +40,13 @@ static class Tutorial
         {
             _step = step;
             Say("step " + (step.Length > 0 ? step : "none"));
+        }
+        // The intro movie (Setup, for a player with no tutorial list) shows nothing here and ends by itself.
+        bool movie = Object.FindObjectOfType<MediaPlayerCtrl>() != null;
+        if (movie != _movie)
+        {
+            _movie = movie;
+            Say(movie ? "intro movie plays" : "intro movie ended");
         }
         string completed = string.Join(",", completedOnServer);
         if (completed != _completed)

@@ -182,10 +182,12 @@ namespace GameServer
 
         static JArray Items(Dictionary<string, int> d) => new(d.Where(kv => kv.Value > 0).Select(kv => new JObject { ["id"] = kv.Key, ["qty"] = kv.Value }));
 
+        /// <summary>A player who has completed no tutorial step yet has no list of them ("fte" null): the client then
+        /// starts with the intro movie (Setup).</summary>
         public JObject SettingsJson() => new()
         {
             ["options"] = new JObject { ["music"] = MusicVolume, ["sfx"] = SfxVolume, ["ambience"] = AmbienceVolume },
-            ["lang"] = Language, ["fte"] = new JArray(CompletedFte), ["rate"] = RateMyAppComplete,
+            ["lang"] = Language, ["fte"] = CompletedFte.Count > 0 ? new JArray(CompletedFte) : JValue.CreateNull(), ["rate"] = RateMyAppComplete,
         };
     }
 }
