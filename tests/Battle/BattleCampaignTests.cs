@@ -50,6 +50,7 @@ namespace Tests.Battle
             core.AddComponent<InventoryManager>();
             core.AddComponent<CharacterManager>();
             core.AddComponent<CampaignManager>();
+            core.AddComponent<ProductsManager>();
             core.AddComponent<LevelInfoList>();
             core.AddComponent<SuperCamManager>();
             core.AddComponent<GameModeManager>();
