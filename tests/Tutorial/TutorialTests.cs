@@ -21,6 +21,7 @@ namespace Tests.Tutorial
         readonly string uri = ClientManager.GetURI();
         readonly string cwd = Directory.GetCurrentDirectory();
         readonly bool fte = Setup.FTEEnabled;
+        readonly bool movie = Setup.hasIntroMoviePlayed;
 
         public TutorialTests()
         {
@@ -37,6 +38,7 @@ namespace Tests.Tutorial
             ClientManager.SetURI(uri);
             ClientErrorManager.FatalErrorActive = false;
             Setup.FTEEnabled = fte;
+            Setup.hasIntroMoviePlayed = movie;
             BattleManager.PlayerAIActive = false;
             Directory.SetCurrentDirectory(cwd);
         }
@@ -86,16 +88,27 @@ namespace Tests.Tutorial
 
         static bool Fighting() => BattleManager.Instance != null && BattleManager.Instance.BattlePhase == BattleManager.BattlePhases.FIGHT;
 
+        /// <summary>The campaign node of the battle being fought.</summary>
+        static string Node() => (GameModeManager.Instance.CurrentModeData as BattleMode.ModeData)?.SelectedCampaign?.ID;
+
         [Fact]
         public void ANewPlayersTutorialRunsByTapsAndASecondStartSkipsWhatWasCompleted()
         {
-            // The story's intro, then the first battle with its tutorial lines, each tapped; the checkpoint reaches the server.
+            // A new player has no tutorial list: the intro movie, the story's intro, then the first battle with its
+            // tutorial lines, each tapped.
+            Setup.hasIntroMoviePlayed = false;
             Assert.True(Start(() => BattleManager.Instance != null && FtueManager.Instance.InTutorial), "the tutorial's battle did not start");
-            Assert.True(Play(() => Completed().Contains("fte_battle_00") && !FtueManager.Instance.InTutorial), "the battle's tutorial was not completed");
-            Assert.Equal(GameModeManager.GameModeType.BattleMode, GameModeManager.Instance.CurrentModeType);
+            Assert.True(Setup.hasIntroMoviePlayed, "the intro movie did not play");
+            // The battle is won by the cards tapped as prompted: its checkpoint is on the server, the next battle starts.
+            Assert.True(Play(() => Node() == "c0_n2" && Fighting()), "the tutorial's first battle was not won");
+            Assert.Contains("fte_battle_00", Completed());
+            Assert.False(FtueManager.Instance.InTutorial);
 
-            // The same player starts again: the battle not yet won comes back, its completed tutorial does not.
+            // The same player starts again: no movie, and neither the won battle nor the completed tutorial comes back.
+            Setup.hasIntroMoviePlayed = false;
             Assert.True(Start(Fighting), "the second start did not reach the battle");
+            Assert.False(Setup.hasIntroMoviePlayed);
+            Assert.Equal("c0_n2", Node());
             Assert.False(FtueManager.Instance.InTutorial);
             Assert.Null(UnityEngine.Object.FindObjectOfType<FTEDialogController>());
         }
