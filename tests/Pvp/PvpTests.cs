@@ -249,7 +249,7 @@ namespace Tests.Pvp
             Assert.Equal(won ? 30 : 0, Account.Trophies);
             Assert.Equal(Account.Trophies, (int)client.UserStat.Trophies);
             Assert.Equal(1, (int)client.UserStat.League);
-            Assert.Equal(won ? 1 : 0, InventoryManager.Instance.GetQuantity("pvp_chest_wood_1"));
+            Assert.Equal(won ? 1 : 0, InventoryManager.Instance.GetQuantity("pvp_chest_bronze_1"));
         }
 
         [Fact]
@@ -268,7 +268,7 @@ namespace Tests.Pvp
         [Fact]
         public void AChestTimerStartedIsNotClaimableBeforeItsTime()
         {
-            lock (server.State) Account.Recipes["pvp_chest_wood_1"] = 1;
+            lock (server.State) Account.Recipes["pvp_chest_bronze_1"] = 1;
             bool loaded = false;
             InventoryManager.Instance.GetInventory((err, inventory) => loaded = true);
             Assert.True(Pump(() => loaded));
@@ -289,11 +289,11 @@ namespace Tests.Pvp
             // Opening it for free, as a READY chest is opened, is refused while the timer runs.
             ResponseError error = null;
             bool called = false;
-            Product chest = ProductsManager.Instance.GetProductById("pvp_chest_wood_1");
+            Product chest = ProductsManager.Instance.GetProductById("pvp_chest_bronze_1");
             ProductsManager.Instance.CallBuyProduct(chest, true, null, (err, drops) => { error = err; called = true; });
             Assert.True(Pump(() => called));
             Assert.Equal("ID_17_5_CHEST_NOT_READY", error?.message);
-            Assert.Equal(1, Account.Recipes["pvp_chest_wood_1"]);
+            Assert.Equal(1, Account.Recipes["pvp_chest_bronze_1"]);
             Assert.Equal(PVPChestSlotController.ChestState.OPENING, slot.State);
         }
     }
