@@ -169,6 +169,21 @@ namespace Tests.Misc
         }
 
         [Fact]
+        public void AnAchievementsGoButtonOpensThePlaceItNames()
+        {
+            client.gameObject.AddComponent<GameModeManager>();
+            Program.RegisterGameModes();
+            AchievementsQuestsResponse quests = Await<AchievementsQuestsResponse>(done => client.AchievementService.GetAchievements((err, res) => done(res)));
+            Achievement daily = quests.Quests.Single(q => q.Type == QuestType.DAILY).Achievements.Single(a => a.ID == "daily_pvp");
+            var layout = GameObject.CreatePlaceholder("3.1_Quest").AddComponent<BookAchievementsLayoutController>();
+
+            layout.ShowDetails(daily);
+            Assert.True(layout.GoButton.Button.interactable, "Go is disabled");
+            layout.OnPressGo();
+            Assert.True(Pump(() => GameModeManager.Instance.CurrentModeType == GameModeManager.GameModeType.PVPMode), "Go did not open the PVP screen");
+        }
+
+        [Fact]
         public void TutorialCheckpointSavedIsSkippedOnTheNextStart()
         {
             FtueManager ftue = FtueManager.Instance;
