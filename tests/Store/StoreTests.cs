@@ -238,6 +238,24 @@ namespace Tests.Store
             Assert.Equal(dropped, listed);
         }
 
+        [Fact]
+        public void TheTutorialsGachaPullIsTheFreeTutorialPack()
+        {
+            lock (server.State) Account.Premium = 100;
+            NewGachaWidgetController banner = OpenGachaBanner();
+            BELNEZA.FTE.FtueManager.Instance.StartFTE("fte_hub_01");
+            Assert.True(BELNEZA.FTE.FtueManager.Instance.InTutorial);
+            var bought = new List<string>();
+            client.Client.Middleware.AfterResponse((err, res) => { if (err == null && res.OriginalRequest.Path == "/product/buy") bought.Add((string)Newtonsoft.Json.Linq.JObject.Parse(res.OriginalRequest.BodyStr())["product_id"]); });
+
+            banner.OnClick();
+            UnityEngine.Object.FindObjectOfType<GachaConfirmationPopupController>().OnClickBuy();
+            Assert.True(Pump(() => UnityEngine.Object.FindObjectOfType<TreasureOpeningController>() != null), "the treasure did not open");
+            Assert.Equal(new[] { GamedataManager.Instance.Gamedata.Constants.FindByPK("fte_gacha_pack").Value }, bought);
+            Assert.Equal(100, Account.Premium);
+            Assert.Equal(1, Account.Cards.GetValueOrDefault("comp_toto"));
+        }
+
         /// <summary>The hub's mode, running (the gacha and the store send it messages).</summary>
         void EnterHub()
         {
