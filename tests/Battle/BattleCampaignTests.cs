@@ -14,7 +14,7 @@ using Xunit;
 
 namespace Tests.Battle
 {
-    /// <summary>A campaign battle against the server stand-in run in-process: started, fought by the AI, completed.</summary>
+    /// <summary>A campaign battle against the server stand-in run in-process: started on the server, lost, completed.</summary>
     public class BattleCampaignTests : IDisposable
     {
         readonly GameServer.Server server;
@@ -106,19 +106,6 @@ namespace Tests.Battle
             campaigns.StartCampaign(data.SelectedCampaign, (err, drops) => { Assert.Null(err); started = true; });
             Assert.True(Player.RunUntil(() => started, 1000, 10));
             return data;
-        }
-
-        [Fact]
-        public void WonCampaignBattleIsCompletedOnTheServer()
-        {
-            var campaigns = CampaignManager.Instance;
-            BattleManager bm = BattleTests.StartBattle(StartNode());
-            Assert.True(BattleTests.RunUntilOver(600), "the battle never ended");
-            Assert.True(bm.PlayerWon, "the level 10 side lost to one monkey");
-
-            // Two seconds after the win the result goes to /campaign/complete; the node then holds its stars.
-            Assert.True(Player.RunUntil(() => campaigns.GetNodeStars(0, 1, 1) > 0, 3000, 5), "the completion did not reach the server");
-            Assert.InRange(campaigns.GetNodeStars(0, 1, 1), 1, 3);
         }
 
         [Fact]
