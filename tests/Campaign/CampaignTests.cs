@@ -222,6 +222,40 @@ namespace Tests.Campaign
         }
 
         [Fact]
+        public void AStoryStopPlaysItsDialogueAndShowsCompleted()
+        {
+            Setup.fromMenu = true;
+            Program.RegisterAssets();
+            UnityEngine.Object.DontDestroyOnLoad(client.gameObject);
+            client.gameObject.AddComponent<LevelInfoList>();
+            client.gameObject.AddComponent<SuperCamManager>();
+            client.gameObject.AddComponent<GameModeManager>();
+            Program.RegisterGameModes();
+            Program.RegisterCampaignMap();
+            LoadChapter(0);
+            Win("c0_n1", 3);
+            Win("c0_n2", 3);
+
+            GameModeManager.Instance.SetMode(GameModeManager.GameModeType.CampaignMode, new CampaignMode.Config { ChapterToLoad = 1, DifficultyToLoad = 1 });
+            Func<CampaignMap.MapNodeDialogueController> node = () => UnityEngine.Object.FindObjectsOfType<CampaignMap.MapNodeDialogueController>().FirstOrDefault(n => n.name.StartsWith("c1_n5 "));
+            Assert.True(Pump(() => node() != null && !WindowsManager.Instance.Fading()), "the chapter map did not open");
+            Assert.True(node().NodeButton.interactable);
+
+            // Its lines are tapped through; the server records the stop and the map shows it completed.
+            node().OnSelectNode();
+            var lines = new List<string>();
+            Assert.True(Pump(() =>
+            {
+                var dialog = UnityEngine.Object.FindObjectOfType<Dialogs.DialogController>();
+                if (dialog != null && dialog.gameObject.activeInHierarchy) { lines.Add(dialog.name); dialog.OnTap(); }
+                return node().CompleteImage.gameObject.activeSelf;
+            }, 30), "the story stop did not complete");
+            Assert.NotEmpty(lines);
+            Assert.True(campaigns.IsNodeCompleted(1, 1, 5));
+            lock (server.State) Assert.Equal(1, (int)Account.Campaigns.OfType<JObject>().Single(k => (int)k["chapter"] == 1)["completed_node_map"]["5"]);
+        }
+
+        [Fact]
         public void ANodeWonFromTheChapterMapShowsCompletedWithItsStars()
         {
             // The battle's engine assets and managers; the audio mix is set up when AudioManager wakes from the menu.
