@@ -248,8 +248,8 @@ namespace Tests.Campaign
             {
                 var dialog = UnityEngine.Object.FindObjectOfType<Dialogs.DialogController>();
                 if (dialog != null && dialog.gameObject.activeInHierarchy) { lines.Add(dialog.name); dialog.OnTap(); }
-                return node().CompleteImage.gameObject.activeSelf;
-            }, 30), "the story stop did not complete");
+                return node().CompleteImage.gameObject.activeSelf && dialog == null;
+            }, 30), "the story stop did not complete and close its dialogue");
             Assert.NotEmpty(lines);
             Assert.True(campaigns.IsNodeCompleted(1, 1, 5));
             lock (server.State) Assert.Equal(1, (int)Account.Campaigns.OfType<JObject>().Single(k => (int)k["chapter"] == 1)["completed_node_map"]["5"]);
