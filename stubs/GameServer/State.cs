@@ -85,7 +85,7 @@ namespace GameServer
         public DateTime? LastDailyLogin;
 
         // stats
-        public int Level = 1, Xp, Soft = 500, Premium = 50, Iap, Prism, Trophies, Donations, League, VipPoints, PvpStreak, LastIap;
+        public int Level = 1, Xp, Soft = 500, Premium = 100, Iap, Prism, Trophies, Donations, League, VipPoints, PvpStreak, LastIap;
         public int PveMax = 30, PvpMax = 5, PveExtra;
         /// <summary>Unix seconds at which the energy pool is full again.</summary>
         public double PveRecover, PvpRecover;

@@ -184,6 +184,7 @@ namespace Tests.Store
         [Fact]
         public void TooLittleCurrencyRefusesTheGachaPullAndOpensTheUpsell()
         {
+            lock (server.State) Account.Premium = 0;
             NewGachaWidgetController banner = OpenGachaBanner();
             Product pull = products.GetProductById(banner.ProductId);
             Assert.True(client.UserStat.TotalPremiumCurrency < pull.Price);
