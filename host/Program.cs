@@ -87,7 +87,7 @@ static partial class Program
     }
 
     /// <summary>Each GameModeType whose class exists becomes the prefab Resources/GameMode/&lt;name&gt;.</summary>
-    static void RegisterGameModes()
+    internal static void RegisterGameModes()
     {
         var asm = typeof(GameModeManager).Assembly;
         foreach (var name in Enum.GetNames(typeof(GameModeManager.GameModeType)))
@@ -104,7 +104,7 @@ static partial class Program
     }
 
     /// <summary>Assets whose set-up the game relies on beyond blank art.</summary>
-    static void RegisterAssets()
+    internal static void RegisterAssets()
     {
         // The hub scene's art is not here: only the blank anchors the hub code looks up by name.
         UnityEngine.SceneManagement.SceneManager.RegisterSceneBuilder("Hubx_merged", () =>
@@ -131,7 +131,7 @@ static partial class Program
     }
 
     /// <summary>The first scene: what Setup, BootScript and KeyManager look up by name.</summary>
-    static void BuildBootScene()
+    internal static void BuildBootScene()
     {
         var boot = new GameObject("BootUI");
         boot.SetActive(false);

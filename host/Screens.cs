@@ -11,7 +11,7 @@ using UnityEngine.SceneManagement;
 static partial class Program
 {
     /// <summary>What the hub's screens need beyond blank art: what the game's prefabs and scenes would carry.</summary>
-    static void RegisterScreens()
+    internal static void RegisterScreens()
     {
         // The hub's flights (campaign, PvP, Rainbow Road): like the game's effect prefabs, an FX whose message track
         // sends FadeToLoading at its time, which the hub's FXHubListener turns into FXFadeToLoading.
@@ -38,6 +38,9 @@ static partial class Program
             var equip = Prefab<EquipLoadoutController>("ui_bundle/" + book);
             equip._abilityTray = Child<AbilityLoadoutController>(equip, "AbilityTray");
             equip._companionTray = Child<CompanionLoadoutController>(equip, "CompanionTray");
+            // Each tray lays its slots out in a row, so a card is dropped on the slot under it.
+            foreach (var tray in new[] { equip._abilityTray, equip._companionTray })
+                tray.CardTrayContainer.gameObject.AddComponent<UnityEngine.UI.HorizontalLayoutGroup>().spacing = 10f;
         }
         // The top bar, its back button in a group of its own (which EnableBackButton hides; blank art would hide the bar).
         var bar = Prefab<GlobalTopBarController>("ui_bundle/UI/0.0_Global/GlobalTopBar_v2");
@@ -88,11 +91,11 @@ static partial class Program
             Effect(id, "TreasureAnimation", 10);
         foreach (string asset in new[] { "chest_bronze", "chest_silver", "chest_gold", "pvp_star_chest", "pvp_chest_bronze", "pvp_chest_silver", "pvp_chest_gold" })
             Effect(RewardChestUtility.GetECForChestAsset(asset), "OnChestOpened", 15);
-        RegisterAudioBanks();
+        AudioBanks();
     }
 
     /// <summary>The audio banks the game loads, each with an event for every sound the code plays from it.</summary>
-    static void RegisterAudioBanks()
+    static void AudioBanks()
     {
         var banks = new Dictionary<string, string[]>
         {

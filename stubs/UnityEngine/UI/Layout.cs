@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine.UI (uGUI) layout, masking and canvas helpers: LayoutElement, LayoutGroup, LayoutRebuilder, AspectRatioFitter, ContentSizeFitter, CanvasScaler, GraphicRaycaster, Mask, RectMask2D. Settings are kept; no layout is computed.
+// Stand-in for Unity's UnityEngine.UI (uGUI) layout, masking and canvas helpers: LayoutElement, LayoutGroup, LayoutRebuilder, AspectRatioFitter, ContentSizeFitter, CanvasScaler, GraphicRaycaster, Mask, RectMask2D. Settings are kept; only HorizontalLayoutGroup computes a layout.
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
@@ -13,6 +13,27 @@ namespace UnityEngine.UI
     }
 
     public abstract class LayoutGroup : UIBehaviour { }
+
+    /// <summary>Lays its active children out in a row in sibling order, each as wide as its rect and spacing apart,
+    /// the row centred on the group (uGUI's layout pass; here once a frame, after LateUpdate's scripts).</summary>
+    public class HorizontalLayoutGroup : LayoutGroup
+    {
+        public float spacing { get; set; }
+
+        void LateUpdate()
+        {
+            float x = spacing / 2f;
+            foreach (Transform child in transform) if (child.gameObject.activeSelf) x -= (Width(child) + spacing) / 2f;
+            foreach (Transform child in transform)
+            {
+                if (!child.gameObject.activeSelf) continue;
+                child.localPosition = new Vector3(x + Width(child) / 2f, 0f, child.localPosition.z);
+                x += Width(child) + spacing;
+            }
+        }
+
+        static float Width(Transform t) => t is RectTransform r ? r.sizeDelta.x : 0f;
+    }
 
     public static class LayoutRebuilder
     {
