@@ -1,0 +1,38 @@
+using System.Collections.Generic;
+using System.Linq;
+using BELNEZA.Client;
+using Tests.Screens;
+using UI;
+using UnityEngine;
+using Xunit;
+
+namespace Tests.Loadout
+{
+    public class LoadoutTrayTests : HostStart
+    {
+        [Fact]
+        public void ACardDroppedOnTheSecondSlotReplacesThatSlotsCard()
+        {
+            bool fetched = false;
+            lock (Server.State) Server.State.Player.Cards["lion_roar"] = 1;
+            CharacterManager.Instance.GetCharacters((err, heroes) => fetched = true);
+            Assert.True(Pump(() => fetched), "the roster did not come");
+            CharacterManager.Instance.SelectCharacterById("lion");
+            Find<HubContainerController>().OpenAbilities();
+            EquipLoadoutController loadout = null;
+            Assert.True(Pump(() => (loadout = Find<EquipLoadoutController>()) != null && loadout.SelectedCharacter != null && !BELNEZA.Keystone.UI.WindowsManager.Instance.Fading()), "the loadout did not open");
+            Pump(() => false, 30);
+            var slots = (Dictionary<GameObject, EquipLoadoutController.SlotConfig>)typeof(EquipLoadoutTrayController)
+                .GetField("_traySlots", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(loadout._abilityTray);
+            var trayCards = slots.Where(s => !s.Value.IsInnate).ToList();
+            Assert.Equal(2, trayCards.Count);
+            var roar = Object.FindObjectsOfType<AbilityCardDraggableController>().First(c => c.gameObject.activeInHierarchy && c.GetCardData().Id() == "lion_roar");
+
+            loadout.OnCardReleased(roar.gameObject, trayCards[1].Key.transform.position, roar.GetCardData());
+
+            Assert.Contains("lion_roar", loadout.SelectedCharacter.Selected);
+            Assert.Contains(trayCards[0].Value.Ability.Id(), loadout.SelectedCharacter.Selected);
+            Assert.DoesNotContain(trayCards[1].Value.Ability.Id(), loadout.SelectedCharacter.Selected);
+        }
+    }
+}
