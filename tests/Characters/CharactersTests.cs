@@ -41,23 +41,14 @@ namespace Tests.Characters
             foreach (var mode in new[] { typeof(CharacterManagementMode), typeof(BookMode) })
                 Resources.Register("GameMode/" + mode.Name, new GameObject(mode.Name, mode));
             Resources.Register("GameMode/MainMode", new GameObject("MainMode", typeof(Tests.Store.HubModeStandIn)));
-            // The screens' prefabs carry these controllers; the rest of each prefab is the stand-in's blank art.
-            Prefab<GemCraftController>("UI/15.0_Gem_Crafting/15.1_CraftGems");
-            Prefab<InventoryController>("UI/13.0_Inventory/13_InventoryScreen");
-            // The book's scene holds the canvas its pages go on.
-            UnityEngine.SceneManagement.SceneManager.RegisterSceneBuilder("Oz_Book_merged", () => new GameObject("Oz_Book_Canvas", typeof(Canvas)));
+            // The screens' prefabs (gem crafting, inventory, the book's scene and loadout trays), as the host registers them.
+            Program.RegisterScreens();
             // The colour tables the hero info reads.
             Prefab<UIColors>("UI/0.0_Global/UIColors", colors =>
             {
                 colors.RarityColors = new[] { Color.white };
                 colors.HealthColors = new List<UIColors.HealthColor> { new UIColors.HealthColor { StartValue = 0f, Color = Color.green } };
             });
-            foreach (string book in new[] { "UI/7.0_Abilities/7.1.1_AbilityLoadout", "UI/7.0_Abilities/7.1.1_AbilityLoadout43" })
-                Prefab<EquipLoadoutController>(book, equip =>
-                {
-                    equip._abilityTray = Tray<AbilityLoadoutController>(equip);
-                    equip._companionTray = Tray<CompanionLoadoutController>(equip);
-                });
             Prefab<AbilityCardPopupController>("UI/7.0_Abilities/7.3.1_CardView");
 
             var core = new GameObject("ClientManager");
@@ -112,13 +103,6 @@ namespace Tests.Characters
             setUp?.Invoke(controller);
             Resources.Register("ui_bundle/" + path, prefab);
             prefab.SetActive(true);
-        }
-
-        static T Tray<T>(Component parent) where T : Component
-        {
-            var tray = GameObject.CreatePlaceholder(typeof(T).Name);
-            tray.transform.SetParent(parent.transform, false);
-            return tray.AddComponent<T>();
         }
 
         GameServer.Player Account => server.State.Player;
