@@ -84,13 +84,15 @@ static partial class Program
         daily.DailyCellClaimFXController = Child<FXUIController>(daily, "DailyCellClaimFX");
         daily.NoBonusRewardsText = GameObject.CreatePlaceholder("NoBonusRewardsText");
         daily.NoBonusRewardsText.transform.SetParent(daily.transform, false);
-        // The gacha's reveal effects tell the reveal when a reward is shown; the chests' effects, when the chest is open.
+        // The gacha's reveal effects tell the reveal when a reward is shown; the chests' effects, when the chest is open
+        // (to the chest, whose listener hands it OnChestOpened).
         foreach (string id in new[] { NewGachaController.EC_ITEM_QUICK, NewGachaController.EC_COMMON_SLOW, NewGachaController.EC_COMMON_QUICK,
             NewGachaController.EC_UNCOMMON_SLOW, NewGachaController.EC_UNCOMMON_QUICK, NewGachaController.EC_RARE_SLOW, NewGachaController.EC_RARE_QUICK,
             NewGachaController.EC_EPIC_SLOW, NewGachaController.EC_LEGENDARY_SLOW })
             Effect(id, "TreasureAnimation", 10);
         foreach (string asset in new[] { "chest_bronze", "chest_silver", "chest_gold", "pvp_star_chest", "pvp_chest_bronze", "pvp_chest_silver", "pvp_chest_gold" })
-            Effect(RewardChestUtility.GetECForChestAsset(asset), "OnChestOpened", 15);
+            Effect(RewardChestUtility.GetECForChestAsset(asset), "OpenChest", 15);
+        Prefab<AutoOpenRewardChest>("Gameplay_Bundle/chest_auto_controller").gameObject.AddComponent<FXRewardChestEventListener>();
         AudioBanks();
     }
 
