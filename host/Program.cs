@@ -1,7 +1,8 @@
 // The host: plays the part of Unity's player. It starts the game server's stand-in on 127.0.0.1, builds the first
 // scene ("Boot": the ClientManager object with Setup, BootUI with BootScript), registers the GameMode prefabs
 // (Resources/GameMode/<name>: a GameObject carrying that mode's class) and runs frames, printing the game's log.
-// --ci: exit 1 unless the hub (MainMode with HubContainerController) is reached. --fte: start with the tutorial.
+// --ci: exit 1 unless the hub (MainMode with HubContainerController) is reached. --fte: start with the tutorial, tapped
+// through as a player (host/Tutorial.cs).
 // --frames N: how many frames to run at most. --tour: once at the hub, visit the hub's jobs (host/Tour.cs) and report.
 using System;
 using System.Linq;
@@ -30,7 +31,9 @@ static partial class Program
         RegisterGameModes();
         RegisterAssets();
         RegisterScreens();
+        RegisterTutorial();
         RegisterBattle();
+        RegisterCampaignMap();
         BuildBootScene();
 
         var last = GameModeManager.GameModeType.Undefined;
@@ -61,8 +64,15 @@ static partial class Program
                 consent.OnClick();
                 consentAccepted = true;
             }
+            if (Setup.FTEEnabled)
+            {
+                string[] completed;
+                lock (server.State) completed = server.State.Player != null ? server.State.Player.CompletedFte.ToArray() : new string[0];
+                Tutorial.Play(completed);
+            }
             return gm != null && gm.CurrentModeType == GameModeManager.GameModeType.MainMode
-                && UnityEngine.Object.FindObjectOfType<UI.HubContainerController>() != null;
+                && UnityEngine.Object.FindObjectOfType<UI.HubContainerController>() != null
+                && !(Setup.FTEEnabled && BELNEZA.FTE.FtueManager.Instance.InTutorial);
         }, maxFrames, 1);
 
         Player.RunFrames(150);
@@ -113,6 +123,8 @@ static partial class Program
             new GameObject("HubTreeNode");
             new GameObject("Gacha_Stage");
         });
+        // The other scenes (maps, battle arenas, PVP, book, heroes) carry their render globals too.
+        UnityEngine.SceneManagement.SceneManager.sceneLoaded += (scene, mode) => { if (scene.name != "Hubx_merged") RenderGlobals(); };
         // The generic alert: a title, a message and three buttons with their labels.
         var alert = GameObject.CreatePlaceholder("GenericPopupDialogue");
         Resources.Register("ui_bundle/UI/Windows/GenericPopupDialogue", alert);

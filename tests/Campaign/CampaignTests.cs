@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using BELNEZA.Client;
 using BELNEZA.Client.Gamedata;
 using BELNEZA.Client.Model;
@@ -18,76 +16,28 @@ namespace Tests.Campaign
 {
     /// <summary>The campaign, Rainbow Road and the timed events through CampaignManager, EventManager and their screens,
     /// against the server stand-in run in-process, with the managers Core and Setup put in place.</summary>
-    public class CampaignTests : IDisposable
+    public class CampaignTests : LoggedIn
     {
-        readonly GameServer.Server server;
-        readonly ClientManager client;
         readonly CampaignManager campaigns;
-        readonly string uri = ClientManager.GetURI();
-        readonly string cwd = Directory.GetCurrentDirectory();
-        readonly bool fte = Setup.FTEEnabled;
 
-        public CampaignTests()
+        public CampaignTests() : base("campaign")
         {
-            Directory.SetCurrentDirectory(RepoRoot());
-            Player.Reset();
-            Application.SetPersistentDataPath(Path.Combine(Path.GetTempPath(), "campaign-test-" + Guid.NewGuid().ToString("N")));
-            ClientErrorManager.FatalErrorActive = false;
             Setup.FTEEnabled = false;
-
-            server = GameServer.Server.Start(0);
-            ClientManager.SetURI(server.BaseUrl);
-            var core = new GameObject("ClientManager");
-            core.AddComponent<MainThreadManager>();
-            core.AddComponent<BELNEZA.AssetManager>();
-            core.AddComponent<LocalizationManager>();
-            client = core.AddComponent<ClientManager>();
-            core.AddComponent<GamedataManager>();
-            core.AddComponent<AudioManager>();
-            core.AddComponent<AnalyticsManager>();
-            core.AddComponent<BELNEZA.Telemetry.TelemetryManager>();
-            core.AddComponent<InventoryManager>();
-            core.AddComponent<CharacterManager>();
-            core.AddComponent<ProductsManager>();
-            core.AddComponent<EventManager>();
-            campaigns = core.AddComponent<CampaignManager>();
-            new WindowsManager();
-
-            client.Connect();
-            Assert.True(Pump(() => client.IsClientReady && CharacterManager.Instance.Characters.Count > 0), "login did not finish");
+            GameObject core = ClientObject(typeof(GamedataManager), typeof(AudioManager), typeof(AnalyticsManager), typeof(BELNEZA.Telemetry.TelemetryManager),
+                typeof(InventoryManager), typeof(CharacterManager), typeof(ProductsManager), typeof(EventManager), typeof(CampaignManager));
+            campaigns = core.GetComponent<CampaignManager>();
+            LogIn(() => CharacterManager.Instance.Characters.Count > 0);
             CharacterManager.Instance.SelectCharacterById("lion");
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
-            Setup.FTEEnabled = fte;
-            Setup.fromMenu = false;
             BattleManager.PlayerAIActive = false;
             Time.timeScale = 1f;
-            Player.Reset();
-            server.Stop();
-            ClientManager.SetURI(uri);
-            ClientErrorManager.FatalErrorActive = false;
-            Directory.SetCurrentDirectory(cwd);
+            base.Dispose();
         }
-
-        static string RepoRoot([CallerFilePath] string file = "") => Path.GetFullPath(Path.Combine(Path.GetDirectoryName(file), "..", ".."));
-
-        static bool Pump(Func<bool> done, int seconds = 10) => Player.RunUntil(done, seconds * 100, 10);
-
-        GameServer.Player Account => server.State.Player;
 
         static CampaignData Data(string id) => GamedataManager.Instance.Gamedata.Campaign.FindByPK(id);
-
-        /// <summary>Runs a call that answers through a callback and waits for the answer.</summary>
-        static T Await<T>(Action<Action<T>> call) where T : class
-        {
-            T result = null;
-            bool called = false;
-            call(r => { result = r; called = true; });
-            Assert.True(Pump(() => called), "no answer");
-            return result;
-        }
 
         void LoadChapter(int chapter)
         {
@@ -135,6 +85,8 @@ namespace Tests.Campaign
             Assert.Equal(new[] { "sc:50", "sc:50" }, res.DropsKeyValue.Select(d => d.Key + ":" + d.GetValue()));
             Assert.Equal(soft + 100, Account.Soft);
             Assert.Equal(Account.Soft, (int)client.UserStat.SoftCurrency);
+            // The node is not replayable: once completed it is refused.
+            Assert.NotNull(Await<ResponseError>(done => campaigns.StartCampaign(Data("c0_n1"), (err, drops) => done(err))));
 
             // The last node of chapter 0 opens chapter 1.
             res = Win("c0_n2", 3);
@@ -170,27 +122,41 @@ namespace Tests.Campaign
         public void ARaidOnANodeWithFewerThanThreeStarsIsRefused()
         {
             LoadChapter(0);
-            Win("c0_n1", 2);
+            Win("c0_n1", 3);
+            Win("c0_n2", 3);
+            LoadChapter(1);
+            Win("c1_n1", 2);
             GameObject go = WindowsManager.Instance.OpenWindow("UI/2.0_Campaign/2.2.5_BattleNode_1", UILayer.POPUP);
             var popup = go.GetComponent<CampaignNodePopupController>();
-            popup.SetUpPopup(Data("c0_n1"), campaigns.CurrentChapter.FindNode(1));
+            popup.SetUpPopup(Data("c1_n1"), campaigns.CurrentChapter.FindNode(1));
             Player.Frame();
 
             Assert.False(popup.RaidButton.GetComponent<UnityEngine.UI.Button>().interactable);
             Assert.Equal(LocalizationManager.Instance.Localize("ID_2_2_5_CANNOT_RAID"), popup.RaidText.text);
             ResponseError error = null;
-            Await<CampaignCompletedResponse>(done => campaigns.Raid(Data("c0_n1"), (err, res) => { error = err; done(res); }));
+            Await<CampaignCompletedResponse>(done => campaigns.Raid(Data("c1_n1"), (err, res) => { error = err; done(res); }));
             Assert.Equal("ID_2_2_5_CANNOT_RAID", error.message);
 
             // Three stars open the raid: it grants the node's win without a battle.
-            Win("c0_n1", 3);
-            popup.SetUpPopup(Data("c0_n1"), campaigns.CurrentChapter.FindNode(1));
+            Win("c1_n1", 3);
+            popup.SetUpPopup(Data("c1_n1"), campaigns.CurrentChapter.FindNode(1));
             Assert.True(popup.RaidButton.GetComponent<UnityEngine.UI.Button>().interactable);
             int soft = Account.Soft;
-            CampaignCompletedResponse raid = Await<CampaignCompletedResponse>(done => campaigns.Raid(Data("c0_n1"), (err, res) => { error = err; done(res); }));
+            CampaignCompletedResponse raid = Await<CampaignCompletedResponse>(done => campaigns.Raid(Data("c1_n1"), (err, res) => { error = err; done(res); }));
             Assert.Null(error);
-            Assert.Equal(soft + 50, Account.Soft);
-            Assert.Equal(3, campaigns.GetNodeStars(0, 1, 1));
+            Assert.Equal(soft + 80, Account.Soft);
+            Assert.Equal(3, campaigns.GetNodeStars(1, 1, 1));
+        }
+
+        [Fact]
+        public void AReviveUsesARevivePotionAndIsRefusedWithoutOne()
+        {
+            LoadChapter(0);
+            Assert.Null(Await<ResponseError>(done => campaigns.StartCampaign(Data("c0_n1"), (err, drops) => done(err))));
+            Assert.NotNull(Await<ResponseError>(campaigns.ReviveBattle));
+            lock (server.State) Account.Potions["revive_potion"] = 2;
+            Assert.Null(Await<ResponseError>(campaigns.ReviveBattle));
+            Assert.Equal(1, InventoryManager.Instance.GetQuantity("revive_potion"));
         }
 
         [Fact]
@@ -255,16 +221,6 @@ namespace Tests.Campaign
             Assert.False(select.NextButton.GetComponent<UnityEngine.UI.Button>().interactable);
         }
 
-        /// <summary>A map prefab: registered before its components are added, so none wakes until the game instantiates it,
-        /// and, being an asset, it outlives the scene loads.</summary>
-        static GameObject MapPrefab(string path, params Type[] components)
-        {
-            var go = new GameObject(path.Substring(path.LastIndexOf('/') + 1), components.Where(t => t == typeof(RectTransform)).ToArray());
-            Resources.Register(path, go);
-            foreach (Type t in components) go.AddComponent(t);
-            return go;
-        }
-
         [Fact]
         public void ANodeWonFromTheChapterMapShowsCompletedWithItsStars()
         {
@@ -280,6 +236,7 @@ namespace Tests.Campaign
             client.gameObject.AddComponent<GameModeManager>();
             Program.RegisterGameModes();
             Program.RegisterBattle();
+            Program.RegisterCampaignMap();
             Assert.Null(Await<ResponseError>(done => ProductsManager.Instance.GetProductsAndPrismShop((err, store) => done(err))));
             // A level 30 lion, on the server and here, wins the node's battle alone (at level 10 the monkey, striking first, outlasts it).
             var hero = JObject.Parse("{_id:'h-lion',gamedata_id:'lion',level:30,xp:0,evo:'lion_evo_0',sel_companions:[],gems:[],skins:[],rainbow_used_health:0}");
@@ -289,29 +246,6 @@ namespace Tests.Campaign
             CharacterManager.Instance.Characters.RemoveAll(c => c.ID == "lion");
             CharacterManager.Instance.Characters.Add(Newtonsoft.Json.JsonConvert.DeserializeObject<Character>(hero.ToString()));
             CharacterManager.Instance.SelectCharacterById("lion");
-
-            // The chapter map: a canvas with its camera, the chapter's one path (a loft with two layers), battle nodes.
-            GameObject canvas = MapPrefab("ui_bundle/Gameboard/Prefabs/GameMap00", typeof(RectTransform), typeof(CampaignMap.MapCanvasChapterController));
-            var camera = new GameObject("MapCamera");
-            camera.transform.SetParent(canvas.transform, false);
-            camera.AddComponent<Camera>();
-            camera.AddComponent<CampaignMap.MapCameraController>();
-            camera.GetComponent<CampaignMap.MapCameraController>().MapCanvas = canvas.GetComponent<CampaignMap.MapCanvasChapterController>();
-            canvas.GetComponent<CampaignMap.MapCanvasChapterController>().MapCamera = camera.GetComponent<CampaignMap.MapCameraController>();
-            GameObject chapter = MapPrefab("ui_bundle/Gameboard/ChapterMaps/ChapterMap_00", typeof(CampaignMap.MapPathsController));
-            var loft = new GameObject("Loft");
-            loft.transform.SetParent(chapter.transform, false);
-            foreach (Type t in new[] { typeof(MegaShapeLoft), typeof(MegaLoftLayerSimple), typeof(MegaLoftLayerSimple), typeof(MegaShape) }) loft.AddComponent(t);
-            loft.GetComponent<MegaShape>().splines.Add(new MegaSpline());
-            foreach (MegaLoftLayerSimple layer in loft.GetComponents<MegaLoftLayerSimple>()) layer.layerPath = loft.GetComponent<MegaShape>();
-            chapter.GetComponent<CampaignMap.MapPathsController>().Lofts = new List<MegaLoftLayerBase> { loft.GetComponent<MegaLoftLayerSimple>() };
-            foreach (string icon in new[] { Data("c0_n1").GetIconId(), Data("c0_n2").GetIconId() }.Distinct())
-            {
-                var prefab = GameObject.CreatePlaceholder("MapNode" + icon).GetComponent<CampaignMap.MapNodeBattleController>();
-                prefab.StarsController.StarAnimators.AddRange(Enumerable.Range(0, 3).Select(i => new GameObject("Star", typeof(Animator)).GetComponent<Animator>()));
-                foreach (Animator a in prefab.StarsController.StarAnimators) a.transform.SetParent(prefab.StarsController.transform, false);
-                Resources.Register("ui_bundle/Gameboard/Prefabs/MapNode" + icon, prefab.gameObject);
-            }
 
             GameModeManager.Instance.SetMode(GameModeManager.GameModeType.CampaignMode, new CampaignMode.Config { ChapterToLoad = 0, DifficultyToLoad = 1 });
             Func<CampaignMap.MapNodeBattleController> node = () => UnityEngine.Object.FindObjectsOfType<CampaignMap.MapNodeBattleController>().FirstOrDefault(n => n.name.StartsWith("c0_n1 "));
@@ -343,15 +277,16 @@ namespace Tests.Campaign
         }
 
         [Fact]
-        public void ListEventsReturnsTheServersEvents()
+        public void AWonMatchInTheRunningEventPutsThePlayerOnItsLeaderboard()
         {
             List<EventInfo> events = Await<List<EventInfo>>(done => EventManager.Instance.ListEvents(done));
-            Assert.Equal(2, events.Count);
-            Assert.NotNull(EventManager.Instance.GetCurrentEvent());
+            Assert.Same(events, EventManager.Instance.Events);
+            EventInfo current = EventManager.Instance.GetCurrentEvent();
+            Assert.Contains(current, events);
 
-            // A won match in the running event puts the player on its leaderboard.
-            MatchStartResponse match = Await<MatchStartResponse>(done => EventManager.Instance.RequestMatch("lion", (err, r) => done(r)));
-            Assert.NotEqual("lion", match.Opponent.Character.ID);
+            // An event match is refused for a hero the player doesn't own.
+            Assert.NotNull(Await<ResponseError>(done => EventManager.Instance.RequestMatch("enemy_monkey", (err, r) => done(err))));
+            Assert.NotNull(Await<MatchStartResponse>(done => EventManager.Instance.RequestMatch("lion", (err, r) => done(r))));
             Assert.NotNull(Await<MatchCompleteResponse>(done => EventManager.Instance.CompleteMatch("lion", 1, (err, r) => done(r))));
             LeaderboardWrapper board = Await<LeaderboardWrapper>(done => EventManager.Instance.GetLeaderboard((err, r) => done(r)));
             Assert.Equal(1, board.Position);

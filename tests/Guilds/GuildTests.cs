@@ -1,7 +1,5 @@
 using System;
-using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using BELNEZA.Client;
 using BELNEZA.Client.Model;
 using BELNEZA.Client.Service;
@@ -15,62 +13,20 @@ namespace Tests.Guilds
 {
     /// <summary>Guilds, their feed and the chats through GuildService, ChatManager, FizzManager and the guild and chat
     /// screens, against the server stand-in run in-process, with the managers Core and Setup put in place.</summary>
-    public class GuildTests : IDisposable
+    public class GuildTests : LoggedIn
     {
         /// <summary>The guild the server holds from the start, with its two stand-in members.</summary>
         const string Seeded = "Emerald City";
 
-        readonly GameServer.Server server;
-        readonly ClientManager client;
-        readonly string uri = ClientManager.GetURI();
-        readonly string cwd = Directory.GetCurrentDirectory();
-
-        public GuildTests()
+        public GuildTests() : base("guild")
         {
-            Directory.SetCurrentDirectory(RepoRoot());
-            Player.Reset();
-            Application.SetPersistentDataPath(Path.Combine(Path.GetTempPath(), "guild-test-" + Guid.NewGuid().ToString("N")));
-            ClientErrorManager.FatalErrorActive = false;
-
-            server = GameServer.Server.Start(0);
-            ClientManager.SetURI(server.BaseUrl);
-            var core = new GameObject("ClientManager");
-            core.AddComponent<MainThreadManager>();
-            core.AddComponent<BELNEZA.AssetManager>();
-            core.AddComponent<LocalizationManager>();
-            client = core.AddComponent<ClientManager>();
-            core.AddComponent<GamedataManager>();
-            core.AddComponent<AudioManager>();
-            core.AddComponent<AnalyticsManager>();
-            core.AddComponent<BELNEZA.Telemetry.TelemetryManager>();
-            core.AddComponent<InventoryManager>();
-            core.AddComponent<CharacterManager>();
-            core.AddComponent<ChatManager>();
-            core.AddComponent<FizzManager>();
-            core.AddComponent<GameModeManager>();
-            new WindowsManager();
-
-            client.Connect();
-            Assert.True(Pump(() => client.IsClientReady), "login did not finish");
+            ClientObject(typeof(GamedataManager), typeof(AudioManager), typeof(AnalyticsManager), typeof(BELNEZA.Telemetry.TelemetryManager),
+                typeof(InventoryManager), typeof(CharacterManager), typeof(ChatManager), typeof(FizzManager), typeof(GameModeManager));
+            LogIn();
             Assert.Null(Call<System.Collections.Generic.List<Character>>(done => CharacterManager.Instance.GetCharacters(done)).Error);
         }
 
-        public void Dispose()
-        {
-            Player.Reset();
-            server.Stop();
-            ClientManager.SetURI(uri);
-            ClientErrorManager.FatalErrorActive = false;
-            Directory.SetCurrentDirectory(cwd);
-        }
-
-        static string RepoRoot([CallerFilePath] string file = "") => Path.GetFullPath(Path.Combine(Path.GetDirectoryName(file), "..", ".."));
-
-        static bool Pump(Func<bool> done, int seconds = 10) => Player.RunUntil(done, seconds * 100, 10);
-
         static T Find<T>() where T : UnityEngine.Object => UnityEngine.Object.FindObjectOfType<T>();
-
-        GameServer.Player Account => server.State.Player;
 
         /// <summary>Runs a service call that answers (error, result) and waits for the answer.</summary>
         static (ResponseError Error, T Result) Call<T>(Action<Action<ResponseError, T>> call)
@@ -209,7 +165,13 @@ namespace Tests.Guilds
             Join(Seeded);
             ChatMessage dorothys = ChatManager.Instance.Messages.Single(m => m.MessageType == GuildMessageTypes.ASK_DONATION);
             string wanted = dorothys.Payload.ItemId;
-            lock (server.State) Account.Grant(server.Tables, wanted, 2);
+            // A card the request screen offers (SelectCardPopupController: ON_USE and INNATE): each stand-in member gives one.
+            Assert.Contains(GamedataManager.Instance.Gamedata.Abilities.FindByPK(wanted).ActivationType, new[] { GameplayCommon.ActivationTypes.ON_USE, GameplayCommon.ActivationTypes.INNATE });
+            Assert.Equal(0, CharacterManager.Instance.FindOwnedAbilityById(wanted).Accumulated);
+            var (askError, request) = Call<ChatMessage>(done => client.GuildService.AskDonation(wanted, done));
+            Assert.Null(askError);
+            Assert.Equal(2, request.StatusCounter);
+            Assert.True(request.StatusCounter <= request.Payload.DonationMax);
             Call<System.Collections.Generic.List<Character>>(done => CharacterManager.Instance.GetCharacters(done));
             Assert.Equal(2, CharacterManager.Instance.FindOwnedAbilityById(wanted).Accumulated);
             int soft = client.UserStat.SoftCurrency;
@@ -223,21 +185,20 @@ namespace Tests.Guilds
             Assert.Equal(soft + GamedataManager.Instance.Gamedata.DonationRewards.GetCurrencyRewardForRarity(rarity), (int)client.UserStat.SoftCurrency);
             Assert.Equal(1, (int)client.UserStat.Donations);
 
-            // The player's own request: each stand-in member holding a copy gives one.
-            const string asked = "lion_strike";
-            Assert.Equal(0, CharacterManager.Instance.FindOwnedAbilityById(asked).Accumulated);
-            var (askError, request) = Call<ChatMessage>(done => client.GuildService.AskDonation(asked, done));
-            Assert.Null(askError);
-            Assert.Equal(2, request.StatusCounter);
-            Assert.True(request.StatusCounter <= request.Payload.DonationMax);
-            Call<System.Collections.Generic.List<Character>>(done => CharacterManager.Instance.GetCharacters(done));
-            Assert.Equal(2, CharacterManager.Instance.FindOwnedAbilityById(asked).Accumulated);
-            Assert.Equal(1, CharacterManager.Instance.FindOwnedAbilityById(wanted).Accumulated);
-
             // Until the donation timer runs out, no further request.
             InventoryToken timer = InventoryManager.Instance.Inventory.GetToken(GamedataManager.Instance.Gamedata.Constants.GetCardDonationTimerTokenId());
             Assert.True(timer.ExpiresAt > client.GetUTCTime());
-            Assert.Equal("ID_ERROR_DONATION_TIMER_NOT_EXPIRED", Call<ChatMessage>(done => client.GuildService.AskDonation(asked, done)).Error.message);
+            Assert.Equal("ID_ERROR_DONATION_TIMER_NOT_EXPIRED", Call<ChatMessage>(done => client.GuildService.AskDonation(wanted, done)).Error.message);
+        }
+
+        [Fact]
+        public void AStandInMemberTakesUpAFriendlyBattleChallenge()
+        {
+            Join(Seeded);
+            var (error, match) = Call<MatchFoundResponse>(done => client.GuildService.FriendlyRequest("lion", (m, e) => done(e, m)));
+            Assert.Null(error);
+            Assert.Equal((client.User.Nickname, "Glinda#1001"), (match.pc.Nickname, match.opponent.Nickname));
+            Assert.Equal(1, ChatManager.Instance.Messages.Last(m => m.MessageType == GuildMessageTypes.FRIENDLY_BATTLE).StatusCounter);
         }
 
         [Fact]
@@ -255,6 +216,9 @@ namespace Tests.Guilds
             Assert.Null(error);
             Assert.Equal(1, approved.StatusCounter);
             Assert.Equal(2, Call<GuildInfoResponse>(done => client.GuildService.GetGuildInfo(guild.ID, done)).Result.Guild.TotalUsers);
+            // The member is found and its profile is in the leader's guild (where UserProfileController shows the kick).
+            Assert.Equal(asked.From, Assert.Single(Call<SearchUserResponse>(done => client.UserService.SearchUser(new SearchUserQuery { NickName = "toto", AlreadyInGuild = true }, done)).Result.Users).Nickname);
+            Assert.Equal(guild.ID, Call<UserProfileResponse>(done => client.UserService.GetUserProfile(asked.From, done)).Result.Stat.GuildId);
 
             var (kickError, kicked) = Call<ChatMessage>(done => client.GuildService.KickUser(asked.From, done));
             Assert.Null(kickError);

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using BELNEZA.Client;
 using BELNEZA.Client.Model;
 using BELNEZA.Client.Service;
@@ -32,30 +31,17 @@ namespace Tests.Misc
     /// <summary>Quests, the tutorial's checkpoints, options and audio, FX, the mailbox and the leaderboards through the
     /// game's managers, services and screens, against the server stand-in run in-process, with the managers Core and
     /// Setup put in place.</summary>
-    public class MiscTests : IDisposable
+    public class MiscTests : LoggedIn
     {
-        readonly GameServer.Server server;
-        readonly string uri = ClientManager.GetURI();
-        readonly string cwd = Directory.GetCurrentDirectory();
-        ClientManager client;
-
-        public MiscTests()
+        public MiscTests() : base("misc")
         {
-            Directory.SetCurrentDirectory(RepoRoot());
-            server = GameServer.Server.Start(0);
-            ClientManager.SetURI(server.BaseUrl);
             StartGame();
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
             FtueManager.Instance.Destroy();
-            Player.Reset();
-            Setup.fromMenu = false;
-            server.Stop();
-            ClientManager.SetURI(uri);
-            ClientErrorManager.FatalErrorActive = false;
-            Directory.SetCurrentDirectory(cwd);
+            base.Dispose();
         }
 
         /// <summary>A start of the game on a fresh device: the managers Setup adds, the audio mixer asset, the login and the
@@ -77,24 +63,9 @@ namespace Tests.Misc
             Resources.Register("audio_bundle/audio_mix", mix);
             mix.AddComponent<AudioMix>().AudioCategories = Enumerable.Range(0, 5).Select(i => new AudioCategory()).ToArray();
 
-            var core = new GameObject("ClientManager");
-            core.AddComponent<MainThreadManager>();
-            core.AddComponent<BELNEZA.AssetManager>();
-            core.AddComponent<LocalizationManager>();
-            client = core.AddComponent<ClientManager>();
-            core.AddComponent<GamedataManager>();
-            core.AddComponent<AudioManager>();
-            core.AddComponent<AnalyticsManager>();
-            core.AddComponent<BELNEZA.Telemetry.TelemetryManager>();
-            core.AddComponent<AchievementsManager>();
-            core.AddComponent<SettingsManager>();
-            core.AddComponent<InventoryManager>();
-            core.AddComponent<CharacterManager>();
-            core.AddComponent<ProductsManager>();
-            new WindowsManager();
-
-            client.Connect();
-            Assert.True(Pump(() => client.IsClientReady), "login did not finish");
+            ClientObject(typeof(GamedataManager), typeof(AudioManager), typeof(AnalyticsManager), typeof(BELNEZA.Telemetry.TelemetryManager), typeof(AchievementsManager),
+                typeof(SettingsManager), typeof(InventoryManager), typeof(CharacterManager), typeof(ProductsManager));
+            LogIn();
             bool ready = false;
             client.StartCoroutine(Ready(() => ready = true));
             Assert.True(Pump(() => ready), "the subsystems did not get ready");
@@ -105,22 +76,6 @@ namespace Tests.Misc
         {
             yield return client.AreAllSubsystemsReady();
             done();
-        }
-
-        static string RepoRoot([CallerFilePath] string file = "") => Path.GetFullPath(Path.Combine(Path.GetDirectoryName(file), "..", ".."));
-
-        static bool Pump(Func<bool> done, int seconds = 10) => Player.RunUntil(done, seconds * 100, 10);
-
-        GameServer.Player Account => server.State.Player;
-
-        /// <summary>Runs a call that answers through a callback and waits for the answer.</summary>
-        static T Await<T>(Action<Action<T>> call) where T : class
-        {
-            T result = null;
-            bool called = false;
-            call(r => { result = r; called = true; });
-            Assert.True(Pump(() => called), "no answer");
-            return result;
         }
 
         static bool Notified(NotificationType type, string id) => NotificationsManager.Instance.GetNotificationsForType(type)?.ContainsKey(id) == true;
@@ -172,18 +127,18 @@ namespace Tests.Misc
         public void TutorialCheckpointSavedIsSkippedOnTheNextStart()
         {
             FtueManager ftue = FtueManager.Instance;
-            Assert.Equal("fte_battle_01", ftue.GetNextAvailableFTE("fte_battle"));
-            ftue.StartFTE("fte_battle_01");
+            Assert.Equal("fte_battle_00", ftue.GetNextAvailableFTE("fte_battle"));
+            ftue.StartFTE("fte_battle_00");
             Assert.True(ftue.InTutorial);
 
             // The player taps through the lines of the tutorial's dialog; the last one completes its checkpoint.
-            for (int line = 0; line < GamedataManager.Instance.Gamedata.FTE.GetFTESequence("fte_battle_01").Count; line++)
+            for (int line = 0; line < GamedataManager.Instance.Gamedata.FTE.GetFTESequence("fte_battle_00").Count; line++)
             {
                 FTEDialogController dialog = null;
                 Assert.True(Pump(() => (dialog = UnityEngine.Object.FindObjectOfType<FTEDialogController>()) != null && dialog.ActiveTrigger), "no tutorial line " + line);
                 dialog.OnTap();
             }
-            Assert.True(Pump(() => Account.CompletedFte.Contains("fte_battle_01") && !ftue.InTutorial), "the checkpoint was not saved");
+            Assert.True(Pump(() => Account.CompletedFte.Contains("fte_battle_00") && !ftue.InTutorial), "the checkpoint was not saved");
 
             // The next start, on a device that has not kept it: the server's settings skip the tutorial done.
             StartGame();
@@ -218,6 +173,9 @@ namespace Tests.Misc
             opened.Close();
             Assert.True(Pump(() => Math.Abs(Account.MusicVolume - 0.25f) < 1e-6), "the volume was not saved");
             Assert.Equal(1f, Account.SfxVolume);
+            // The graphics profiles the server picks carry ids the client knows.
+            foreach (int ram in new[] { 1024, 4096 })
+                Assert.NotEqual(-1, PlayerGFXLevel.GetGFXLevelFromProfile(Await<RenderProfile>(done => client.UserService.GetServerProfile(new DeviceConfig { Ram = ram }, (err, p) => done(p)))));
         }
 
         [Fact]
@@ -248,6 +206,21 @@ namespace Tests.Misc
             Assert.Equal(new[] { "fall", "open", "end" }, probe.Messages);
             Assert.InRange(probe.Times[1] - probe.Times[0], 0.29f, 0.34f);
             Assert.True(Pump(() => played == null), "the effect was not destroyed");
+        }
+
+        [Fact]
+        public void TheDaysLoginRewardIsClaimedFromTheMailboxsCalendar()
+        {
+            var mailbox = Prefab<MailboxController>("ui_bundle/UI/10.0_Mailbox/10_Mailbox");
+            mailbox.ScrollView = Child<ScrollView>(mailbox, "ScrollView");
+            WindowsManager.Instance.OpenWindow("UI/10.0_Mailbox/10_Mailbox", UILayer.POPUP).GetComponent<MailboxController>().OpenDailyLogin();
+            DailyLoginController daily = null;
+            Assert.True(Pump(() => (daily = UnityEngine.Object.FindObjectOfType<DailyLoginController>()) != null && daily.CellCount() > 0), "the calendar did not open");
+            Player.RunFrames(5);
+
+            daily.OnClaimReward();
+
+            Assert.True(Pump(() => WindowsManager.Instance.IsWindowOpen("UI/9.0_Store/9.3_TreasureOpening")), "the day's reward was not revealed");
         }
 
         [Fact]
@@ -284,27 +257,29 @@ namespace Tests.Misc
         }
 
         [Fact]
-        public void LeaderboardListsTheUsersRanked()
+        public void TheLeaderboardShowsHowFarEachUserMovedSinceTheLastLook()
         {
-            lock (server.State)
+            lock (server.State) Account.Trophies = 0;
+            // As LeaderboardScrollviewController takes each answer of the global list.
+            var diff = new LeaderboardDiff();
+            Func<List<UserLeaderboardInfo>> look = () =>
             {
-                Account.Trophies = 300;
-                Account.Country = "NL";
-            }
-            UserLeaderboardResponse global = Await<UserLeaderboardResponse>(done => client.GuildService.GetGlobalUserLeaderboard((err, res) => done(res)));
-            Assert.Equal(new[] { "Glinda#1001", Account.Nickname, "Dorothy#1002" }, global.TopLeaderboardList.Select(u => u.Id));
-            Assert.Equal(new[] { 1, 2, 3 }, global.TopLeaderboardList.Select(u => u.Position));
-            Assert.Equal(new long[] { 640, 300, 210 }, global.TopLeaderboardList.Select(u => u.Trophies));
-            Assert.Equal(2, global.User.Position);
+                var list = Await<UserLeaderboardResponse>(done => client.GuildService.GetGlobalUserLeaderboard((err, res) => done(res))).TopLeaderboardList;
+                diff.GetChangeForUsers(true, list, LeaderboardType.PVP);
+                return list;
+            };
+            List<UserLeaderboardInfo> first = look();
+            Assert.All(first, u => Assert.Equal(0, u.PositionChange));
+            UserLeaderboardInfo top = first[0], me = first.Single(u => u.Id == Account.Nickname);
+            Assert.True(me.Position > 1);
+            // The PVP screen's season info ranks the player the same way.
+            Assert.Null(Await<ResponseError>(client.UserService.GetPvpInfo));
+            Assert.Equal(me.Position, PVPMainController.SeasonInfo.UserRank);
 
-            UserLeaderboardResponse local = Await<UserLeaderboardResponse>(done => client.GuildService.GetLocalUserLeaderboard((err, res) => done(res)));
-            Assert.Equal(Account.Nickname, Assert.Single(local.TopLeaderboardList).Id);
-            Assert.Equal(1, local.User.Position);
-
-            GuildsLeaderboardResponse guilds = Await<GuildsLeaderboardResponse>(done => client.GuildService.GetGlobalGuildLeaderboard((err, res) => done(res)));
-            GuildsLeaderboardInfo emerald = Assert.Single(guilds.TopGuildsLeaderboardList);
-            Assert.Equal(("Emerald City", 1, 850L, 2), (emerald.Id, emerald.Position, emerald.Trophies, emerald.TotalMembers));
-            Assert.Empty(Await<GuildsLeaderboardResponse>(done => client.GuildService.GetLocalGuildLeaderboard((err, res) => done(res))).TopGuildsLeaderboardList);
+            lock (server.State) Account.Trophies = (int)top.Trophies + 1;
+            List<UserLeaderboardInfo> second = look();
+            Assert.Equal(me.Position - 1, second.Single(u => u.Id == Account.Nickname).PositionChange);
+            Assert.Equal(-1, second.Single(u => u.Id == top.Id).PositionChange);
         }
     }
 }

@@ -41,7 +41,9 @@ namespace Tests.Screens
             Program.RegisterGameModes();
             Program.RegisterAssets();
             Program.RegisterScreens();
+            Program.RegisterTutorial();
             Program.RegisterBattle();
+            Program.RegisterCampaignMap();
             Program.BuildBootScene();
             bool consented = false;
             Assert.True(Player.RunUntil(() =>

@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine.UI (uGUI) layout, masking and canvas helpers: LayoutElement, LayoutGroup, LayoutRebuilder, AspectRatioFitter, ContentSizeFitter, CanvasScaler, GraphicRaycaster, Mask, RectMask2D. Settings are kept; only HorizontalLayoutGroup computes a layout.
+// Stand-in for Unity's UnityEngine.UI (uGUI) layout, masking and canvas helpers: LayoutElement, LayoutGroup, HorizontalLayoutGroup, LayoutRebuilder, AspectRatioFitter, CanvasScaler, GraphicRaycaster, RectMask2D. Settings are kept; only HorizontalLayoutGroup computes a layout.
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
@@ -6,10 +6,8 @@ namespace UnityEngine.UI
     public class LayoutElement : UIBehaviour
     {
         public virtual float minWidth { get; set; } = -1;
-        public virtual float minHeight { get; set; } = -1;
         public virtual float preferredWidth { get; set; } = -1;
         public virtual float preferredHeight { get; set; } = -1;
-        public virtual bool ignoreLayout { get; set; }
     }
 
     public abstract class LayoutGroup : UIBehaviour { }
@@ -47,13 +45,6 @@ namespace UnityEngine.UI
         public float aspectRatio { get; set; } = 1f;
     }
 
-    public class ContentSizeFitter : UIBehaviour
-    {
-        public enum FitMode { Unconstrained, MinSize, PreferredSize }
-        public FitMode horizontalFit { get; set; }
-        public FitMode verticalFit { get; set; }
-    }
-
     public class CanvasScaler : UIBehaviour
     {
         public enum ScaleMode { ConstantPixelSize, ScaleWithScreenSize, ConstantPhysicalSize }
@@ -63,11 +54,6 @@ namespace UnityEngine.UI
     }
 
     public class GraphicRaycaster : UIBehaviour { }
-
-    public class Mask : UIBehaviour
-    {
-        public bool showMaskGraphic { get; set; } = true;
-    }
 
     public class RectMask2D : UIBehaviour
     {
