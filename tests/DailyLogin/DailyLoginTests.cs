@@ -1,5 +1,5 @@
+using System.Collections.Generic;
 using System.Linq;
-using BELNEZA.Client;
 using Tests.Screens;
 using UI;
 using Xunit;
@@ -9,13 +9,19 @@ namespace Tests.DailyLogin
     public class DailyLoginTests : HostStart
     {
         [Fact]
-        public void TheLoginOpensTheDailyCalendarNotAStore()
+        public void TheLoginsCalendarClaimsTheDaysRewardAndRevealsIt()
         {
             DailyLoginController daily = Find<DailyLoginController>();
-
             Assert.NotNull(daily);
             Assert.Null(daily.GetComponent<StoreController>());
-            Assert.Equal(GamedataManager.Instance.Gamedata.DailyLoginRewards.Items.Count(day => day.Rewards != null && day.Rewards.Count > 0), daily.CellCount());
+
+            daily.OnClaimReward();
+
+            TreasureOpeningController opening = null;
+            Assert.True(Pump(() => (opening = Find<TreasureOpeningController>()) != null), "the day's reward is not revealed");
+            var shown = (List<TreasureSummaryController.TreasureConfig>)typeof(TreasureOpeningController)
+                .GetField("_treasures", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(opening);
+            Assert.NotEmpty(shown);
         }
     }
 }
