@@ -1,6 +1,7 @@
 // The host's part for the tutorial (--fte): what its start needs registered, and a player's taps through it, as the
 // host taps consent. It reads each story and tutorial line and taps on, taps the HUD's cards in its battles, the
-// results' Continue and a revive offer's Give up. It prints each step and the steps the server holds as completed.
+// results' Continue and a revive offer's Give up. It prints the intro movie, each step and the steps the server
+// holds as completed.
 using System.Collections.Generic;
 using System.Linq;
 using BELNEZA.FTE;
