@@ -20,17 +20,6 @@ static partial class Program
         // The hub scene's render globals, which the gacha's lighting plays on.
         SceneManager.sceneLoaded += (scene, mode) => { if (scene.name == "Hubx_merged") RenderGlobals(); };
         RenderGlobals();
-        // The world map: its canvas and the map camera looking down on it.
-        // (Built from plain objects: the map camera and its canvas point at each other, which blank art would not.)
-        var map = new GameObject("WorldMap", typeof(RectTransform));
-        Resources.Register("ui_bundle/Gameboard/Prefabs/WorldMap", map);
-        var world = map.AddComponent<CampaignMap.MapCanvasWorldController>();
-        var camera = new GameObject("MapCamera", typeof(Camera));
-        camera.transform.SetParent(map.transform, false);
-        world.MapCamera = camera.AddComponent<CampaignMap.MapCameraController>();
-        world.MapCamera.MapCanvas = world;
-        world.MapCamera.transform.position = new Vector3(0f, 50f, 0f);
-        world.MapCamera.transform.eulerAngles = new Vector3(45f, 0f, 0f);
         // The book's scene holds the canvas its pages go on; the loadout book holds its two trays.
         SceneManager.RegisterSceneBuilder("Oz_Book_merged", () => new GameObject("Oz_Book_Canvas", typeof(Canvas)));
         foreach (string book in new[] { "UI/7.0_Abilities/7.1.1_AbilityLoadout", "UI/7.0_Abilities/7.1.1_AbilityLoadout43" })

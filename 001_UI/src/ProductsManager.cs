@@ -969,6 +969,21 @@ public class ProductsManager : MonoBehaviour
 	}
 
 	/// <summary>
+	/// Sent by ClientManager once the user's data has arrived: the products and the prism shop load then, since
+	/// card views, chest slots and the revive offer read them before any store is opened.
+	/// </summary>
+	private void OnClientDataDownloaded()
+	{
+		GetProductsAndPrismShop(delegate(ResponseError err, StoreResponse store)
+		{
+			if (err != null)
+			{
+				Debug.LogError("Products not loaded: " + err.message);
+			}
+		});
+	}
+
+	/// <summary>
 	/// Every handler added here is removed in OnDisable, so an enabled instance never holds
 	/// duplicate subscriptions.
 	/// </summary>

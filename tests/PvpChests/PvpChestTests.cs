@@ -14,7 +14,7 @@ namespace Tests.PvpChests
         {
             lock (Server.State)
             {
-                Server.State.Player.Recipes["pvp_chest_wood_1"] = 1;
+                Server.State.Player.Recipes["pvp_chest_bronze_1"] = 1;
                 Server.State.Player.Premium = 1000;
             }
             // What the client fetches after a won match: its stats and its inventory.
@@ -22,11 +22,8 @@ namespace Tests.PvpChests
             BELNEZA.Client.ClientManager.Instance.UserService.GetUserStat(err => stat = true);
             InventoryManager.Instance.GetInventory((err, inv) => inventory = true);
             Assert.True(Pump(() => stat && inventory), "the stats and inventory did not come");
-            // The store lists the products (the chests among them), then the player goes to PVP.
-            Find<HubContainerController>().OpenStore();
-            Assert.True(Pump(() => Find<StoreController>() != null && ProductsManager.Instance.FilterByCategory(ProductsManager.ProductCategory.PVP_CHEST).Count > 0), "the store did not load the products");
-            Find<StoreController>().Close();
-            Assert.True(Pump(() => Find<StoreController>() == null && !WindowsManager.Instance.Fading()), "the store did not close");
+            // The products (the chests among them) came with the login; the player goes to PVP.
+            Assert.NotEmpty(ProductsManager.Instance.FilterByCategory(ProductsManager.ProductCategory.PVP_CHEST));
             Find<HubContainerController>().OpenPVP();
             PVPMainController pvp = null;
             Assert.True(Pump(() => (pvp = Find<PVPMainController>()) != null && !WindowsManager.Instance.Fading()), "PVP did not open");

@@ -138,10 +138,9 @@ namespace UI {
                 }
             }
             RefreshViewElements();
-            // The in-store banner is updated only outside battle, while the store and
-            // message-of-the-day windows are closed and once the prism shop has been loaded (the
-            // store loads it); otherwise it keeps its previous visibility.
-            if (GameModeManager.Instance.CurrentModeType != GameModeManager.GameModeType.BattleMode && !BELNEZA.Keystone.UI.WindowsManager.Instance.IsWindowOpen("UI/9.0_Store/9.2_Store") && !BELNEZA.Keystone.UI.WindowsManager.Instance.IsWindowOpen("UI/9.0_Store/22.1_MessageOfTheDay") && ProductsManager.Instance.PrismShop != null) {
+            // The in-store banner is updated only outside battle and while the store and
+            // message-of-the-day windows are closed; otherwise it keeps its previous visibility.
+            if (GameModeManager.Instance.CurrentModeType != GameModeManager.GameModeType.BattleMode && !BELNEZA.Keystone.UI.WindowsManager.Instance.IsWindowOpen("UI/9.0_Store/9.2_Store") && !BELNEZA.Keystone.UI.WindowsManager.Instance.IsWindowOpen("UI/9.0_Store/22.1_MessageOfTheDay")) {
                 bool inStore = false;
                 System.Collections.Generic.List<BELNEZA.Client.Model.PrismShopItem> shopItems = ProductsManager.Instance.PrismShop.Products;
                 for (int i = 0; i < shopItems.Count; i++) {
