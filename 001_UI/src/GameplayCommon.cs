@@ -8,8 +8,8 @@ namespace GameplayCommon
         ATTACK,
         HEAL,
         SHIELD,
-        COMBAT,
-        PRIMARY
+        PRIMARY,
+        COMBAT = ATTACK
     }
 
     public enum ActivationTypes

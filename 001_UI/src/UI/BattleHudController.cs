@@ -602,7 +602,7 @@ namespace UI
 				kvp.Value.GlowGameObject.transform.SetAsFirstSibling();
 			}
 
-			if(_nextAbilityButton != null)
+			if(_nextAbilityButton != null && _nextAbilityButton.GlowGameObject != null)
 			{
 				_nextAbilityButton.GlowGameObject.transform.SetParent(this.CardTray.parent, true);
 				_nextAbilityButton.GlowGameObject.transform.SetAsFirstSibling();
