@@ -1268,6 +1268,17 @@ public class BattleManager : MonoBehaviour, IBattleActorListener, IAbilityListen
 		config.CampaignData = _config.Campaign;
 		config.StarRating = GetStarRating(win);
 
+		// A Rainbow Road wave has its own results; their continue goes back to the Rainbow Road screen.
+		if (_config.ModeData != null && _config.ModeData.IsEventBattle)
+		{
+			GameObject eventWindow = WindowsManager.Instance.OpenWindow(win ? CM.RAINBOW_ROAD_RESULTS_WIN_PREFAB : CM.RAINBOW_ROAD_RESULTS_LOSE_PREFAB, UILayer.POPUP);
+			UI.RainbowRoadBattleResultsController eventPopup = eventWindow != null ? eventWindow.GetComponent<UI.RainbowRoadBattleResultsController>() : null;
+			if (eventPopup != null)
+			{
+				eventPopup.Init(config, () => ReturnFromBattle(result));
+				return;
+			}
+		}
 		GameObject window = WindowsManager.Instance.OpenWindow(win ? CM.BATTLE_RESULTS_PREFAB : CM.BATTLE_RESULTS_LOSE_PREFAB, UILayer.POPUP);
 		UI.BattleResultsPopupController popup = window != null ? window.GetComponent<UI.BattleResultsPopupController>() : null;
 		if (popup == null)

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using BELNEZA.Client;
 using BELNEZA.Client.Model;
 using BELNEZA.Keystone.UI;
@@ -14,67 +12,33 @@ using Xunit;
 
 namespace Tests.Battle
 {
-    /// <summary>A campaign battle against the server stand-in run in-process: started on the server, lost, completed.</summary>
-    public class BattleCampaignTests : IDisposable
+    /// <summary>Campaign and Rainbow Road battles against the server stand-in run in-process: started on the server, lost, completed.</summary>
+    public class BattleCampaignTests : LoggedIn
     {
-        readonly GameServer.Server server;
-        readonly ClientManager client;
-        readonly string uri = ClientManager.GetURI();
-        readonly string cwd = Directory.GetCurrentDirectory();
-
-        public BattleCampaignTests()
+        public BattleCampaignTests() : base("battle-campaign")
         {
-            Directory.SetCurrentDirectory(RepoRoot());
-            Player.Reset();
             BattleAssets.UseRepositoryResources();
-            Application.SetPersistentDataPath(Path.Combine(Path.GetTempPath(), "battle-campaign-" + Guid.NewGuid().ToString("N")));
-            ClientErrorManager.FatalErrorActive = false;
-            Setup.OfflineMode = false;
-            Setup.fromMenu = true;
             Setup.FTEEnabled = false;
+            Setup.fromMenu = true;
             BattleManager.PlayerAIActive = true;
             Program.RegisterAssets();
-
-            server = GameServer.Server.Start(0);
-            ClientManager.SetURI(server.BaseUrl);
-            var core = new GameObject("ClientManager");
-            UnityEngine.Object.DontDestroyOnLoad(core);
-            core.AddComponent<MainThreadManager>();
-            core.AddComponent<BELNEZA.AssetManager>();
-            core.AddComponent<LocalizationManager>();
-            core.AddComponent<GamedataManager>();
-            client = core.AddComponent<ClientManager>();
-            core.AddComponent<AudioManager>();
-            core.AddComponent<AnalyticsManager>();
-            core.AddComponent<BELNEZA.Telemetry.TelemetryManager>();
-            core.AddComponent<InventoryManager>();
-            core.AddComponent<CharacterManager>();
-            core.AddComponent<CampaignManager>();
-            core.AddComponent<LevelInfoList>();
-            core.AddComponent<SuperCamManager>();
-            core.AddComponent<GameModeManager>();
-            new WindowsManager();
-
-            client.Connect();
-            Assert.True(Player.RunUntil(() => client.IsClientReady, 1000, 10), "login did not finish");
+            UnityEngine.Object.DontDestroyOnLoad(ClientObject(typeof(GamedataManager), typeof(AudioManager), typeof(AnalyticsManager),
+                typeof(BELNEZA.Telemetry.TelemetryManager), typeof(InventoryManager), typeof(CharacterManager), typeof(ProductsManager),
+                typeof(CampaignManager), typeof(LevelInfoList), typeof(SuperCamManager), typeof(GameModeManager)));
+            LogIn();
             BattleAssets.AddTestData();
             Program.RegisterGameModes();
             Program.RegisterBattle();
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
-            Setup.fromMenu = false;
             BattleManager.PlayerAIActive = false;
             Time.timeScale = 1f;
-            Player.Reset();
-            server.Stop();
-            ClientManager.SetURI(uri);
-            ClientErrorManager.FatalErrorActive = false;
-            Directory.SetCurrentDirectory(cwd);
+            base.Dispose();
         }
 
-        static string RepoRoot([CallerFilePath] string file = "") => Path.GetFullPath(Path.Combine(Path.GetDirectoryName(file), "..", ".."));
+        static T Find<T>() where T : Component => UnityEngine.Object.FindObjectsOfType<T>().FirstOrDefault(c => c.gameObject.activeInHierarchy);
 
         /// <summary>The lion the player owns, on the server and in CharacterManager, with its class's mandatory card and two more selected.</summary>
         void GiveLion()
@@ -86,7 +50,7 @@ namespace Tests.Battle
                 ["sel_abilities"] = new JArray("lion_courageousclaw", "lion_strike", "lion_guard"),
                 ["sel_companions"] = new JArray(), ["gems"] = new JArray(), ["skins"] = new JArray(), ["rainbow_used_health"] = 0,
             };
-            lock (server.State) server.State.Player.Characters.Add(hero);
+            lock (server.State) Account.Characters.Add(hero);
             CharacterManager.Instance.Characters.Add(JsonConvert.DeserializeObject<Character>(hero.ToString()));
             CharacterManager.Instance.SelectCharacterById("lion");
         }
@@ -99,12 +63,12 @@ namespace Tests.Battle
             bool listed = false, opened = false, started = false;
             // As the campaign map does: the progress, then the chapter's nodes.
             campaigns.GetOverallProgress((err, list) => { Assert.Null(err); listed = true; });
-            Assert.True(Player.RunUntil(() => listed, 1000, 10));
+            Assert.True(Pump(() => listed));
             campaigns.GetNodesForChapterAndDifficulty(0, 1, (err, chapter) => { Assert.Null(err); opened = true; });
-            Assert.True(Player.RunUntil(() => opened, 1000, 10));
+            Assert.True(Pump(() => opened));
             BattleMode.ModeData data = BattleTests.CampaignBattle("c0_n1", 10);
             campaigns.StartCampaign(data.SelectedCampaign, (err, drops) => { Assert.Null(err); started = true; });
-            Assert.True(Player.RunUntil(() => started, 1000, 10));
+            Assert.True(Pump(() => started));
             return data;
         }
 
@@ -114,20 +78,44 @@ namespace Tests.Battle
             BattleMode.ModeData data = StartNode();
             BattleManager bm = BattleTests.StartBattle(data);
             int soft;
-            lock (server.State) soft = server.State.Player.Soft;
+            lock (server.State) soft = Account.Soft;
 
             foreach (ActorController actor in bm.Factory.ActorPool.Where(a => a.OwnerID == "player").ToList()) actor.Kill();
             global::UI.RevivePopupController revive = null;
             Assert.True(Player.RunUntil(() => (revive = UnityEngine.Object.FindObjectOfType<global::UI.RevivePopupController>()) != null, 3000, 5), "no revive offered");
             revive.OnClickGiveUp();
 
-            Assert.True(Player.RunUntil(() => { lock (server.State) return server.State.Player.Soft != soft; }, 3000, 5), "the loss was not reported");
+            Assert.True(Player.RunUntil(() => { lock (server.State) return Account.Soft != soft; }, 3000, 5), "the loss was not reported");
             lock (server.State)
             {
-                Assert.Equal(soft + data.SelectedCampaign.CurrencyLose, server.State.Player.Soft);
-                Assert.Equal(data.SelectedCampaign.CharacterLoseXP, (int)server.State.Player.Characters.OfType<JObject>().First(h => (string)h["gamedata_id"] == "lion")["xp"]);
+                Assert.Equal(soft + data.SelectedCampaign.CurrencyLose, Account.Soft);
+                Assert.Equal(data.SelectedCampaign.CharacterLoseXP, (int)Account.Characters.OfType<JObject>().First(h => (string)h["gamedata_id"] == "lion")["xp"]);
             }
             Assert.True(CampaignManager.Instance.GetNodeStars(0, 1, 1) < 1, "the lost node got stars");
+        }
+
+        [Fact]
+        public void ALostRainbowRoadWaveShowsTheRoadsResultsAndGoesBackToTheRoad()
+        {
+            Assert.Null(Await<BELNEZA.Client.ResponseError>(done => ProductsManager.Instance.GetProductsAndPrismShop((err, store) => done(err))));
+            GameModeManager.Instance.SetMode(GameModeManager.GameModeType.EventCampaignMode, new EventCampaignMode.Config());
+            Assert.True(Pump(() => Find<global::UI.RainbowRoadMainController>() != null && !WindowsManager.Instance.Fading()), "the road did not open");
+            Find<global::UI.RainbowRoadMainController>().OnClickBattle();
+            Player.RunFrames(5);
+            Find<global::UI.RainbowRoadHeroSelectController>().OnClickNext();
+            Player.RunFrames(5);
+            Find<global::UI.RainbowRoadPotionSelectController>().OnClickFight();
+            Assert.True(Pump(() => BattleManager.Instance != null && BattleManager.Instance.BattlePhase == BattleManager.BattlePhases.FIGHT, 60), "the wave did not start");
+
+            foreach (ActorController actor in BattleManager.Instance.Factory.ActorPool.Where(a => a.OwnerID == "player").ToList()) actor.Kill();
+            Assert.True(Pump(() => Find<global::UI.RevivePopupController>() != null, 60), "no revive offered");
+            Find<global::UI.RevivePopupController>().OnClickGiveUp();
+            Assert.True(Pump(() => Find<global::UI.RainbowRoadBattleResultsController>() != null, 60), "the road's results did not open");
+            Assert.Null(Find<global::UI.BattleResultsPopupController>());
+
+            Find<global::UI.RainbowRoadBattleResultsController>().OnClickContinue();
+            Assert.True(Pump(() => GameModeManager.Instance.CurrentModeType == GameModeManager.GameModeType.EventCampaignMode
+                && Find<global::UI.RainbowRoadMainController>() != null && !WindowsManager.Instance.Fading(), 60), "the road did not come back");
         }
     }
 }

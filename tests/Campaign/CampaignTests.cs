@@ -202,9 +202,7 @@ namespace Tests.Campaign
                 Assert.Equal(max, (int)Account.Characters.OfType<JObject>().Single(h => (string)h["gamedata_id"] == "lion")["rainbow_used_health"]);
 
             // The results screen heals the standing heroes only; the fallen one stays down.
-            var colors = new GameObject("UIColors").AddComponent<UIColors>();
-            colors.HealthColors = new List<UIColors.HealthColor> { new UIColors.HealthColor { StartValue = 0f, Color = Color.red } };
-            Resources.Register("ui_bundle/UI/0.0_Global/UIColors", colors.gameObject);
+            Program.RegisterBattle();
             var results = WindowsManager.Instance.OpenWindow("UI/23.0_RainbowRoad/23.1.4_PostBattleResultsWin", UILayer.POPUP).GetComponent<RainbowRoadBattleResultsController>();
             results.Init(new ResultsConfig { Win = true, CampaignData = Data("c1001_n1") }, null);
             Assert.Equal(max, EventBattleUtility.GetCharacterHealthUsed(lion.ID));

@@ -25,9 +25,6 @@ namespace Tests.Pvp
             // The engine assets a battle loads, as the host registers them.
             Program.RegisterAssets();
             Program.RegisterGameModes();
-            var pvpMode = new GameObject("PVPMode");
-            pvpMode.AddComponent<PVPMode>();
-            Resources.Register("GameMode/PVPMode", pvpMode);
 
             GameplayUtility.Initialize();
             var core = new GameObject("Core");
