@@ -82,7 +82,7 @@ static class Tour
             {
                 Name = "campaign", Open = h => h.StartCampaign(), Back = () => Find<CampaignMap.MapCanvasController>().BackToHub(),
                 Opened = () => In(Mode.CampaignMode) && Find<CampaignMap.MapCanvasWorldController>() != null,
-                Screen = () => "world map with " + Find<CampaignMap.MapCanvasWorldController>().ChapterObjects.Count + " chapter object(s), " + FightFirstNode(0) + ", ",
+                Screen = () => "world map with " + Find<CampaignMap.MapCanvasWorldController>().ChapterObjects.Count + " chapter object(s), " + FightFirstNode() + ", ",
             },
             ModeVisit<PVPMainController>("pvp", h => h.OpenPVP(), Mode.PVPMode, pvp => pvp.QuitPVP()),
             ModeVisit<RainbowRoadMainController>("rainbow road", h => h.OpenRainbowRoad(), Mode.EventCampaignMode, road => road.OnBackButton()),
@@ -142,13 +142,18 @@ static class Tour
         Console.WriteLine("[tour] done; at the hub: " + AtHub());
     }
 
-    /// <summary>From the world map: opens the chapter, fights its first node with the developer switch "Player AI" on
-    /// (tapping through the intro dialogue), and goes back to the chapter map from the results.</summary>
-    static string FightFirstNode(int chapter)
+    /// <summary>From the world map: taps the newest open chapter (the one the map glows), fights its first node with the
+    /// developer switch "Player AI" on (tapping through the intro dialogue), and goes back to the chapter map from the results.
+    /// The map shows chapters from 1; chapter 0 is the tutorial's, and winning it opens chapter 1.</summary>
+    static string FightFirstNode()
     {
+        var chapters = Find<CampaignMap.MapCanvasWorldController>().ChapterObjects;
+        int chapter = chapters.FindLastIndex(c => c.Available) + 1;
+        if (chapter == 0) return "no chapter open on it (the tutorial's chapter 0 opens chapter 1; open chapters: "
+            + string.Join(", ", CampaignManager.Instance.OverallProgress.Select(c => c.Chapter)) + ")";
         string id = "c" + chapter + "_n1";
         Func<CampaignMap.MapNodeBaseController> node = () => UnityEngine.Object.FindObjectsOfType<CampaignMap.MapNodeBaseController>().FirstOrDefault(n => n.name.StartsWith(id + " "));
-        Find<CampaignMap.MapCanvasWorldController>().OnChapterSelected(chapter, 1);
+        chapters[chapter - 1].SelectChapter();
         if (!Player.RunUntil(() => In(Mode.CampaignMode) && node() != null, MaxFrames, 1)) return "chapter " + chapter + " did not open";
         node().OnSelectNode();
         Player.RunFrames(5);

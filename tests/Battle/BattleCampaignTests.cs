@@ -117,5 +117,30 @@ namespace Tests.Battle
             Assert.True(Pump(() => GameModeManager.Instance.CurrentModeType == GameModeManager.GameModeType.EventCampaignMode
                 && Find<global::UI.RainbowRoadMainController>() != null && !WindowsManager.Instance.Fading(), 60), "the road did not come back");
         }
+
+        [Fact]
+        public void WinningTheTutorialsChapterOpensChapterOneToATapOnTheWorldMap()
+        {
+            Program.RegisterCampaignMap();
+            var campaigns = CampaignManager.Instance;
+            Assert.True(Pump(() => CharacterManager.Instance.SelectedCharacter != null));
+            Assert.Null(Await<BELNEZA.Client.ResponseError>(done => campaigns.GetOverallProgress((err, list) => done(err))));
+            Assert.Null(Await<BELNEZA.Client.ResponseError>(done => campaigns.GetNodesForChapterAndDifficulty(0, 1, (err, c) => done(err))));
+            Assert.False(campaigns.IsChapterUnlocked(1), "chapter 1 is open before the tutorial's chapter 0 is won");
+
+            // The tutorial's two battles, won as a battle reports them.
+            foreach (string id in new[] { "c0_n1", "c0_n2" })
+            {
+                var node = GamedataManager.Instance.Gamedata.Campaign.FindByPK(id);
+                Assert.Null(Await<BELNEZA.Client.ResponseError>(done => campaigns.StartCampaign(node, (err, drops) => done(err))));
+                Assert.Null(Await<BELNEZA.Client.ResponseError>(done => campaigns.CompleteCampaign(new CampaignManager.CompleteCampaignConfig { Data = node }, 3, (err, r) => done(err))));
+            }
+            Func<CampaignMap.MapObjectController> chapterOne = () => Find<CampaignMap.MapCanvasWorldController>()?.ChapterObjects.FirstOrDefault();
+            GameModeManager.Instance.SetMode(GameModeManager.GameModeType.CampaignMode, new CampaignMode.Config());
+            Assert.True(Pump(() => chapterOne() != null && !WindowsManager.Instance.Fading()), "the world map did not open");
+            Assert.True(chapterOne().Available, "chapter 1 did not open");
+            chapterOne().SelectChapter();
+            Assert.True(Pump(() => Find<CampaignMap.MapNodeBattleController>()?.name.StartsWith("c1_n1 ") == true && !WindowsManager.Instance.Fading()), "chapter 1's map did not open");
+        }
     }
 }
