@@ -164,16 +164,21 @@ static class Tour
         // Hits and critical hits are rolled from a fixed seed, as a PVP match's are: every run fights alike.
         BELNEZA.RandomUtility.SetSeed(1);
         popup.OnClickFight();
+        // A hero below the node's recommended level is warned first; the player fights anyway.
+        Player.RunFrames(5);
+        var lowMight = Find<MightTooLowPopupController>();
+        if (lowMight != null) lowMight.OnClickFight();
         bool over = Player.RunUntil(() =>
         {
             var dialog = Find<Dialogs.DialogController>();
             if (dialog != null) dialog.OnTap();
-            return Find<RevivePopupController>() != null
-                || (BattleManager.Instance != null && BattleManager.Instance.BattleState == BattleManager.BattleStates.RESULTS && Find<BattleResultsPopupController>() != null);
+            // A lost battle offers a revive; the player gives up, and the loss's results follow.
+            var revive = Find<RevivePopupController>();
+            if (revive != null) revive.OnClickGiveUp();
+            return BattleManager.Instance != null && BattleManager.Instance.BattleState == BattleManager.BattleStates.RESULTS && Find<BattleResultsPopupController>() != null;
         }, 30 * 600, 1);
         BattleManager.PlayerAIActive = false;
         if (!over) return id + ": the battle did not reach its results";
-        if (Find<RevivePopupController>() != null) return id + " lost: the revive popup is offered";
         string result = id + " " + (BattleManager.Instance.PlayerWon ? "won" : "lost") + " in " + BattleManager.Instance.TurnCount + " turns";
         Player.RunFrames(30 * 3);
         Find<BattleResultsPopupController>().OnClickContinue();
