@@ -41,7 +41,8 @@ namespace GameServer
 
         /// <summary>The player's heroes, made at the first call (every hero of the game data; the four base heroes
         /// unlocked), with the card copies granted since taken in: a hero card unlocks its hero, an ability or companion
-        /// card adds a copy (the first copy also unlocks it, at level 1), as the client's CharacterManager counts them.</summary>
+        /// card adds a copy (the first copy also unlocks it, at level 1, and a new companion is selected where a hero has room),
+        /// as the client's CharacterManager counts them.</summary>
         static JArray Heroes(Call c)
         {
             Player p = c.Player;
@@ -56,7 +57,12 @@ namespace GameServer
                     if (Companion(p, key) is JObject owned)
                         owned["acc"] = (int)owned["acc"] + qty;
                     else
+                    {
                         p.Companions.Add(new JObject { ["id"] = key, ["level"] = 1, ["acc"] = qty });
+                        // A new companion joins every hero with a free companion slot (a team is a hero and two).
+                        foreach (JArray sel in p.Characters.Select(h => h["sel_companions"]).OfType<JArray>().Where(sel => sel.Count < 2))
+                            sel.Add(key);
+                    }
                 }
                 else if ((row = c.Data.Find("abilities", key)) != null)
                 {

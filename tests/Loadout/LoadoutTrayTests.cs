@@ -34,5 +34,33 @@ namespace Tests.Loadout
             Assert.Contains(trayCards[0].Value.Ability.Id(), loadout.SelectedCharacter.Selected);
             Assert.DoesNotContain(trayCards[1].Value.Ability.Id(), loadout.SelectedCharacter.Selected);
         }
+
+        [Fact]
+        public void ACompanionTakenOffItsSlotCanBeEquippedOnTheFreedSlot()
+        {
+            bool fetched = false;
+            lock (Server.State) Server.State.Player.Cards["comp_toto"] = 1;
+            CharacterManager.Instance.GetCharacters((err, heroes) => fetched = true);
+            Assert.True(Pump(() => fetched), "the roster did not come");
+            CharacterManager.Instance.SelectCharacterById("lion");
+            Find<HubContainerController>().OpenAbilities();
+            EquipLoadoutController loadout = null;
+            Assert.True(Pump(() => (loadout = Find<EquipLoadoutController>()) != null && loadout.SelectedCharacter != null && !BELNEZA.Keystone.UI.WindowsManager.Instance.Fading()), "the loadout did not open");
+            loadout.SetEquipCompanionMode();
+            Pump(() => false, 30);
+            var slots = (Dictionary<GameObject, EquipLoadoutController.SlotConfig>)typeof(EquipLoadoutTrayController)
+                .GetField("_traySlots", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(loadout._companionTray);
+            var toto = slots.Single();
+            Assert.Equal("comp_toto", toto.Value.Ability.Id());
+
+            loadout.OnCardReleased(toto.Key, new Vector3(5000f, 5000f, 0f), toto.Value.Ability);
+            Assert.Empty(loadout.SelectedCharacter.SelectedCompanions);
+            var frame = slots.Single().Key;
+            Pump(() => false, 2);
+            var card = Object.FindObjectsOfType<AbilityCardDraggableController>().First(c => c.gameObject.activeInHierarchy && c.GetCardData().Id() == "comp_toto");
+            loadout.OnCardReleased(card.gameObject, frame.transform.position, card.GetCardData());
+
+            Assert.Equal(new[] { "comp_toto" }, loadout.SelectedCharacter.SelectedCompanions);
+        }
     }
 }

@@ -147,7 +147,7 @@ namespace UI
                     continue;
                 }
 
-                ICard card = _traySlots[cardContainer].Controller.GetCardData();
+                ICard card = _traySlots[cardContainer].Controller?.GetCardData();
 
                 if (card != null)
                 {

@@ -106,7 +106,7 @@ namespace UI
 					continue;
 				}
 				
-				ICard card = _traySlots[cardContainer].Controller.GetCardData();
+				ICard card = _traySlots[cardContainer].Controller?.GetCardData();
 				if (card != null)
 				{
 					this.LoadoutController.SelectedCharacter.SelectedCompanions.Add(card.Id());

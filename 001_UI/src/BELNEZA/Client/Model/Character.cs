@@ -163,6 +163,7 @@ namespace BELNEZA.Client.Model
             Evolution = c.Evolution;
             XP = c.XP;
             Selected = c.Selected;
+            SelectedCompanions = c.SelectedCompanions;
             Gems = c.Gems;
             AvailableSkins = c.AvailableSkins;
             SelectedSkin = c.SelectedSkin;
