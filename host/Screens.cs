@@ -74,13 +74,13 @@ static partial class Program
         daily.NoBonusRewardsText = GameObject.CreatePlaceholder("NoBonusRewardsText");
         daily.NoBonusRewardsText.transform.SetParent(daily.transform, false);
         // The gacha's reveal effects tell the reveal when a reward is shown; the chests' effects, when the chest is open
-        // (to the chest, whose listener hands it OnChestOpened).
+        // (to the chest, whose listener hands it OnChestOpened), then that the reveal shows its first reward.
         foreach (string id in new[] { NewGachaController.EC_ITEM_QUICK, NewGachaController.EC_COMMON_SLOW, NewGachaController.EC_COMMON_QUICK,
             NewGachaController.EC_UNCOMMON_SLOW, NewGachaController.EC_UNCOMMON_QUICK, NewGachaController.EC_RARE_SLOW, NewGachaController.EC_RARE_QUICK,
             NewGachaController.EC_EPIC_SLOW, NewGachaController.EC_LEGENDARY_SLOW })
             Effect(id, "TreasureAnimation", 10);
         foreach (string asset in new[] { "chest_bronze", "chest_silver", "chest_gold", "pvp_star_chest", "pvp_chest_bronze", "pvp_chest_silver", "pvp_chest_gold" })
-            Effect(RewardChestUtility.GetECForChestAsset(asset), "OpenChest", 15);
+            Send(Effect(RewardChestUtility.GetECForChestAsset(asset), "OpenChest", 15), "TreasureAnimation", 20);
         Prefab<AutoOpenRewardChest>("Gameplay_Bundle/chest_auto_controller").gameObject.AddComponent<FXRewardChestEventListener>();
         AudioBanks();
     }
@@ -130,17 +130,24 @@ static partial class Program
     }
 
     /// <summary>An effect prefab (fx_bundle/EC/id): an FX whose message track sends the message to its listener at the frame.</summary>
-    static void Effect(string id, string message, int frame)
+    static FXMessageTrack Effect(string id, string message, int frame)
     {
         var fx = Prefab<FX>("fx_bundle/EC/" + id);
         fx.length = 1f;
         fx.loop = false;
         var track = fx.gameObject.AddComponent<FXMessageTrack>();
+        fx.fxTrackList.Add(track);
+        return Send(track, message, frame);
+    }
+
+    /// <summary>Adds to an effect's message track a message sent at the frame.</summary>
+    static FXMessageTrack Send(FXMessageTrack track, string message, int frame)
+    {
         var send = ScriptableObject.CreateInstance<FXBroadcastMessageEvent>();
         send.messageEventId = message;
         send.Frame = frame;
         track.events.Add(send);
-        fx.fxTrackList.Add(track);
+        return track;
     }
 
     static object Get(object target, string field)

@@ -10,7 +10,7 @@ namespace Tests.PvpChests
     public class PvpChestTests : HostStart
     {
         [Fact]
-        public void AWonChestIsUnlockedForGemsAndItsRewardsAreRevealed()
+        public void AWonChestIsUnlockedForGemsAndItsRewardsAreTappedThrough()
         {
             lock (Server.State)
             {
@@ -46,6 +46,17 @@ namespace Tests.PvpChests
             Assert.True(Pump(() => (opening = Find<TreasureOpeningController>()) != null), "the chest's rewards are not shown");
             Assert.NotEmpty((IEnumerable<TreasureSummaryController.TreasureConfig>)typeof(TreasureOpeningController)
                 .GetField("_treasures", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(opening));
+
+            // The player taps through the reveal (the chest's effect shows the first reward) to the summary and goes on.
+            TreasureSummaryController summary = null;
+            for (int tap = 0; tap < 10 && (summary = Find<TreasureSummaryController>()) == null; tap++)
+            {
+                Find<TreasureOpeningController>()?.OnTapScreen();
+                Pump(() => false, 45);
+            }
+            Assert.NotNull(summary);
+            summary.OnClickContinue();
+            Assert.True(Pump(() => slot.State == PVPChestSlotController.ChestState.EMPTY), "the opened chest's slot was not refreshed");
         }
     }
 }
