@@ -123,8 +123,6 @@ static partial class Program
             new GameObject("HubTreeNode");
             new GameObject("Gacha_Stage");
         });
-        // The other scenes (maps, battle arenas, PVP, book, heroes) carry their render globals too.
-        UnityEngine.SceneManagement.SceneManager.sceneLoaded += (scene, mode) => { if (scene.name != "Hubx_merged") RenderGlobals(); };
         // The generic alert: a title, a message and three buttons with their labels.
         var alert = GameObject.CreatePlaceholder("GenericPopupDialogue");
         Resources.Register("ui_bundle/UI/Windows/GenericPopupDialogue", alert);

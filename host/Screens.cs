@@ -17,8 +17,8 @@ static partial class Program
         // sends FadeToLoading at its time, which the hub's FXHubListener turns into FXFadeToLoading.
         foreach (string id in new[] { "ec_hub_campaign_default", "ec_hub_pvp_default", "ec_hub_rainbow_road_default" })
             Effect(id, "FadeToLoading", 15);
-        // The hub scene's render globals, which the gacha's lighting plays on.
-        SceneManager.sceneLoaded += (scene, mode) => { if (scene.name == "Hubx_merged") RenderGlobals(); };
+        // Every scene's render globals (the hub's, which the gacha's lighting plays on, the maps', arenas', book's, ...).
+        SceneManager.sceneLoaded += (scene, mode) => RenderGlobals();
         RenderGlobals();
         // The book's scene holds the canvas its pages go on; the loadout book holds its two trays.
         SceneManager.RegisterSceneBuilder("Oz_Book_merged", () => new GameObject("Oz_Book_Canvas", typeof(Canvas)));
