@@ -80,7 +80,7 @@ namespace Tests.Screens
             Directory.SetCurrentDirectory(cwd);
         }
 
-        internal static int ClosedPort()
+        static int ClosedPort()
         {
             var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
             listener.Start();

@@ -26,12 +26,6 @@ namespace Tests.Tutorial
         public TutorialTests()
         {
             Directory.SetCurrentDirectory(RepoRoot());
-            // The analytics SDK's stored config names a closed port, as in the screens' tests: it gets no signature that
-            // would make it send (and read files) in later tests' folders.
-            string conf = Path.Combine(device, "CYLETIX-dev", "Conf");
-            Directory.CreateDirectory(conf);
-            File.WriteAllText(Path.Combine(conf, "cyletix_conf.json"),
-                File.ReadAllText(Path.Combine("002_CyletixUnityNxSignal", "Resources", "config.json")).Replace("127.0.0.1:5080", "127.0.0.1:" + Screens.HostStart.ClosedPort()));
             ClientManager.SetURI(server.BaseUrl);
             Setup.FTEEnabled = true;
         }
