@@ -28,6 +28,8 @@ static partial class Program
         // The developer launcher's switch (SelectorMenu): without --fte the game starts without the tutorial,
         // whose dialogues and battles wait for a player's taps.
         Setup.FTEEnabled = args.Contains("--fte");
+        // Hits and critical hits are rolled from a fixed seed, as a PVP match's are: every run of the tutorial fights alike.
+        if (Setup.FTEEnabled) BELNEZA.RandomUtility.SetSeed(1);
         RegisterGameModes();
         RegisterAssets();
         RegisterScreens();

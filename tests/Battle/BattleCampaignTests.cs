@@ -91,7 +91,7 @@ namespace Tests.Battle
                 Assert.Equal(soft + data.SelectedCampaign.CurrencyLose, Account.Soft);
                 Assert.Equal(data.SelectedCampaign.CharacterLoseXP, (int)Account.Characters.OfType<JObject>().First(h => (string)h["gamedata_id"] == "lion")["xp"]);
             }
-            Assert.True(CampaignManager.Instance.GetNodeStars(0, 1, 1) < 1, "the lost node got stars");
+            Assert.True(CampaignManager.Instance.GetNodeStars(0, 1, 100) < 1, "the lost node got stars");
         }
 
         [Fact]

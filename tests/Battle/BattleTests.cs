@@ -107,7 +107,7 @@ namespace Tests.Battle
             BattleManager.PlayerAIActive = false;
             Time.timeScale = 1f;
             Player.Reset();
-            try { Directory.Delete(dir, true); } catch (IOException) { }
+            // The folder stays in the temp folder: the analytics SDK's threads may still save this test's events into it.
         }
 
         // ------------------------------------------------------------------ battles
@@ -192,7 +192,7 @@ namespace Tests.Battle
         public void CampaignBattleRunsTurnsWithTheAIOnBothSidesToAResult()
         {
             Hero("lion", 10);
-            BattleManager bm = StartBattle(CampaignBattle("c0_n2", 10, "enemy_monkey", "enemy_wolf"));
+            BattleManager bm = StartBattle(CampaignBattle("c0_n2", 10, "enemy_monkey", "enemy_monkey", "enemy_wolf"));
             Assert.Equal(BattleManager.FightType.TYPE_NORMAL, bm.GetFightType());
             Assert.Equal(2, bm.WaveCount);
             // Lion and Toto against the first wave of three.
@@ -399,7 +399,7 @@ namespace Tests.Battle
         public void AIPicksTheAbilityAndTargetItsSchemesWeighHighest()
         {
             Hero("lion");
-            BattleManager bm = StartBattle(CampaignBattle("c0_n2"), holdTurns: true);
+            BattleManager bm = StartBattle(CampaignBattle("c0_n1", "enemy_wolf"), holdTurns: true);
             ActorController lion = Actor("player", 0), monkey = Actor("opponent", 0), wolf = Actor("opponent", 1);
             lion.CurrentMana = 10;
 
@@ -424,7 +424,7 @@ namespace Tests.Battle
         public void AfterTheOpponentsPvpMoveThePlayersTargetIsThePlayersChoiceAgain()
         {
             Hero("lion");
-            BattleManager bm = StartBattle(CampaignBattle("c0_n2"), holdTurns: true);
+            BattleManager bm = StartBattle(CampaignBattle("c0_n1", "enemy_wolf"), holdTurns: true);
             ActorController lion = Actor("player", 0), monkey = Actor("opponent", 0), wolf = Actor("opponent", 1);
             bm.SelectNewTarget(wolf, true);
 

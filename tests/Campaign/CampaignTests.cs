@@ -71,16 +71,16 @@ namespace Tests.Campaign
         {
             LoadChapter(0);
             Assert.Equal(new[] { 0 }, campaigns.OverallProgress.Select(c => c.Chapter));
-            Assert.False(campaigns.IsNodeUnlocked(0, 1, 2));
-            Assert.Null(campaigns.CurrentChapter.FindNode(2));
+            Assert.False(campaigns.IsNodeUnlocked(0, 1, 200));
+            Assert.Null(campaigns.CurrentChapter.FindNode(200));
             int soft = Account.Soft;
 
             CampaignCompletedResponse res = Win("c0_n1", 2);
 
-            Assert.Equal(2, campaigns.GetNodeStars(0, 1, 1));
-            Assert.True(campaigns.IsNodeUnlocked(0, 1, 2));
-            Assert.NotNull(campaigns.CurrentChapter.FindNode(2));
-            Assert.Equal(2, campaigns.CurrentChapter.FindNode(1).Value);
+            Assert.Equal(2, campaigns.GetNodeStars(0, 1, 100));
+            Assert.True(campaigns.IsNodeUnlocked(0, 1, 200));
+            Assert.NotNull(campaigns.CurrentChapter.FindNode(200));
+            Assert.Equal(2, campaigns.CurrentChapter.FindNode(100).Value);
             // The node's drops from the game data: its one-time 50 essence and the won 50 essence.
             Assert.Equal(new[] { "sc:50", "sc:50" }, res.DropsKeyValue.Select(d => d.Key + ":" + d.GetValue()));
             Assert.Equal(soft + 100, Account.Soft);
@@ -297,9 +297,9 @@ namespace Tests.Campaign
             }, 60), "the battle did not start");
             Assert.True(Tests.Battle.BattleTests.RunUntilOver(600), "the battle never ended");
             Assert.True(BattleManager.Instance.PlayerWon, "the level 30 lion lost");
-            Assert.True(Pump(() => campaigns.GetNodeStars(0, 1, 1) > 0 && UnityEngine.Object.FindObjectOfType<BattleResultsPopupController>() != null, 60), "no result");
-            int stars = campaigns.GetNodeStars(0, 1, 1);
-            lock (server.State) Assert.Equal(stars, (int)Account.Campaigns.OfType<JObject>().Single(k => (int)k["chapter"] == 0)["completed_node_map"]["1"]);
+            Assert.True(Pump(() => campaigns.GetNodeStars(0, 1, 100) > 0 && UnityEngine.Object.FindObjectOfType<BattleResultsPopupController>() != null, 60), "no result");
+            int stars = campaigns.GetNodeStars(0, 1, 100);
+            lock (server.State) Assert.Equal(stars, (int)Account.Campaigns.OfType<JObject>().Single(k => (int)k["chapter"] == 0)["completed_node_map"]["100"]);
 
             UnityEngine.Object.FindObjectOfType<BattleResultsPopupController>().OnClickContinue();
             Assert.True(Pump(() => GameModeManager.Instance.CurrentModeType == GameModeManager.GameModeType.CampaignMode && node() != null && !WindowsManager.Instance.Fading(), 60), "the map did not come back");

@@ -41,7 +41,7 @@ namespace Tests.Gamedata
             Setup.fromMenu = false;
             Player.Reset();
             Directory.SetCurrentDirectory(cwd);
-            try { Directory.Delete(dir, true); } catch (IOException) { }
+            // The folder stays in the temp folder: the analytics SDK's threads may still save this test's events into it.
         }
 
         static string RepoRoot([CallerFilePath] string file = "") => Path.GetFullPath(Path.Combine(Path.GetDirectoryName(file), "..", ".."));

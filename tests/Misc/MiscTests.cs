@@ -142,18 +142,18 @@ namespace Tests.Misc
         public void TutorialCheckpointSavedIsSkippedOnTheNextStart()
         {
             FtueManager ftue = FtueManager.Instance;
-            Assert.Equal("fte_battle_00", ftue.GetNextAvailableFTE("fte_battle"));
-            ftue.StartFTE("fte_battle_00");
+            Assert.Equal("fte_battle_01", ftue.GetNextAvailableFTE("fte_battle"));
+            ftue.StartFTE("fte_battle_01");
             Assert.True(ftue.InTutorial);
 
             // The player taps through the lines of the tutorial's dialog; the last one completes its checkpoint.
-            for (int line = 0; line < GamedataManager.Instance.Gamedata.FTE.GetFTESequence("fte_battle_00").Count; line++)
+            for (int line = 0; line < GamedataManager.Instance.Gamedata.FTE.GetFTESequence("fte_battle_01").Count; line++)
             {
                 FTEDialogController dialog = null;
                 Assert.True(Pump(() => (dialog = UnityEngine.Object.FindObjectOfType<FTEDialogController>()) != null && dialog.ActiveTrigger), "no tutorial line " + line);
                 dialog.OnTap();
             }
-            Assert.True(Pump(() => Account.CompletedFte.Contains("fte_battle_00") && !ftue.InTutorial), "the checkpoint was not saved");
+            Assert.True(Pump(() => Account.CompletedFte.Contains("fte_battle_01") && !ftue.InTutorial), "the checkpoint was not saved");
 
             // The next start, on a device that has not kept it: the server's settings skip the tutorial done.
             StartGame();

@@ -44,7 +44,7 @@ namespace Tests.Start
         public void Dispose()
         {
             Player.Reset();
-            try { Directory.Delete(dir, true); } catch (IOException) { }
+            // The folder stays in the temp folder: the analytics SDK's threads may still save this test's events into it.
         }
 
         void Switch(GameModeManager.GameModeType mode, bool force = false)

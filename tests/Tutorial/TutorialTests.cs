@@ -101,7 +101,7 @@ namespace Tests.Tutorial
             Assert.True(Setup.hasIntroMoviePlayed, "the intro movie did not play");
             // The battle is won by the cards tapped as prompted: its checkpoint is on the server, the next battle starts.
             Assert.True(Play(() => Node() == "c0_n2" && Fighting()), "the tutorial's first battle was not won");
-            Assert.Contains("fte_battle_00", Completed());
+            Assert.Contains("fte_battle_01", Completed());
             Assert.False(FtueManager.Instance.InTutorial);
 
             // The same player starts again: no movie, and neither the won battle nor the completed tutorial comes back.

@@ -50,7 +50,7 @@ namespace Tests.UI
         public void Dispose()
         {
             Player.Reset();
-            try { Directory.Delete(dir, true); } catch (IOException) { }
+            // The folder stays in the temp folder: the analytics SDK's threads may still save this test's events into it.
         }
 
         static GameObject Prefab(string name, float height)
