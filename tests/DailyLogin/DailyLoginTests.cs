@@ -11,8 +11,8 @@ namespace Tests.DailyLogin
         [Fact]
         public void TheLoginsCalendarClaimsTheDaysRewardAndRevealsIt()
         {
-            DailyLoginController daily = Find<DailyLoginController>();
-            Assert.NotNull(daily);
+            DailyLoginController daily = null;
+            Assert.True(Pump(() => (daily = Find<DailyLoginController>()) != null), "the login's calendar did not open");
             Assert.Null(daily.GetComponent<StoreController>());
 
             daily.OnClaimReward();
