@@ -10,17 +10,24 @@ namespace Tests.Loadout
 {
     public class LoadoutTrayTests : HostStart
     {
-        [Fact]
-        public void ACardDroppedOnTheSecondSlotReplacesThatSlotsCard()
+        /// <summary>The player takes in the card, then opens the lion's loadout from the hub.</summary>
+        EquipLoadoutController OpenLoadout(string card)
         {
             bool fetched = false;
-            lock (Server.State) Server.State.Player.Cards["lion_roar"] = 1;
+            lock (Server.State) Server.State.Player.Cards[card] = 1;
             CharacterManager.Instance.GetCharacters((err, heroes) => fetched = true);
             Assert.True(Pump(() => fetched), "the roster did not come");
             CharacterManager.Instance.SelectCharacterById("lion");
             Find<HubContainerController>().OpenAbilities();
             EquipLoadoutController loadout = null;
             Assert.True(Pump(() => (loadout = Find<EquipLoadoutController>()) != null && loadout.SelectedCharacter != null && !BELNEZA.Keystone.UI.WindowsManager.Instance.Fading()), "the loadout did not open");
+            return loadout;
+        }
+
+        [Fact]
+        public void ACardDroppedOnTheSecondSlotReplacesThatSlotsCard()
+        {
+            EquipLoadoutController loadout = OpenLoadout("lion_roar");
             Pump(() => false, 30);
             var slots = (Dictionary<GameObject, EquipLoadoutController.SlotConfig>)typeof(EquipLoadoutTrayController)
                 .GetField("_traySlots", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(loadout._abilityTray);
@@ -38,14 +45,7 @@ namespace Tests.Loadout
         [Fact]
         public void ACompanionTakenOffItsSlotCanBeEquippedOnTheFreedSlot()
         {
-            bool fetched = false;
-            lock (Server.State) Server.State.Player.Cards["comp_toto"] = 1;
-            CharacterManager.Instance.GetCharacters((err, heroes) => fetched = true);
-            Assert.True(Pump(() => fetched), "the roster did not come");
-            CharacterManager.Instance.SelectCharacterById("lion");
-            Find<HubContainerController>().OpenAbilities();
-            EquipLoadoutController loadout = null;
-            Assert.True(Pump(() => (loadout = Find<EquipLoadoutController>()) != null && loadout.SelectedCharacter != null && !BELNEZA.Keystone.UI.WindowsManager.Instance.Fading()), "the loadout did not open");
+            EquipLoadoutController loadout = OpenLoadout("comp_toto");
             loadout.SetEquipCompanionMode();
             Pump(() => false, 30);
             var slots = (Dictionary<GameObject, EquipLoadoutController.SlotConfig>)typeof(EquipLoadoutTrayController)
