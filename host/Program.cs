@@ -74,7 +74,7 @@ static partial class Program
             }
             return gm != null && gm.CurrentModeType == GameModeManager.GameModeType.MainMode
                 && UnityEngine.Object.FindObjectOfType<UI.HubContainerController>() != null
-                && !(Setup.FTEEnabled && BELNEZA.FTE.FtueManager.Instance.InTutorial);
+                && !(Setup.FTEEnabled && !Tutorial.Done);
         }, maxFrames, 1);
 
         Player.RunFrames(150);

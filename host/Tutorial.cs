@@ -1,6 +1,7 @@
 // The host's part for the tutorial (--fte): what its start needs registered, and a player's taps through it, as the
 // host taps consent. It reads each story and tutorial line and taps on, taps the HUD's cards in its battles, the
-// results' Continue and a revive offer's Give up. It prints the intro movie, each step and the steps the server
+// results' Continue and a revive offer's Give up; led to the gacha, it opens it from the hub, taps the banner, its
+// confirmation, the reveal and the summary's Continue, then goes back to the hub. It prints the intro movie, each step and the steps the server
 // holds as completed.
 using System.Collections.Generic;
 using System.Linq;
@@ -31,6 +32,17 @@ static class Tutorial
     static GameObject _popup;
     static int _popupFrame;
     static bool _movie;
+    static int _tapFrame;
+
+    /// <summary>The tutorial is over: no step runs, its gacha pull is done and the gacha is closed.</summary>
+    internal static bool Done
+    {
+        get
+        {
+            return !FtueManager.Instance.InTutorial && Object.FindObjectOfType<UI.NewGachaController>() == null
+                && FtueManager.Instance.IsFTEComplete(BELNEZA.Client.GamedataManager.Instance.Gamedata.Constants.GetGachaPullFTEID());
+        }
+    }
 
     /// <summary>One frame of the player: what a tap is due on, and what changed.</summary>
     internal static void Play(IEnumerable<string> completedOnServer)
@@ -107,6 +119,60 @@ static class Tutorial
             {
                 revive.OnClickGiveUp();
             }
+        }
+        Summon(line != null);
+    }
+
+    /// <summary>Led to the gacha, the player taps as asked, one tap at a time once the screen stands still.</summary>
+    static void Summon(bool reading)
+    {
+        var hub = Object.FindObjectOfType<UI.HubContainerController>();
+        var gacha = Object.FindObjectOfType<UI.NewGachaController>();
+        if (hub == null && gacha == null || reading || BELNEZA.Keystone.UI.WindowsManager.Instance.Fading() || _frame - _tapFrame < READ_FRAMES)
+        {
+            return;
+        }
+        string pull = BELNEZA.Client.GamedataManager.Instance.Gamedata.Constants.GetGachaPullFTEID();
+        bool pulled = FtueManager.Instance.IsFTEComplete(pull);
+        var confirm = Object.FindObjectOfType<UI.GachaConfirmationPopupController>();
+        var opening = Object.FindObjectOfType<UI.TreasureOpeningController>();
+        var summary = Object.FindObjectOfType<UI.TreasureSummaryController>();
+        var banner = Object.FindObjectOfType<UI.NewGachaWidgetController>();
+        string tap = null;
+        if (summary != null)
+        {
+            tap = "summary: Continue";
+            summary.OnClickContinue();
+        }
+        else if (opening != null)
+        {
+            tap = "reveal: screen tapped";
+            opening.OnTapScreen();
+        }
+        else if (confirm != null)
+        {
+            tap = "gacha: confirm";
+            confirm.OnClickBuy();
+        }
+        else if (gacha != null && pulled)
+        {
+            tap = "gacha: back to the hub";
+            Object.FindObjectOfType<UI.GlobalTopBarController>().BackButton.onClick.Invoke();
+        }
+        else if (banner != null && FtueManager.Instance.InTutorial && FtueManager.Instance.CurrentFunnelId == pull + "_2")
+        {
+            tap = "gacha: banner " + banner.ProductId;
+            banner.OnClick();
+        }
+        else if (gacha == null && hub != null && !FtueManager.Instance.InTutorial && !pulled && FtueManager.Instance.IsFTEComplete("fte_hub_02"))
+        {
+            tap = "hub: gacha";
+            hub.StartGacha();
+        }
+        if (tap != null)
+        {
+            _tapFrame = _frame;
+            Say(tap);
         }
     }
 
