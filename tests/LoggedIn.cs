@@ -55,6 +55,8 @@ namespace Tests
 
         public virtual void Dispose()
         {
+            // A tutorial a test started ends with it.
+            BELNEZA.FTE.FtueManager.Instance.Destroy();
             Setup.FTEEnabled = fte;
             Setup.fromMenu = false;
             Player.Reset();
