@@ -55,15 +55,9 @@ static partial class Program
                 titleText = title.LoadingText.text;
                 Console.WriteLine("[host] title screen: " + titleText);
             }
-            var consent = UnityEngine.Object.FindObjectOfType<BELNEZA.Keystone.UI.ConsentController>();
-            // Like a player, the host taps only once the loading view has faded in.
-            if (!consentAccepted && consent != null && !BELNEZA.Keystone.UI.WindowsManager.Instance.Fading())
+            if (!consentAccepted && AcceptConsent())
             {
-                // The host taps the consent toggle and its button, as a player would.
-                Console.WriteLine("[host] consent popup shown: accepting it");
-                consent.ConsentToggle.isOn = true;
-                consent.OnSelected();
-                consent.OnClick();
+                Console.WriteLine("[host] consent popup shown: accepted it");
                 consentAccepted = true;
             }
             if (Setup.FTEEnabled)
@@ -82,6 +76,18 @@ static partial class Program
         if (reached && args.Contains("--tour")) Tour.Run();
         server.Stop();
         return ci && !reached ? 1 : 0;
+    }
+
+    /// <summary>Like a player, taps the consent popup's toggle and its button once the loading view has faded in;
+    /// true when it did.</summary>
+    internal static bool AcceptConsent()
+    {
+        var consent = UnityEngine.Object.FindObjectOfType<BELNEZA.Keystone.UI.ConsentController>();
+        if (consent == null || BELNEZA.Keystone.UI.WindowsManager.Instance.Fading()) return false;
+        consent.ConsentToggle.isOn = true;
+        consent.OnSelected();
+        consent.OnClick();
+        return true;
     }
 
     static bool PortFree(int port)

@@ -48,14 +48,7 @@ namespace Tests.Screens
             bool consented = false;
             Assert.True(Player.RunUntil(() =>
             {
-                var consent = UnityEngine.Object.FindObjectOfType<ConsentController>();
-                if (!consented && consent != null && !WindowsManager.Instance.Fading())
-                {
-                    consent.ConsentToggle.isOn = true;
-                    consent.OnSelected();
-                    consent.OnClick();
-                    consented = true;
-                }
+                if (!consented) consented = Program.AcceptConsent();
                 return AtHub();
             }, 30 * 300), "the hub was not reached");
             Player.RunFrames(60);

@@ -73,14 +73,7 @@ namespace Tests.Tutorial
             bool consented = false;
             return Player.RunUntil(() =>
             {
-                var consent = UnityEngine.Object.FindObjectOfType<ConsentController>();
-                if (!consented && consent != null && !WindowsManager.Instance.Fading())
-                {
-                    consent.ConsentToggle.isOn = true;
-                    consent.OnSelected();
-                    consent.OnClick();
-                    consented = true;
-                }
+                if (!consented) consented = Program.AcceptConsent();
                 global::Tutorial.Play(Completed());
                 return done();
             }, 30 * 300, 1);
