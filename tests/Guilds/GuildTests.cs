@@ -160,30 +160,36 @@ namespace Tests.Guilds
         }
 
         [Fact]
-        public void ACardRequestAndADonationMoveCardsBetweenMembers()
+        public void ANewPlayerGivesTheCompanionOfTheFreeSummonAndAsksForMore()
         {
             Join(Seeded);
             ChatMessage dorothys = ChatManager.Instance.Messages.Single(m => m.MessageType == GuildMessageTypes.ASK_DONATION);
             string wanted = dorothys.Payload.ItemId;
-            // A card the request screen offers (SelectCardPopupController: ON_USE and INNATE): each stand-in member gives one.
-            Assert.Contains(GamedataManager.Instance.Gamedata.Abilities.FindByPK(wanted).ActivationType, new[] { GameplayCommon.ActivationTypes.ON_USE, GameplayCommon.ActivationTypes.INNATE });
-            Assert.Equal(0, CharacterManager.Instance.FindOwnedAbilityById(wanted).Accumulated);
+            // Before the tutorial's free summon a new player holds no copy to give.
+            Assert.Equal("ID_ERROR_PROCESSING_REQUEST", Call<ChatMessage>(done => client.GuildService.SendDonation(dorothys.Timestamp, done)).Error.message);
+            string pack = GamedataManager.Instance.Gamedata.Constants.FindByPK("fte_gacha_pack").Value;
+            Assert.Null(Call<ProductDropWrapper>(done => client.ProductService.Buy(pack, false, null, done)).Error);
+            Assert.Null(Call<System.Collections.Generic.List<Companion>>(done => CharacterManager.Instance.GetCompanions(done)).Error);
+            Assert.Equal(1, CharacterManager.Instance.FindOwnedCompanionById(wanted).Accumulated);
+            int soft = client.UserStat.SoftCurrency;
+
+            // The player gives that copy to the other member's request and gets the donation rewards of its rarity.
+            var (error, donated) = Call<ChatMessage>(done => client.GuildService.SendDonation(dorothys.Timestamp, done));
+            Assert.Null(error);
+            Assert.Equal(1, donated.StatusCounter);
+            Assert.Null(Call<System.Collections.Generic.List<Companion>>(done => CharacterManager.Instance.GetCompanions(done)).Error);
+            Assert.Equal(0, CharacterManager.Instance.FindOwnedCompanionById(wanted).Accumulated);
+            int rarity = GamedataManager.Instance.Gamedata.Companions.FindByPK(wanted).Rarity;
+            Assert.Equal(soft + GamedataManager.Instance.Gamedata.DonationRewards.GetCurrencyRewardForRarity(rarity), (int)client.UserStat.SoftCurrency);
+            Assert.Equal(1, (int)client.UserStat.Donations);
+
+            // Its own request: each stand-in member holding a copy gives one.
             var (askError, request) = Call<ChatMessage>(done => client.GuildService.AskDonation(wanted, done));
             Assert.Null(askError);
             Assert.Equal(2, request.StatusCounter);
             Assert.True(request.StatusCounter <= request.Payload.DonationMax);
-            Call<System.Collections.Generic.List<Character>>(done => CharacterManager.Instance.GetCharacters(done));
-            Assert.Equal(2, CharacterManager.Instance.FindOwnedAbilityById(wanted).Accumulated);
-            int soft = client.UserStat.SoftCurrency;
-
-            // The player gives one copy to the other member's request and gets the donation rewards of its rarity.
-            var (error, donated) = Call<ChatMessage>(done => client.GuildService.SendDonation(dorothys.Timestamp, done));
-            Assert.Null(error);
-            Assert.Equal(1, donated.StatusCounter);
-            Assert.Equal(1, CharacterManager.Instance.FindOwnedAbilityById(wanted).Accumulated);
-            int rarity = GamedataManager.Instance.Gamedata.Abilities.FindByPK(wanted).Rarity;
-            Assert.Equal(soft + GamedataManager.Instance.Gamedata.DonationRewards.GetCurrencyRewardForRarity(rarity), (int)client.UserStat.SoftCurrency);
-            Assert.Equal(1, (int)client.UserStat.Donations);
+            Assert.Null(Call<System.Collections.Generic.List<Companion>>(done => CharacterManager.Instance.GetCompanions(done)).Error);
+            Assert.Equal(2, CharacterManager.Instance.FindOwnedCompanionById(wanted).Accumulated);
 
             // Until the donation timer runs out, no further request.
             InventoryToken timer = InventoryManager.Instance.Inventory.GetToken(GamedataManager.Instance.Gamedata.Constants.GetCardDonationTimerTokenId());
