@@ -782,13 +782,13 @@ public class BattleManager : MonoBehaviour, IBattleActorListener, IAbilityListen
 		{
 			return true;
 		}
-		if (AreAllDead(PLAYER))
+		if (AreAllDead(PLAYER) || IsPVPHeroDown(PLAYER))
 		{
 			WaveComplete = true;
 			OnPlayerSideDefeated();
 			return true;
 		}
-		if (AreAllDead(OPPONENT))
+		if (AreAllDead(OPPONENT) || IsPVPHeroDown(OPPONENT))
 		{
 			WaveComplete = true;
 			UnityEngine.Debug.Log("[Battle] Wave " + ((int)CurrentWaveIndex + 1) + "/" + WaveCount + " complete");
@@ -1979,6 +1979,20 @@ public class BattleManager : MonoBehaviour, IBattleActorListener, IAbilityListen
 		args.Initiator = opponent;
 		args.Args = emoteId;
 		Relay(args);
+	}
+
+	/// <summary>
+	/// A PVP match is won on the heroes: a side whose hero (position 0) has fallen is beaten, its
+	/// companions standing or not. Each action sent to the match carries both heroes' cards.
+	/// </summary>
+	private bool IsPVPHeroDown(string owner)
+	{
+		if (!IsPVP())
+		{
+			return false;
+		}
+		ActorController hero = Factory.GetActorByOwnerAndPosition(owner, 0);
+		return hero == null || hero.Dying;
 	}
 
 	private bool IsPVP()

@@ -43,7 +43,7 @@ namespace GameServer
         /// unlocked), with the card copies granted since taken in: a hero card unlocks its hero, an ability or companion
         /// card adds a copy (the first copy also unlocks it, at level 1, and a new companion is selected where a hero has room),
         /// as the client's CharacterManager counts them.</summary>
-        static JArray Heroes(Call c)
+        internal static JArray Heroes(Call c)
         {
             Player p = c.Player;
             foreach (JObject row in c.Data.Items("characters").Where(r => HeroClasses.Contains((string)r["cls"])))

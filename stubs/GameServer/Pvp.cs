@@ -114,6 +114,8 @@ namespace GameServer
         /// <summary>pchars: the selected character, then two companion places (null when empty), as Model.Character.</summary>
         static JArray Team(Call c, Player p)
         {
+            // The card copies granted since the last call are taken in first: a new companion joins the team.
+            CharacterRoutes.Heroes(c);
             JObject record = p.Characters.OfType<JObject>().FirstOrDefault(ch => (string)ch["gamedata_id"] == p.SelectedCharacter);
             JObject hero = c.Data.Find("characters", p.SelectedCharacter);
             var team = new JArray(record?.DeepClone() ?? (hero == null ? JValue.CreateNull() : Character(hero, p.Level)));

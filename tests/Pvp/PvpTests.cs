@@ -169,6 +169,20 @@ namespace Tests.Pvp
         }
 
         [Fact]
+        public void AMatchIsWonWhenTheOpponentsHeroFallsThoughItsCompanionStands()
+        {
+            // A companion the player takes in joins the team; the opponent gets as many.
+            lock (server.State) Account.Cards["comp_toto"] = 1;
+            FindOpponent();
+            ActorController companion = BattleManager.Instance.Factory.GetActorByOwnerAndPosition("opponent", 1);
+            Assert.NotNull(companion);
+            BattleManager.Instance.Factory.GetActorByOwnerAndPosition("opponent", 0).Kill();
+            PlayToTheResult(60);
+            Assert.True(BattleManager.Instance.PlayerWon);
+            Assert.False(companion.Dead);
+        }
+
+        [Fact]
         public void AMatchOpensOnTheVSScreenAndItsFightBeginsWhenTheScreenIsDone()
         {
             SearchOpponent(false);
