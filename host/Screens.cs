@@ -38,7 +38,8 @@ static partial class Program
         bar.BackButton.transform.SetParent(group.transform, false);
         // The quests' book page, and the windows over the hub, each with its controller.
         Prefab<QuestsHudController>("ui_bundle/UI/3.0_Quests/3.1_Quest");
-        Prefab<StoreController>("ui_bundle/UI/9.0_Store/9.2_Store");
+        // The store's prism count shows a number, which its count animation starts from.
+        Prefab<StoreController>("ui_bundle/UI/9.0_Store/9.2_Store").PrismCurrency.text = "0";
         Prefab<GemCraftController>("ui_bundle/UI/15.0_Gem_Crafting/15.1_CraftGems");
         Prefab<MailboxController>("ui_bundle/UI/10.0_Mailbox/10_Mailbox");
         Prefab<OptionsController>("ui_bundle/UI/18.0_Options/18.1_Options");
