@@ -88,13 +88,6 @@ namespace Tests.Misc
             return prefab.AddComponent<T>();
         }
 
-        static T Child<T>(Component parent, string name) where T : Component
-        {
-            var go = GameObject.CreatePlaceholder(name);
-            go.transform.SetParent(parent.transform, false);
-            return go.AddComponent<T>();
-        }
-
         [Fact]
         public void CompletedDailyQuestIsClaimedOnceAndItsRewardAdded()
         {
@@ -164,15 +157,8 @@ namespace Tests.Misc
         [Fact]
         public void MusicVolumeChangedInOptionsIsSavedAndAppliedByAudioManager()
         {
-            // The options screen as its prefab holds it; the top bar opens it.
-            var options = Prefab<OptionsController>("ui_bundle/UI/18.0_Options/18.1_Options");
-            options.userName = Child<TextController>(options, "UserName");
-            options.GFXSelector = Child<ArrowListSelectorWidget>(options, "GFXSelector");
-            options.accountButton = Child<ButtonBaseController>(options, "AccountButton");
-            options.vipButton = Child<ButtonBaseController>(options, "VipButton");
-            options.optionsButton = Child<ButtonBaseController>(options, "OptionsButton");
-            options.notSignedIn_Android = Child<ButtonBaseController>(options, "SignIn").gameObject;
-            options.signedIn_Android = Child<ButtonBaseController>(options, "Disconnect").gameObject;
+            // The options screen as the host registers it; the top bar opens it.
+            Program.RegisterScreens();
 
             GameObject window = WindowsManager.Instance.OpenWindow("UI/18.0_Options/18.1_Options");
             OptionsController opened = window.GetComponent<OptionsController>();
@@ -226,8 +212,7 @@ namespace Tests.Misc
         [Fact]
         public void TheDaysLoginRewardIsClaimedFromTheMailboxsCalendar()
         {
-            var mailbox = Prefab<MailboxController>("ui_bundle/UI/10.0_Mailbox/10_Mailbox");
-            mailbox.ScrollView = Child<ScrollView>(mailbox, "ScrollView");
+            Program.RegisterScreens();
             WindowsManager.Instance.OpenWindow("UI/10.0_Mailbox/10_Mailbox", UILayer.POPUP).GetComponent<MailboxController>().OpenDailyLogin();
             DailyLoginController daily = null;
             Assert.True(Pump(() => (daily = UnityEngine.Object.FindObjectOfType<DailyLoginController>()) != null && daily.CellCount() > 0), "the calendar did not open");
@@ -244,9 +229,7 @@ namespace Tests.Misc
             string uid = GameServer.MiscRoutes.Mail(server, "reward", "ID_10_MAIL", "ID_9_PRISMKEEPER_NAME", "",
                 new[] { new KeyValuePair<string, int>("sc", 150), new KeyValuePair<string, int>("evo_pearl", 2) });
             int soft = client.UserStat.SoftCurrency;
-            var mailbox = Prefab<MailboxController>("ui_bundle/UI/10.0_Mailbox/10_Mailbox");
-            mailbox.ScrollView = Child<ScrollView>(mailbox, "ScrollView");
-            Prefab<MailboxWidgetController>("ui_bundle/UI/10.0_Mailbox/MailboxWidget");
+            Program.RegisterScreens();
 
             // The hub's mail button opens the mailbox; the player opens the letter and claims it.
             MailboxController opened = WindowsManager.Instance.OpenWindow("UI/10.0_Mailbox/10_Mailbox", UILayer.POPUP).GetComponent<MailboxController>();
