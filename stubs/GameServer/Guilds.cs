@@ -101,10 +101,9 @@ namespace GameServer
             guilds.Add(g);
             newcomer = StandIn("Toto#1003", 2, 40, 0, MemberRank, cards, 0);
             Post(c, g, NewMessage(g, glinda, Text, "Welcome to the Emerald City!"));
-            // A card the players can ask for too (SelectCardPopupController offers companions, and ON_USE and INNATE abilities):
-            // a companion first, as the tutorial's free summon gives a new player a copy to give.
-            string wanted = cards.FirstOrDefault(id => c.Data.Find("companions", id) != null)
-                ?? cards.FirstOrDefault(id => c.Data.Find("abilities", id) is JObject row && (string)row["activation"] is "ON_USE" or "INNATE") ?? cards.FirstOrDefault();
+            // A companion, which the players can ask for too (SelectCardPopupController) and of which the tutorial's free
+            // summon gives a new player a copy to give.
+            string wanted = cards.FirstOrDefault(id => c.Data.Find("companions", id) != null) ?? cards.FirstOrDefault();
             if (wanted != null)
                 Post(c, g, DonationRequest(c, g, dorothy, wanted));
         }
