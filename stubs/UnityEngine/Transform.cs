@@ -113,7 +113,6 @@ namespace UnityEngine
             }
             return t;
         }
-        public bool IsChildOf(Transform parent) { for (var t = this; t != null; t = t.m_Parent) if (t == parent) return true; return false; }
         List<Transform> Siblings => m_Parent != null ? m_Parent.m_Children : null;
         public int GetSiblingIndex() => Siblings?.IndexOf(this) ?? GameObject.SceneObjects().Where(g => g.transform.m_Parent == null).ToList().IndexOf(gameObject);
         public void SetSiblingIndex(int index)

@@ -16,7 +16,7 @@ namespace Tests.Tutorial
     /// against the server stand-in run in-process.</summary>
     public class TutorialTests : IDisposable
     {
-        readonly GameServer.Server server = GameServer.Server.Start(0);
+        readonly GameServer.Server server;
         readonly string device = Path.Combine(Path.GetTempPath(), "tutorial-test-" + Guid.NewGuid().ToString("N"));
         readonly string uri = ClientManager.GetURI();
         readonly string cwd = Directory.GetCurrentDirectory();
@@ -25,7 +25,9 @@ namespace Tests.Tutorial
 
         public TutorialTests()
         {
+            // The server finds 001_UI/Resources above the current folder, also when the build is elsewhere.
             Directory.SetCurrentDirectory(RepoRoot());
+            server = GameServer.Server.Start(0);
             ClientManager.SetURI(server.BaseUrl);
             Setup.FTEEnabled = true;
         }

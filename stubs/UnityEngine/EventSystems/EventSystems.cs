@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine.EventSystems (UIBehaviour, EventSystem, PointerEventData, handler interfaces). No input: nothing raises pointer events.
+// Stand-in for Unity's UnityEngine.EventSystems (UIBehaviour, PointerEventData, handler interfaces). No input: nothing raises pointer events.
 namespace UnityEngine.EventSystems
 {
     /// <summary>Base of the uGUI components; the messages are virtual so project subclasses can override them.</summary>
@@ -10,21 +10,8 @@ namespace UnityEngine.EventSystems
         protected virtual void OnDisable() { }
     }
 
-    public class EventSystem : UIBehaviour
+    public class PointerEventData
     {
-        public static EventSystem current { get; set; }
-        protected override void OnEnable() { if (current == null) current = this; }
-        protected override void OnDisable() { if (current == this) current = null; }
-    }
-
-    public class BaseEventData
-    {
-        public BaseEventData(EventSystem eventSystem) { }
-    }
-
-    public class PointerEventData : BaseEventData
-    {
-        public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
         public Vector2 position { get; set; }
     }
 

@@ -49,9 +49,7 @@ namespace UnityEngine.SceneManagement
             if (!s_BuildOrder.Contains(sceneName)) s_BuildOrder.Add(sceneName);
         }
 
-        public static int sceneCount => s_Loaded.Count;
         public static Scene GetActiveScene() => new Scene(ActiveSceneData);
-        public static Scene GetSceneAt(int index) => new Scene(s_Loaded[index]);
 
         /// <summary>Like Unity, the load happens at the start of the next frame.</summary>
         public static void LoadScene(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);
