@@ -1,5 +1,5 @@
 // The host's part: what a battle loads beyond blank art, as the game's prefabs would carry it: the actor template,
-// the character models, the ability prefabs (their property and no move, so an ability ends on its activation), the
+// the character models with their animator's ability state, the ability prefabs (their property) and their moves (a hit), the
 // AI's tasks and weightings, the turn ribbon, the UI colours, the HUD's options and the results' stars; and the campaign's
 // maps (RegisterCampaignMap). Registered at the start, before anything wakes.
 using System.Collections.Generic;
@@ -24,11 +24,14 @@ static partial class Program
         template.ModelContainer = new GameObject("ModelContainer");
         template.ModelContainer.transform.SetParent(template.transform, false);
 
+        // The actors' animator controller: its ability state tells the ability (AnimationEventReceiver) when it starts and ends.
+        var controller = new RuntimeAnimatorController();
+        controller.states.Add(new AnimatorControllerState { name = "ability0", conditions = new[] { "ability0_active" }, behaviours = new StateMachineBehaviour[] { ScriptableObject.CreateInstance<AnimationEventReceiver>() } });
         foreach (CharacterData c in data.Characters.Items)
         {
             // A model: animator, root motion, specs, camera target, collider and renderer.
             var model = Asset<Animator>("characters_bundle/" + c.ModelID);
-            model.runtimeAnimatorController = new RuntimeAnimatorController();
+            model.runtimeAnimatorController = controller;
             model.gameObject.AddComponent<ActorRootMotion>().RunUsesRootMotion = false;
             model.gameObject.AddComponent<ActorAnimationControl>();
             var spec = model.gameObject.AddComponent<ActorSpecifications>();
@@ -40,16 +43,25 @@ static partial class Program
             model.gameObject.AddComponent<CapsuleCollider>();
             model.gameObject.AddComponent<MeshRenderer>();
         }
-        // An ability plays no move: its property (a hit, a heal or a shield) starts from the relayed ACTIVATE event.
+        // An ability is cast where its actor stands: its state plays its move, whose hit lands its property (a hit, a heal
+        // or a shield) on the target.
         foreach (AbilityData a in data.Abilities.Items)
         {
             var ability = Asset<AbilityController>("abilities_bundle/" + a.ID.Substring(0, a.ID.IndexOf('_')) + "/" + a.ID);
-            ability.ActivateMoveAndAnim = false;
+            ability.MoveId = a.ID;
+            ability.MinUseDistance = float.MaxValue;
+            var move = Asset<Move>("fx_bundle/Moves/" + a.ID);
+            move.targetAnim = new AnimationClip { length = 0.3f };
+            var hits = move.gameObject.AddComponent<FXHitTrack>();
+            var hit = ScriptableObject.CreateInstance<FXHitEvent>();
+            hit.Frame = 5;
+            hits.events.Add(hit);
+            move.fxTrackList.Add(hits);
             bool heal = a.AbilityType == GameplayCommon.AbilityTypes.HEAL, shield = a.AbilityType == GameplayCommon.AbilityTypes.SHIELD;
             ability.AbilityFactionType = heal || shield ? GameplayCommon.FactionTypes.FRIENDLY : GameplayCommon.FactionTypes.ENEMY;
             ability.AbilityTargetType = GameplayCommon.TargetTypes.SINGLE;
             ability.SelfCastOnly = shield;
-            ability.PropertyControllers.Add(Property(heal ? "heal_basic" : shield ? "shield_basic" : "dmg_basic"));
+            ability.PropertyControllers.Add(new PropertyController { ID = heal ? "heal_basic" : shield ? "shield_basic" : "dmg_basic" });
         }
 
         Asset<AIGetAbilityTask>("DynamicAI/Tasks/AbilityTask");
@@ -167,18 +179,6 @@ static partial class Program
     static GamedataWrapper ShippedData()
     {
         return JsonConvert.DeserializeObject<GamedataWrapper>(Resources.Load<TextAsset>("gamedata").text);
-    }
-
-    /// <summary>A property that starts when its ability is activated.</summary>
-    internal static PropertyController Property(string id)
-    {
-        var p = new PropertyController { ID = id };
-        p.ActivationTriggers.Add(new BridaRio.Trigger
-        {
-            EventCategory = BattleManager.BattleManagerEventCategories.ABILITY,
-            AbilityEvent = AbilityController.AbilityEvents.ACTIVATE,
-        });
-        return p;
     }
 
     /// <summary>A prefab built from plain objects, registered before its component is added (so it does not wake).</summary>

@@ -1,6 +1,7 @@
 // Stand-in for Unity's animation API: Animation, AnimationState, AnimationClip, AnimationEvent, Animator, AnimatorStateInfo,
 // RuntimeAnimatorController, AnimatorOverrideController, StateMachineBehaviour, AnimatorUtility. Nothing is animated;
-// a played state lasts a short fixed time of game time so that code polling for its end goes on.
+// a played state lasts a short fixed time of game time so that code polling for its end goes on. A controller's states
+// (given by the host, as the asset holds them) are entered on their bool parameters and run their behaviours.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -80,6 +81,17 @@ namespace UnityEngine
     public class RuntimeAnimatorController : Object
     {
         public virtual AnimationClip[] animationClips { get; set; } = new AnimationClip[0];
+        /// <summary>Stand-in own: the controller asset's states that run behaviours (empty: the animator plays no graph).</summary>
+        public List<AnimatorControllerState> states { get; } = new List<AnimatorControllerState>();
+    }
+
+    /// <summary>Stand-in own: a state of a controller asset, entered when all its bool parameters hold; its behaviours get
+    /// OnStateEnter, and OnStateExit once it has played for <see cref="Animator.StateLength"/> seconds.</summary>
+    public class AnimatorControllerState
+    {
+        public string name;
+        public string[] conditions = new string[0];
+        public StateMachineBehaviour[] behaviours = new StateMachineBehaviour[0];
     }
 
     public class AnimationClipPair
@@ -131,7 +143,11 @@ namespace UnityEngine
         public bool isMatchingTarget => false;
 
 
-        public void SetBool(string name, bool value) => _bools[name] = value;
+        public void SetBool(string name, bool value)
+        {
+            _bools[name] = value;
+            if (value && Graph != null && !s_Playing.Contains(this)) s_Playing.Add(this);
+        }
         public bool GetBool(string name) => _bools.TryGetValue(name, out var v) && v;
         public void SetFloat(string name, float value) => _floats[name] = value;
         public void SetTrigger(string name) { _triggers.Add(name); Enter(name); }
@@ -144,6 +160,46 @@ namespace UnityEngine
         public void MatchTarget(Vector3 matchPosition, Quaternion matchRotation, AvatarTarget targetBodyPart, MatchTargetWeightMask weightMask, float startNormalizedTime, float targetNormalizedTime) { }
 
         private void Enter(string state) { _state = state; _stateStart = Time.time; }
+
+        private static readonly List<Animator> s_Playing = new List<Animator>();
+        private AnimatorControllerState _graphState;
+
+        private RuntimeAnimatorController Graph
+        {
+            get
+            {
+                var c = runtimeAnimatorController;
+                while (c is AnimatorOverrideController o) c = o.runtimeAnimatorController;
+                return c != null && c.states.Count > 0 ? c : null;
+            }
+        }
+
+        /// <summary>Stand-in own: the player loop's animation step, after Update: each animator with a graph leaves its state once
+        /// played and enters the first state whose conditions hold.</summary>
+        internal static void UpdateStates()
+        {
+            foreach (var a in s_Playing.ToArray())
+            {
+                if (IsAlive(a) && a.Graph != null && a.Step()) continue;
+                s_Playing.Remove(a);
+            }
+        }
+
+        private bool Step()
+        {
+            if (_graphState != null)
+            {
+                if (_state == _graphState.name && Elapsed < 1f) return true;
+                var left = _graphState;
+                _graphState = null;
+                foreach (var b in left.behaviours) b.OnStateExit(this, new AnimatorStateInfo(left.name, 1f, StateLength), 0);
+            }
+            _graphState = Graph.states.FirstOrDefault(s => s.conditions.All(GetBool));
+            if (_graphState == null) return false;
+            Enter(_graphState.name);
+            foreach (var b in _graphState.behaviours) b.OnStateEnter(this, new AnimatorStateInfo(_graphState.name, 0f, StateLength), 0);
+            return true;
+        }
         private float Elapsed => (Time.time - _stateStart) * speed / StateLength;
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)

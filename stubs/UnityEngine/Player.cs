@@ -1,4 +1,4 @@
-// Stands in for Unity's engine (UnityEngine): the player loop (stand-in own class UnityEngine.StandIn.Player) — frames, messages, coroutines, deferred Destroy.
+// Stands in for Unity's engine (UnityEngine): the player loop (stand-in own class UnityEngine.StandIn.Player) — frames, messages, coroutines, animator states, deferred Destroy.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -22,7 +22,7 @@ namespace UnityEngine.StandIn
 
         internal static void ScheduleDestroy(Object obj, float delay) { lock (s_PendingDestroy) s_PendingDestroy.Add(new KeyValuePair<Object, float>(obj, Time.time + delay)); }
 
-        /// <summary>One frame: posted actions, scene loads, Start, FixedUpdate, Update, Invoke, coroutines, LateUpdate, end of frame, Destroy.</summary>
+        /// <summary>One frame: posted actions, scene loads, Start, FixedUpdate, Update, Invoke, coroutines, animator states, LateUpdate, end of frame, Destroy.</summary>
         public static void Frame()
         {
             if (s_InFrame) throw new InvalidOperationException("Player.Frame() called from inside a frame");
@@ -46,6 +46,7 @@ namespace UnityEngine.StandIn
                 Send("Update");
                 Scheduler.RunInvokes();
                 Scheduler.Resume(Scheduler.Phase.Update);
+                Animator.UpdateStates();
                 Send("LateUpdate");
                 Scheduler.Resume(Scheduler.Phase.EndOfFrame);
                 ProcessDestroys();

@@ -162,13 +162,14 @@ namespace Tests.Battle
                 .Select(a => (ActorController.ActorEventArgs)a.Args);
         }
 
-        /// <summary>The actor uses the ability on target, as an AI or a PVP action does.</summary>
+        /// <summary>The actor uses the ability on target, as an AI or a PVP action does, and plays it out (its move's hit lands).</summary>
         static void Use(ActorController source, string abilityId, ActorController target)
         {
             AbilityController ability = source.GetAbility(abilityId);
             Assert.NotNull(ability);
             BattleManager.Instance.SelectNewTarget(target, false);
             source.ActivateAbility(source.GetAbilityConfig(ability), ability);
+            Assert.True(Player.RunUntil(() => !source.InAction, 30 * 5), "the ability did not end");
         }
 
         /// <summary>A test ability of the given property, added to the actor like a hazard's ability.</summary>
@@ -180,7 +181,10 @@ namespace Tests.Battle
             ability.ActivateMoveAndAnim = false;
             ability.AbilityFactionType = faction;
             ability.AbilityTargetType = GameplayCommon.TargetTypes.SINGLE;
-            ability.PropertyControllers.Add(Program.Property(property));
+            // Its property starts when it is activated (it plays no move).
+            var started = new PropertyController { ID = property };
+            started.ActivationTriggers.Add(new BridaRio.Trigger { EventCategory = BattleManager.BattleManagerEventCategories.ABILITY, AbilityEvent = AbilityController.AbilityEvents.ACTIVATE });
+            ability.PropertyControllers.Add(started);
             ability.Init(BELNEZA.Client.Model.Ability.ValueOf(Data.Abilities.FindByPK("enemy_monkey_attack"), 1), actor);
             ability.RegisterForEvents(BattleManager.Instance);
             ability.PropertyControllers[0].RegisterForEvents(BattleManager.Instance);
@@ -257,11 +261,9 @@ namespace Tests.Battle
             Assert.Equal(health - damage, (int)lion.Health);
 
             // The guard's shield takes the hit first; only what is left reaches health.
-            Player.RunUntil(() => !monkey.InAction, 30);
             Use(lion, "lion_guard", lion);
             int shield = lion.Shield;
             Assert.True(shield > 0);
-            Player.RunUntil(() => !lion.InAction, 30);
             health = lion.Health;
             relay.Events.Clear();
             Use(monkey, "enemy_monkey_attack", lion);
@@ -381,7 +383,6 @@ namespace Tests.Battle
 
             Use(monkey, "enemy_monkey_attack", lion);
             Assert.Empty(counter.Payloads);
-            Player.RunUntil(() => !monkey.InAction, 30);
             Use(monkey, "enemy_monkey_attack", lion);
             BridaRio.Trigger.TriggerPayload payload = Assert.Single(counter.Payloads);
             Assert.Same(trigger, payload.TriggerSource);
@@ -389,7 +390,6 @@ namespace Tests.Battle
             Assert.Same(lion, payload.EventData.Initiator);
 
             trigger.Unitialize(counter);
-            Player.RunUntil(() => !monkey.InAction, 30);
             Use(monkey, "enemy_monkey_attack", lion);
             Use(monkey, "enemy_monkey_attack", lion);
             Assert.Single(counter.Payloads);
@@ -431,8 +431,8 @@ namespace Tests.Battle
             // The opponent's move from the match aims at the lion; once it is over the player aims at the wolf again.
             int health = lion.Health;
             bm.DoPVPAbility(new BELNEZA.Client.Service.PVPAction { pos_index = monkey.UniqueGameID, action_id = "enemy_monkey_attack", target = lion.UniqueGameID });
-            Assert.True(lion.Health < health);
             Assert.True(Player.RunUntil(() => !monkey.InAction, 30 * 5));
+            Assert.True(lion.Health < health);
             Assert.Same(wolf, bm.GetCurrentlyTargetedActor());
             Assert.True(wolf.Targeted);
         }
@@ -452,7 +452,6 @@ namespace Tests.Battle
             Use(monkey, "enemy_monkey_attack", lion);
             int left = lion.Health;
             Assert.True(left < lion.MaxHealth - 25);
-            Player.RunUntil(() => !monkey.InAction, 30);
             monkey.Kill();
             bm.PauseTurns = false;
             Assert.True(Player.RunUntil(() => bm.BattleState != BattleManager.BattleStates.RUNNING, 30 * 10), "the wave was not won");

@@ -192,8 +192,8 @@ namespace Tests.Pvp
             Assert.Null(Find<PVPVSController>());
         }
 
-        [Fact]
-        public void TheLeadsLostTurnsAreReportedToTheMatch()
+        /// <summary>The action ids the client sends to the match, as they go out.</summary>
+        List<string> SentActions()
         {
             var acts = new List<string>();
             client.Client.Middleware.BeforeRequest(r =>
@@ -201,6 +201,32 @@ namespace Tests.Pvp
                 if (r.Path == "/match/act")
                     lock (acts) acts.Add((string)Newtonsoft.Json.Linq.JObject.Parse(r.BodyStr())["action_id"]);
             });
+            return acts;
+        }
+
+        [Fact]
+        public void ACardThatKillsTheOpponentsHeroIsSentToTheMatch()
+        {
+            var acts = SentActions();
+            FindOpponent();
+            BattleManager bm = BattleManager.Instance;
+            ActorController lead = bm.GetPlayerActor(false), enemy = bm.Factory.GetActorByOwnerAndPosition("opponent", 0);
+            Assert.True(Pump(() => ActorController.CurrentTurn == lead && lead.ActionPhase == ActorController.ActionPhases.PLAYER_ACTIONS && !lead.InAction), "the lead's turn never came");
+
+            // The card's hit lands after its action is sent, so the action that ends the match still goes out.
+            enemy.DebugSetHealth(1);
+            AbilityController card = lead.EquippedAbilities.First(a => bm.CanActorActivateAbility(lead, a) && a.AbilityBase.GetAbilityData().AbilityType != GameplayCommon.AbilityTypes.SHIELD);
+            bm.SelectNewTarget(enemy, true);
+            bm.OnAbilitySelected(card.AbilityBase.Id);
+            WaitForResults(60);
+            Assert.True(bm.PlayerWon);
+            lock (acts) Assert.Equal(card.AbilityBase.Id, acts.Last());
+        }
+
+        [Fact]
+        public void TheLeadsLostTurnsAreReportedToTheMatch()
+        {
+            var acts = SentActions();
             FindOpponent();
             BattleManager bm = BattleManager.Instance;
             ActorController lead = bm.GetPlayerActor(false), enemy = bm.Factory.GetActorByOwnerAndPosition("opponent", 0);
