@@ -38,10 +38,17 @@ static partial class Program
         bar.BackButton.transform.SetParent(group.transform, false);
         // The quests' book page, and the windows over the hub, each with its controller.
         Prefab<QuestsHudController>("ui_bundle/UI/3.0_Quests/3.1_Quest");
+        // The Book of Records' menu over the quests page, and the achievements page it switches the book to.
+        Prefab<QuestsMenuController>("ui_bundle/UI/3.0_Quests/3_BookOfRecords");
+        Prefab<AchievementsHudController>("ui_bundle/UI/4.0_Achievements/4_Achievements");
         // The store's prism count shows a number, which its count animation starts from.
         Prefab<StoreController>("ui_bundle/UI/9.0_Store/9.2_Store").PrismCurrency.text = "0";
         Prefab<GemCraftController>("ui_bundle/UI/15.0_Gem_Crafting/15.1_CraftGems");
         Prefab<MailboxController>("ui_bundle/UI/10.0_Mailbox/10_Mailbox");
+        // The message of the day: its pages' views, pips group and free boxes as blank art; its two arrows, which it hides
+        // when the prism shop is its only page.
+        var motd = Prefab<DailyMessageController>("ui_bundle/UI/9.0_Store/22.1_MessageOfTheDay");
+        Set(motd, "_HideWhenSingleItem", new[] { "PreviousButton", "NextButton" }.Select(arrow => Child<UnityEngine.UI.Button>(motd, arrow).gameObject).ToArray());
         Prefab<OptionsController>("ui_bundle/UI/18.0_Options/18.1_Options");
         Prefab<InventoryController>("ui_bundle/UI/13.0_Inventory/13_InventoryScreen");
         Prefab<SelectCardPopupController>("ui_bundle/UI/20.0_Guilds/20.1.4_RequestCards");

@@ -91,8 +91,10 @@ static class Tour
             ModeVisit<NewGachaController>("gacha (StartGacha)", h => h.StartGacha(), Mode.MainMode, gacha => Find<GlobalTopBarController>().BackButton.onClick.Invoke()),
             ModeVisit<CharacterManagementController>("heroes", h => h.OpenHeroes(), Mode.CharacterManagementMode, heroes => heroes.OnClickBack()),
             ModeVisit<EquipLoadoutController>("abilities", h => h.OpenAbilities(), Mode.BookMode, book => book.OnAccept()),
-            ModeVisit<QuestsHudController>("quests", h => h.OpenQuests(), Mode.BookMode, quests => quests.OnBack()),
-            ModeVisit<QuestsHudController>("book of records", h => h.OpenBookOfRecords(), Mode.BookMode, quests => quests.OnBack(), "UI/3.0_Quests/3_BookOfRecords"),
+            // Both open the book of records' menu over the quests: the menu's own Close, then the page's back.
+            ModeVisit<QuestsHudController>("quests", h => h.OpenQuests(), Mode.BookMode, quests => { Find<QuestsMenuController>().Close(); quests.OnBack(); }),
+            ModeVisit<QuestsHudController>("book of records", h => h.OpenBookOfRecords(), Mode.BookMode, quests => { Find<QuestsMenuController>().Close(); quests.OnBack(); },
+                "UI/3.0_Quests/3_BookOfRecords"),
             WindowVisit("mailbox", h => h.OpenMailbox()),
             ModeVisit<GuildMainController>("guilds", h => h.OpenGuilds(), Mode.GuildMode, guilds => guilds.QuitGuilds()),
             ModeVisit<FizzMainController>("fizz chat", h => h.OpenFizzChat(), Mode.FizzChatMode, chat => chat.OnClickBack()),

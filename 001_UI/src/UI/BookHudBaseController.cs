@@ -27,10 +27,14 @@ namespace UI
 
         /// <summary>
         /// Set up the layouts and colliders in the HUD.  Automatically called in the Init function.
+        /// A HUD with no layout of its own is ready at once (BookMode waits for onReady).
         /// </summary>
         public virtual void SetUpBookLayout(System.Action onReady)
         {
-
+            if (onReady != null)
+            {
+                onReady();
+            }
         }
 
         /// <summary>

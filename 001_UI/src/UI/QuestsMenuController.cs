@@ -37,7 +37,8 @@ namespace UI
 		}
 
 		/// <summary>
-		/// Stores the current mode and its data so the book's back action can return to it.
+		/// Stores the current mode and its data so the book's back action can return to it; over a
+		/// page of the book, the mode the book was opened from.
 		/// </summary>
 		private void SetBookMode( string hudPrefab )
 		{
@@ -48,11 +49,12 @@ namespace UI
 			config.HudPrefab = hudPrefab;
 			config.CamClip = "s_frontend_oz_book_no_tray";
 
-			config.PrevModeType = GameModeManager.Instance.CurrentModeType;
-			config.PrevModeData = GameModeManager.Instance.CurrentModeData;
+			var book = GameModeManager.Instance.CurrentModeData as BookMode.Config;
+			config.PrevModeType = book != null ? book.PrevModeType : GameModeManager.Instance.CurrentModeType;
+			config.PrevModeData = book != null ? book.PrevModeData : GameModeManager.Instance.CurrentModeData;
 
-			//=== START BOOK
-			GameModeManager.Instance.SetMode( GameModeManager.GameModeType.BookMode, config, null, false );
+			//=== START BOOK (forced: over a page of the book, the book is already the mode)
+			GameModeManager.Instance.SetMode( GameModeManager.GameModeType.BookMode, config, null, true );
 		}
 	}
 }

@@ -18,6 +18,9 @@ namespace BELNEZA.Keystone.UI
         {
             public GameObject Object;
             public string Path;
+            /// <summary>Opened under the loading view (as a mode switch's callback does): a window of the mode being
+            /// loaded, which the unload of the mode being left does not close.</summary>
+            public bool ForNextMode;
         }
 
         private class Throbber
@@ -157,7 +160,7 @@ namespace BELNEZA.Keystone.UI
         /// <summary>
         /// Closes every window on the layer (a WindowController through its Close) and destroys the
         /// other objects added to it, leaving the manager's own dimmer, fader, loading view and
-        /// throbbers in place.
+        /// throbbers in place, and the windows opened under the loading view (the next mode's).
         /// </summary>
         public void CloseAllWindows(UILayer layer)
         {
@@ -175,7 +178,8 @@ namespace BELNEZA.Keystone.UI
 
             for (int i = 0; i < children.Count; i++)
             {
-                if (IsOwnObject(children[i]))
+                Window entry = FindWindow(children[i]);
+                if (IsOwnObject(children[i]) || (entry != null && entry.ForNextMode))
                 {
                     continue;
                 }
@@ -252,6 +256,7 @@ namespace BELNEZA.Keystone.UI
         {
             AddToCanvas(window, layer);
             TrackWindow(window, prefabPath);
+            FindWindow(window).ForNextMode = _loadingView != null;
             UpdateDimmer();
             return window;
         }
@@ -401,6 +406,7 @@ namespace BELNEZA.Keystone.UI
                 Object.Destroy(_loadingView);
                 _loadingView = null;
             }
+            _windows.ForEach(w => w.ForNextMode = false);
 
             if (_loadingThrobber)
             {
