@@ -47,9 +47,10 @@ static class Tour
         return alert != null && alert.Title != null && !string.IsNullOrEmpty(alert.Title.text) ? "alert \"" + alert.Title.text + "\"" : window.GetType().Name;
     }
 
+    /// <summary>A player can tap: no mode switch, no fade, and no input blocker (the gacha keeps one up until its banners are shown).</summary>
     static bool Settled()
     {
-        return !(bool)s_Busy.GetValue(GameModeManager.Instance) && !WindowsManager.Instance.Fading();
+        return !(bool)s_Busy.GetValue(GameModeManager.Instance) && !WindowsManager.Instance.Fading() && !WindowsManager.Instance.BlockingInput;
     }
 
     static bool In(Mode mode) { return GameModeManager.Instance.CurrentModeType == mode && Settled(); }

@@ -1381,21 +1381,29 @@ public class BattleManager : MonoBehaviour, IBattleActorListener, IAbilityListen
 	}
 
 	/// <summary>
-	/// 3 stars with the whole side standing, 2 with only companions lost, 1 otherwise; 0 on a loss.
+	/// The node's goals, as StarInfoPopupController shows them: a star for the win, one for a win
+	/// within its turn goal (every actor's turn counts), one for the hero's health left at or above
+	/// its health goal (a fraction of the hero's health); 0 on a loss. A battle without a node (PVP)
+	/// has the win's star alone.
 	/// </summary>
 	private int GetStarRating(bool win)
 	{
-		if (!win)
+		CampaignData node = _config != null ? _config.Campaign : null;
+		if (!win || node == null)
 		{
-			return 0;
+			return win ? 1 : 0;
 		}
-		int dead = CountDead(PLAYER);
 		ActorController lead = GetPlayerActor(true);
-		if (dead == 0)
+		int stars = 1;
+		if (TurnCount <= node.TurnReqForStar)
 		{
-			return 3;
+			stars++;
 		}
-		return lead != null && !lead.Dead ? 2 : 1;
+		if (lead != null && !lead.Dead && (int)lead.Health >= node.HealthReqForStar * (int)lead.MaxHealth)
+		{
+			stars++;
+		}
+		return stars;
 	}
 
 	private int GetHealthUsed()

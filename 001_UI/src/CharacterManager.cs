@@ -552,6 +552,7 @@ public class CharacterManager : MonoBehaviour
         }
 
         // have remaining companions in the collection; add them to the cache, since they are new
+        int owned = _companions.Count;
         foreach (var kvp in companions)
         {
             if (kvp.Value == -1)
@@ -571,6 +572,11 @@ public class CharacterManager : MonoBehaviour
             _companions.Add(t);
             NotificationsManager.Instance.StoreNewNotification(NotificationType.COMPANIONS, compData.ID, null);
         }
+
+        // The server puts a new companion on the loadout of every hero with room for it, so the
+        // heroes are fetched again.
+        if (_companions.Count > owned)
+            GetCharacters((error, characters) => { });
     }
 
     public Ability GetAbilityFromCharacterById(string id)

@@ -95,6 +95,22 @@ namespace Tests.Battle
         }
 
         [Fact]
+        public void AWinPastTheNodesTurnGoalGetsFewerStars()
+        {
+            BattleMode.ModeData data = StartNode();
+            BattleManager bm = BattleTests.StartBattle(data, holdTurns: true);
+            // The unhurt lion wins one turn past the node's turn goal (star_turn_req).
+            bm.TurnCount = data.SelectedCampaign.TurnReqForStar + 1;
+            foreach (ActorController actor in bm.Factory.ActorPool.Where(a => a.OwnerID == "opponent").ToList()) actor.Kill();
+            bm.PauseTurns = false;
+
+            Assert.True(Player.RunUntil(() => CampaignManager.Instance.GetNodeStars(0, 1, 100) > 0, 3000, 5), "the win was not reported");
+            Assert.True(bm.PlayerWon);
+            Assert.Equal(2, CampaignManager.Instance.GetNodeStars(0, 1, 100));
+            lock (server.State) Assert.Equal(2, (int)Account.Campaigns.OfType<JObject>().Single(k => (int)k["chapter"] == 0)["completed_node_map"]["100"]);
+        }
+
+        [Fact]
         public void ALostRainbowRoadWaveShowsTheRoadsResultsAndGoesBackToTheRoad()
         {
             Assert.Null(Await<BELNEZA.Client.ResponseError>(done => ProductsManager.Instance.GetProductsAndPrismShop((err, store) => done(err))));

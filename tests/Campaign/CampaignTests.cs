@@ -95,6 +95,24 @@ namespace Tests.Campaign
         }
 
         [Fact]
+        public void AWonNodeGivesTheClientsHeroTheServersLevelAndExperience()
+        {
+            LoadChapter(0);
+            // 10 short of the lion's level 2: the node's 20 take it there.
+            lock (server.State) Account.Characters.OfType<JObject>().Single(h => (string)h["gamedata_id"] == "lion")["xp"] = 90;
+
+            Win("c0_n1", 3);
+
+            Character lion = CharacterManager.Instance.SelectedCharacter;
+            lock (server.State)
+            {
+                JObject hero = Account.Characters.OfType<JObject>().Single(h => (string)h["gamedata_id"] == "lion");
+                Assert.Equal((2, 10), ((int)hero["level"], (int)hero["xp"]));
+                Assert.Equal(((int)hero["level"], (int)hero["xp"]), ((int)lion.Level, (int)lion.XP));
+            }
+        }
+
+        [Fact]
         public void ANodeStartedWithTooLittleEnergyOpensTheEnergyUpsell()
         {
             Assert.Null(Await<ResponseError>(done => ProductsManager.Instance.GetProductsAndPrismShop((err, store) => done(err))));

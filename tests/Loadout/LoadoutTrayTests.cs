@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using BELNEZA.Client;
+using BELNEZA.Client.Model;
 using Tests.Screens;
 using UI;
 using UnityEngine;
@@ -17,6 +18,11 @@ namespace Tests.Loadout
             lock (Server.State) Server.State.Player.Cards[card] = 1;
             CharacterManager.Instance.GetCharacters((err, heroes) => fetched = true);
             Assert.True(Pump(() => fetched), "the roster did not come");
+            return OpenLoadout();
+        }
+
+        EquipLoadoutController OpenLoadout()
+        {
             CharacterManager.Instance.SelectCharacterById("lion");
             Find<HubContainerController>().OpenAbilities();
             EquipLoadoutController loadout = null;
@@ -40,6 +46,27 @@ namespace Tests.Loadout
             Assert.Contains("lion_roar", loadout.SelectedCharacter.Selected);
             Assert.Contains(trayCards[0].Value.Ability.Id(), loadout.SelectedCharacter.Selected);
             Assert.DoesNotContain(trayCards[1].Value.Ability.Id(), loadout.SelectedCharacter.Selected);
+        }
+
+        [Fact]
+        public void TheFreeSummonsCompanionStandsOnTheHerosLoadout()
+        {
+            bool listed = false, bought = false;
+            ProductsManager.Instance.GetProductsList(list => listed = true);
+            Assert.True(Pump(() => listed), "the products did not come");
+            Product pack = ProductsManager.Instance.GetProductById(GamedataManager.Instance.Gamedata.Constants.FindByPK("fte_gacha_pack").Value);
+            ProductsManager.Instance.BuyProduct(pack, (err, drops) => bought = err == null && drops.Drops.Any(d => d.GetID() == "comp_toto"));
+            Assert.True(Pump(() => bought), "the free summon gave no companion");
+
+            EquipLoadoutController loadout = OpenLoadout();
+            loadout.SetEquipCompanionMode();
+            Pump(() => false, 30);
+
+            var slots = (Dictionary<GameObject, EquipLoadoutController.SlotConfig>)typeof(EquipLoadoutTrayController)
+                .GetField("_traySlots", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(loadout._companionTray);
+            Assert.Equal(new[] { "comp_toto" }, slots.Values.Select(s => s.Ability.Id()));
+            lock (Server.State) Assert.Equal(new[] { "comp_toto" }, Server.State.Player.Characters.OfType<Newtonsoft.Json.Linq.JObject>()
+                .Single(h => (string)h["gamedata_id"] == "lion")["sel_companions"].Select(t => (string)t));
         }
 
         [Fact]

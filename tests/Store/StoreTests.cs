@@ -247,7 +247,8 @@ namespace Tests.Store
             Assert.True(Pump(() => UnityEngine.Object.FindObjectOfType<TreasureOpeningController>() != null), "the treasure did not open");
             Assert.Equal(new[] { GamedataManager.Instance.Gamedata.Constants.FindByPK("fte_gacha_pack").Value }, bought);
             Assert.Equal(100, Account.Premium);
-            Assert.Equal(1, Account.Cards.GetValueOrDefault("comp_toto"));
+            // The pulled companion (the server takes the card in when the client fetches the heroes it joined).
+            Assert.Equal(1, CharacterManager.Instance.FindOwnedCompanionById("comp_toto").Accumulated);
         }
 
         /// <summary>The hub's mode, running (the gacha and the store send it messages).</summary>

@@ -91,8 +91,13 @@ namespace BELNEZA.Client.Model
         {
         }
 
+        /// <summary>
+        /// Takes the level and experience the server gave this hero after a campaign node.
+        /// </summary>
         public void Update(int level, int xp)
         {
+            Level = level;
+            XP = xp;
         }
 
         /// <summary>
