@@ -159,6 +159,57 @@ namespace Tests.Campaign
             Assert.Equal(1, InventoryManager.Instance.GetQuantity("revive_potion"));
         }
 
+        /// <summary>Sets the player's gems on the server and lets the client fetch its stats.</summary>
+        void SetGems(int gems)
+        {
+            lock (server.State) Account.Premium = gems;
+            Assert.Null(Await<ResponseError>(done => client.UserService.GetUserStat(done)));
+        }
+
+        [Fact]
+        public void TheReviveOfferBuysAPotionWithGemsAndShortOfThemOffersAGemPackThatIsNotPaid()
+        {
+            Program.RegisterScreens();
+            SetGems(0);
+            var revive = WindowsManager.Instance.OpenWindow(ConstantsManager.CM.BATTLE_REVIVE_PREFAB, UILayer.POPUP).GetComponent<RevivePopupController>();
+            revive.Init(() => { }, () => { });
+            Assert.True(revive.BuyPotionGroup.activeSelf);
+
+            // Short of gems: the checkout offers a pack of them for real money, which the billing stand-in does not take.
+            revive.OnBuySingle();
+            UnityEngine.Object.FindObjectOfType<StoreItemInfoController>().OnClickBuy();
+            Assert.True(Pump(() => WindowsManager.Instance.IsWindowOpen("UI/Windows/GenericPopupDialogue")), "no purchase error shown");
+            lock (server.State)
+                Assert.Equal((0, 0), (Account.Premium + Account.Iap, Account.Potions.GetValueOrDefault("revive_potion")));
+
+            // With the gems the potion is bought, and the offer turns to using it.
+            SetGems((int)ProductsManager.Instance.GetProductById("revive_potion_1").Price);
+            revive.OnBuySingle();
+            Assert.True(Pump(() => revive.UsePotionGroup.activeSelf), "the offer did not turn to using the potion");
+            lock (server.State)
+                Assert.Equal((0, 1), (Account.Premium, Account.Potions["revive_potion"]));
+        }
+
+        [Fact]
+        public void TheRainbowRoadsHealthPotionIsBoughtForGemsOnItsPotionSelect()
+        {
+            Program.RegisterScreens();
+            SetGems(100);
+            // A hurt hero can use the health potion, so the empty stack offers it for sale.
+            EventBattleUtility.SetCharacterHealthUsed(CharacterManager.Instance.SelectedCharacter.ID, 10);
+            var potions = WindowsManager.Instance.OpenWindow("UI/23.0_RainbowRoad/23.7_RainbowInventory", UILayer.POPUP).GetComponent<RainbowRoadPotionSelectController>();
+            potions.Init(Data("c1001_n1"), chosen => { });
+            RainbowRoadItemCellController cell = null;
+            Assert.True(Pump(() => (cell = UnityEngine.Object.FindObjectOfType<RainbowRoadItemCellController>()) != null), "no potion listed");
+
+            cell.OnBuy();
+            UnityEngine.Object.FindObjectOfType<StoreItemInfoController>().OnClickBuy();
+
+            Assert.True(Pump(() => InventoryManager.Instance.GetQuantity("rainbow_health_potion") == 1), "the potion was not given");
+            lock (server.State)
+                Assert.Equal(100 - (int)ProductsManager.Instance.GetProductById("event_rainbow_health_potion").Price, Account.Premium);
+        }
+
         [Fact]
         public void AGateOpensOnceThePlayerHoldsTheItemsItAsksFor()
         {

@@ -69,8 +69,11 @@ namespace Tests.Store
         public void BuyingWithEnoughCurrencyGrantsTheDropsAndTakesThePrice()
         {
             Product potion = products.GetProductById("revive_potion_1");
-            int soft = client.UserStat.SoftCurrency;
-            Assert.True(soft >= potion.Price);
+            // Gems as a player earns them (a level's reward).
+            lock (server.State) Account.Premium = (int)potion.Price;
+            Assert.Null(Await<ResponseError>(done => client.UserService.GetUserStat(done)));
+            int premium = client.UserStat.TotalPremiumCurrency;
+            Assert.True(premium >= potion.Price);
             Assert.True(products.UserCanBuy(potion));
 
             var (error, result) = Buy(potion);
@@ -78,8 +81,8 @@ namespace Tests.Store
             Assert.Null(error);
             ProductDrop drop = Assert.Single(result.Drops);
             Assert.Equal("revive_potion", drop.GetID());
-            Assert.Equal(soft - (int)potion.Price, (int)client.UserStat.SoftCurrency);
-            Assert.Equal(Account.Soft, (int)client.UserStat.SoftCurrency);
+            Assert.Equal(premium - (int)potion.Price, client.UserStat.TotalPremiumCurrency);
+            Assert.Equal(Account.Premium + Account.Iap, client.UserStat.TotalPremiumCurrency);
             Assert.Equal(1, InventoryManager.Instance.GetQuantity("revive_potion"));
             Assert.Equal(1, Account.Potions["revive_potion"]);
         }
