@@ -21,7 +21,7 @@ namespace GameServer
         {
             public string Id;
             public int Seed, PlayerActors, OppLead, LastTurn, LastIndex = -1, OppMana;
-            public bool Async, Trainer, Over;
+            public bool Async, Trainer, Friendly, Over;
             public JObject Pc, Opponent, Result;
             public JArray Turns = new(), Hands = new(), Empowered = new(), Properties = new(), TurnCounts = new();
         }
@@ -78,7 +78,7 @@ namespace GameServer
             var m = new Match
             {
                 Id = Guid.NewGuid().ToString("N"), Seed = Random.Shared.Next(1, int.MaxValue), Async = async, Trainer = trainer,
-                PlayerActors = 1 + companionCount,
+                Friendly = c.Str("opponent") != null, PlayerActors = 1 + companionCount,
             };
             m.OppLead = m.PlayerActors;
             m.Pc = Info(p.Nickname, p.Trophies, p.Level, p.GuildId, p.GuildIcon, new JArray(pchars.Where(t => t.Type != JTokenType.Null).Select(t => t.DeepClone())));
@@ -287,13 +287,24 @@ namespace GameServer
 
         /// <summary>Trophies: the constants pvp_trophies_win / pvp_trophies_loss (never below 0); the league: the highest of
         /// pvpleagues whose trophies (req) are reached, kept until they fall below its demotion count (dem); stars: one
-        /// pvp_star_chest recipe per opponent beaten; a win: the chest of the player's league, if a chest slot is free.</summary>
+        /// pvp_star_chest recipe per opponent beaten; a win: the chest of the player's league, if a chest slot is free. A guild's
+        /// friendly battle is not ranked: it changes none of these.</summary>
         static void Settle(Call c, Match m, bool win, int stars)
         {
             if (m.Over)
                 return;
             m.Over = true;
             Player p = c.Player;
+            if (m.Friendly)
+            {
+                m.Result = new JObject
+                {
+                    ["match_id"] = m.Id, ["drops"] = new JArray(), ["trophy_delta"] = 0, ["received"] = false, ["stars_received"] = 0,
+                    ["guild_pos"] = 0, ["guild_score"] = 0,
+                };
+                Server.Log("friendly match " + m.Id + " " + (win ? "won" : "lost"));
+                return;
+            }
             int before = p.Trophies;
             p.Trophies = win ? p.Trophies + c.Data.IntConstant("pvp_trophies_win", 30) : Math.Max(0, p.Trophies - c.Data.IntConstant("pvp_trophies_loss", 15));
             p.HighestTrophies = Math.Max(p.HighestTrophies, p.Trophies);

@@ -208,6 +208,20 @@ namespace Tests.Guilds
         }
 
         [Fact]
+        public void AFriendlyBattleWonLeavesTheTrophiesLeagueAndStreak()
+        {
+            Join(Seeded);
+            Assert.Null(Call<MatchFoundResponse>(done => client.GuildService.FriendlyRequest("lion", (m, e) => done(e, m))).Error);
+
+            var (error, result) = Call<PVPMatchCompleteResponse>(done => client.PVPService.SendMatchComplete(1, 1, done));
+
+            Assert.Null(error);
+            Assert.Equal(0, result.TrophyDelta);
+            lock (server.State)
+                Assert.Equal((0, 0, 0, 0), (Account.Trophies, Account.League, Account.PvpStreak, Account.PvpWins));
+        }
+
+        [Fact]
         public void ALeaderLetsInWhoAskedToJoinAndPutsAMemberOut()
         {
             lock (server.State) Account.Soft = GamedataManager.Instance.Gamedata.Constants.GetGuildCreationEssenceCost();
