@@ -142,7 +142,8 @@ namespace GameServer
                 if (chest)
                 {
                     TakeRecipe(p, recipe);
-                    if (timer != null && (string)timer["ref_id"] == id)
+                    // The timer names the chest by product only: it was this chest's own when no other of that product is left.
+                    if (timer != null && (string)timer["ref_id"] == id && Held(p, recipe) == 0)
                         p.Tokens.Remove(timer);
                 }
             }

@@ -247,25 +247,32 @@ namespace Tests.Pvp
             Assert.Equal(0, Account.PvpWins + Account.PvpStreak);
         }
 
-        [Fact]
-        public void AChestTimerStartedIsNotClaimableBeforeItsTime()
+        /// <summary>The PVP screen's chest slots with the chests the server holds; the first one's unlock timer started from its
+        /// popup, which the player then closes.</summary>
+        PVPChestSlotController[] ChestSlotsWithTheFirstUnlocking()
         {
-            lock (server.State) Account.Recipes["pvp_chest_bronze_1"] = 1;
             bool loaded = false;
             InventoryManager.Instance.GetInventory((err, inventory) => loaded = true);
             Assert.True(Pump(() => loaded));
             var display = new GameObject("PVPChests").AddComponent<PVPChestsDisplayController>();
             display.ChestSlotsGroup = new GameObject("Slots").transform;
             display.Refresh();
-            PVPChestSlotController slot = display.ChestSlotsGroup.GetComponentsInChildren<PVPChestSlotController>()[0];
-            Assert.Equal(PVPChestSlotController.ChestState.IDLE, slot.State);
+            PVPChestSlotController[] slots = display.ChestSlotsGroup.GetComponentsInChildren<PVPChestSlotController>();
+            Assert.Equal(PVPChestSlotController.ChestState.IDLE, slots[0].State);
 
-            // The chest's popup starts its unlock timer; the player then closes it.
-            slot.OnClickChest();
+            slots[0].OnClickChest();
             var popup = Find<PVPChestInfoPopupController>();
             popup.OnClickStartUnlock();
             popup.Close();
-            Assert.True(Pump(() => slot.State == PVPChestSlotController.ChestState.OPENING), "the timer did not start");
+            Assert.True(Pump(() => slots[0].State == PVPChestSlotController.ChestState.OPENING), "the timer did not start");
+            return slots;
+        }
+
+        [Fact]
+        public void AChestTimerStartedIsNotClaimableBeforeItsTime()
+        {
+            lock (server.State) Account.Recipes["pvp_chest_bronze_1"] = 1;
+            PVPChestSlotController slot = ChestSlotsWithTheFirstUnlocking()[0];
             Assert.True(InventoryManager.Instance.GetPVPChestsConfig().TimerInProgress);
 
             // Opening it for free, as a READY chest is opened, is refused while the timer runs.
@@ -277,6 +284,29 @@ namespace Tests.Pvp
             Assert.Equal("ID_17_5_CHEST_NOT_READY", error?.message);
             Assert.Equal(1, Account.Recipes["pvp_chest_bronze_1"]);
             Assert.Equal(PVPChestSlotController.ChestState.OPENING, slot.State);
+        }
+
+        [Fact]
+        public void ALockedChestBoughtOutrightLeavesTheOtherChestUnlocking()
+        {
+            lock (server.State)
+            {
+                Account.Recipes["pvp_chest_bronze_1"] = 2;
+                Account.Premium = 100;
+            }
+            Assert.Null(Await<ResponseError>(done => client.UserService.GetUserStat(done)));
+            PVPChestSlotController[] slots = ChestSlotsWithTheFirstUnlocking();
+            Assert.Equal(PVPChestSlotController.ChestState.LOCKED, slots[1].State);
+
+            // The second chest of the same kind is bought from its popup for its price.
+            slots[1].OnClickChest();
+            Find<PVPChestInfoPopupController>().OnClickPayToUnlock();
+            Assert.True(Pump(() => { lock (server.State) return Account.Recipes["pvp_chest_bronze_1"] == 1; }), "the chest was not bought");
+
+            lock (server.State)
+                Assert.Contains(Account.Tokens, t => (string)t["ref_id"] == "pvp_chest_bronze_1");
+            Assert.True(InventoryManager.Instance.GetPVPChestsConfig().TimerInProgress);
+            Assert.Equal(PVPChestSlotController.ChestState.OPENING, slots[0].State);
         }
     }
 }
