@@ -3,7 +3,9 @@ using UnityEngine;
 
 public class AudioEvent : MonoBehaviour
 {
-    public AudioClip[] m_AudioClips = { new AudioClip() }; // blank art: one blank clip
+    // blank art: one blank clip, named apart from every other event's clip as each sound asset's own clip is
+    public AudioClip[] m_AudioClips = { new AudioClip { name = "blank clip " + ++_blankClips } };
+    static int _blankClips;
     public float m_VolumeDB;
     public bool destroyClipsOnDelete;
 
