@@ -219,6 +219,7 @@ namespace Tests.Characters
             Character hero = heroes.SelectedCharacter;
             string before = (int)hero.TalentLevel + "/" + (int)hero.TalentXp;
             heroes.OnTabBecameActive((int)CharacterManagementController.Tabs.Skills);
+            Assert.Equal(0, heroes.SkillsTab.CellCount());
 
             heroes.SkillsTab.OpenPotionSelect();
             Find<SelectItemCellController>().OnSelect();
@@ -229,6 +230,26 @@ namespace Tests.Characters
             lock (server.State) talent = ServerHero(hero.ID)["talent_level"] + "/" + ServerHero(hero.ID)["talent_xp"];
             Assert.NotEqual(before, talent);
             Assert.True(Pump(() => (int)hero.TalentLevel + "/" + (int)hero.TalentXp == talent), "the hero keeps its talent " + before);
+            Assert.True(Pump(() => heroes.SkillsTab.CellCount() > 0), "the new talent level lists no talent");
+        }
+
+        [Fact]
+        public void TheHeroScreenShowsAMightThatGrowsWithTheHerosLevel()
+        {
+            // The abilities' prefabs with their properties, as the host registers them: a card's might comes from them.
+            Program.RegisterBattle();
+            CharacterManagementController heroes = OpenHeroes();
+            string id = heroes.SelectedCharacter.ID;
+            int might = int.Parse(heroes.CharacterInfo.CharacterMight.text);
+            Assert.True(might > 0, "might " + might);
+
+            // The player's heroes go up with the account's level.
+            lock (server.State) Account.Level = 5;
+            Assert.Null(Await<ResponseError>(done => client.UserService.GetUserStat(done)));
+            OnServer(p => { });
+            heroes.SelectCharacter(CharacterManager.Instance.GetCharacterByID(id));
+
+            Assert.True(int.Parse(heroes.CharacterInfo.CharacterMight.text) > might, "might " + might + " -> " + heroes.CharacterInfo.CharacterMight.text);
         }
 
         [Fact]
