@@ -84,6 +84,9 @@ namespace Tests.Pvp
             return (PVPMode.Config)GameModeManager.Instance.CurrentModeData;
         }
 
+        /// <summary>It is the lead's turn and the player may tap a card.</summary>
+        static bool CanPlay(ActorController lead) => ActorController.CurrentTurn == lead && lead.ActionPhase == ActorController.ActionPhases.PLAYER_ACTIONS && !lead.InAction;
+
         /// <summary>Waits for the post-battle screen, which opens once the match has its result; meanwhile the player's
         /// lead is played from the HUD as a player would: it taps an opponent, then its costliest attacking card it can pay
         /// for, or with none it lets the turn go to save mana.</summary>
@@ -91,7 +94,7 @@ namespace Tests.Pvp
         {
             BattleManager bm = BattleManager.Instance;
             ActorController lead = bm == null ? null : bm.GetPlayerActor(false);
-            if (lead != null && ActorController.CurrentTurn == lead && lead.ActionPhase == ActorController.ActionPhases.PLAYER_ACTIONS && !lead.InAction)
+            if (lead != null && CanPlay(lead))
             {
                 AbilityController card = lead.EquippedAbilities.Where(a => bm.CanActorActivateAbility(lead, a) && a.AbilityBase.GetAbilityData().AbilityType != GameplayCommon.AbilityTypes.SHIELD)
                     .OrderByDescending(a => a.AbilityBase.GetAbilityData().ManaCost).FirstOrDefault();
@@ -211,7 +214,7 @@ namespace Tests.Pvp
             FindOpponent();
             BattleManager bm = BattleManager.Instance;
             ActorController lead = bm.GetPlayerActor(false), enemy = bm.Factory.GetActorByOwnerAndPosition("opponent", 0);
-            Assert.True(Pump(() => ActorController.CurrentTurn == lead && lead.ActionPhase == ActorController.ActionPhases.PLAYER_ACTIONS && !lead.InAction), "the lead's turn never came");
+            Assert.True(Pump(() => CanPlay(lead)), "the lead's turn never came");
 
             // The card's hit lands after its action is sent, so the action that ends the match still goes out.
             enemy.DebugSetHealth(1);
@@ -232,7 +235,7 @@ namespace Tests.Pvp
             ActorController lead = bm.GetPlayerActor(false), enemy = bm.Factory.GetActorByOwnerAndPosition("opponent", 0);
 
             // The lead's turn runs out, as the turn timer's countdown ends it.
-            Assert.True(Pump(() => ActorController.CurrentTurn == lead && lead.ActionPhase == ActorController.ActionPhases.PLAYER_ACTIONS && !lead.InAction), "the lead's turn never came");
+            Assert.True(Pump(() => CanPlay(lead)), "the lead's turn never came");
             lead.TurnTimedOut();
             lock (acts) Assert.Equal(PVPService.ACTION_TIMEDOUT, acts.Last());
 
