@@ -1504,7 +1504,8 @@ public class BattleManager : MonoBehaviour, IBattleActorListener, IAbilityListen
 		}
 		target.Target(true);
 		_currentTarget = target;
-		if (target.OwnerID == OPPONENT)
+		// Only the player's choice or the player's side acting sets what the player's cards aim at.
+		if (target.OwnerID == OPPONENT && (userSelected || (ActorController.CurrentTurn != null && ActorController.CurrentTurn.OwnerID == PLAYER)))
 		{
 			_lastTargetOfPC = target;
 		}

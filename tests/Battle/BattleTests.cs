@@ -438,6 +438,26 @@ namespace Tests.Battle
         }
 
         [Fact]
+        public void AnOpponentsHealOnItsOwnSideLeavesThePlayersCardsOnTheirTarget()
+        {
+            Hero("lion");
+            BattleManager bm = StartBattle(CampaignBattle("c0_n1", "comp_glinda"), holdTurns: true);
+            var relay = new Relay();
+            bm.RegisterBattleEventHandler(relay);
+            ActorController monkey = Actor("opponent", 0), glinda = Actor("opponent", 1);
+            bm.SelectNewTarget(monkey, true);
+
+            // On her turn the wounded Glinda's AI heals her own side, aiming at herself.
+            glinda.Health = 60;
+            glinda.CurrentMana = 10;
+            glinda.StartTurn();
+            bm.PauseTurns = false;
+            Assert.True(Player.RunUntil(() => relay.Actor(ActorController.ActorEvents.TURN_COMPLETED).Any(a => a.Source == glinda), 30 * 10), "Glinda's turn did not end");
+            Assert.True(glinda.Health > 60);
+            Assert.Same(monkey, bm.GetLastTargetOfPC());
+        }
+
+        [Fact]
         public void ARainbowRoadBattleStartsTheHeroWithItsCarriedHealthAndLeavesItTheDamageTaken()
         {
             Hero("lion");
