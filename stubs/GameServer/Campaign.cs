@@ -536,7 +536,7 @@ namespace GameServer
         }
 
         /// <summary>The CampaignCompletedResponse: the node's chapter and any chapter it opens, the drops and the hero's
-        /// experience (kept on the hero when the server holds it, else counted from the hero the client sent).</summary>
+        /// level and experience.</summary>
         Reply Completion(Call c, JObject row, List<KeyValuePair<string, int>> drops, string chr, int chrXp)
         {
             Player p = c.Player;
@@ -546,14 +546,12 @@ namespace GameServer
                 if ((string)Rows(c, k.Chapter, k.Difficulty).FirstOrDefault()?["prereq"] == (string)row["id"] && ChapterOpen(c, k.Chapter, k.Difficulty))
                     campaigns.Add(Json(c, Chapter(p, k.Chapter, k.Difficulty), nodes: true));
 
-            JObject hero = p.Characters.OfType<JObject>().FirstOrDefault(h => (string)h["gamedata_id"] == chr) ?? c.Body["char"] as JObject ?? new JObject();
+            // A hero the player owns is at the account's level and experience (CharacterRoutes.Heroes); another one
+            // gains the hero's experience on the level the client sent.
+            JObject hero = CharacterRoutes.Heroes(c).OfType<JObject>().FirstOrDefault(h => (string)h["gamedata_id"] == chr) ?? c.Body["char"] as JObject ?? new JObject();
             int level = (int?)hero["level"] ?? 1, xp = (int?)hero["xp"] ?? 0;
-            GainXp(c.Data, "characterexperience", ref level, ref xp, chrXp, null);
-            if (p.Characters.Contains(hero))
-            {
-                hero["level"] = level;
-                hero["xp"] = xp;
-            }
+            if (!p.Characters.Contains(hero))
+                GainXp(c.Data, "characterexperience", ref level, ref xp, chrXp, null);
             return c.Ok(new JObject
             {
                 ["campaigns"] = campaigns, ["chr_xp"] = xp, ["chr_level"] = level, ["category_drops"] = new JArray(),

@@ -42,7 +42,7 @@ namespace GameServer
         /// <summary>The player's heroes, made at the first call (every hero of the game data; the four base heroes
         /// unlocked), with the card copies granted since taken in: a hero card unlocks its hero, an ability or companion
         /// card adds a copy (the first copy also unlocks it, at level 1, and a new companion is selected where a hero has room),
-        /// as the client's CharacterManager counts them.</summary>
+        /// as the client's CharacterManager counts them; each at the account's level and experience.</summary>
         internal static JArray Heroes(Call c)
         {
             Player p = c.Player;
@@ -79,6 +79,12 @@ namespace GameServer
                 else
                     continue;
                 p.Cards.Remove(key);
+            }
+            // A hero the player owns is at the account's level (the client's Character.CopyCharacter).
+            foreach (JObject hero in p.Characters.OfType<JObject>())
+            {
+                hero["level"] = p.Level;
+                hero["xp"] = p.Xp;
             }
             return p.Characters;
         }

@@ -89,7 +89,9 @@ namespace Tests.Battle
             lock (server.State)
             {
                 Assert.Equal(soft + data.SelectedCampaign.CurrencyLose, Account.Soft);
-                Assert.Equal(data.SelectedCampaign.CharacterLoseXP, (int)Account.Characters.OfType<JObject>().First(h => (string)h["gamedata_id"] == "lion")["xp"]);
+                // The hero stays at the account's level and experience, which a loss does not add to.
+                JObject lion = Account.Characters.OfType<JObject>().First(h => (string)h["gamedata_id"] == "lion");
+                Assert.Equal((Account.Level, Account.Xp), ((int)lion["level"], (int)lion["xp"]));
             }
             Assert.True(CampaignManager.Instance.GetNodeStars(0, 1, 100) < 1, "the lost node got stars");
         }

@@ -95,21 +95,24 @@ namespace Tests.Campaign
         }
 
         [Fact]
-        public void AWonNodeGivesTheClientsHeroTheServersLevelAndExperience()
+        public void AWonNodeLevelsTheHeroWithTheAccountAndAReReadKeepsItsLevel()
         {
             LoadChapter(0);
-            // 10 short of the lion's level 2: the node's 20 take it there.
-            lock (server.State) Account.Characters.OfType<JObject>().Single(h => (string)h["gamedata_id"] == "lion")["xp"] = 90;
+            // 10 short of the account's level 2: the node's 10 take it there (and the hero with it).
+            lock (server.State) Account.Xp = 90;
 
             Win("c0_n1", 3);
 
+            (int, int) Server() { lock (server.State) { var hero = Account.Characters.OfType<JObject>().Single(h => (string)h["gamedata_id"] == "lion"); return ((int)hero["level"], (int)hero["xp"]); } }
             Character lion = CharacterManager.Instance.SelectedCharacter;
-            lock (server.State)
-            {
-                JObject hero = Account.Characters.OfType<JObject>().Single(h => (string)h["gamedata_id"] == "lion");
-                Assert.Equal((2, 10), ((int)hero["level"], (int)hero["xp"]));
-                Assert.Equal(((int)hero["level"], (int)hero["xp"]), ((int)lion.Level, (int)lion.XP));
-            }
+            Assert.Equal(2, (int)client.UserStat.Level);
+            Assert.Equal((2, 0), ((int)lion.Level, (int)lion.XP));
+            Assert.Equal((2, 0), Server());
+            // The heroes read again (as after a potion): the same level on both sides.
+            Assert.Null(Await<ResponseError>(done => CharacterManager.Instance.GetCharacters((err, list) => done(err))));
+            lion = CharacterManager.Instance.FindCharacterById("lion");
+            Assert.Equal((2, 0), ((int)lion.Level, (int)lion.XP));
+            Assert.Equal((2, 0), Server());
         }
 
         [Fact]
@@ -250,8 +253,11 @@ namespace Tests.Campaign
         }
 
         [Fact]
-        public void RainbowRoadCarriesAHerosHealthToTheNextWave()
+        public void RainbowRoadCarriesAHerosHealthToTheNextWaveWhereAFallenHeroIsRevivedWithABoughtPotion()
         {
+            Program.RegisterScreens();
+            // The hero select's cards read the game's mode.
+            client.gameObject.AddComponent<GameModeManager>();
             Assert.Null(Await<ResponseError>(done => campaigns.GetOverallProgress((err, list) => done(err))));
             GetRainbowRoadCampaignsResponse road = Await<GetRainbowRoadCampaignsResponse>(done => campaigns.GetEventCampaigns((err, r) => done(r)));
             Assert.True(road.HealthReset, "a new event starts the heroes' health over");
@@ -286,6 +292,31 @@ namespace Tests.Campaign
             Assert.True(select.ReviveLayout.activeSelf);
             Assert.False(select.LoadoutLayout.activeSelf);
             Assert.False(select.NextButton.GetComponent<UnityEngine.UI.Button>().interactable);
+
+            // The revive shows its price; short of gems its buy opens the upsell and takes nothing.
+            int price = (int)ProductsManager.Instance.GetProductById("event_revive_potion").Price;
+            Assert.EndsWith(price.ToString(), select.ReviveActionButtonText.text);
+            SetGems(price - 1);
+            select.OnActionClick();
+            var checkout = UnityEngine.Object.FindObjectOfType<StoreItemInfoController>();
+            checkout.OnClickBuy();
+            Assert.True(WindowsManager.Instance.IsWindowOpen("UI/9.0_Store/9.5.3_Upsell"), "no upsell");
+            lock (server.State)
+                Assert.Equal((price - 1, 0), (Account.Premium, Account.Potions.GetValueOrDefault("revive_potion")));
+            UnityEngine.Object.FindObjectOfType<UpsellPopupController>().Close();
+            checkout.Close();
+
+            // With the gems the potion is bought and used: the hero is back on the road.
+            SetGems(price);
+            select.OnActionClick();
+            UnityEngine.Object.FindObjectsOfType<StoreItemInfoController>().Single(w => w.gameObject.activeInHierarchy).OnClickBuy();
+            Assert.True(Pump(() => select.LoadoutLayout.activeSelf), "the hero was not revived");
+            Assert.False(select.ReviveLayout.activeSelf);
+            Assert.Equal(0, EventBattleUtility.GetCharacterHealthUsed(lion.ID));
+            Assert.Equal(0, InventoryManager.Instance.GetQuantity("revive_potion"));
+            lock (server.State)
+                Assert.Equal((0, 0, 0), (Account.Premium, Account.Potions.GetValueOrDefault("revive_potion"),
+                    (int)Account.Characters.OfType<JObject>().Single(h => (string)h["gamedata_id"] == "lion")["rainbow_used_health"]));
         }
 
         [Fact]
