@@ -212,6 +212,17 @@ namespace Tests.Campaign
         }
 
         [Fact]
+        public void TheReviveOfferShowsThePricesOfAPotionAndOfTheBundle()
+        {
+            Program.RegisterScreens();
+            Assert.Null(Await<ResponseError>(done => ProductsManager.Instance.GetProductsAndPrismShop((err, store) => done(err))));
+            var revive = WindowsManager.Instance.OpenWindow(ConstantsManager.CM.BATTLE_REVIVE_PREFAB, UILayer.POPUP).GetComponent<RevivePopupController>();
+            revive.Init(() => { }, () => { });
+            Assert.Equal("Buy 1 for " + ProductsManager.Instance.GetProductById("revive_potion_1").Price, revive.BuySingleCostText.text);
+            Assert.Equal("Buy 10 for $4.99 USD", revive.BuyBundleCostText.text);
+        }
+
+        [Fact]
         public void TheRainbowRoadsHealthPotionIsBoughtForGemsOnItsPotionSelect()
         {
             Program.RegisterScreens();
