@@ -45,6 +45,8 @@ static partial class Program
         Prefab<StoreController>("ui_bundle/UI/9.0_Store/9.2_Store").PrismCurrency.text = "0";
         Prefab<GemCraftController>("ui_bundle/UI/15.0_Gem_Crafting/15.1_CraftGems");
         Prefab<MailboxController>("ui_bundle/UI/10.0_Mailbox/10_Mailbox");
+        // The stats-up screen that the team level-up's Next opens (its widgets are blank art).
+        Prefab<CharactersStatsUpController>("ui_bundle/UI/1.0_Results/0.6_PlayerStatsUp");
         // The message of the day: its pages' views, pips group and free boxes as blank art; its two arrows, which it hides
         // when the prism shop is its only page.
         var motd = Prefab<DailyMessageController>("ui_bundle/UI/9.0_Store/22.1_MessageOfTheDay");

@@ -95,8 +95,9 @@ namespace Tests.Campaign
         }
 
         [Fact]
-        public void AWonNodeLevelsTheHeroWithTheAccountAndAReReadKeepsItsLevel()
+        public void AWonNodeLevelsEveryOwnedHeroWithTheAccountAndTheStatsUpScreenShowsEachOne()
         {
+            Program.RegisterScreens();
             LoadChapter(0);
             // 10 short of the account's level 2: the node's 10 take it there (and the hero with it).
             lock (server.State) Account.Xp = 90;
@@ -108,6 +109,20 @@ namespace Tests.Campaign
             Assert.Equal(2, (int)client.UserStat.Level);
             Assert.Equal((2, 0), ((int)lion.Level, (int)lion.XP));
             Assert.Equal((2, 0), Server());
+            // The heroes that did not fight follow the account's level too.
+            var owned = CharacterManager.Instance.Characters.Where(c => c.Unlocked).ToList();
+            Assert.True(owned.Count > 1 && Pump(() => owned.All(c => c.Level == 2)), "the other heroes kept the old level");
+            // The team level-up's Next opens the stats-up screen: a widget per owned hero, its level before the win -> now.
+            var levelUp = WindowsManager.Instance.OpenWindow("UI/1.0_Results/0.3_TeamLevelUp", UILayer.POPUP).GetComponent<LevelUpPopupController>();
+            levelUp.Init(2);
+            levelUp.OnClickNext();
+            var statsUp = UnityEngine.Object.FindObjectOfType<CharactersStatsUpController>();
+            Assert.NotNull(statsUp);
+            Player.RunFrames(5);
+            Assert.Equal(owned.Count, ((System.Collections.IList)typeof(CharactersStatsUpController).GetField("_characterStatsWidgets", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(statsUp)).Count);
+            Assert.All(owned, c => Assert.Equal(1, (int)CharacterManager.Instance.PreviousCharacters.Single(p => p.ID == c.ID).Level));
+            statsUp.Close();
+            Assert.True(Pump(() => UnityEngine.Object.FindObjectOfType<CharactersStatsUpController>() == null), "the stats-up screen did not close");
             // The heroes read again (as after a potion): the same level on both sides.
             Assert.Null(Await<ResponseError>(done => CharacterManager.Instance.GetCharacters((err, list) => done(err))));
             lion = CharacterManager.Instance.FindCharacterById("lion");

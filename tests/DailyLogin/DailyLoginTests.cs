@@ -94,7 +94,9 @@ namespace Tests.DailyLogin
             Assert.Equal(drops.Count, Find<TreasureSummaryController>().CellCount());
             Assert.All(drops.GroupBy(d => d.GetID()), drop => Assert.Equal(before[drop.Key] + drop.Sum(d => d.GetQuantity()), Held(drop.Key)));
             Find<TreasureSummaryController>().OnClickContinue();
-            Assert.True(Pump(() => Find<TreasureSummaryController>() == null && !BELNEZA.Keystone.UI.WindowsManager.Instance.Fading()), "the summary did not close");
+            // The claim opened the gacha once: no input blocker is left up, and the player's tap on Back goes through.
+            Assert.True(Pump(() => Find<TreasureSummaryController>() == null && !BELNEZA.Keystone.UI.WindowsManager.Instance.Fading()
+                && !BELNEZA.Keystone.UI.WindowsManager.Instance.BlockingInput), "the summary did not close, or the input stays blocked");
 
             // Opened again (the mailbox's button), the message of the day shows the box's cooldown.
             Find<GlobalTopBarController>().BackButton.onClick.Invoke();

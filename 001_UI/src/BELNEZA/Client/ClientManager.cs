@@ -533,6 +533,11 @@ namespace BELNEZA.Client
             }
             if (res.stat != null)
             {
+                // An owned hero is at the account's level (Character.CopyCharacter): a level-up reads the heroes again.
+                if (UserStat != null && res.stat.Level > UserStat.Level && CharacterManager.Instance != null)
+                {
+                    CharacterManager.Instance.GetCharacters((error, characters) => { });
+                }
                 UserStat = res.stat;
                 if (StatsManager.Instance != null)
                 {

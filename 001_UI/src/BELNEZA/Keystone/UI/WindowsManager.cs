@@ -225,6 +225,9 @@ namespace BELNEZA.Keystone.UI
         internal void CloseWindow(GameObject window)
         {
             ForgetWindow(window);
+            // Off at once (OnDisable runs now): a closed window no longer takes events, e.g. the
+            // rest of the broadcast that closed it.
+            window.SetActive(false);
             Object.Destroy(window);
         }
 
