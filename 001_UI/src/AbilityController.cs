@@ -1283,6 +1283,7 @@ public class AbilityController :
 					if(target == Actor || target.Dead)
 					{
 						atOrigin++;
+						continue;
 					}
 					if((startPosition.transform.position - target.transform.position).magnitude < 0.05f)
 					{
@@ -2240,7 +2241,7 @@ public class AbilityController :
                 continue;
             }
             GameObject asset = info.obj as GameObject;
-            if(asset.GetComponent<AbilityController>() == null)
+            if(asset == null || asset.GetComponent<AbilityController>() == null)
             {
                 continue;
             }
