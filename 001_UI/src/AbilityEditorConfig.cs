@@ -47,6 +47,8 @@ public class AbilityEditorConfig : MonoBehaviour
 
 	private static Dictionary<string, int> mOrderMap;
 
+	private static Dictionary<string, Texture2D> mTextureCache = new Dictionary<string, Texture2D>();
+
 	/// <summary>
 	/// Returns a 2x2 texture filled with the colour for the key, or null for any other key. Keys
 	/// match as exact, case-sensitive strings.
@@ -96,7 +98,12 @@ public class AbilityEditorConfig : MonoBehaviour
 	/// </summary>
 	public static void BeginBackgroundColor(string id, AbilityEditorConfig config)
 	{
-		Texture2D texture = config.GetTexture(id);
+		Texture2D texture;
+		if (!mTextureCache.TryGetValue(id, out texture) || texture == null)
+		{
+			texture = config.GetTexture(id);
+			mTextureCache[id] = texture;
+		}
 
 		GUIStyle backgroundStyle = new GUIStyle("box");
 		// For an id that GetTexture does not know, texture is null and the box draws with no
