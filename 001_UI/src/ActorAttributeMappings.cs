@@ -458,6 +458,16 @@ public static class ActorAttributeMappings
 			num = (int)((SafeInt)num2 - actor.MeleeDamageReduction);
 			actor.MeleeDamageReduction = num2;
 			break;
+		case "thrn":
+			num2 = Mathf.Clamp(ActorAttributeMappings.CalcUsingModType((int)actor.Thorns, amount, modType), 0, 2147483647);
+			num = (int)((SafeInt)num2 - actor.Thorns);
+			actor.Thorns = num2;
+			break;
+		case "init":
+			num2 = Mathf.Clamp(ActorAttributeMappings.CalcUsingModType((int)actor.Initiative, amount, modType), 0, 2147483647);
+			num = (int)((SafeInt)num2 - actor.Initiative);
+			actor.Initiative = num2;
+			break;
 		case "critdmg":
 			num2 = Mathf.Clamp(ActorAttributeMappings.CalcUsingModType((int)actor.CriticalDamage, amount, modType), 0, 2147483647);
 			num = (int)((SafeInt)num2 - actor.CriticalDamage);
