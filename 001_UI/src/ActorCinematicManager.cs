@@ -15,8 +15,11 @@ public class ActorCinematicManager : MonoBehaviour {
 		/// Hides the renderers of the actor, and stores it in the _hidden list to be revealed after
 		/// </summary>
 		public void Hide() {
-			// Clearing first means a second Hide without a Show forgets the earlier set, so only
-			// renderers still enabled now get restored later.
+			// A second Hide without a Show keeps the earlier set, so the renderers hidden first
+			// get restored later.
+			if (_hidden.Count > 0) {
+				return;
+			}
 			_hidden.Clear();
 
 			Target.PropController.enabled = false;
