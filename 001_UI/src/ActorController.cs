@@ -1948,12 +1948,13 @@ public class ActorController : MonoBehaviour, IConditional, IAbilityListener
 		dmg = Mathf.Clamp( dmg - Shield, 0, int.MaxValue );
 		int remDmg = Mathf.Clamp( ( Health - dmg ), 0, int.MaxValue );
 		
+		int prevHealth = Health;
 		Shield = remShield;
 		Health = remDmg;
 		
 		if( dmg > 0 )
 		{
-			ActorEventArgs args = new ActorEventArgs( ActorEvents.DAMAGED, Mathf.Clamp( Health - remDmg, 0, MaxHealth ) )
+			ActorEventArgs args = new ActorEventArgs( ActorEvents.DAMAGED, Mathf.Clamp( prevHealth - remDmg, 0, MaxHealth ) )
 			{
 				OutputInfo = outputInfo
 			};
@@ -2730,7 +2731,7 @@ public class ActorController : MonoBehaviour, IConditional, IAbilityListener
 			{
 				// When a player actor is the target, it is selected at half the delay, so the
 				// choice shows before the attack.
-				if( actionTarget.OwnerID == "player" )
+				if( actionTarget != null && actionTarget.OwnerID == "player" )
 				{
 					GameplayUtility.Delay( this, activateDelay * 0.5f, selectTarg );
 				}
