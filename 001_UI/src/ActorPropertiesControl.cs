@@ -89,7 +89,9 @@ public class ActorPropertiesControl : MonoBehaviour, IBattleActorListener {
 
             Property.Activate(output, Source, Target);
 
-            output.ActivatedExternally();
+            if(output != null) {
+                output.ActivatedExternally();
+            }
 
             // Only afflict one time per hit
             if(output != null && output.SuccessfulHit) {
@@ -280,7 +282,7 @@ public class ActorPropertiesControl : MonoBehaviour, IBattleActorListener {
         // Every active instance with the same ID gets a fresh expiry from its own duration and the
         // target's current turn, before the stack limit is checked. This refresh does not go
         // through hazards.
-        if(e.ResetPrevious && outputInfo.SuccessfulHit)
+        if(e.ResetPrevious && outputInfo != null && outputInfo.SuccessfulHit)
         {
             List<ActiveProperty> pts = new List<ActiveProperty>(_activeProperties.Keys);
             foreach(ActiveProperty at in pts)
@@ -557,7 +559,7 @@ public class ActorPropertiesControl : MonoBehaviour, IBattleActorListener {
             {
                 continue;
             }
-            RemoveProperty(e.Property);
+            RemoveProperty(e);
         }
         State = ControlStates.IDLE;
         if(cb != null) {
