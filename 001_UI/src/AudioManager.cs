@@ -270,7 +270,7 @@ public class AudioManager : MonoBehaviour
     public void ForceStopMusic()
     {
         StopMusic();
-        if (musicInstance != null)
+        if (musicInstance != null && musicInstance.GetComponent<AudioJukebox>().m_CurrentAudioEvent != null)
         {
 			musicInstance.GetComponent<AudioJukebox>().m_CurrentAudioEvent.name = string.Empty;
         }
@@ -287,7 +287,7 @@ public class AudioManager : MonoBehaviour
     public void ForceStopAmbience()
     {
         StopAmbience();
-        if (ambientInstance != null)
+        if (ambientInstance != null && ambientInstance.GetComponent<AudioJukebox>().m_CurrentAudioEvent != null)
         {
             ambientInstance.GetComponent<AudioJukebox>().m_CurrentAudioEvent.name = string.Empty;
         }
