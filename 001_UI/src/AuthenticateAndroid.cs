@@ -100,7 +100,7 @@ public class AuthenticateAndroid : AuthenticationManager
                        });
 
                        // This runs right away and does not wait for achievements or stats to load.
-                       callback(true);
+                       callback(err == null);
                    }, 0);
                }
            }
