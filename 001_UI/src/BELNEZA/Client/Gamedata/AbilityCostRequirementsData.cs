@@ -57,7 +57,7 @@ namespace BELNEZA.Client.Gamedata
             }
         }
         /// <summary>
-        /// Every cap starts at 20. A -1 essence at item index i sets the cap to i - 1, and the last
+        /// Every cap starts at 20. A -1 essence at item index i sets the cap to i - 1, and the first
         /// such row wins; e.g. -1 first at index 16 gives a cap of 15. This depends on Items being
         /// in level order.
         /// </summary>
@@ -69,7 +69,7 @@ namespace BELNEZA.Client.Gamedata
             MaxLevelEpic = 20;
             MaxLevelLegendary = 20;
 
-            for (int i = 0; i < Items.Count; i++)
+            for (int i = Items.Count - 1; i >= 0; i--)
             {
                 if (Items[i].RequiredEssenceCommon == -1)
                     MaxLevelCommon = i - 1;
