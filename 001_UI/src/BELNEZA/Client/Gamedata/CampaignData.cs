@@ -248,6 +248,7 @@ namespace BELNEZA.Client.Gamedata
         {
             // Any bronze drop counts as a one-time drop. Silver, gold and featured items are not
             // checked.
+            if (GuaranteedBronze == null) return false;
             for (int i = 0; i < GuaranteedBronze.Count; i++)
             {
                 if (GuaranteedBronze[i].Key.Equals(id)) return true;
@@ -284,7 +285,8 @@ namespace BELNEZA.Client.Gamedata
 
         public void SearchUniqueItems(List<GamedataKeyValueStringInteger> items, List<string> uniqueList)
         {
-            // The drop list must not be null.
+            // A null drop list adds nothing.
+            if (items == null) return;
             foreach(GamedataKeyValueStringInteger itemData in items)
             {
                 if(!uniqueList.Contains(itemData.Key))
