@@ -109,8 +109,8 @@ namespace BELNEZA.Client.Gamedata
 			int count = 0;
 			for(int i = 0; i < this.Items.Count; i++)
 			{
-                // A null PreReqID would throw here, so every node needs a non-null prereq string.
-                if(this.Items[i] != null && this.Items[i].PreReqID.Equals(campaignData.ID))
+                // Nodes with a null PreReqID rely on no other node and are skipped.
+                if(this.Items[i] != null && this.Items[i].PreReqID != null && this.Items[i].PreReqID.Equals(campaignData.ID))
 				{
                     count++;
 				}
