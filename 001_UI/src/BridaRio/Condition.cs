@@ -310,9 +310,9 @@ namespace BridaRio
 		}
 
 		/// <summary>
-		/// BOOL is true only for exactly "true", which is case-sensitive. FLOAT, PERCENTAGE and INT
-		/// use Convert with the current culture: null yields 0 and malformed text throws
-		/// FormatException.
+		/// BOOL is true only for exactly "true", which is case-sensitive. FLOAT and PERCENTAGE use
+		/// Convert with the invariant culture, INT with the current culture: null yields 0 and
+		/// malformed text throws FormatException.
 		/// </summary>
 		public void ConvertStringToValues(string s, Variables.ComparisonTypes comparisonType)
 		{	
@@ -331,11 +331,11 @@ namespace BridaRio
 						break;
 
 			   case Variables.ComparisonTypes.FLOAT:
-			        this.FloatValue = System.Convert.ToSingle(s);
+			        this.FloatValue = System.Convert.ToSingle(s, System.Globalization.CultureInfo.InvariantCulture);
 					break;
 
 			   case Variables.ComparisonTypes.PERCENTAGE:
-					this.PercentageValue = System.Convert.ToSingle(s);
+					this.PercentageValue = System.Convert.ToSingle(s, System.Globalization.CultureInfo.InvariantCulture);
 					break;
 
 			   case Variables.ComparisonTypes.INT:

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using Newtonsoft.Json;
 
 namespace BELNEZA.Client.Gamedata
@@ -358,9 +359,9 @@ namespace BELNEZA.Client.Gamedata
             }
             string valueString = data.Value;
             float result = defaultValue;
-            // Parses with the current culture, so a decimal comma or point depends on the device
+            // Parses with the invariant culture, so a decimal point is expected whatever the device
             // locale.
-            if (!float.TryParse(valueString, out result))
+            if (!float.TryParse(valueString, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out result))
             {
                 result = defaultValue;
             }
@@ -376,9 +377,9 @@ namespace BELNEZA.Client.Gamedata
             }
             string valueString = data.Value;
             double result = defaultValue;
-            // Same culture-dependent parsing as the float version; missing or bad values give
+            // Same invariant-culture parsing as the float version; missing or bad values give
             // defaultValue.
-            if (!double.TryParse(valueString, out result))
+            if (!double.TryParse(valueString, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out result))
             {
                 result = defaultValue;
             }
