@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using BELNEZA.Client;
@@ -210,6 +211,21 @@ namespace Tests.Client
             Assert.True(Pump(() => called));
             Assert.Null(error);
             Assert.Equal("Dorothy#" + server.State.Player.Tag, client.User.Nickname);
+        }
+
+        [Fact]
+        public void AGetOverHttpCarriesItsBodyInTheQueryEvenWithAFieldLeftNull()
+        {
+            LogIn();
+            Setup.ForceHTTP = true;
+            List<BELNEZA.Client.Model.Campaign> nodes = null;
+            bool called = false;
+            // The body's potions list is left null, as the campaign map leaves it.
+            client.CampaignService.GetNodes(new CampaignInfo { Chapter = 0, Difficulty = 1 }, (err, res) => { called = true; nodes = res; });
+
+            Assert.True(Pump(() => called), "the request never came back");
+            Assert.Equal(0, nodes.Single().Chapter);
+            Assert.NotEmpty(nodes.Single().Nodes);
         }
 
         [Fact]

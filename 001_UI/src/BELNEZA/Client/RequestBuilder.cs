@@ -298,8 +298,8 @@ namespace BELNEZA.Client
             {
                 methodHTTP = BestHTTP.HTTPMethods.Delete;
             }
-            // GET bodies become query parameters from the body's top-level JSON fields. Values are
-            // appended without URL encoding, and a null field value throws at ToString.
+            // GET bodies become query parameters from the body's top-level JSON fields. Keys and
+            // values are URL encoded; a null field value becomes an empty value.
             if (_method == GET && _body != null)
             {
                 var data = JsonConvert.SerializeObject(_body);
@@ -314,7 +314,8 @@ namespace BELNEZA.Client
                     {
                         uri = uri + "&";
                     }
-                    uri = uri + kvp.Key + "=" + kvp.Value.ToString();
+                    var value = kvp.Value is Newtonsoft.Json.Linq.JContainer ? ((Newtonsoft.Json.Linq.JContainer)kvp.Value).ToString(Formatting.None) : Convert.ToString(kvp.Value);
+                    uri = uri + Uri.EscapeDataString(kvp.Key) + "=" + Uri.EscapeDataString(value);
                 }
             }
             var request = new BestHTTP.HTTPRequest(
@@ -411,10 +412,24 @@ namespace BELNEZA.Client
                 done = true;
                 callback(ResponseError.TimedOut(), null);
             };
-            // The error and disconnect handlers are removed only when an ack arrives. After a
-            // timeout-by-disconnect, they stay registered.
+            // The error and disconnect handlers are removed when an ack arrives or the timeout
+            // fires. After a timeout-by-disconnect, they stay registered.
             this._client.Socket.On(SocketIOEventTypes.Error, socketErrorCallback);
             this._client.Socket.On(SocketIOEventTypes.Disconnect, socketErrorCallback);
+            EasyTimer.SetTimeout(() =>
+            {
+                MainThreadManager.Instance.QueueEvent(() =>
+                {
+                    if (done)
+                    {
+                        return;
+                    }
+                    done = true;
+                    this._client.Socket.Off(SocketIOEventTypes.Error, socketErrorCallback);
+                    this._client.Socket.Off(SocketIOEventTypes.Disconnect, socketErrorCallback);
+                    callback(ResponseError.TimedOut(), null);
+                });
+            }, _timeoutMs);
             this._client.Socket.Emit(this._path, delegate (Socket socket, Packet packet, object[] args) 
             {
                 if (done)
