@@ -53,7 +53,7 @@ namespace UI
 					};
 					Alert.Show(config);
 				}
-				else
+				else if (msg != null)
 				{
 					// Updates the shared message object in place, so the list that holds it shows
 					// the new status the next time this cell is rebuilt.

@@ -263,7 +263,7 @@ namespace BELNEZA.Client.Service
 
                     // A missing result is reported as success with a null message, so callers must
                     // handle both arguments being null.
-                    if(res == null || res.result == null){
+                    if(res == null || res.result == null || res.result.Message == null){
                         callback.Invoke(null, null);
                         return;
                     }
@@ -344,7 +344,9 @@ namespace BELNEZA.Client.Service
 
                     // The chat is updated before analytics, so the request appears even if no
                     // owned item matches.
-                    ChatManager.Instance.UpdateMessage(res.result.Message, false);
+                    if(res.result.Message != null){
+                        ChatManager.Instance.UpdateMessage(res.result.Message, false);
+                    }
 
                     // Analytics
                     Companion comp = CharacterManager.Instance.FindOwnedCompanionById(itemId);
@@ -440,9 +442,11 @@ namespace BELNEZA.Client.Service
                             AnalyticsManager.Instance.ReportInventoryEvent(inventoryInfo);
                         }
                     }
-                    // This runs even when Message is null; the null is also what the callback
-                    // receives.
-                    ChatManager.Instance.UpdateMessage(res.result.Message, false);
+                    // The chat is updated only when Message is set; a null is still what the
+                    // callback receives.
+                    if(res.result.Message != null){
+                        ChatManager.Instance.UpdateMessage(res.result.Message, false);
+                    }
 
                     callback.Invoke(null, res.result.Message);
                 });
