@@ -171,10 +171,12 @@ namespace BELNEZA.Client.Service
 				.Post<OZResponseWrapper<MatchFoundResponse>>(
 					delegate(ResponseError err, OZResponseWrapper<MatchFoundResponse> res)
 					{
-						// On error the callback is not invoked, so the caller waits with no
+						// On error the stored callback is invoked with the error and no
 						// result.
 						if (err != null)
 						{
+							if (_cb != null)
+								_cb(null, err);
 							return;
 						}
 
@@ -200,6 +202,8 @@ namespace BELNEZA.Client.Service
 					{
 						if (err != null)
 						{
+							if (_cb != null)
+								_cb(null, err);
 							return;
 						}
 
@@ -273,6 +277,8 @@ namespace BELNEZA.Client.Service
 		/// <param name="callback">Callback.</param>
 		public void SendMatchForfeit(int stars, Action<ResponseError, PVPMatchCompleteResponse> callback)
 		{
+			_forfeit = true;
+
 			var body = new Dictionary<string, string>();
 			body["match_id"] = _matchID;
 
@@ -618,7 +624,7 @@ namespace BELNEZA.Client.Service
 			if (_matchID != null) return;
 
 			//Set isReady on async
-			if (IsAsync == true || IsTrainerMatch == true) {
+			if (response.IsAsync == true || response.isTrainer == true) {
 				_isReady = true;
 			}
 
