@@ -43,6 +43,12 @@ namespace BELNEZA.FTE
 
 		private Vector3 _currentPosition = Vector3.zero;
 		private string _idPrefix;
+		private bool _canvasAdded;
+		private bool _rayCasterAdded;
+		private bool _prevOverrideSorting;
+		private int _prevSortingOrder;
+		private Action _onEquipped;
+		private GameObject _fingerDrag;
 
 		private void Start()
 		{
@@ -111,6 +117,7 @@ namespace BELNEZA.FTE
 					}
 
 					WindowsManager.Instance.AddToCanvas(fingerDrag, UILayer.SCREEN);
+					_fingerDrag = fingerDrag;
 
 					Action onEvent = null;
 
@@ -119,11 +126,13 @@ namespace BELNEZA.FTE
 					{
 						GameObject.Destroy(fingerDrag);
 						GameEventsManager.Instance.UnregisterListener("FTE_ABILITY_EQUIPPED", onEvent);
+						_onEquipped = null;
 
 						OnAction();
 					};
 
 					GameEventsManager.Instance.RegisterListener("FTE_ABILITY_EQUIPPED", onEvent);
+					_onEquipped = onEvent;
 				}
 				else
 				{
@@ -136,6 +145,7 @@ namespace BELNEZA.FTE
 						if(_canvas == null)
 						{
 							_canvas = gameObject.AddComponent<Canvas>();
+							_canvasAdded = true;
 						}
 
 						_rayCaster = GetComponent<UnityEngine.UI.GraphicRaycaster>();
@@ -143,6 +153,7 @@ namespace BELNEZA.FTE
 						if(_rayCaster == null)
 						{
 							_rayCaster = gameObject.AddComponent<UnityEngine.UI.GraphicRaycaster>();
+							_rayCasterAdded = true;
 						}
 					}
 				}
@@ -178,7 +189,11 @@ namespace BELNEZA.FTE
 				if(_canvas == null)
 				{
 					_canvas = gameObject.AddComponent<Canvas>();
+					_canvasAdded = true;
 				}
+
+				_prevOverrideSorting = _canvas.overrideSorting;
+				_prevSortingOrder = _canvas.sortingOrder;
 
 				// Order 3 lifts the target over the dimmer; the arrow uses 5 to stay above the
 				// target.
@@ -190,6 +205,7 @@ namespace BELNEZA.FTE
 				if(_rayCaster == null)
 				{
 					_rayCaster = gameObject.AddComponent<UnityEngine.UI.GraphicRaycaster>();
+					_rayCasterAdded = true;
 				}
 			}
 
@@ -287,9 +303,9 @@ namespace BELNEZA.FTE
 		{
 			if(_button != null)
 			{
-				// A disabled world button does not advance the step, and its listener stays
-				// registered.
-				if(WorldObject && !_button.interactable)
+				// A disabled world button (other than a dragged card) does not advance the step,
+				// and its listener stays registered.
+				if(WorldObject && !_button.interactable && GetComponent<AbilityBase>() == null)
 				{
 					return;
 				}
@@ -319,9 +335,10 @@ namespace BELNEZA.FTE
 				Destroy(_mask);
 			}
 
-			if(_rayCaster != null)
+			if(_rayCaster != null && _rayCasterAdded)
 			{
 				Destroy(_rayCaster);
+				_rayCasterAdded = false;
 			}
 
 			if(_arrowCanvas != null)
@@ -331,7 +348,16 @@ namespace BELNEZA.FTE
 
 			if(_canvas != null)
 			{
-				Destroy(_canvas);
+				if(_canvasAdded)
+				{
+					Destroy(_canvas);
+					_canvasAdded = false;
+				}
+				else if(_data.ShowMask)
+				{
+					_canvas.overrideSorting = _prevOverrideSorting;
+					_canvas.sortingOrder = _prevSortingOrder;
+				}
 			}
 
 			// Called last so the manager sees the overlay already removed.
@@ -345,6 +371,27 @@ namespace BELNEZA.FTE
 			if(_arrow != null)
 			{
 				Destroy(_arrow);
+			}
+
+			if(_mask != null)
+			{
+				Destroy(_mask);
+			}
+
+			if(_fingerDrag != null)
+			{
+				Destroy(_fingerDrag);
+			}
+
+			if(_onEquipped != null)
+			{
+				GameEventsManager.Instance.UnregisterListener("FTE_ABILITY_EQUIPPED", _onEquipped);
+				_onEquipped = null;
+			}
+
+			if(_button == null && _data != null)
+			{
+				FtueManager.Instance.UnregisterScreenAction(OnAction);
 			}
 
 			if(_canvasGroup != null)

@@ -363,8 +363,12 @@ namespace BELNEZA.FTE
 
         public void UnregisterScreenAction(System.Action onTouched = null)
         {
-            // The argument is ignored, and whatever callback is set gets cleared.
-            _touchCallback = null;
+            // With an argument, only that callback is cleared; without one, whatever callback is
+            // set gets cleared.
+            if (onTouched == null || onTouched == _touchCallback)
+            {
+                _touchCallback = null;
+            }
         }
 
         /// <summary>
