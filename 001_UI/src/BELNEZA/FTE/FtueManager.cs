@@ -44,6 +44,9 @@ namespace BELNEZA.FTE
 
         private string _currentFTESequence;
 
+        private string _gameEventId;
+        private System.Action _gameEventListener;
+
         private System.Collections.Generic.List<Client.Gamedata.CampaignData> _quests;
         private Client.Gamedata.CampaignData _campaignData;
 
@@ -266,6 +269,7 @@ namespace BELNEZA.FTE
         /// </summary>
         public void StartFTE(string id)
         {
+            ClearGameEventListener();
             if (_battleEventTrigger != BattleManager.BattleManagerEvents.NONE)
             {
                 _battleEventTrigger = BattleManager.BattleManagerEvents.NONE;
@@ -300,6 +304,7 @@ namespace BELNEZA.FTE
                 _ftueSteps.Clear();
             }
             _touchCallback = null;
+            ClearGameEventListener();
             if (_componentDict != null)
             {
                 _componentDict.Clear();
@@ -341,8 +346,8 @@ namespace BELNEZA.FTE
             if (!string.IsNullOrEmpty(_waitForComponent) &&
                 _waitForComponent.Equals(id))
             {
-                CheckSteps();
                 _waitForComponent = string.Empty;
+                CheckSteps();
             }
         }
 
@@ -497,10 +502,13 @@ namespace BELNEZA.FTE
                     onEvent = () =>
                     {
                         BELNEZA.Events.GameEventsManager.Instance.UnregisterListener(eventId, onEvent);
+                        _gameEventListener = null;
                         CheckSteps();
                     };
 
                     BELNEZA.Events.GameEventsManager.Instance.RegisterListener(step.event_id, onEvent);
+                    _gameEventId = eventId;
+                    _gameEventListener = onEvent;
                 }
                 // While an event is awaited, the tutorial overlay and the dialogue are hidden.
                 WindowsManager.Instance.TriggerTutorial(false);
@@ -525,6 +533,15 @@ namespace BELNEZA.FTE
 
         private void LogFTEFunnelEvent()
         {
+        }
+
+        private void ClearGameEventListener()
+        {
+            if (_gameEventListener != null)
+            {
+                BELNEZA.Events.GameEventsManager.Instance.UnregisterListener(_gameEventId, _gameEventListener);
+                _gameEventListener = null;
+            }
         }
 
         /// <summary>
@@ -613,8 +630,8 @@ namespace BELNEZA.FTE
                         string componentId = step.ComponentIDs[i];
                         if (_componentDict.ContainsKey(componentId))
                         {
-                            StartStep(componentId);
                             _waitForComponent = string.Empty;
+                            StartStep(componentId);
                             break;
                         }
                         else if (i == step.ComponentIDs.Count - 1)
@@ -663,7 +680,6 @@ namespace BELNEZA.FTE
                 {
 
                 });
-                StartStepComponent(step, componentId, showDialog);
                 _dialogController.SetUpTapAction(() =>
                 {
                     if (_touchCallback != null)
@@ -675,6 +691,7 @@ namespace BELNEZA.FTE
                          AdvanceStep();
                     }
                 });
+                StartStepComponent(step, componentId, showDialog);
             }
             else if (_dialogController != null)
             {
