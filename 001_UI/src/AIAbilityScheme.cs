@@ -199,8 +199,10 @@ public class AIAbilityScheme : AISchemeBase
                         percentage = Mathf.Clamp(percentage, 0, 100);
 
                         // The cast truncates toward zero, so fractional curve output is dropped
-                        // before summing.
-                        int curveResult = (int)(p.Curve.Evaluate(percentage) + float.Epsilon);
+                        // before summing; output within float tolerance of a whole number is taken
+                        // as that whole number.
+                        float curveValue = p.Curve.Evaluate(percentage);
+                        int curveResult = Mathf.Approximately(curveValue, Mathf.Round(curveValue)) ? Mathf.RoundToInt(curveValue) : (int)curveValue;
                         sum += curveResult;
                     }
 

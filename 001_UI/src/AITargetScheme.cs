@@ -204,7 +204,8 @@ public class AITargetScheme : AISchemeBase
             // Every attribute is clamped to 0-100 before evaluating the curve, so curves only need
             // to cover that range.
             percentage = Mathf.Clamp(percentage, 0, 100);
-            int curveResult = (int)(set.Curve.Evaluate(percentage) + float.Epsilon);
+            float curveValue = set.Curve.Evaluate(percentage);
+            int curveResult = Mathf.Approximately(curveValue, Mathf.Round(curveValue)) ? Mathf.RoundToInt(curveValue) : (int)curveValue;
             sum += curveResult;
             numSets += 1;
         }

@@ -38,9 +38,11 @@ namespace BELNEZA.Keystone.DynamicAI
 		
 		public int Evaluate(int n)
 		{
-			// The cast truncates toward zero, so 2.7 becomes 2; the epsilon only moves values
-			// sitting just below a whole number.
-			return (int)(Evaluate((float)n) + float.Epsilon);
+			// The cast truncates toward zero, so 2.7 becomes 2; values within float tolerance
+			// of a whole number are taken as that whole number.
+			float value = Evaluate((float)n);
+			float nearest = Mathf.Round(value);
+			return Mathf.Approximately(value, nearest) ? (int)nearest : (int)value;
 		}
 	}
 }
