@@ -74,8 +74,8 @@ public class BookAbilitiesLayoutController : BookLayoutBaseController {
 
 		if (loadLastPage)
 		{
-			// With no abilities _maxPages is 0, so this sets the section to -1.
-			this._currentSection = _maxPages - 1;
+			// With no abilities _maxPages is 0, so the section stays at 0.
+			this._currentSection = Math.Max(0, _maxPages - 1);
 		}
 
 		LoadSection();
@@ -249,9 +249,9 @@ public class BookAbilitiesLayoutController : BookLayoutBaseController {
     /// </summary>
 	private void InternalChangePage(Action onReady)
 	{
-		// Cards are built once and then reused; after that UpdateCards only rebinds them, so the
-		// card count stays at the count of the first page built.
-		if (this._cards.Count > 0)
+		// Cards are reused once a full page of slots exists; until then they are rebuilt so the
+		// card count can grow to a full page.
+		if (this._cards.Count >= this.CardsPerPage * 2)
 		{
 			this.UpdateCards();
 		}
@@ -287,12 +287,12 @@ public class BookAbilitiesLayoutController : BookLayoutBaseController {
     /// </summary>
 	private void CreateCards()
 	{
-		// Destroys the old card objects but does not empty _cards, so new cards are added after
-		// the old entries.
+		// Destroys the old card objects and empties _cards before new cards are added.
 		foreach (AbilityCardDraggableController current in this._cards)
 		{
             GameObject.Destroy(current.gameObject);
         }
+		this._cards.Clear();
         
 		int num = this._currentSection * (this.CardsPerPage * 2);
 		// Indexes below num2 go to the left page and the rest to the right page.
