@@ -162,9 +162,12 @@ public class BookAchievementsLayoutController : BookLayoutBaseController, IScrol
 					CharacterManager.Instance.StoreCurrentCharacters();
 					CharacterManager.Instance.StoreOldTeamConfig();
 
+					Achievement claimedAchievement = _selectedAchievement;
+					AchievementData claimedData = _selected;
+
 					// The throbber is hidden on both paths. On error nothing else runs, so the
 					// entry stays unclaimed and can be tried again.
-					ClientManager.Instance.AchievementService.ClaimAchievement(_selectedAchievement, (err) =>
+					ClientManager.Instance.AchievementService.ClaimAchievement(claimedAchievement, (err) =>
 					{
 						WindowsManager.HideThrobber("default_throbber");
 
@@ -175,26 +178,26 @@ public class BookAchievementsLayoutController : BookLayoutBaseController, IScrol
 
 						// The ID is cleared from all three quest notification types, since the
 						// entry may belong to any of them.
-						NotificationsManager.Instance.RemoveNotification(NotificationType.QUESTS, _selectedAchievement.ID);
-						NotificationsManager.Instance.RemoveNotification(NotificationType.DAILY_QUESTS, _selectedAchievement.ID);
-						NotificationsManager.Instance.RemoveNotification(NotificationType.STORY_QUESTS, _selectedAchievement.ID);
+						NotificationsManager.Instance.RemoveNotification(NotificationType.QUESTS, claimedAchievement.ID);
+						NotificationsManager.Instance.RemoveNotification(NotificationType.DAILY_QUESTS, claimedAchievement.ID);
+						NotificationsManager.Instance.RemoveNotification(NotificationType.STORY_QUESTS, claimedAchievement.ID);
 
 						AudioManager.Instance.PlayFromAudioBank("ui_fx_might_flash");
 
 						// One flying effect per reward, chosen by its consumable type. Types
 						// without their own effect use the generic one.
-						for (int i = 0; i < _selected.Rewards.Count; i++)
+						for (int i = 0; i < claimedData.Rewards.Count; i++)
 						{
-							if (_selected.Rewards[i].ConsumableType() == Consumables.Types.SoftCurrency)
+							if (claimedData.Rewards[i].ConsumableType() == Consumables.Types.SoftCurrency)
 							{
 								FXUIManager.Instance.PlayFlyingFX(FXFlyingType.ESSENCE, FXOrigin);
 							}
-							else if (_selected.Rewards[i].ConsumableType() == Consumables.Types.HardCurrency)
+							else if (claimedData.Rewards[i].ConsumableType() == Consumables.Types.HardCurrency)
 							{
 								FXUIManager.Instance.PlayFlyingFX(FXFlyingType.EMERALDS, FXOrigin);
 
 							}
-							else if (_selected.Rewards[i].ConsumableType() == Consumables.Types.TeamXP)
+							else if (claimedData.Rewards[i].ConsumableType() == Consumables.Types.TeamXP)
 							{
 								FXUIManager.Instance.PlayFlyingFX(FXFlyingType.PLAYER_XP, FXOrigin);
 							}
@@ -205,7 +208,7 @@ public class BookAchievementsLayoutController : BookLayoutBaseController, IScrol
 						}
 						// Rewards are applied locally after the effects start, so the level read
 						// below already includes any team XP gained.
-						Consumables.UpdateClientWithDrops(_selected.Rewards, "claim_achievement");
+						Consumables.UpdateClientWithDrops(claimedData.Rewards, "claim_achievement");
 
 						//check for team level up
 						if ((int)ClientManager.Instance.UserStat.Level > prevTeamLvl)
@@ -215,13 +218,15 @@ public class BookAchievementsLayoutController : BookLayoutBaseController, IScrol
 							luCtrl.Init((int)ClientManager.Instance.UserStat.Level, null);
 						}
 
-						GoButton.SetState(ButtonState.DISABLED);
+						if (_selectedAchievement == claimedAchievement)
+						{
+							GoButton.SetState(ButtonState.DISABLED);
+						}
 
-						// The callback reads _selectedAchievement and _selected when it runs, not
-						// when the claim was sent. If another row is selected meanwhile, that row
-						// is the one marked and rewarded here.
-						_selectedAchievement.Claimed = true;
-						_hudController.QuestClaimed(_selectedAchievement);
+						// The callback uses the achievement and data captured when the claim was
+						// sent, so selecting another row meanwhile does not change what is marked.
+						claimedAchievement.Claimed = true;
+						_hudController.QuestClaimed(claimedAchievement);
 					});
 				}
 			}
