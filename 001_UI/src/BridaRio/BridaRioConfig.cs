@@ -38,6 +38,8 @@ namespace BridaRio
         {
             var texture = config.GetTexture(id);
             GUILayout.BeginVertical(new GUIStyle(GUI.skin.box) { normal = { background = texture } });
+            if (texture != null)
+                DestroyImmediate(texture);
         }
 
         public static void EndBackgroundColor()
