@@ -223,13 +223,14 @@ namespace BridaRio
 		        // Every focus entity must pass; an empty focus list leaves this false.
 		        bool hasPassed = false;
 
+		        List<IConditional> focusConditionals = conditionals;
 		        if (condition.FocusOrigin != ConditionFocusTypes.CONDITIONAL_IMMEDIATE_TARGETS)
 		        {
-		            conditionals = GetFocusConditionals(conditional, condition.FocusOrigin, condition.FocusCoreType,
+		            focusConditionals = GetFocusConditionals(conditional, condition.FocusOrigin, condition.FocusCoreType,
 		                source);
 		        }
 
-		        foreach (IConditional c in conditionals)
+		        foreach (IConditional c in focusConditionals)
 		        {	      
 		            hasPassed = condition.Check(c);
 		            if (!hasPassed)
@@ -238,9 +239,9 @@ namespace BridaRio
 		            }
 		        }
 
-		        // hasPassed already includes ExpectedOutcome through Check. With ExpectedOutcome
-		        // false, a condition counts as met here only when Check returned false.
-		        bool shouldPass = condition.ExpectedOutcome;
+		        // hasPassed already includes ExpectedOutcome through Check, so a condition
+		        // counts as met here when Check returned true.
+		        bool shouldPass = true;
 		        switch (logicType)
 		        {
 		            case LogicTypes.AND:
