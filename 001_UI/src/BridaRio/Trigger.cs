@@ -180,8 +180,12 @@ namespace BridaRio
 					if (initiator != SearchUpwards(this.Source, GameplayCommon.CoreTypes.ACTOR))
 					{
 					    // Set whenever an actor event comes from an actor other than the one above
-					    // Source. This method never clears it.
+					    // Source. Cleared when the event comes from that actor.
 					    CounterAction = true;
+					}
+					else
+					{
+					    CounterAction = false;
 					}
 
 					if (actor == null)
