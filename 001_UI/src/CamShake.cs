@@ -49,10 +49,11 @@ public class CamShake : MonoBehaviour
         while (timer < duration)
         {
             var r           = Random.insideUnitSphere;
-            // Each axis is scaled by Target.forward, so an axis where forward is zero never
-            // shakes. With decay 0.9, amp falls to about 0.35 of its start after 10 frames.
-            _currentShake   = new Vector3(r.x * ShakeStrength.x * Target.forward.x, r.y * ShakeStrength.y * Target.forward.y, r.z * ShakeStrength.z * Target.forward.z) * amp;
-            _lastShake = _currentShake;
+            // Each axis is scaled by ShakeStrength. With decay 0.9, amp falls to about 0.35
+            // of its start after 10 frames.
+            var shake       = new Vector3(r.x * ShakeStrength.x, r.y * ShakeStrength.y, r.z * ShakeStrength.z) * amp;
+            _currentShake   = shake - _lastShake;
+            _lastShake = shake;
             timer   += Time.deltaTime;   // time.deltatime is 0 if we're paused, we might need realtimesincestartup to handle that case
             amp     = Mathf.Clamp(amp * decay, 0f, int.MaxValue);
             yield return null;
@@ -60,6 +61,7 @@ public class CamShake : MonoBehaviour
 
         _currentShake = Vector3.zero;
         Target.position = Target.position - _lastShake;
+        _lastShake = Vector3.zero;
     }
 
     private void OnDestroy()
