@@ -349,9 +349,13 @@ public class CampaignManager : ClientListener {
 			Campaign incomingChapter = result.Items[i];
 			if(_campaignMap.ContainsKey(incomingChapter.Chapter)) {
 				// Copies into the existing object instead of replacing it, so references held
-				// elsewhere (such as _currentChapter) see the new stars. Assumes the difficulty
-				// already exists under this chapter.
-				_campaignMap[incomingChapter.Chapter][incomingChapter.Difficulty].CopyCampaign(incomingChapter);
+				// elsewhere (such as _currentChapter) see the new stars. A difficulty not yet
+				// under this chapter is added as it arrives.
+				if(!_campaignMap[incomingChapter.Chapter].ContainsKey(incomingChapter.Difficulty)) {
+					_campaignMap[incomingChapter.Chapter][incomingChapter.Difficulty] = incomingChapter;
+				} else {
+					_campaignMap[incomingChapter.Chapter][incomingChapter.Difficulty].CopyCampaign(incomingChapter);
+				}
 				// Check to see if we've unlocked the rainbow event
 				if (incomingChapter.Chapter == GamedataManager.Instance.Gamedata.Constants.GetIntConstant("max_chapters_available", 0))
 				{
@@ -492,7 +496,9 @@ public class CampaignManager : ClientListener {
 
 			// The last campaign in the response becomes current, so the order the server returns
 			// matters here.
-			_currentChapter = campaigns[campaigns.Count-1];
+			if(campaigns.Count > 0) {
+				_currentChapter = campaigns[campaigns.Count-1];
+			}
 			callback(null, response);
 		});	
 	}
