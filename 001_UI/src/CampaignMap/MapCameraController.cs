@@ -257,13 +257,12 @@ namespace CampaignMap {
 
 		private void CalculateCorners() {
 			RectTransform rt = MapCanvas.GetComponent<RectTransform>();
-			Vector3 p = MapCanvas.transform.position;
 
 			//Calculate the bottom left corner
-			Vector3 bl = new Vector3(p.x - rt.rect.width / 2, p.z - rt.rect.height / 2, p.y);
+			Vector3 bl = new Vector3(-rt.rect.width / 2, -rt.rect.height / 2, 0f);
 			_mapBottomLeft = MapCanvas.transform.TransformPoint(bl);
 			//Calculate the top right corner
-			Vector3 tr = new Vector3(p.x + rt.rect.width / 2, p.z + rt.rect.height / 2, p.y);
+			Vector3 tr = new Vector3(rt.rect.width / 2, rt.rect.height / 2, 0f);
 			_mapTopRight = MapCanvas.transform.TransformPoint(tr);
 		}
 
@@ -274,6 +273,7 @@ namespace CampaignMap {
 		/// </summary>
 		private void CalculateLimits() {
 			RefreshDistance();
+			_hFOV = _camera.HorizontalFieldOfView();
 			if (_obtuseAngle) {
 				//Camera side 1 angle. This is from the camera to the plane
 				float side1Angle = (_camera.fieldOfView / 2.0f) - (90f - _camera.transform.rotation.eulerAngles.x);
