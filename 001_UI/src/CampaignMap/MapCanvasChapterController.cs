@@ -15,8 +15,10 @@ namespace CampaignMap
 			_mapController = mapController;
 			CampaignManager.Instance.GetNodesForChapterAndDifficulty(config.ChapterToLoad, config.DifficultyToLoad,
 				(BELNEZA.Client.ResponseError err, BELNEZA.Client.Model.Campaign callback) => {
-					// On error the chapter is never built and onComplete is never invoked.
+					// On error the chapter is never built; the error is logged and the world map opens instead.
 					if (err != null) {
+						Debug.LogError("Failed to get campaign nodes for chapter " + config.ChapterToLoad + ": " + err);
+						_mapController.LoadWorldMap(onComplete);
 						return;
 					}
 
