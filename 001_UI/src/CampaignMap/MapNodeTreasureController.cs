@@ -44,7 +44,7 @@ namespace CampaignMap
                 return;
             }
 
-			// Throbber stays up until OnRewardReveal hides it.
+			// Throbber stays up until OnRewardReveal hides it, or until an error or an empty reward hides it.
 			WindowsManager.ShowThrobber("default_throbber", true);
 
             _waitingReveal = true;
@@ -64,6 +64,9 @@ namespace CampaignMap
             {
                 if (err != null)
                 {
+                    WindowsManager.HideThrobber("default_throbber", true);
+                    GlobalTopBarController.ToggleTopBar(true, true);
+                    _waitingReveal = false;
                     return;
                 }
 
@@ -73,6 +76,7 @@ namespace CampaignMap
                 if (consumables.Count == 0)
                 {
                     Debug.LogError("No treasures from campaign!");
+                    WindowsManager.HideThrobber("default_throbber", true);
                     _waitingReveal = false;
                     _pathsController.RefreshNodes(CampaignManager.Instance.CurrentChapter, _campaignData, null);
                     GlobalTopBarController.ToggleTopBar(true, true);
