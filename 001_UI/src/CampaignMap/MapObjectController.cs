@@ -41,6 +41,7 @@ namespace CampaignMap
         public void ToggleAvailability(bool available)
         {
             _locked = !available;
+            Available = available;
 
             NameObject.SetActive(available);
             LockObject.SetActive(!available);
