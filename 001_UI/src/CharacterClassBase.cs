@@ -239,7 +239,10 @@ public class CharacterClassBase : MonoBehaviour, IBattleActorListener
     /// </summary>
     public void OnDestroy()
     {
-        Target.UnregisterActorEventHandlers(this);
+        if (Target != null)
+        {
+            Target.UnregisterActorEventHandlers(this);
+        }
         ActorController.OnAnyActorEvent -= OtherActorEvent;
     }
 }
