@@ -60,11 +60,14 @@ public class ChatManager : MonoBehaviour
 
         // The guild id is stored before the request, so a later call for the same guild is treated
         // as already connected once the response arrives.
-        _guildId = ClientManager.Instance.UserStat.GuildId.ToString();
+        _guildId = ClientManager.Instance.UserStat.GuildId;
         if (string.IsNullOrEmpty(_guildId))
         {
-            // With no guild this returns with _connecting still true, so every later Connect takes
-            // the early exit until _connecting is reset.
+            // With no guild the request is skipped, the pending flag is cleared and the callback
+            // still runs.
+            _connecting = false;
+            if (onConnect != null)
+                onConnect();
             return;
         }
 
