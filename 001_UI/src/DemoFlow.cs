@@ -59,6 +59,10 @@ public class DemoFlow : MonoBehaviour {
         CharacterManager.Instance.SelectCharacterById( _selectedCharacter );
 
         BattleData battle = _selectedCampaign.GetBattle();
+        if ( battle == null ) {
+            Debug.LogError( "Could not find battle for selected demo campaign!" );
+            return;
+        }
 
         string levelId = null;
         if ( battle != null )
