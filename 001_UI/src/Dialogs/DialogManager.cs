@@ -58,12 +58,20 @@ namespace Dialogs
 			{
 				_manualClose = manualClose;
 
-				_previousSleepSetting = Screen.sleepTimeout;
+				bool alreadyShown = _dialogController != null && _container != null;
+
+				if(!alreadyShown)
+				{
+					_previousSleepSetting = Screen.sleepTimeout;
+				}
 				Screen.sleepTimeout = SleepTimeout.SystemSetting;
 
 				WindowsManager.Instance.ForceToggleLayers(false, UILayer.DIALOGUE);
 
-				_originalSortOrder = WindowsManager.Instance.CanvasSortOrder;
+				if(!alreadyShown)
+				{
+					_originalSortOrder = WindowsManager.Instance.CanvasSortOrder;
+				}
 				WindowsManager.Instance.CanvasSortOrder = 0;
 
 				if(_dialogController == null || _container == null)
