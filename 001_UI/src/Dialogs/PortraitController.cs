@@ -309,11 +309,13 @@ namespace Dialogs
 
         /// <summary>
         /// Compares the part before the first underscore, e.g. "Hero_Angry" and "Hero_Happy" both
-        /// give "Hero". A name with no underscore makes IndexOf return -1 and Substring throw.
+        /// give "Hero". A name with no underscore is compared whole.
         /// </summary>
         private bool CheckSameCharacter(string a, string b)
         {
-            return a.Substring(0, a.IndexOf('_')) == b.Substring(0, b.IndexOf('_'));
+            int ia = a.IndexOf('_');
+            int ib = b.IndexOf('_');
+            return (ia < 0 ? a : a.Substring(0, ia)) == (ib < 0 ? b : b.Substring(0, ib));
         }
 
         /// <summary>
@@ -325,13 +327,14 @@ namespace Dialogs
             _crossFadeClone = GameObject.Instantiate(gameObject);
             _crossFadeClone.transform.SetParent(transform.parent, false);
             PortraitController controller = _crossFadeClone.GetComponent<PortraitController>();
+            GameObject clone = _crossFadeClone;
 
             int animsComplete = 0;
             controller.FadeOut(() =>
             {
                 animsComplete ++;
 
-                Destroy(_crossFadeClone);
+                Destroy(clone);
             });
 
             SetCharacter(character);
@@ -352,7 +355,10 @@ namespace Dialogs
                 onComplete();
             }
 
-            _crossFadeClone = null;
+            if(_crossFadeClone == clone)
+            {
+                _crossFadeClone = null;
+            }
             CharacterName = character;
         }
     }
