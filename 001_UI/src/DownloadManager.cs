@@ -76,10 +76,10 @@
                 yield return www.Send();        
 
                 // Debug any download errors
-                if (www.isNetworkError)
+                if (www.isNetworkError || www.isHttpError)
                 {        
 
-	                // Only network errors are caught here; other failed responses go on to
+	                // Network and HTTP errors are caught here; only successful responses go on to
 	                // GetContent.
 	                Debug.LogError("Error in www for image: " + www.error + ", " + imageId);
                     if (onSpriteDownloaded != null)
@@ -153,7 +153,7 @@
             yield return www.Send();        
 
             // Debug any download errors
-            if (www.isNetworkError)
+            if (www.isNetworkError || www.isHttpError)
             {        
 
 	            Debug.LogError("Error in www for image: " + www.error + ", " + imageId);

@@ -38,6 +38,7 @@ namespace UnityEngine.Networking
         public long responseCode { get; private set; }
         public string error { get; private set; }
         public bool isNetworkError { get; private set; }
+        public bool isHttpError => responseCode >= 400;
 
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
