@@ -106,6 +106,8 @@ public class ECActionSet : FXMessageListener
     {
       if (!CheckDependency())
         return;
+      if (EC == null)
+        return;
 
       // EC supplies only a name for lookup; the effect is attached to ECTarget. Persistent effects
       // loop until stopped elsewhere.
