@@ -286,7 +286,7 @@ public class EmoteAIController : MonoBehaviour, IBattleManagerListener
         }
     }
 
-    public void OnDestoy()
+    public void OnDestroy()
     {
         if (BattleManager.Instance == null)
             return;
