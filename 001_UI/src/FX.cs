@@ -167,9 +167,9 @@ public class FX: FXBase
 	{
 		for(int i=0; i<fxTrackList.Count; ++i) {
 			if(fxTrackList[i].PrefabInstance!=null) {
-				// The scale is divided, not multiplied: a scale of 2 halves the stored transform
+				// The scale is multiplied: a scale of 2 doubles the stored transform
 				// scale.
-				fxTrackList[i].transformInfo.scale /= scale;
+				fxTrackList[i].transformInfo.scale *= scale;
 			}
 		}
 	}
