@@ -26,7 +26,9 @@ public class FXAnimationTrack : FXTrack
         if (PrefabInstance) {
             _anim = PrefabInstance.GetComponent<Animation>();
             _anim.playAutomatically = false;            
-            _anim.clip.wrapMode = WrapMode.ClampForever;
+            if (_anim.clip != null) {
+                _anim.clip.wrapMode = WrapMode.ClampForever;
+            }
 			_anim.cullingType = AnimationCullingType.AlwaysAnimate;
                      
             Renderer[] rens = PrefabInstance.GetComponentsInChildren<Renderer>(true);
