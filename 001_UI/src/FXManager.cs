@@ -385,9 +385,8 @@ public class FXManager : MonoBehaviour
     public IEnumerator PreloadFXAsync(string id, BELNEZA.AssetManager.AssetStorage assetStorage = BELNEZA.AssetManager.AssetStorage.PERMANENT)
     {
         string assetId = "fx_bundle/EC/" + id + ".prefab";
-        // done starts as true, so the wait loop below ends at once instead of waiting for the
-        // callback.
-        bool done = true;
+        // done starts as false, so the wait loop below runs until the callback has finished.
+        bool done = false;
 
         // Inside the callback, the audio lookup only checks whether each sound is loaded and never
         // loads it.
@@ -487,9 +486,8 @@ public class FXManager : MonoBehaviour
                 fx.SerializeIn(id);
                 fx.InitializeAssets();
                 activeFX.Add(fx);
-                // The callback is given the prefab asset, not the instance that was created and
-                // registered.
-                loadedCallback(fxObj);
+                // The callback is given the instance that was created and registered.
+                loadedCallback(go);
                 return;
             }
             loadedCallback(null);
