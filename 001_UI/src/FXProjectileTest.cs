@@ -261,7 +261,8 @@ public class FXProjectileTest : MonoBehaviour
 						if(srcFX != null)
 						{
 							Move move = srcFX as Move;
-							move.FireHitEvent(hitData);
+							if(move)
+								move.FireHitEvent(hitData);
 						}
 					}
 					
