@@ -145,12 +145,12 @@ public class FXSpawnProjectileEvent : FXEvent
 		fxProj.srcFX = parentTrack.parentContainer;
 		
 		//Represents the actual target
-		Vector3 targetPos = hitData.target.transform.position;
+		Vector3 targetPos = ( secondary ? hitData.secondaryTargetList[secondaryIndex] : hitData.target ).transform.position;
 		
 		//If the target bone is on the ground, project it down
 		if( parentTrack.transformInfo.attachmentBone == "Object_Root" )
 		{
-			Ray ray = new Ray( hitData.target.transform.position , Vector3.down );
+			Ray ray = new Ray( targetPos , Vector3.down );
 			
 			float rayDist = 0;
 			// A target at (2, 3, 5) lands at (2, 0, 5); below y = 0 the ray misses and the
@@ -191,7 +191,7 @@ public class FXSpawnProjectileEvent : FXEvent
 		{
 			// Same mirrored offset, relative to the impacting object, while targetPos may be the
 			// projected ground point.
-			targetPos += (targetPos - impactingObject.transform.TransformPoint( TargetOffset ));
+			targetPos += (impactingObject.transform.position - impactingObject.transform.TransformPoint( TargetOffset ));
 		}
 		
 		//Target area actually represents the impact bone
@@ -204,6 +204,10 @@ public class FXSpawnProjectileEvent : FXEvent
 			case ImpactBone.TARGET:
 				//not good that I have to use this magic string here
 				targetObject = BELNEZA.Keystone.Utils.FindGameObject( "target", impactingObject );
+				if( targetObject == null )
+				{
+					return;
+				}
 				actualImpactPos = targetObject.transform.position;
 			break;
 			case ImpactBone.FX_ROOT:
@@ -217,8 +221,8 @@ public class FXSpawnProjectileEvent : FXEvent
 			break;
 		}
 		
-		// The impact transform comes from the last bone lookup above, not from actualImpactPos.
-		Transform impactTransform = targetObject.transform;
+		// The impact transform comes from the last bone lookup above, or the impacting object when none was found, not from actualImpactPos.
+		Transform impactTransform = targetObject != null ? targetObject.transform : impactingObject.transform;
 		
 		
 		// Without a parent object on the track, projectiles start at the world origin.
