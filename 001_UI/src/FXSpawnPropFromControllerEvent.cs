@@ -40,6 +40,12 @@ public class FXSpawnPropFromControllerEvent : FXEvent
 				}
 				
 				GameObject projectileInstance = FXPropManager.Instance.RegisterProp( prop, propId );
+				
+				if( projectileInstance == null )
+				{
+					return;
+				}
+				
 				FXTransform projectileTransform = projectileInstance.GetComponent<FXTransform>();
 				
 				if( projectileTransform == null )
