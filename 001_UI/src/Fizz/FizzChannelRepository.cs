@@ -30,9 +30,13 @@ namespace Fizz
             if (!_channels.ContainsKey(entity.Id))
             {
                 _channels.Add(entity.Id, entity);
-                // Replaces the channel's messages with the latest 5; the error argument is not
-                // checked.
+                // Replaces the channel's messages with the latest 5; on an error they are kept.
                 fizzClient.Chat.QueryLatest(entity.Id, 5, (IList<FizzChannelMessage> msgs, FizzException ex) => {
+                    if (ex != null)
+                    {
+                        Debug.LogError("FizzChannelRepository QueryLatest failed for " + entity.Id + ": " + ex);
+                        return;
+                    }
                     entity.Reset();
                     entity.AddMessages(msgs);
                 });
@@ -82,6 +86,11 @@ namespace Fizz
                 foreach (var pair in _channels)
                 {
                     fizzClient.Chat.QueryLatest(pair.Key, 5, (IList<FizzChannelMessage> msgs, FizzException ex) => {
+                        if (ex != null)
+                        {
+                            Debug.LogError("FizzChannelRepository QueryLatest failed for " + pair.Key + ": " + ex);
+                            return;
+                        }
                         (pair.Value as FizzChannel).Reset();
                         (pair.Value as FizzChannel).AddMessages(msgs);
                     });
