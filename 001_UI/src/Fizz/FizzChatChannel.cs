@@ -9,14 +9,13 @@ using BELNEZA.Client;
 namespace Fizz
 {
     /// <summary>
-    /// Orders message ids ascending for the SortedList. The difference is cast to int, so ids more
-    /// than int range apart can compare in the wrong order.
+    /// Orders message ids ascending for the SortedList.
     /// </summary>
     class FizzChannelMessageComparer : IComparer<long>
     {
         public int Compare(long lhs, long rhs)
         {
-            return (int)(lhs - rhs);
+            return lhs.CompareTo(rhs);
         }
     }
 
