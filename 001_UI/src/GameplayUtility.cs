@@ -1595,7 +1595,7 @@ public static class GameplayUtility
 
 
                         if(pc != null){
-                            val = GetPropertyPreviewValue(ac, pc).OutputPower;
+                            val = GetPropertyPreviewValue(ac, pc, true, false).OutputPower;
                         }
                     }
                 }
@@ -1661,7 +1661,7 @@ public static class GameplayUtility
 
                             }
 
-                            val = Mathf.Abs(CalculateAbilityPowerGrowth(pc, ac, null, factor));
+                            val = Mathf.Abs(CalculateAbilityPowerGrowth(pc, ac, new Ability(){ Id = abilityID, Level = level }, factor));
                         }
                     }
                 }
@@ -1906,6 +1906,8 @@ public static class GameplayUtility
                 }
             }
         }
+
+        info.OutputPower = IntPercentMod(info.OutputPower, modifier);
 
         return info;
     }
