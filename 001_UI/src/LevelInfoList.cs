@@ -237,7 +237,7 @@ public class LevelInfoList : MonoBehaviour {
 	/// Any ownerID other than "player" reads the opponent flag.
 	/// </summary>
 	public bool HasRunIntro(string ownerID, string lvl) {
-		LevelInfo info = Instance.GetLevel(lvl);
+		LevelInfo info = Instance.GetLevel(lvl) ?? new LevelInfo();
 		if (ownerID == "player") {
 			return info.PlayerHasRunIntro;
 		} else {
@@ -246,7 +246,7 @@ public class LevelInfoList : MonoBehaviour {
 	}
 
 	public bool HasRunOutro(string ownerID, string lvl) {
-		LevelInfo info = Instance.GetLevel(lvl);
+		LevelInfo info = Instance.GetLevel(lvl) ?? new LevelInfo();
 		if (ownerID == "player") {
 			return info.PlayerHasRunOutro;
 		} else {
@@ -278,7 +278,7 @@ public class LevelInfoList : MonoBehaviour {
 		if (this != Instance)
 			return;
 
-		if (Instance.GetLevel (levelName) != null) {
+		if (Instance.levelInfoList.ContainsKey (levelName) && Instance.levelInfoList [levelName] != null) {
 			StartCoroutine (KickOffMusic (levelName));
 		} else if (AudioManager.Instance) {
 			AudioManager.Instance.StopMusic ();
