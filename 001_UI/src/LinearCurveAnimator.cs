@@ -68,13 +68,12 @@ public class LinearCurveAnimator : MonoBehaviour
         {
             if (translationCurve.length > 0)
             {
-                // The timer is fed to the curve as is, so the curve is sampled over 0 to
-                // translation_time rather than 0 to 1.
-                transform.position = Vector3.Lerp(startPosition, endPosition, translationCurve.Evaluate(translation_timer / 1f));
-                // Dividing by translation_time and then comparing against translation_time means
-                // one full pass takes translation_time squared seconds, e.g. 2 seconds of timer
-                // range at 0.5 per second takes 4 seconds.
-                translation_timer += Time.deltaTime / (translation_time) * translation_direction;
+                // The timer runs from 0 to translation_time and is divided by it, so the curve
+                // is sampled over 0 to 1.
+                transform.position = Vector3.Lerp(startPosition, endPosition, translationCurve.Evaluate(translation_timer / translation_time));
+                // The timer advances in seconds and is compared against translation_time, so
+                // one full pass takes translation_time seconds.
+                translation_timer += Time.deltaTime * translation_direction;
 
 
                 // Wrapping runs after the position is applied, so a frame that overshoots shows
@@ -129,15 +128,15 @@ public class LinearCurveAnimator : MonoBehaviour
 
                 // Each axis is lerped on its own, so 0 to 270 degrees turns the long way rather
                 // than the shorter 90.
-                float t = rotationCurve.Evaluate(rotation_timer / 1f);
+                float t = rotationCurve.Evaluate(rotation_timer / rotation_time);
                 transform.localRotation = Quaternion.Euler(new Vector3(
                     Mathf.Lerp(startRotation.x, endRotation.x, t),
                     Mathf.Lerp(startRotation.y, endRotation.y, t),
                     Mathf.Lerp(startRotation.z, endRotation.z, t)));
 
-                // The rotation timer follows the same squared-time rule as translation, with
+                // The rotation timer follows the same rule as translation, with
                 // rotation_time.
-                rotation_timer += Time.deltaTime / (rotation_time) * rotation_direction;
+                rotation_timer += Time.deltaTime * rotation_direction;
 
                 // Translation and rotation share loopMode but keep their own timer and direction,
                 // so they can drift apart if their times differ.
