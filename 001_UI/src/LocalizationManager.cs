@@ -335,18 +335,17 @@ public class LocalizationManager : MonoBehaviour
             // for each item ID. so we need to go 2 level here.
             JToken tokenSelect = jobjLoc.SelectToken("items");
 
-            // Each child is one item; entries without a description or id fail outside the caught
-            // FormatException.
+            // Each child is one item; entries without a description or id are skipped.
             foreach (var child in tokenSelect.Children())
             {
                 try
                 {
                     string text = child.SelectToken("description").Value<string>();
                     string id = child.SelectToken("id").Value<string>();
-                    // A duplicate id throws from Dictionary.Add.
+                    // A duplicate id throws from Dictionary.Add and is skipped.
                     loc.Add(id, text);
                 }
-                catch (FormatException)
+                catch (Exception)
                 {
                 }
             }
