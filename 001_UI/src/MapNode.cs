@@ -35,15 +35,18 @@ public class MapNode : MonoBehaviour {
 	}
 
     /// <summary>
-    /// Because currState is never set to INITIALIZED, a cycle of connections recurses without end.
+    /// currState is set to INITIALIZED before recursing, so a cycle of connections visits each node once.
     /// </summary>
     public void InitNode()
     {
         if(currState == STATE.UNINITIALIZED)
+        {
+            currState = STATE.INITIALIZED;
             foreach(MapNode x in connections)
             {
                 x.InitNode();
             }
+        }
         
     }
 
