@@ -208,9 +208,9 @@ public class MaterialProperties
         result._SpecularColor = LerpIfEnabled(_SpecularColor, destination._SpecularColor, amount, destination.b_SpecularColor);
 
         result.FRESNEL_ON = LerpIfEnabled(FRESNEL_ON, destination.FRESNEL_ON, amount, destination.bFRESNEL_ON);
-        // Fresnel intensity is blended with amount squared, so at amount 0.5 it moves only 25% of
+        // Fresnel intensity is blended with amount, so at amount 0.5 it moves 50% of
         // the way.
-        result._FresnelIntensity = LerpIfEnabled(_FresnelIntensity, destination._FresnelIntensity, amount * amount, destination.b_FresnelIntensity);
+        result._FresnelIntensity = LerpIfEnabled(_FresnelIntensity, destination._FresnelIntensity, amount, destination.b_FresnelIntensity);
         result._FresnelPower = LerpIfEnabled(_FresnelPower, destination._FresnelPower, amount, destination.b_FresnelPower);
         destination._FresnelColor = destination._FresnelGradient.Evaluate(time);
         result._FresnelColor = LerpIfEnabled(_FresnelColor, destination._FresnelColor, amount, destination.b_FresnelColor);
