@@ -300,9 +300,8 @@ public class OutputData
         }
 
         Activated = true;
-        // Controller.Ability is used without a null check, yet the constructor allows it to be
-        // null.
-        Target.PropertiesControl.AddProperty(this, Controller, Controller.Ability.Actor);
+        // Controller.Ability may be null, as the constructor allows; the source actor is used then.
+        Target.PropertiesControl.AddProperty(this, Controller, Controller.Ability != null ? Controller.Ability.Actor : Source);
     }
 
     /// <summary>
