@@ -613,8 +613,8 @@ public class OutputManager : MonoBehaviour
         {
             get
             {
-                // Only the single character after the first '(' is parsed, so "(12,-1)..." gives
-                // 1, and a non-digit gives 0.
+                // The characters between the first '(' and the following ',' are parsed, so
+                // "(12,-1)..." gives 12, and a non-number gives 0.
                 int paid = 0;
                 if (string.IsNullOrEmpty(ActionID))
                 {
@@ -632,7 +632,8 @@ public class OutputManager : MonoBehaviour
                     return paid;
                 }
 
-                string strnum = ActionID.Substring(st + 1, 1);
+                int en = ActionID.IndexOf(',', st + 1);
+                string strnum = en == -1 ? ActionID.Substring(st + 1, 1) : ActionID.Substring(st + 1, en - st - 1);
                 if (string.IsNullOrEmpty(strnum))
                 {
                     return paid;

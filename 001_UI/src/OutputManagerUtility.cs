@@ -19,8 +19,8 @@ public static class OutputManagerUtility
     public static string FormatActionID(int uniqueOwnerIndex, string sourceType, string source, int activationCount, int primaryID = 0, int secondaryID = -1)
     {
         // The layout is "(primary,secondary)" followed by type, source, owner index, "_" and
-        // count, such as "(1,-1)(PR)Name4_0". The accessors on OutputAction read only one digit
-        // back from the parentheses.
+        // count, such as "(1,-1)(PR)Name4_0". OutputAction reads the whole primary number back
+        // from the parentheses, and only one digit of the secondary.
         StringBuilder builder = new StringBuilder(100);
         builder.Append("(");
         builder.Append(primaryID);
