@@ -60,8 +60,9 @@ public class PVPMode : GameMode
         {
             if (err != null)
             {
-                // On error, loading never clears and the wait loop below never ends, so the switch
-                // stays stuck on the loading view.
+                // On error, loading is still cleared so the wait loop below ends and the switch
+                // does not stay on the loading view.
+                loading = false;
                 return;
             }
 
