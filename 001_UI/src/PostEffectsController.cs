@@ -292,8 +292,8 @@ public class PostEffectsController : PostEffectsBase
 				enableDistortion = false;
 			}
 			else {
-				// After the Release in OnRenderImage, IsCreated is false again, so these settings
-				// are reapplied and the texture is re-created before every shadow render.
+				// After a Release in OnRenderImage, IsCreated is false again, so these settings
+				// are reapplied and the texture is re-created before the next shadow render.
 				if (!shadowTexture.IsCreated ()) {
 					shadowTexture.wrapMode = TextureWrapMode.Clamp;
 					shadowTexture.useMipMap = false;
@@ -337,9 +337,9 @@ public class PostEffectsController : PostEffectsBase
             return;
 		}
 
-		// Freed after each frame's final blit; OnPreRender re-creates it before the next frame
+		// Freed while shadows are off; OnPreRender re-creates it before the next frame that
 		// draws into it.
-		if (enableShadows) {
+		if (!enableShadows) {
 			if (shadowTexture)
 				shadowTexture.Release ();
 		}
