@@ -422,7 +422,7 @@ public class ProductsManager : MonoBehaviour
 		{
 			CatalogData catalogData = list[i].GetCatalogData();
 			// Matches on the catalog's own ID, so one pack ID can return several catalog entries.
-			if (catalogData.ID == id)
+			if (catalogData != null && catalogData.ID == id)
 			{
 				list2.Add(catalogData);
 			}
@@ -1093,7 +1093,7 @@ public class ProductsManager : MonoBehaviour
 		_tapdaqRequestProductId = productID;
 		if (showTapJoyOfferWall)
 		{
-			if (placement.IsContentReady())
+			if (placement != null && placement.IsContentReady())
 			{
 				placement.ShowContent();
 			}
