@@ -819,6 +819,7 @@ public class PropertyController : ITriggerListener, IRenderable, IConditional, I
         p.EventType = propertyEvent;
         p.Source = this;
         p.Target = target;
+        p.TotalApplied = totalApplied;
         Post(p);
     }
 
