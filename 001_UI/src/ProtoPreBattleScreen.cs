@@ -349,14 +349,17 @@ public class ProtoPreBattleScreen : MonoBehaviour
 
     /// <summary>
     /// Order matters: the map controller is disabled and the camera restored while the loading view
-    /// hides the screen, then the map is destroyed and the state reset once it fades back in. Needs
-    /// _mapCanvas to be non-null when the fade-out finishes.
+    /// hides the screen, then the map is destroyed and the state reset once it fades back in. The
+    /// map controller step is skipped when _mapCanvas is null.
     /// </summary>
     public void BackToAbility()
     {
         WindowsManager.Instance.FadeOutToLoadingView(() =>
         {
-            _mapCanvas.GetComponentInChildren<CampaignMap.MapCanvasController>().Disable();
+            if (_mapCanvas != null)
+            {
+                _mapCanvas.GetComponentInChildren<CampaignMap.MapCanvasController>().Disable();
+            }
 
 
             if (_mainCamera != null)
