@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Newtonsoft.Json;
 using BELNEZA.Keystone;
 
@@ -26,7 +27,7 @@ public class SafeFloatJsonConverter : JsonConverter
             return null;
         }
 
-        float f = float.Parse(reader.Value.ToString());
+        float f = float.Parse(Convert.ToString(reader.Value, CultureInfo.InvariantCulture), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture);
 
         return new SafeFloat(f);
     }
