@@ -322,8 +322,8 @@ public class SelectorMenu : MonoBehaviour {
 					(currentServer == SelectedServer.PROD && !Setup.isPointingToGreenEnv) ?
 					"X" : " ");
 				// These buttons change the flag and the pref but do not call PlayerPrefs.Save or
-				// SetURI. The URI is refreshed later, by QUICK START or by re-selecting a server,
-				// and the pref is flushed by the next Save call.
+				// SetURI. The URI is refreshed later, by Play, AUTOMATE, QUICK START or by
+				// re-selecting a server, and the pref is flushed by the next Save call.
 				if (GUILayout.Button(envChoice, GUILayout.Height(heightMod / 2))) {
 					Setup.isPointingToGreenEnv = false;
 					PlayerPrefs.SetInt(ENV_PREF, 0);
@@ -344,8 +344,8 @@ public class SelectorMenu : MonoBehaviour {
 			(Setup.inactiveEnvironment) ?
 			"X" : " ");
 		// Changing this toggle does not re-apply the server URI. The label below reads
-		// GetServerURI freshly, but ClientManager keeps its previous URI until a server button or
-		// QUICK START is pressed.
+		// GetServerURI freshly, but ClientManager keeps its previous URI until a server button,
+		// Play, AUTOMATE or QUICK START is pressed.
 		if (GUILayout.Button(choice, GUILayout.Height(heightMod)))
 		{
 			ToggleInactive();
@@ -373,9 +373,10 @@ public class SelectorMenu : MonoBehaviour {
 		GUILayout.FlexibleSpace();
 
 		GUI.backgroundColor = Color.green;
-		// Play saves the selections but does not call SetURI. It relies on the URI already set in
-		// Start or by the last server click.
+		// Play re-applies the URI so that environment or inactive changes made since the last
+		// server click take effect, then saves the selections.
 		if (GUILayout.Button("Play!", GUILayout.Height(heightMod))) {
+			ClientManager.SetURI(GetServerURI(currentServer));
             Setup.useOldHub = false;
             Setup.DebugUser = _username;
 			SaveCurrentSelections();
@@ -421,6 +422,7 @@ public class SelectorMenu : MonoBehaviour {
 		GUI.backgroundColor = Color.white;
 
 		if (GUILayout.Button("AUTOMATE", GUILayout.Height(heightMod))) {
+			ClientManager.SetURI(GetServerURI(currentServer));
 			StartAutomation();
 		}
 
