@@ -45,7 +45,7 @@ public class ShiftPosition : ShiftBase
                 return;
             }
             
-            if (ConvertToScreenSpace)
+            if (ConvertToScreenSpace || !UseLocalPositionAsStart)
             {
                 transform.position = Vector3.Lerp(_from, _to, Progress);
             }
