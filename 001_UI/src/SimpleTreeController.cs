@@ -226,12 +226,14 @@ public class SimpleTreeController : SimpleActorController {
             return;
         }
         TriggerPurchase();
-        // With no drops in the response the throbber is not hidden here.
+        // With no drops in the response the throbber is hidden right away.
         if (response.Drops != null && response.Drops.Count > 0) {
             int quantity = response.Drops[0].Quantity;
             UI.TextCalloutWidgetController.ShowTextCallout(string.Format(LocalizationManager.Instance.Localize("ID_EMERALD_CALLOUT"), quantity.ToString()), () => {
                 BELNEZA.Keystone.UI.WindowsManager.HideThrobber("default_throbber", true);
             });
+        } else {
+            BELNEZA.Keystone.UI.WindowsManager.HideThrobber("default_throbber", true);
         }
     }
 }
