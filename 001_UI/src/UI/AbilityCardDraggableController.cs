@@ -163,8 +163,9 @@ namespace UI
         void IEndDragHandler.OnEndDrag(PointerEventData eventData)
         {
             // This runs the same check as OnBeginDrag. If the card became equipped or input was
-            // disabled mid-drag, this returns early and the input block is never lifted.
-            if (!CanBeDragged())
+            // disabled mid-drag, the drop is skipped but the drag is still cleaned up.
+            bool canDrop = CanBeDragged();
+            if (!canDrop && _cardBeingDragged == null)
             {
                 return;
             }
@@ -178,7 +179,10 @@ namespace UI
                     dragPosition = _cardBeingDragged.transform.position;
                 }
                 // Releases at Vector3.zero when no drag object exists.
-                _layoutController.OnCardReleased(this.gameObject, dragPosition, _iCardData);
+                if (canDrop)
+                {
+                    _layoutController.OnCardReleased(this.gameObject, dragPosition, _iCardData);
+                }
             }
 
             if (_DragObject != null)
