@@ -1068,7 +1068,7 @@ namespace UI
 				}
 			}
 			
-			if (_infoPopup != null)
+			if (_infoPopup != null && !_infoPopup.Equals(null))
 			{
 				_infoPopup.UpdateStatus();
 			}
@@ -1093,7 +1093,7 @@ namespace UI
 				}
 			}
 			
-			if (_infoPopup != null)
+			if (_infoPopup != null && !_infoPopup.Equals(null))
 			{
 				_infoPopup.UpdateStatus();
 			}
@@ -1110,7 +1110,7 @@ namespace UI
 				StartCoroutine(this.ShowCallouts(a));
 			}
 			
-			if (_infoPopup != null)
+			if (_infoPopup != null && !_infoPopup.Equals(null))
 			{
 				_infoPopup.UpdateStatus();
 			}
