@@ -138,7 +138,8 @@ namespace UI
                 GameplayCommon.PropertyTypes propertyType = outputInfo.Data.PropertyType;
                 // A MODIFY on "hp" is re-typed by sign. Positive shows as HEAL, zero or negative
                 // as AILMENT. Only the local propertyType changes; Data.PropertyType keeps its
-                // value, which GetCalloutText and the dodge branch still read.
+                // value, which the dodge branch still reads. The HEAL and AILMENT cases pass the
+                // re-typed value to GetCalloutText.
                 if (propertyType == GameplayCommon.PropertyTypes.MODIFY && outputInfo.Data.TID == "hp")
                 {
                     if (outputInfo.OutputValue > 0)
@@ -243,7 +244,7 @@ namespace UI
                             CalloutInfo healInfo = new CalloutInfo();
                             healInfo.InfoType = InfoTypes.HEAL;
                             healInfo.PropertyID = outputInfo.Data.ID;
-                            healInfo.CalloutText = GetCalloutText(outputInfo);
+                            healInfo.CalloutText = GetCalloutText(outputInfo, propertyType);
                             calloutInfo.InfoType = InfoTypes.HEAL;
                             calloutInfo.QuickCallout = true;
                             calloutInfo.CalloutText = Mathf.Abs(outputInfo.OutputValue).ToString();
