@@ -407,9 +407,10 @@ namespace UI
 
             CampaignManager.Instance.Raid(_campaignData, delegate (ResponseError err, CampaignCompletedResponse res)
             {
-                // On error the callback returns early, so the throbber stays visible.
+                // On error the callback hides the throbber and returns early.
                 if(err != null)
                 {
+                    WindowsManager.HideThrobber("default_throbber", true);
                     return;
                 }
                 else
