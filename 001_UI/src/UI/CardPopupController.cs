@@ -434,7 +434,7 @@ namespace UI
                 UpgradeButton.SetState(ButtonState.DISABLED);
             }
 
-            // OnClickClose ignores clicks while this flag is set. OnCardUpdated clears it.
+            // OnClickClose ignores clicks while this flag is set. OnCardUpdated or a server error clears it.
             _upgrading = true; // Prevent exiting while card is upgrading
 
             _leveledUp = false; // card can level up only once at a time
@@ -466,6 +466,11 @@ namespace UI
                 else
                 {
                     WindowsManager.Instance.ToggleInputBlock(false);
+                    _upgrading = false;
+                    if (UpgradeButton != null)
+                    {
+                        UpgradeButton.SetState(_lastState);
+                    }
                 }
 
                 WindowsManager.HideThrobber("default_throbber", true);
@@ -490,6 +495,11 @@ namespace UI
                 else
                 {
                     WindowsManager.Instance.ToggleInputBlock(false);
+                    _upgrading = false;
+                    if (UpgradeButton != null)
+                    {
+                        UpgradeButton.SetState(_lastState);
+                    }
                 }
 
                 WindowsManager.HideThrobber("default_throbber", true);
