@@ -67,14 +67,16 @@ namespace UI
                 {
                     List<Companion> companions = CharacterManager.Instance.GetCharacterCompanions(selectedCharacter);
 
-                    // Card slots beyond the number of companions keep their earlier contents.
+                    // Card slots beyond the number of companions are hidden.
                     for (int i = 0; i < CompanionCards.Length; i++)
                     {
                         if(i >= companions.Count)
                         {
-                            break;
+                            CompanionCards[i].gameObject.SetActive(false);
+                            continue;
                         }
 
+                        CompanionCards[i].gameObject.SetActive(true);
                         Companion comp = companions[i];
                         CompanionCards[i].Init(comp, AbilityBase.CardMode.PRE_BATTLE);
                     }
