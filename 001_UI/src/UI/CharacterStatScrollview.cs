@@ -195,23 +195,23 @@ namespace UI
             // Set the status modifier icon
             if ((config.FamilyData.GetModifier() == null))
             {
-                // The modifier icon is only hidden here, never re-enabled, so a reused cell keeps
-                // it hidden.
+                // The modifier icon is hidden here and re-enabled below when a modifier exists.
                 statusCell.ModifierIcon.enabled = false;
             }
             else
             {
                 statusCell.ModifierIcon.sprite = config.FamilyData.GetModifier();
+                statusCell.ModifierIcon.enabled = true;
             }
 
             statusCell.Name.text = config.FamilyData.GetLocalizedName();
             statusCell.Description.text = config.FamilyData.GetLocalizedDescription();
 
-            // Only positive counts are shown; zero and negative hide the counter, and it is never
-            // re-shown for a reused cell.
+            // Only positive counts are shown; zero and negative hide the counter.
             if (config.Cooldown > 0)
             {
                 statusCell.Cooldown.text = config.Cooldown.ToString();
+                statusCell.Cooldown.gameObject.SetActive(true);
             }
             else
             {
