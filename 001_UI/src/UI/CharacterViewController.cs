@@ -45,8 +45,8 @@ namespace UI
 		private IEnumerator _idleRoutine;
 
 		/// <summary>
-		/// Keyed by character ID and filled once in Awake; OnCharacterEvolved indexes it directly,
-		/// so a character whose evo move failed to preload has no entry here.
+		/// Keyed by character ID and filled once in Awake; OnCharacterEvolved skips the evo clips
+		/// for a character whose evo move failed to preload, since it has no entry here.
 		/// </summary>
 		private Dictionary<string, EvoInfo> _characterMovePair = new Dictionary<string, EvoInfo>();
 
@@ -107,20 +107,21 @@ namespace UI
 					SuperCamManager.PlaySequence(_idleSequence);
 					onSequenceComplete();
 				}));
-				if (_nextCharacterEvo != null)
+				EvoInfo evoInfo;
+				if (_nextCharacterEvo != null && _characterMovePair.TryGetValue(character.ID, out evoInfo))
 				{
 					ActorAnimationControl component = _currentCharacter.GetComponent<ActorAnimationControl>();
 					if (component != null)
 					{
 						// Both models use the same clip under the "DefaultEvo" slot. Only the
 						// current model is given the move ID, so its effects play once.
-						component.ReplaceClip(_characterMovePair[character.ID].Clip, "DefaultEvo");
-						component.Play("evo", _characterMovePair[character.ID].MoveID);
+						component.ReplaceClip(evoInfo.Clip, "DefaultEvo");
+						component.Play("evo", evoInfo.MoveID);
 					}
 					ActorAnimationControl component2 = _nextCharacterEvo.GetComponent<ActorAnimationControl>();
 					if (component2 != null)
 					{
-						component2.ReplaceClip(_characterMovePair[character.ID].Clip, "DefaultEvo");
+						component2.ReplaceClip(evoInfo.Clip, "DefaultEvo");
 						component2.Play("evo", string.Empty);
 					}
 				}
