@@ -71,7 +71,7 @@ namespace UI
 			// The timestamp is in milliseconds, so it is divided by 1000 to compare with the UTC
 			// seconds and the timeout in seconds. Polls once a second until the challenge is
 			// answered or expires.
-			while (_message.StatusCounter == 0 && _message.Timestamp / 1000 + GamedataManager.Instance.Gamedata.Constants.GetPVPFriendlyBattleTimeout() > ClientManager.Instance.GetUTCTime())
+			while (_message.StatusCounter == 0 && _message.Timestamp / 1000 + GamedataManager.Instance.Gamedata.Constants.GetPVPFriendlyBattleTimeout() >= ClientManager.Instance.GetUTCTime())
 			{
 				yield return new WaitForSeconds(1f);
 			}
