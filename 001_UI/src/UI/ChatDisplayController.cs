@@ -162,7 +162,7 @@ namespace UI
 			if (!_serverDone)
 			{
 				// Hides a throbber left behind if the screen is disabled while still connecting.
-				WindowsManager.HideThrobber("default_throbber", true);
+				WindowsManager.HideThrobber("default_throbber", false);
 			}
 		}
 		
