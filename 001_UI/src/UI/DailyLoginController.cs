@@ -247,7 +247,7 @@ namespace UI
 
                     if (config.Claimable)
                     {
-                        claimedIndex = i;
+                        claimedIndex = _cellConfigs.Count;
                     }
 
                     if (item.Rewards != null && item.Rewards.Count > 0)
@@ -261,8 +261,7 @@ namespace UI
 
                 if (claimedIndex > -1)
                 {
-                    // Scrolls to today's position in the gamedata list. This index can differ from
-                    // the cell index when an earlier day was skipped.
+                    // Scrolls to today's cell.
                     RewardsScrollView.ScrollToIndex(claimedIndex, false);
                 }
             }
@@ -317,8 +316,8 @@ namespace UI
                 showNoRewards = true;
             }
 
-            if(showNoRewards){
-                // This runs even when LoginBonusItem is null, unlike the null checks above.
+            if(showNoRewards && LoginBonusItem != null){
+                // Clears the bonus card when there is no tier to show.
                 LoginBonusItem.Init(null);
             }
 
@@ -340,7 +339,7 @@ namespace UI
 
         /// <summary>
         /// Builds the list that is granted and revealed: the bonus tier for today's total first,
-        /// then the calendar cell for the current monthly day (day N uses index N-1).
+        /// then the calendar cell whose day matches the current monthly day.
         /// </summary>
         private void CreateRewards(){
             _rewards.Clear();
@@ -354,8 +353,8 @@ namespace UI
 				}
             }
 
-            // Day 0 or a day beyond the cell list adds no calendar rewards.
-            int awardIndex = _currentLoginDay - 1;
+            // A day with no matching cell adds no calendar rewards.
+            int awardIndex = _cellConfigs.FindIndex(c => c.Day == _currentLoginDay);
             if (_cellConfigs.Count > awardIndex && awardIndex >= 0)
             {
                 _rewards.AddRange(_cellConfigs[awardIndex].Items);
