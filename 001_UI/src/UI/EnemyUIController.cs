@@ -412,7 +412,7 @@ namespace UI
 				StartCoroutine(ShowCallouts());
 			}
 
-			if (_infoPopup != null)
+			if (_infoPopup != null && !_infoPopup.Equals(null))
 			{
 				_infoPopup.UpdateStatus();
 			}
@@ -429,7 +429,7 @@ namespace UI
 				StartCoroutine(ShowCallouts());
 			}
 
-			if (_infoPopup != null)
+			if (_infoPopup != null && !_infoPopup.Equals(null))
 			{
 				_infoPopup.UpdateStatus();
 			}
@@ -444,7 +444,7 @@ namespace UI
 				StartCoroutine(ShowCallouts());
 			}
 
-			if (_infoPopup != null)
+			if (_infoPopup != null && !_infoPopup.Equals(null))
 			{
 				_infoPopup.UpdateStatus();
 			}
