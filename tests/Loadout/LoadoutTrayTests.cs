@@ -85,6 +85,8 @@ namespace Tests.Loadout
             var frame = slots.Single().Key;
             Pump(() => false, 2);
             var card = Object.FindObjectsOfType<AbilityCardDraggableController>().First(c => c.gameObject.activeInHierarchy && c.GetCardData().Id() == "comp_toto");
+            // A team level-up (its popup broadcasts this) refreshes the tray's cards, the freed slot's empty frame among them.
+            BELNEZA.Events.GameEventsManager.Instance.BroadcastMessage("ON_PLAYER_LEVEL_UP");
             loadout.OnCardReleased(card.gameObject, frame.transform.position, card.GetCardData());
 
             Assert.Equal(new[] { "comp_toto" }, loadout.SelectedCharacter.SelectedCompanions);

@@ -37,12 +37,13 @@ namespace UI
         }
         
         /// <summary>
-        /// Assumes every slot has a Controller; empty frames created on removal do not.
+        /// Skips slots without a Controller, such as the empty frames created on removal.
         /// </summary>
         public void UpdateCards()
         {
             foreach (var slot in _traySlots.Values)
             {
+                if (slot.Controller == null) continue;
                 slot.Controller.Refresh();
             }
         }
@@ -197,7 +198,7 @@ namespace UI
             }
 
             GameObject slot = FindClosestSlot(pos);
-            if (slot != null)
+            if (slot != null && _traySlots[slot].Controller != null)
             {
                 var controller = _traySlots[slot].Controller;
                 if (_currentHighligted != controller)
