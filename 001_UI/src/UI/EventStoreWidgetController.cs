@@ -215,6 +215,7 @@ namespace UI
                         OnBuyCharacterItem();
                         break;
                     case Types.Ability:
+                    case Types.Companion:
                         OnBuyICard();
                         break;
                     default:
