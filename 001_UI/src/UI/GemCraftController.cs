@@ -215,9 +215,14 @@ namespace UI
 			// what gets refreshed.
 			InventoryManager.Instance.CraftGem(this._selectedGem.ID, 1, delegate(ResponseError response)
 			{
-				// The callback refreshes and plays the effects without checking the response for
-				// an error.
+				// The callback refreshes and plays the effects only when the response carries no
+				// error.
 				WindowsManager.HideThrobber("default_throbber", true);
+
+				if(response != null)
+				{
+					return;
+				}
 
 				// Refresh the craft widget - refresh the cell current selected to
 				// stay scrolled at that point
