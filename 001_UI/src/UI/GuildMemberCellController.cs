@@ -73,6 +73,7 @@ namespace UI
             else
             {
                 GuildName.text = user.Guild;
+                GuildIcon.gameObject.SetActive(true);
                 SetIcon(user.Icon);
             }
 
