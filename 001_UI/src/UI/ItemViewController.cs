@@ -52,9 +52,12 @@ namespace UI
 	        }
 			InitInternal(null);
 
-			// Relies on InitInternal having created _treasureWidget; if no card prefab loaded this
-			// dereferences null.
-			_treasureWidget.ShowQuantity(showQuantity);
+			// Relies on InitInternal having created _treasureWidget; if no card prefab loaded there
+			// is no card to update.
+			if(_treasureWidget != null)
+			{
+				_treasureWidget.ShowQuantity(showQuantity);
+			}
 		}
 		
 		private void InitInternal(TreasureSummaryWidgetController widget)
