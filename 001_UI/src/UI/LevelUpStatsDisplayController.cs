@@ -36,6 +36,7 @@ namespace UI
         {
             // Destroy only takes effect at the end of the frame, so old rows still sit in the
             // group while the new ones are added.
+            _statConfigs.Clear();
             foreach (Transform t in StatsGroup.transform)
             {
                 Destroy(t.gameObject);
@@ -65,8 +66,8 @@ namespace UI
                 int newStats = info.Growth(newLevel, -1);
                 controller.Set(info, currentStats, newStats, true, rowColor);
 
-                // Entries are only ever added here and never cleared, so calling this more than
-                // once leaves rows from the earlier call in the animation list.
+                // Entries from an earlier call are cleared above, so the animation list only
+                // holds rows from this call.
                 StatConfig statConfig = new StatConfig();
                 statConfig.OldStat = currentStats;
                 statConfig.NewStat = newStats;
@@ -81,6 +82,7 @@ namespace UI
         /// </summary>
         public void SetEvoStats(Character oldChar, Character newChar, int level, int newLevel, Color row1, Color row2)
         {
+            _statConfigs.Clear();
             foreach (Transform t in StatsGroup.transform)
             {
                 Destroy(t.gameObject);
