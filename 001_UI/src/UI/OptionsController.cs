@@ -181,6 +181,10 @@ namespace UI
         {
             base.OnDestroy();
 
+            GameEventsManager.Instance.UnregisterListener(
+                        "ACCOUNT_UPDATED",
+                        RefreshMode);
+
             SettingsManager.Instance.SaveOptions();
 
             PlayerGFXLevel.CurrentPlayerGFXLevel = GFXSelector.GetCurrentIndex();
