@@ -41,6 +41,12 @@ namespace UI
 					findController.Close();
 				}
 				
+				if(err != null)
+				{
+					ClientErrorManager.HandleError(err);
+					return;
+				}
+
 				string venue = res.venue;
 				var opponents = new List<Character>();
 				if(res.opponent.characters != null)
