@@ -73,15 +73,17 @@ namespace UI
             _SelectedCharacterMight.text = GameplayUtility.CalculateActorMight(CharacterManager.Instance.SelectedCharacter, null).ToString();
 
             List<Companion> companions = CharacterManager.Instance.GetCharacterCompanions(CharacterManager.Instance.SelectedCharacter);
-            // Slots beyond the companion count keep whatever they showed before. Companions beyond
+            // Slots beyond the companion count are hidden. Companions beyond
             // the slot count are not shown.
             for (int i = 0; i < _Companions.Length; ++i)
             {
                 if (i >= companions.Count)
                 {
-                    break;
+                    _Companions[i].gameObject.SetActive(false);
+                    continue;
                 }
 
+                _Companions[i].gameObject.SetActive(true);
                 var comp = companions[i];
                 _Companions[i].Init(comp, true);
             }
