@@ -285,6 +285,7 @@ namespace UI
             string iconLookUp = string.Empty;
             // Attack icons are looked up by type and affinity, heal and shield by type alone. Any
             // other type leaves the lookup empty, and the affinity fallback below handles it.
+            if (abilityData != null)
             switch (abilityData.AbilityType)
             {
                 case GameplayCommon.AbilityTypes.ATTACK:
@@ -301,14 +302,14 @@ namespace UI
             //Try to find sprite by affinity type if no sprite was found by lookup id
             if (sprite == null)
             {
-                sprite = UIManager.LoadSprite("UI/CommonIcons/Card/icon_" + abilityData.AffinityType.ToString().ToLower());
+                sprite = UIManager.LoadSprite("UI/CommonIcons/Card/icon_" + affinityString);
             }
 
             if (sprite != null)
             {
                 _NotificationImage.sprite = sprite;
             }
-            _NotificationText.text = abilityData.GetLocalizedName();
+            _NotificationText.text = abilityData != null ? abilityData.GetLocalizedName() : string.Empty;
 
             AudioManager.Instance.PlayFromAudioBank("battle_ability_tag");
 
