@@ -25,18 +25,19 @@ namespace UI
 
         public void UpdateProducts()
         {
-            // An open ability popup is closed when its item is no longer in the current shop. On
-            // the first call _prismShop is null, so any open popup closes.
+            // An open ability popup is closed when no item of the current shop has its id. When
+            // the shop is missing, any open popup closes.
+            PrismShop newShop = ProductsManager.Instance.PrismShop;
             if (StoreUtilities.OpenAbilityPopup != null)
             {
-                if(_prismShop == null || !_prismShop.Products.Contains(StoreUtilities.OpenAbilityPopup.GetPrismShopItem()))
+                if(newShop == null || newShop.Products == null || !newShop.Products.Exists(p => p.GetID() == StoreUtilities.OpenAbilityPopup.GetProductId()))
                 {
                     StoreUtilities.OpenAbilityPopup.Close();
                     StoreUtilities.OpenAbilityPopup = null;
                 }
             }
 
-            _prismShop = ProductsManager.Instance.PrismShop;
+            _prismShop = newShop;
             // An empty or missing shop shows an error and keeps the previous list. CellCount would
             // otherwise dereference null.
             if (_prismShop == null || _prismShop.Products == null || _prismShop.Products.Count == 0)

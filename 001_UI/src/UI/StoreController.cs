@@ -156,7 +156,7 @@ namespace UI
 			// Close popups dependent on products if product doesn't exist anymore (prism layout change)
 			if (StoreUtilities.OpenAbilityPopup != null &&
 				(_filter != StoreFilter.Prism || 
-					(_prismShop != null && !_prismShop.Products.Contains(StoreUtilities.OpenAbilityPopup.GetPrismShopItem()))))
+					(ProductsManager.Instance.PrismShop != null && !ProductsManager.Instance.PrismShop.Products.Exists(p => p.GetID() == StoreUtilities.OpenAbilityPopup.GetProductId()))))
 			{
 				StoreUtilities.OpenAbilityPopup.Close();
 				StoreUtilities.OpenAbilityPopup = null;
