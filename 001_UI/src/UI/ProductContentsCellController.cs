@@ -70,9 +70,9 @@ namespace UI {
 
                 // Check if the targeted text exists:
                 if (!string.IsNullOrEmpty(contents.LocFormat)) {
-                    // The format text is used as given here, while the consumable branch localizes
+                    // The format text is localized here, as the consumable branch also localizes
                     // its format first.
-                    _BotText.text = string.Format(contents.LocFormat, "x" + contents.Value);
+                    _BotText.text = string.Format(LocalizationManager.Instance.Localize(contents.LocFormat), "x" + contents.Value);
                 }
                 else {
                     // We create a UI element informing on the rarity
