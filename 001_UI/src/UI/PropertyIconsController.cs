@@ -216,7 +216,7 @@ namespace UI
 
                 //Water guard, counts debuff show the correct duration
 
-                if(property.Data.PropertyType != PropertyTypes.BUFF || property.Data.PropertyType != PropertyTypes.DEBUFF)
+                if(property.Data.PropertyType != PropertyTypes.BUFF && property.Data.PropertyType != PropertyTypes.DEBUFF)
                 {
                     count = count == 0 ? 1 : count;
                 } else if(count != -1)
