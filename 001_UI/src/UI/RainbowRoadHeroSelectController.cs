@@ -54,14 +54,14 @@ namespace UI
 			_currentWave = currentWave;
 			_totalWaves = totalWaves;
 
-			// The hero is captured before the campaign override, so later refreshes keep checking
-			// the earlier hero, not the one selected here.
-			_selectedCharacter = CharacterManager.Instance.SelectedCharacter;
 			//=== OVERRIDE DEFAULT CHARACTER
 			if(!string.IsNullOrEmpty( _campaignData.CharacterToSelect ))
 			{
 				CharacterManager.Instance.SelectCharacterById( _campaignData.CharacterToSelect );
 			}
+			// The hero is captured after the campaign override, so later refreshes check the
+			// one selected here.
+			_selectedCharacter = CharacterManager.Instance.SelectedCharacter;
 
 			//=== SET UP HERO CELLS
 			if(CharacterLoadoutController != null)
@@ -202,8 +202,9 @@ namespace UI
 
 			//=== REVIVE CHARACTER
 			string potionID = GamedataManager.Instance.Gamedata.Constants.GetRainbowRoadRevivePotionItemId();
-			// Revives whoever is selected now, but the refresh afterwards checks the stored hero.
-			CampaignManager.Instance.ReviveCharacterForEventBattle( CharacterManager.Instance.SelectedCharacter, potionID, err => 
+			// Revives whoever is selected now and stores that hero for later refreshes.
+			var revivedCharacter = CharacterManager.Instance.SelectedCharacter;
+			CampaignManager.Instance.ReviveCharacterForEventBattle( revivedCharacter, potionID, err => 
 			{
 				//=== HIDE THROBBER
 				WindowsManager.HideThrobber( "default_throbber", true );
@@ -214,6 +215,7 @@ namespace UI
 					//=== REFRESH LOADOUT
 					CharacterLoadoutController.Refresh();
 
+					_selectedCharacter = revivedCharacter;
 					OnHeroSelected( _selectedCharacter );
 				}
 			});
