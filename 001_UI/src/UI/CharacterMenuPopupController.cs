@@ -23,7 +23,7 @@ namespace UI
                 HeroButton.SetState(ButtonState.DISABLED);
             }
 
-            if(GameObject.Find("UI/13.0_Inventory/13_InventoryScreen") != null)
+            if(WindowsManager.Instance.IsWindowOpen("UI/13.0_Inventory/13_InventoryScreen"))
             {
                 InventoryButton.SetState(ButtonState.DISABLED);
             }

@@ -40,7 +40,15 @@ namespace UI
 			});
 
 			//=== GRAB ONBJECT
-			var alert = GameObject.Find( "UI/23.0_RainbowRoad/23.0.2_RainbowLocked");
+			GameObject alert = null;
+			foreach(var candidate in FindObjectsOfType<AlertController>())
+			{
+				if(candidate.name.StartsWith( "23.0.2_RainbowLocked" ))
+				{
+					alert = candidate.gameObject;
+					break;
+				}
+			}
 
 			//=== CAST TO SCRIPT
 			if(alert != null)

@@ -138,10 +138,9 @@ namespace UI
             }
             else
             {
-                var obj = GameObject.Find("UI/9.0_Store/9.2_Store");
-                if (obj != null)
+                StoreController controller = FindObjectOfType<StoreController>();
+                if (controller != null)
                 {
-                    StoreController controller = obj.GetComponent<StoreController>();
                    
                     controller.Init(StoreController.StoreFilter.Vault);
 
