@@ -73,11 +73,16 @@ namespace UI
 			GameObject gameObject = UIManager.LoadPrefab("UI/Hud/TurnRibbon", true, true, BELNEZA.AssetManager.AssetStorage.TEMPORARY);
 			this._atlasManager.HarvestImagesFromGameObject(gameObject, true);
 			this._atlasManager.CreateAtlas();
-			// Relies on list holding one texture name per actorPool entry; a null actor skipped
-			// above shifts this pairing.
+			// Relies on list holding one texture name per non-null actorPool entry, in the same
+			// order; null actors are skipped here as above.
+			int nameIndex = 0;
 			for (int j = 0; j < actorPool.Count; j++)
 			{
-				Sprite spriteFromTextureName = this._atlasManager.GetSpriteFromTextureName(list[j]);
+				if (actorPool[j] == null)
+				{
+					continue;
+				}
+				Sprite spriteFromTextureName = this._atlasManager.GetSpriteFromTextureName(list[nameIndex++]);
 				this._actorIconDict.Add(actorPool[j], spriteFromTextureName);
 			}
 			this._atlasManager.ReplaceImageSpritesInGameObject(base.gameObject);
