@@ -24,12 +24,12 @@ namespace UI
         }
 
         /// <summary>
-        /// Start runs after the first OnEnable, so all stars are switched off here even if a rating
-        /// was set before.
+        /// Start runs after the first OnEnable, so only the stars beyond any rating already set are
+        /// switched off here.
         /// </summary>
         void Start()
         {
-            for (int i = 0; i < StarAnimators.Count; i++)
+            for (int i = Mathf.Max(0, _startCount); i < StarAnimators.Count; i++)
             {
                 StarAnimators[i].SetTrigger("StarRatingGroupOff");
             }
