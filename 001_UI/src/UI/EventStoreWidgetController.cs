@@ -293,6 +293,10 @@ namespace UI
             BGImageBundle.SetActive(true);
 
             CatalogData data = _product.GetCatalogData();
+            if (data == null)
+            {
+                return;
+            }
             Name.text = data.GetLocalizedName();
 
             CardView.gameObject.SetActive(true);

@@ -208,6 +208,10 @@ namespace UI
         void Refresh()
         {
             CatalogData catalogData = _product.GetCatalogData();
+            if (catalogData == null)
+            {
+                return;
+            }
 
             Name.text = catalogData.GetLocalizedName();
 
