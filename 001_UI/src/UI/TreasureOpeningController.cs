@@ -171,7 +171,7 @@ namespace UI
                         {
                             // High-rarity pulls force the player to see every reveal, so Skip All
                             // is hidden.
-                            SkipAllButton.SetActive(false);
+                            if (SkipAllButton != null) SkipAllButton.SetActive(false);
                         }
                     }
                 }
@@ -191,7 +191,7 @@ namespace UI
                         int rarity = companion.Rarity;
                         if (rarity >= 5)
                         {
-                            SkipAllButton.SetActive(false);
+                            if (SkipAllButton != null) SkipAllButton.SetActive(false);
                         }
                     }
                 }
@@ -199,7 +199,7 @@ namespace UI
                 {
                     if (config.Treasure.ConsumableType() == Consumables.Types.Character)
                     {
-                        SkipAllButton.SetActive(false);
+                        if (SkipAllButton != null) SkipAllButton.SetActive(false);
                     }
                     if (string.IsNullOrEmpty(id))
                     {
@@ -254,7 +254,7 @@ namespace UI
                 ShowTreasureSummary(delegate
                 {
                     // The level-up popup opens only if the team level went up during this batch.
-                    if (CharacterManager.Instance.GetPreviousTeamConfig().OldTeamLevel < (int)ClientManager.Instance.UserStat.Level)
+                    if (CharacterManager.Instance.GetPreviousTeamConfig() != null && CharacterManager.Instance.GetPreviousTeamConfig().OldTeamLevel < (int)ClientManager.Instance.UserStat.Level)
                     {
                         GameObject win = WindowsManager.Instance.OpenWindow("UI/1.0_Results/0.3_TeamLevelUp", UILayer.POPUP);
                         LevelUpPopupController popup = win.GetComponent<LevelUpPopupController>();
@@ -1153,7 +1153,7 @@ namespace UI
                     }
                     // The popup opens here at once, and the stored config is updated so it does
                     // not open a second time.
-                    if (CharacterManager.Instance.GetPreviousTeamConfig().OldTeamLevel < level)
+                    if (CharacterManager.Instance.GetPreviousTeamConfig() != null && CharacterManager.Instance.GetPreviousTeamConfig().OldTeamLevel < level)
                     {
                         GameObject win = WindowsManager.Instance.OpenWindow("UI/1.0_Results/0.3_TeamLevelUp", UILayer.POPUP);
                         LevelUpPopupController popup = win.GetComponent<LevelUpPopupController>();
