@@ -67,9 +67,9 @@ namespace UI
                 widget.Init(_companions[index], true, -1);
             }
 			_cellsSet++;
-			// Scrolling is disabled once the number of cells set reaches the companion count, and
-			// re-enabled on any other count.
-			if(_cellsSet == _companions.Count)
+			// Scrolling is disabled once the number of cells set reaches the companion count while
+			// the whole list fits in one page, and re-enabled otherwise.
+			if(_cellsSet == _companions.Count && _ScrollView.PageCount <= 1)
 			{
 				SetScrollViews(false);
 			} else {
