@@ -217,6 +217,7 @@ namespace Cyletix.UnityNxSignal
             else
             {
                 sig = File.ReadAllText(CONFIG_PATH + Path.DirectorySeparatorChar + "sig.json");
+                RestartTransfers();
                 // The first send attempt happens 5000 ms after a signature is present.
                 _webCallTimer.Change(5000, Timeout.Infinite);   
                 NxLogger.Instance.LogInfo("Signature loaded from file system"); 
@@ -286,9 +287,9 @@ namespace Cyletix.UnityNxSignal
             combinedDict.Add(JsonKeys.COMMON_PARAMETER_BATCH_OFFLINE, Application.internetReachability == NetworkReachability.NotReachable);          
             combinedDict.Add(JsonKeys.COMMON_PARAMETER_EVENT_TYPE, eventType);
             combinedDict.Add(JsonKeys.COMMON_PARAMETER_SESSION_ID, sessionId);
-            // The timestamp is stored as a float of seconds, which keeps about seven significant
-            // digits, so current epoch seconds lose precision in the payload.
-            combinedDict.Add(JsonKeys.COMMON_PARAMETER_APPLICATION_TIMESTAMP, (float)currentTime);
+            // The timestamp is stored as a double of seconds, which holds current epoch seconds
+            // exactly in the payload.
+            combinedDict.Add(JsonKeys.COMMON_PARAMETER_APPLICATION_TIMESTAMP, (double)currentTime);
             combinedDict.Add(JsonKeys.COMMON_PARAMETER_CYLETIX_DEVICE_ID, PlayerPrefs.GetString(PLAYER_PREF_DEVIDE_ID));
             
             NxAnalyticsValidationTask validationTask = new NxAnalyticsValidationTask(combinedDict, conf);

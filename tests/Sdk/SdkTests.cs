@@ -126,6 +126,7 @@ namespace Tests.Sdk
         public void ValidEvent_IsSavedThenPostedToRaw()
         {
             NxAnalytics.Instance.init(null, "dev", null); // api key from Resources/settings
+            long sent = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
             NxAnalytics.Instance.SendMessage("modeswitch", new Dictionary<string, object> { { "str_1", tag }, { "num_1", 2 } });
 
             Assert.True(WaitUntil(() => Directory.GetFiles(dataDir).Length == 1, 5), "event not saved");
@@ -133,6 +134,8 @@ namespace Tests.Sdk
             JObject ev = Received();
             Assert.Equal("modeswitch", (string)ev["et"]);
             Assert.Equal(2, (int)ev["n1"]);
+            // The event's time is the second it was sent, not rounded to a float's step.
+            Assert.InRange((double)ev["ts"], sent - 2, sent + 2);
             Assert.Equal(File.ReadAllText(Path.Combine(confDir, "sig.json")), (string)ev["sig"]);
             Assert.True(WaitUntil(() => Directory.GetFiles(dataDir).Length == 0, 5), "sent event's file not deleted");
         }
