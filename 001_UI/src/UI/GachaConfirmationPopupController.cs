@@ -12,17 +12,14 @@ using BELNEZA.Keystone.UI;
 
 namespace UI
 {
-	// Token: 0x020002CA RID: 714
 	public class GachaConfirmationPopupController : WindowController, IScrollViewDelegate
 	{
-		// Token: 0x06002B7E RID: 11134 RVA: 0x0011E3B6 File Offset: 0x0011C7B6
 		private void Awake()
 		{
 			base.Awake();
 			this._ContentsScrollView.Delegate = this;
 		}
 
-		// Token: 0x06002B7F RID: 11135 RVA: 0x0011E3CC File Offset: 0x0011C7CC
 		public void Init(Product gachaProduct, CatalogData data, Action onPurchase, NewGachaController gachaController, List<Product> products)
 		{
 			// Either the bundle contents list or the drop summary feeds the scroll view, never
@@ -45,7 +42,6 @@ namespace UI
 			this.SetupPopup();
 		}
 
-		// Token: 0x06002B80 RID: 11136 RVA: 0x0011E430 File Offset: 0x0011C830
 		private void SetupPopup()
 		{
 			string str = string.Empty;
@@ -77,7 +73,6 @@ namespace UI
 			}
 		}
 
-		// Token: 0x06002B81 RID: 11137 RVA: 0x0011E520 File Offset: 0x0011C920
 		public void OnClickProbability()
 		{
 			if (ClientManager.Instance != null)
@@ -92,7 +87,6 @@ namespace UI
 			}
 		}
 
-		// Token: 0x06002B82 RID: 11138 RVA: 0x0011E588 File Offset: 0x0011C988
 		private void GetDropTypeCount()
 		{
 			// Maps rarity to the summed quantity of ability and companion drops. Two separate
@@ -191,7 +185,6 @@ namespace UI
 			this._ContentsScrollView.SetDirty();
 		}
 
-		// Token: 0x06002B83 RID: 11139 RVA: 0x0011E8A4 File Offset: 0x0011CCA4
 		private string FormatCurrencyAmount(int minCurrency, int maxCurrency)
 		{
 			string result = string.Empty;
@@ -208,7 +201,6 @@ namespace UI
 			return result;
 		}
 
-		// Token: 0x06002B84 RID: 11140 RVA: 0x0011E8DE File Offset: 0x0011CCDE
 		public void OnClickBuy()
 		{
 			// The popup closes only when a purchase callback exists. Without one, tapping Buy does
@@ -220,7 +212,6 @@ namespace UI
 			}
 		}
 
-		// Token: 0x06002B85 RID: 11141 RVA: 0x0011E8F6 File Offset: 0x0011CCF6
 		public int CellCount()
 		{
 			// These three delegate methods must branch on the same flag so the cell count, prefab
@@ -232,7 +223,6 @@ namespace UI
 			return this._dropConfigs.Count;
 		}
 
-		// Token: 0x06002B86 RID: 11142 RVA: 0x0011E915 File Offset: 0x0011CD15
 		public string GetCellPath(int index)
 		{
 			if (this._usingProductContents)
@@ -242,7 +232,6 @@ namespace UI
 			return "UI/17.0_DailyPvp/ChestAmountContents";
 		}
 
-		// Token: 0x06002B87 RID: 11143 RVA: 0x0011E934 File Offset: 0x0011CD34
 		public void SetCell(int index, ScrollViewCell cell)
 		{
             if (this._usingProductContents)
@@ -263,42 +252,31 @@ namespace UI
             }
 		}
 
-		// Token: 0x04002B15 RID: 11029
 		[SerializeField]
 		protected NewGachaWidgetController _GachaWidget;
 
-		// Token: 0x04002B16 RID: 11030
 		[SerializeField]
 		protected TextMeshProUGUI _ButtonText;
 
-		// Token: 0x04002B17 RID: 11031
 		[SerializeField]
 		private ScrollView _ContentsScrollView;
 
-		// Token: 0x04002B18 RID: 11032
 		[SerializeField]
 		private TextMeshProUGUI _ProductInfoText;
 
-		// Token: 0x04002B19 RID: 11033
 		[SerializeField]
 		private TextMeshProUGUI _DropAmount;
 
-		// Token: 0x04002B1A RID: 11034
 		private Product _product;
 
-		// Token: 0x04002B1B RID: 11035
 		private CatalogData _data;
 
-		// Token: 0x04002B1C RID: 11036
 		private Action _onPurchase;
 
-		// Token: 0x04002B1D RID: 11037
 		private bool _usingProductContents;
 
-		// Token: 0x04002B1E RID: 11038
 		private List<ChestAmountContentsCell.Config> _dropConfigs = new List<ChestAmountContentsCell.Config>();
 
-		// Token: 0x04002B1F RID: 11039
 		private List<ProductContents> _contents = new List<ProductContents>();
 	}
 }

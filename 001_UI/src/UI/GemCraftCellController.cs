@@ -7,10 +7,8 @@ using BELNEZA.Client.Gamedata;
 
 namespace UI
 {
-	// Token: 0x020002D9 RID: 729
 	public class GemCraftCellController : ScrollViewCell
 	{
-		// Token: 0x06002BFB RID: 11259 RVA: 0x00121898 File Offset: 0x0011FC98
 		public void Init(GemData gem, GemCraftController parent)
 		{
 			this._gemData = gem;
@@ -37,14 +35,12 @@ namespace UI
 			this.SetSelected(false);
 		}
 
-		// Token: 0x06002BFC RID: 11260 RVA: 0x00121993 File Offset: 0x0011FD93
 		public void OnClick()
 		{
 			this._parent.SelectGem(this._gemData, this);
 			this.SetSelected(true);
 		}
 
-		// Token: 0x06002BFD RID: 11261 RVA: 0x001219AF File Offset: 0x0011FDAF
 		public void SetSelected(bool selected)
 		{
 			this.CellAnimator.SetBool("Selected", selected);
@@ -89,28 +85,20 @@ namespace UI
 			}
 		}
 
-		// Token: 0x04002B61 RID: 11105
 		public Image Icon;
 
-		// Token: 0x04002B62 RID: 11106
 		public Animator CellAnimator;
 
-		// Token: 0x04002B63 RID: 11107
 		public TextMeshProUGUI GemNameText;
 
-		// Token: 0x04002B64 RID: 11108
 		public TextMeshProUGUI LockLevelText;
 
-		// Token: 0x04002B65 RID: 11109
 		public TextMeshProUGUI CraftableText;
 
-		// Token: 0x04002B66 RID: 11110
 		public GameObject NotificationWidget;
 
-		// Token: 0x04002B67 RID: 11111
 		private GemCraftController _parent;
 
-		// Token: 0x04002B68 RID: 11112
 		private GemData _gemData;
 	}
 }

@@ -9,12 +9,10 @@ using BELNEZA.Keystone.UI;
 
 namespace UI
 {
-	// Token: 0x020002D8 RID: 728
 	public class GemCraftController : WindowController, IScrollViewDelegate
 	{
         private const string GEM_CRAFT_FTE_PREFIX = "fte_gemcraft";
 
-		// Token: 0x06002BEA RID: 11242 RVA: 0x00120F79 File Offset: 0x0011F379
 		protected override void Awake()
 		{
 			base.Awake();
@@ -22,7 +20,6 @@ namespace UI
 			this.ScrollView.Delegate = this;
 		}
 
-		// Token: 0x06002BEB RID: 11243 RVA: 0x00120F90 File Offset: 0x0011F390
 		protected override void Start()
 		{
 			base.Start();
@@ -61,7 +58,6 @@ namespace UI
 			this.SelectGemType(GamedataManager.Instance.Gamedata.Gems.Items[0]);
 		}
 
-		// Token: 0x06002BEC RID: 11244 RVA: 0x001210BC File Offset: 0x0011F4BC
 		public void SelectGem(GemData gem, GemCraftCellController craftCellController = null)
 		{
 			this._selectedGem = gem;
@@ -114,7 +110,6 @@ namespace UI
 			}
 		}
 
-		// Token: 0x06002BED RID: 11245 RVA: 0x00121264 File Offset: 0x0011F664
 		public void SelectGemType(GemData gemType)
 		{
 			// Selecting the type that is already shown does nothing, so the scroll position and
@@ -176,7 +171,6 @@ namespace UI
 			this.SelectGem(this._gemCraftList[indexToScroll], null);
 		}	
 
-		// Token: 0x06002BEE RID: 11246 RVA: 0x001213D4 File Offset: 0x0011F7D4
 		public void OnEquipGem()
 		{
 			CharacterManagementMode.Config config = new CharacterManagementMode.Config();
@@ -190,7 +184,6 @@ namespace UI
 			}, false);
 		}
 
-		// Token: 0x06002BEF RID: 11247 RVA: 0x00121434 File Offset: 0x0011F834
 		public void OnCraftGem()
 		{
 			// If soft currency is short, the upsell popup is opened and it can run CraftGem by
@@ -206,7 +199,6 @@ namespace UI
 			}
 		}
 
-		// Token: 0x06002BF0 RID: 11248 RVA: 0x0012149C File Offset: 0x0011F89C
 		private void CraftGem()
 		{
 			WindowsManager.ShowThrobber("default_throbber", true);
@@ -249,7 +241,6 @@ namespace UI
 			});
 		}
 
-		// Token: 0x06002BF1 RID: 11249 RVA: 0x0012151C File Offset: 0x0011F91C
 		private void ShowCalloutText(string craftedGem)
 		{
 			if(this.CalloutAnimator != null)
@@ -263,7 +254,6 @@ namespace UI
 			}
 		}
 
-		// Token: 0x06002BF2 RID: 11250 RVA: 0x00121570 File Offset: 0x0011F970
 		public int CellCount()
 		{
 			if(this._gemCraftList == null)
@@ -273,13 +263,11 @@ namespace UI
 			return this._gemCraftList.Count;
 		}
 
-		// Token: 0x06002BF3 RID: 11251 RVA: 0x00121587 File Offset: 0x0011F987
 		public string GetCellPath(int index)
 		{
 			return PREFAB_PATH + "GemCraftCell";
 		}
 
-		// Token: 0x06002BF4 RID: 11252 RVA: 0x0012159C File Offset: 0x0011F99C
 		public void SetCell(int index, ScrollViewCell cell)
 		{
 			if(this._gemCraftList != null)
@@ -300,55 +288,38 @@ namespace UI
 			}
 		}
 
-		// Token: 0x04002B56 RID: 11094
 		private const string PREFAB_PATH = "UI/15.0_Gem_Crafting/";
 
-		// Token: 0x04002B57 RID: 11095
 		public Transform GemTabContainer;
 
-		// Token: 0x04002B58 RID: 11096
 		public Transform GemCraftContainer;
 
-		// Token: 0x04002B59 RID: 11097
 		public Image SelectedGemImage;
 
-		// Token: 0x04002B5A RID: 11098
 		public TextMeshProUGUI SelectedGemName;
 
-		// Token: 0x04002B5B RID: 11099
 		public TextMeshProUGUI SelectedGemStats;
 
-		// Token: 0x04002B5C RID: 11100
 		public ButtonBaseController CraftButton;
 
-		// Token: 0x04002B5D RID: 11101
 		public TextMeshProUGUI CraftCost;
 
-		// Token: 0x04002B5E RID: 11102
 		public ScrollView ScrollView;
 
-		// Token: 0x04002B5F RID: 11103
 		public Animator CalloutAnimator;
 
-		// Token: 0x04002B60 RID: 11104
 		public TextMeshProUGUI CalloutText;
 
-		// Token: 0x04002B61 RID: 11105
 		public GemCraftRecipeController RecipeScrollView;
 
-		// Token: 0x04002B62 RID: 11106
 		public FXUIController FXController;
 
-		// Token: 0x04002B63 RID: 11107
 		private GemData _selectedGem;
 
-		// Token: 0x04002B64 RID: 11108
 		private List<GemData> _gemCraftList = new List<GemData>();
 
-		// Token: 0x04002B65 RID: 11109
 		private List<GemCraftCellController> _cellControllers = new List<GemCraftCellController>();
 
-		// Token: 0x04002B66 RID: 11110
         private List<GemButtonController> _gemButtonControllers = new List<GemButtonController>();
 	}
 }

@@ -15,7 +15,6 @@ using BELNEZA.Keystone.UI;
 
 namespace UI
 {
-	// Token: 0x020002CE RID: 718
 	public class NewGachaController : WindowController, IScrollViewDelegate
 	{
         public ScrollView ScrollView;
@@ -33,7 +32,6 @@ namespace UI
         public const string EC_EPIC_SLOW = "ec_gacha_reveal_epic_slow_default";
         public const string EC_LEGENDARY_SLOW = "ec_gacha_reveal_legendary_slow_default";
 
-		// Token: 0x06002B9A RID: 11162 RVA: 0x0011EB6C File Offset: 0x0011CF6C
 		public void Init(MainMode.Config config)
 		{
             this._config = config;
@@ -56,7 +54,6 @@ namespace UI
 			}
 		}
 
-		// Token: 0x06002B9B RID: 11163 RVA: 0x0011EBD0 File Offset: 0x0011CFD0
 		public override void Refresh()
 		{
 			base.Refresh();
@@ -98,7 +95,6 @@ namespace UI
 			});
 		}
 
-		// Token: 0x06002B9C RID: 11164 RVA: 0x0011EBEA File Offset: 0x0011CFEA
 		private IEnumerator ClaimCoinRoutine(string productId)
 		{
 			// Waits one frame so that the scroll view can build its banner cells after SetDirty
@@ -116,7 +112,6 @@ namespace UI
 			yield break;
 		}
 
-		// Token: 0x06002B9D RID: 11165 RVA: 0x0011EC0C File Offset: 0x0011D00C
 		public void Show(Action cb)
 		{
 			base.StartCoroutine(this.anim.PlayWithCallback("GachaWidgetsIntro", delegate()
@@ -125,7 +120,6 @@ namespace UI
 			}));
 		}
 
-		// Token: 0x06002B9E RID: 11166 RVA: 0x0011EC40 File Offset: 0x0011D040
 		public void Hide(Action cb)
 		{
 			// Releases the music lock that Refresh turned on.
@@ -136,7 +130,6 @@ namespace UI
 			}));
 		}
 
-		// Token: 0x06002B9F RID: 11167 RVA: 0x0011EC71 File Offset: 0x0011D071
 		public void OnPurchase(Action callback)
 		{
 			// Refetches the products after a purchase so that changed packs are shown before the
@@ -149,7 +142,6 @@ namespace UI
 			});
 		}
 
-		// Token: 0x06002BA0 RID: 11168 RVA: 0x0011EC93 File Offset: 0x0011D093
 		public void ToggleGachaSelection(bool on)
 		{
             for (int i = 0; i < this._bannerControllers.Count; i++)
@@ -158,7 +150,6 @@ namespace UI
             }
 		}
 
-		// Token: 0x06002BA1 RID: 11169 RVA: 0x0011ECC4 File Offset: 0x0011D0C4
 		public void PlayCoinToss(string ecfx, Action callback)
 		{
 			if (string.IsNullOrEmpty(ecfx))
@@ -182,7 +173,6 @@ namespace UI
 			GameplayUtility.Delay(null, fx.length, callback);
 		}
 
-		// Token: 0x06002BA2 RID: 11170 RVA: 0x0011ED28 File Offset: 0x0011D128
 		public void PlayFX(string move)
 		{
 			FX fx = null;
@@ -194,19 +184,16 @@ namespace UI
 			fx.Play();
 		}
 
-		// Token: 0x06002BA3 RID: 11171 RVA: 0x0011ED5D File Offset: 0x0011D15D
 		public int CellCount()
 		{
 			return this._catalog.Count;
 		}
 
-		// Token: 0x06002BA4 RID: 11172 RVA: 0x0011ED6A File Offset: 0x0011D16A
 		public string GetCellPath(int index)
 		{
 			return "UI/9.0_Store/GachaWidget";
 		}
 
-		// Token: 0x06002BA5 RID: 11173 RVA: 0x0011ED74 File Offset: 0x0011D174
 		public void SetCell(int index, ScrollViewCell cell)
 		{
 			NewGachaWidgetController component = cell.GetComponent<NewGachaWidgetController>();
@@ -219,16 +206,12 @@ namespace UI
 			}
 		}
 
-		// Token: 0x04002B28 RID: 11048
 		private MainMode.Config _config;
 
-		// Token: 0x04002B29 RID: 11049
 		private GameObject _gachaStage;
 
-		// Token: 0x04002B2D RID: 11053
 		private List<CatalogData> _catalog = new List<CatalogData>();
 
-		// Token: 0x04002B2E RID: 11054
 		private List<NewGachaWidgetController> _bannerControllers = new List<NewGachaWidgetController>();
 	}
 }
