@@ -241,8 +241,8 @@ public static class ActorAttributeMappings
 			// outputInfo.Data see it.
 			outputInfo.Data = outputInfo.Controller.GetPropertyData();
 		}
-		int num = 0;
-		int num2 = 0;
+		int change = 0;
+		int updated = 0;
 		int outputValue = outputInfo.OutputValue;
 		string tID = outputInfo.Data.TID;
 		GameplayCommon.ModTypes modType = outputInfo.Data.ModType;
@@ -251,30 +251,30 @@ public static class ActorAttributeMappings
 		case "sleep":
 			// Sleep is a 0/1 flag. For example, an awake actor given SET 1 becomes 1 and the
 			// method returns 1.
-			num2 = Mathf.Clamp(ActorAttributeMappings.CalcUsingModType((int)actor.Sleep, outputValue, modType), 0, 1);
-			num = (int)((SafeInt)num2 - actor.Sleep);
-			actor.Sleep = num2;
+			updated = Mathf.Clamp(ActorAttributeMappings.CalcUsingModType((int)actor.Sleep, outputValue, modType), 0, 1);
+			change = (int)((SafeInt)updated - actor.Sleep);
+			actor.Sleep = updated;
 			break;
 		case "rev":
 			// The actor is revived before health is written. Health is worked out from MaxHealth,
 			// not current health, and capped at MaxHealth. For example, SET 50 with MaxHealth 200
 			// gives 50.
 			BattleManager.Instance.ReviveActor(actor, null, false);
-			num2 = Mathf.Clamp(ActorAttributeMappings.CalcUsingModType((int)actor.MaxHealth, outputValue, modType), 0, (int)actor.MaxHealth);
-			num = (int)((SafeInt)num2 - actor.Health);
-			actor.Health = num2;
+			updated = Mathf.Clamp(ActorAttributeMappings.CalcUsingModType((int)actor.MaxHealth, outputValue, modType), 0, (int)actor.MaxHealth);
+			change = (int)((SafeInt)updated - actor.Health);
+			actor.Health = updated;
 			break;
 		case "man_gen":
 			// The mana generation key ignores modType. The amount is clamped to 0..10 and passed
 			// to FillMana, and the return value stays 0.
-			num2 = Mathf.Clamp(outputValue, 0, 10);
-			actor.FillMana(num2);
+			updated = Mathf.Clamp(outputValue, 0, 10);
+			actor.FillMana(updated);
 			break;
 		case "hp":
 			// The returned change comes from modType, but the actual change is made by Heal or
 			// Damage from outputInfo. A positive OutputValue heals; zero or less goes to Damage.
-			num2 = ActorAttributeMappings.CalcUsingModType((int)actor.Health, outputValue, modType);
-			num = (int)((SafeInt)num2 - actor.Health);
+			updated = ActorAttributeMappings.CalcUsingModType((int)actor.Health, outputValue, modType);
+			change = (int)((SafeInt)updated - actor.Health);
 			if (outputInfo.OutputValue > 0)
 			{
 				actor.Heal(outputInfo);
@@ -287,9 +287,9 @@ public static class ActorAttributeMappings
 		case "knockback":
 			// Knockback is clamped to -1..1, and Knockback() runs only when the result is
 			// positive.
-			num2 = Mathf.Clamp(ActorAttributeMappings.CalcUsingModType((int)actor.RibbonMovement, outputValue, modType), -1, 1);
-			num = (int)((SafeInt)num2 - actor.RibbonMovement);
-			actor.RibbonMovement = num2;
+			updated = Mathf.Clamp(ActorAttributeMappings.CalcUsingModType((int)actor.RibbonMovement, outputValue, modType), -1, 1);
+			change = (int)((SafeInt)updated - actor.RibbonMovement);
+			actor.RibbonMovement = updated;
 			if ((int)actor.RibbonMovement > 0)
 			{
 				actor.Knockback();
@@ -311,9 +311,9 @@ public static class ActorAttributeMappings
 				actor.Shield = 0;
 				actor.MaxShield = 0;
 			}
-			num2 = Mathf.Clamp(ActorAttributeMappings.CalcUsingModType((int)actor.Shield, outputValue, modType), 0, 2147483647);
-			num = (int)((SafeInt)num2 - actor.Shield);
-			actor.AddShield(num2);
+			updated = Mathf.Clamp(ActorAttributeMappings.CalcUsingModType((int)actor.Shield, outputValue, modType), 0, 2147483647);
+			change = (int)((SafeInt)updated - actor.Shield);
+			actor.AddShield(updated);
 			// When no maximum is set, the maximum shield is taken from the shield just added.
 			if (actor.MaxShield <= (SafeInt)0)
 			{
@@ -323,10 +323,10 @@ public static class ActorAttributeMappings
 		default:
 			// All other keys go to AdjustAttributeByID. A key unknown there changes nothing and
 			// returns 0.
-			num = ActorAttributeMappings.AdjustAttributeByID(actor, tID, outputValue, modType);
+			change = ActorAttributeMappings.AdjustAttributeByID(actor, tID, outputValue, modType);
 			break;
 		}
-		return num;
+		return change;
 	}
 
 	/// <summary>
@@ -340,83 +340,83 @@ public static class ActorAttributeMappings
 		{
 			return 0;
 		}
-		int num = 0;
-		int num2 = 0;
+		int change = 0;
+		int updated = 0;
 		switch (id)
 		{
 		case "sleep":
-			num2 = Mathf.Clamp(ActorAttributeMappings.CalcUsingModType((int)actor.Sleep, amount, modType), 0, 1);
-			num = (int)((SafeInt)num2 - actor.Sleep);
-			actor.Sleep = num2;
+			updated = Mathf.Clamp(ActorAttributeMappings.CalcUsingModType((int)actor.Sleep, amount, modType), 0, 1);
+			change = (int)((SafeInt)updated - actor.Sleep);
+			actor.Sleep = updated;
 			break;
 		case "turn_gauge":
-			num2 = Mathf.Clamp(ActorAttributeMappings.CalcUsingModType((int)actor.TurnGauge, amount, modType), 0, 1000);
-			num = (int)((SafeInt)num2 - actor.TurnGauge);
-			actor.TurnGauge = num2;
+			updated = Mathf.Clamp(ActorAttributeMappings.CalcUsingModType((int)actor.TurnGauge, amount, modType), 0, 1000);
+			change = (int)((SafeInt)updated - actor.TurnGauge);
+			actor.TurnGauge = updated;
 			break;
 		case "mana":
-			num2 = Mathf.Clamp(ActorAttributeMappings.CalcUsingModType(actor.CurrentMana, amount, modType), 0, 10);
-			num = num2 - actor.CurrentMana;
-			actor.CurrentMana = num2;
+			updated = Mathf.Clamp(ActorAttributeMappings.CalcUsingModType(actor.CurrentMana, amount, modType), 0, 10);
+			change = updated - actor.CurrentMana;
+			actor.CurrentMana = updated;
 			// Only gains add to TotalManaFilled, and only by the clamped change. For example, mana
 			// 9 with ADD 3 becomes 10 and adds 1.
 			if (amount > 0)
 			{
-				actor.TotalManaFilled += num;
+				actor.TotalManaFilled += change;
 			}
 			break;
 		case "mxhp":
-			num2 = Mathf.Clamp(ActorAttributeMappings.CalcUsingModType((int)actor.MaxHealth, amount, modType), 1, 2147483647);
-			num = (int)((SafeInt)num2 - actor.MaxHealth);
-			actor.MaxHealth = num2;
+			updated = Mathf.Clamp(ActorAttributeMappings.CalcUsingModType((int)actor.MaxHealth, amount, modType), 1, 2147483647);
+			change = (int)((SafeInt)updated - actor.MaxHealth);
+			actor.MaxHealth = updated;
 			break;
 		case "str":
-			num2 = Mathf.Clamp(ActorAttributeMappings.CalcUsingModType((int)actor.Strength, amount, modType), 0, 2147483647);
-			num = (int)((SafeInt)num2 - actor.Strength);
-			actor.Strength = num2;
+			updated = Mathf.Clamp(ActorAttributeMappings.CalcUsingModType((int)actor.Strength, amount, modType), 0, 2147483647);
+			change = (int)((SafeInt)updated - actor.Strength);
+			actor.Strength = updated;
 			break;
 		case "def":
-			num2 = Mathf.Clamp(ActorAttributeMappings.CalcUsingModType((int)actor.Defense, amount, modType), 0, 2147483647);
-			num = (int)((SafeInt)num2 - actor.Defense);
-			actor.Defense = num2;
+			updated = Mathf.Clamp(ActorAttributeMappings.CalcUsingModType((int)actor.Defense, amount, modType), 0, 2147483647);
+			change = (int)((SafeInt)updated - actor.Defense);
+			actor.Defense = updated;
 			break;
 		case "luck":
-			num2 = Mathf.Clamp(ActorAttributeMappings.CalcUsingModType((int)actor.Luck, amount, modType), 0, 2147483647);
-			num = (int)((SafeInt)num2 - actor.Luck);
-			actor.Luck = num2;
+			updated = Mathf.Clamp(ActorAttributeMappings.CalcUsingModType((int)actor.Luck, amount, modType), 0, 2147483647);
+			change = (int)((SafeInt)updated - actor.Luck);
+			actor.Luck = updated;
 			break;
 		case "eva":
-			num2 = Mathf.Clamp(ActorAttributeMappings.CalcUsingModType((int)actor.Evasion, amount, modType), 0, 2147483647);
-			num = (int)((SafeInt)num2 - actor.Evasion);
-			actor.Evasion = num2;
+			updated = Mathf.Clamp(ActorAttributeMappings.CalcUsingModType((int)actor.Evasion, amount, modType), 0, 2147483647);
+			change = (int)((SafeInt)updated - actor.Evasion);
+			actor.Evasion = updated;
 			break;
 		case "special":
 			// Special is capped by the actor class's maximum.
-			num2 = Mathf.Clamp(ActorAttributeMappings.CalcUsingModType(actor.CurrentSpecial, amount, modType), 0, actor.ActorClass.GetMaxSpecial());
-			num = num2 - actor.CurrentSpecial;
-			actor.CurrentSpecial = num2;
+			updated = Mathf.Clamp(ActorAttributeMappings.CalcUsingModType(actor.CurrentSpecial, amount, modType), 0, actor.ActorClass.GetMaxSpecial());
+			change = updated - actor.CurrentSpecial;
+			actor.CurrentSpecial = updated;
 			break;
 		case "pow_boost":
-			num2 = Mathf.Clamp(ActorAttributeMappings.CalcUsingModType((int)actor.PowerBoost, amount, modType), 0, 2147483647);
-			num = (int)((SafeInt)num2 - actor.PowerBoost);
-			actor.PowerBoost = num2;
+			updated = Mathf.Clamp(ActorAttributeMappings.CalcUsingModType((int)actor.PowerBoost, amount, modType), 0, 2147483647);
+			change = (int)((SafeInt)updated - actor.PowerBoost);
+			actor.PowerBoost = updated;
 			break;
 		case "att_boost":
-			num2 = Mathf.Clamp(ActorAttributeMappings.CalcUsingModType((int)actor.AttackBoost, amount, modType), 0, 2147483647);
-			num = (int)((SafeInt)num2 - actor.AttackBoost);
-			actor.AttackBoost = num2;
+			updated = Mathf.Clamp(ActorAttributeMappings.CalcUsingModType((int)actor.AttackBoost, amount, modType), 0, 2147483647);
+			change = (int)((SafeInt)updated - actor.AttackBoost);
+			actor.AttackBoost = updated;
 			break;
 		case "critmit":
-			num2 = Mathf.Clamp(ActorAttributeMappings.CalcUsingModType((int)actor.CriticalMitigation, amount, modType), 0, 2147483647);
-			num = (int)((SafeInt)num2 - actor.CriticalMitigation);
-			actor.CriticalMitigation = num2;
+			updated = Mathf.Clamp(ActorAttributeMappings.CalcUsingModType((int)actor.CriticalMitigation, amount, modType), 0, 2147483647);
+			change = (int)((SafeInt)updated - actor.CriticalMitigation);
+			actor.CriticalMitigation = updated;
 			break;
 		case "blinded":
 		{
 			// Only the sign of amount counts here, in steps of 25. For example, ADD with 7 adds 25
 			// to MissChance and ADD with -3 takes 25 off.
 			int newValue = ActorAttributeMappings.CalcUsingModType((int)actor.MissChance, GameplayUtility.IntSign(amount) * 25, modType);
-			num = (int)((SafeInt)newValue - actor.MissChance);
+			change = (int)((SafeInt)newValue - actor.MissChance);
 			actor.MissChance = newValue;
 			break;
 		}
@@ -424,82 +424,82 @@ public static class ActorAttributeMappings
 		{
 			// As with blinded, only the sign counts, but each step is 100.
 			int newValue2 = ActorAttributeMappings.CalcUsingModType((int)actor.MissChance, GameplayUtility.IntSign(amount) * 100, modType);
-			num = (int)((SafeInt)newValue2 - actor.MissChance);
+			change = (int)((SafeInt)newValue2 - actor.MissChance);
 			actor.MissChance = newValue2;
 			break;
 		}
 		case "armreduc":
-			num2 = Mathf.Clamp(ActorAttributeMappings.CalcUsingModType((int)actor.ArmDamageReduction, amount, modType), 0, 100);
-			num = (int)((SafeInt)num2 - actor.ArmDamageReduction);
-			actor.ArmDamageReduction = num2;
+			updated = Mathf.Clamp(ActorAttributeMappings.CalcUsingModType((int)actor.ArmDamageReduction, amount, modType), 0, 100);
+			change = (int)((SafeInt)updated - actor.ArmDamageReduction);
+			actor.ArmDamageReduction = updated;
 			break;
 		case "dexreduc":
-			num2 = Mathf.Clamp(ActorAttributeMappings.CalcUsingModType((int)actor.DexDamageReduction, amount, modType), 0, 100);
-			num = (int)((SafeInt)num2 - actor.DexDamageReduction);
-			actor.DexDamageReduction = num2;
+			updated = Mathf.Clamp(ActorAttributeMappings.CalcUsingModType((int)actor.DexDamageReduction, amount, modType), 0, 100);
+			change = (int)((SafeInt)updated - actor.DexDamageReduction);
+			actor.DexDamageReduction = updated;
 			break;
 		case "intreduc":
-			num2 = Mathf.Clamp(ActorAttributeMappings.CalcUsingModType((int)actor.IntDamageReduction, amount, modType), 0, 100);
-			num = (int)((SafeInt)num2 - actor.IntDamageReduction);
-			actor.IntDamageReduction = num2;
+			updated = Mathf.Clamp(ActorAttributeMappings.CalcUsingModType((int)actor.IntDamageReduction, amount, modType), 0, 100);
+			change = (int)((SafeInt)updated - actor.IntDamageReduction);
+			actor.IntDamageReduction = updated;
 			break;
 		case "strreduc":
-			num2 = Mathf.Clamp(ActorAttributeMappings.CalcUsingModType((int)actor.StrDamageReduction, amount, modType), 0, 100);
-			num = (int)((SafeInt)num2 - actor.StrDamageReduction);
-			actor.StrDamageReduction = num2;
+			updated = Mathf.Clamp(ActorAttributeMappings.CalcUsingModType((int)actor.StrDamageReduction, amount, modType), 0, 100);
+			change = (int)((SafeInt)updated - actor.StrDamageReduction);
+			actor.StrDamageReduction = updated;
 			break;
 		case "rangereduc":
-			num2 = Mathf.Clamp(ActorAttributeMappings.CalcUsingModType((int)actor.RangedDamageReduction, amount, modType), 0, 100);
-			num = (int)((SafeInt)num2 - actor.RangedDamageReduction);
-			actor.RangedDamageReduction = num2;
+			updated = Mathf.Clamp(ActorAttributeMappings.CalcUsingModType((int)actor.RangedDamageReduction, amount, modType), 0, 100);
+			change = (int)((SafeInt)updated - actor.RangedDamageReduction);
+			actor.RangedDamageReduction = updated;
 			break;
 		case "meleereduc":
-			num2 = Mathf.Clamp(ActorAttributeMappings.CalcUsingModType((int)actor.MeleeDamageReduction, amount, modType), 0, 100);
-			num = (int)((SafeInt)num2 - actor.MeleeDamageReduction);
-			actor.MeleeDamageReduction = num2;
+			updated = Mathf.Clamp(ActorAttributeMappings.CalcUsingModType((int)actor.MeleeDamageReduction, amount, modType), 0, 100);
+			change = (int)((SafeInt)updated - actor.MeleeDamageReduction);
+			actor.MeleeDamageReduction = updated;
 			break;
 		case "thrn":
-			num2 = Mathf.Clamp(ActorAttributeMappings.CalcUsingModType((int)actor.Thorns, amount, modType), 0, 2147483647);
-			num = (int)((SafeInt)num2 - actor.Thorns);
-			actor.Thorns = num2;
+			updated = Mathf.Clamp(ActorAttributeMappings.CalcUsingModType((int)actor.Thorns, amount, modType), 0, 2147483647);
+			change = (int)((SafeInt)updated - actor.Thorns);
+			actor.Thorns = updated;
 			break;
 		case "init":
-			num2 = Mathf.Clamp(ActorAttributeMappings.CalcUsingModType((int)actor.Initiative, amount, modType), 0, 2147483647);
-			num = (int)((SafeInt)num2 - actor.Initiative);
-			actor.Initiative = num2;
+			updated = Mathf.Clamp(ActorAttributeMappings.CalcUsingModType((int)actor.Initiative, amount, modType), 0, 2147483647);
+			change = (int)((SafeInt)updated - actor.Initiative);
+			actor.Initiative = updated;
 			break;
 		case "critdmg":
-			num2 = Mathf.Clamp(ActorAttributeMappings.CalcUsingModType((int)actor.CriticalDamage, amount, modType), 0, 2147483647);
-			num = (int)((SafeInt)num2 - actor.CriticalDamage);
-			actor.CriticalDamage = num2;
+			updated = Mathf.Clamp(ActorAttributeMappings.CalcUsingModType((int)actor.CriticalDamage, amount, modType), 0, 2147483647);
+			change = (int)((SafeInt)updated - actor.CriticalDamage);
+			actor.CriticalDamage = updated;
 			break;
 		case "precision":
 			// The precision, critical precision and protect counts are kept as 0/1 flags.
-			num2 = Mathf.Clamp(ActorAttributeMappings.CalcUsingModType((int)actor.PrecisionCount, amount, modType), 0, 1);
-			num = (int)((SafeInt)num2 - actor.PrecisionCount);
-			actor.PrecisionCount = num2;
+			updated = Mathf.Clamp(ActorAttributeMappings.CalcUsingModType((int)actor.PrecisionCount, amount, modType), 0, 1);
+			change = (int)((SafeInt)updated - actor.PrecisionCount);
+			actor.PrecisionCount = updated;
 			break;
 		case "critprecision":
-			num2 = Mathf.Clamp(ActorAttributeMappings.CalcUsingModType((int)actor.CritPrecisionCount, amount, modType), 0, 1);
-			num = (int)((SafeInt)num2 - actor.CritPrecisionCount);
-			actor.CritPrecisionCount = num2;
+			updated = Mathf.Clamp(ActorAttributeMappings.CalcUsingModType((int)actor.CritPrecisionCount, amount, modType), 0, 1);
+			change = (int)((SafeInt)updated - actor.CritPrecisionCount);
+			actor.CritPrecisionCount = updated;
 			break;
 		case "protect":
-			num2 = Mathf.Clamp(ActorAttributeMappings.CalcUsingModType((int)actor.ProtectCount, amount, modType), 0, 1);
-			num = (int)((SafeInt)num2 - actor.ProtectCount);
-			actor.ProtectCount = num2;
+			updated = Mathf.Clamp(ActorAttributeMappings.CalcUsingModType((int)actor.ProtectCount, amount, modType), 0, 1);
+			change = (int)((SafeInt)updated - actor.ProtectCount);
+			actor.ProtectCount = updated;
 			break;
 		case "knockback":
-			num2 = Mathf.Clamp(ActorAttributeMappings.CalcUsingModType((int)actor.RibbonMovement, amount, modType), -1, 1);
-			num = (int)((SafeInt)num2 - actor.RibbonMovement);
-			actor.RibbonMovement = num2;
+			updated = Mathf.Clamp(ActorAttributeMappings.CalcUsingModType((int)actor.RibbonMovement, amount, modType), -1, 1);
+			change = (int)((SafeInt)updated - actor.RibbonMovement);
+			actor.RibbonMovement = updated;
 			if ((int)actor.RibbonMovement > 0)
 			{
 				actor.Knockback();
 			}
 			break;
 		}
-		return num;
+		return change;
 	}
 
 	/// <summary>
@@ -763,25 +763,25 @@ public static class ActorAttributeMappings
 	/// </summary>
 	public static int CalcUsingModType(int a, int b, GameplayCommon.ModTypes t)
 	{
-		int num = 0;
+		int result = 0;
 		switch (t)
 		{
 		case GameplayCommon.ModTypes.ADD:
-			num = a + b;
+			result = a + b;
 			break;
 		case GameplayCommon.ModTypes.ADDMULT:
-			num = a + GameplayUtility.IntPercentMod(a, b);
+			result = a + GameplayUtility.IntPercentMod(a, b);
 			break;
 		case GameplayCommon.ModTypes.MULTIPLY:
-			num = GameplayUtility.IntPercentMod(a, b);
+			result = GameplayUtility.IntPercentMod(a, b);
 			break;
 		case GameplayCommon.ModTypes.BOOL:
-			num = (b > 0) ? 1 : 0;
+			result = (b > 0) ? 1 : 0;
 			break;
 		case GameplayCommon.ModTypes.SET:
-			num = b;
+			result = b;
 			break;
 		}
-		return num;
+		return result;
 	}
 }
