@@ -311,7 +311,7 @@ public static class ActorAttributeMappings
 				actor.Shield = 0;
 				actor.MaxShield = 0;
 			}
-			updated = Mathf.Clamp(ActorAttributeMappings.CalcUsingModType((int)actor.Shield, outputValue, modType), 0, 2147483647);
+			updated = Mathf.Clamp(ActorAttributeMappings.CalcUsingModType((int)actor.Shield, outputValue, modType), 0, int.MaxValue);
 			change = (int)((SafeInt)updated - actor.Shield);
 			actor.AddShield(updated);
 			// When no maximum is set, the maximum shield is taken from the shield just added.
@@ -366,27 +366,27 @@ public static class ActorAttributeMappings
 			}
 			break;
 		case "mxhp":
-			updated = Mathf.Clamp(ActorAttributeMappings.CalcUsingModType((int)actor.MaxHealth, amount, modType), 1, 2147483647);
+			updated = Mathf.Clamp(ActorAttributeMappings.CalcUsingModType((int)actor.MaxHealth, amount, modType), 1, int.MaxValue);
 			change = (int)((SafeInt)updated - actor.MaxHealth);
 			actor.MaxHealth = updated;
 			break;
 		case "str":
-			updated = Mathf.Clamp(ActorAttributeMappings.CalcUsingModType((int)actor.Strength, amount, modType), 0, 2147483647);
+			updated = Mathf.Clamp(ActorAttributeMappings.CalcUsingModType((int)actor.Strength, amount, modType), 0, int.MaxValue);
 			change = (int)((SafeInt)updated - actor.Strength);
 			actor.Strength = updated;
 			break;
 		case "def":
-			updated = Mathf.Clamp(ActorAttributeMappings.CalcUsingModType((int)actor.Defense, amount, modType), 0, 2147483647);
+			updated = Mathf.Clamp(ActorAttributeMappings.CalcUsingModType((int)actor.Defense, amount, modType), 0, int.MaxValue);
 			change = (int)((SafeInt)updated - actor.Defense);
 			actor.Defense = updated;
 			break;
 		case "luck":
-			updated = Mathf.Clamp(ActorAttributeMappings.CalcUsingModType((int)actor.Luck, amount, modType), 0, 2147483647);
+			updated = Mathf.Clamp(ActorAttributeMappings.CalcUsingModType((int)actor.Luck, amount, modType), 0, int.MaxValue);
 			change = (int)((SafeInt)updated - actor.Luck);
 			actor.Luck = updated;
 			break;
 		case "eva":
-			updated = Mathf.Clamp(ActorAttributeMappings.CalcUsingModType((int)actor.Evasion, amount, modType), 0, 2147483647);
+			updated = Mathf.Clamp(ActorAttributeMappings.CalcUsingModType((int)actor.Evasion, amount, modType), 0, int.MaxValue);
 			change = (int)((SafeInt)updated - actor.Evasion);
 			actor.Evasion = updated;
 			break;
@@ -397,17 +397,17 @@ public static class ActorAttributeMappings
 			actor.CurrentSpecial = updated;
 			break;
 		case "pow_boost":
-			updated = Mathf.Clamp(ActorAttributeMappings.CalcUsingModType((int)actor.PowerBoost, amount, modType), 0, 2147483647);
+			updated = Mathf.Clamp(ActorAttributeMappings.CalcUsingModType((int)actor.PowerBoost, amount, modType), 0, int.MaxValue);
 			change = (int)((SafeInt)updated - actor.PowerBoost);
 			actor.PowerBoost = updated;
 			break;
 		case "att_boost":
-			updated = Mathf.Clamp(ActorAttributeMappings.CalcUsingModType((int)actor.AttackBoost, amount, modType), 0, 2147483647);
+			updated = Mathf.Clamp(ActorAttributeMappings.CalcUsingModType((int)actor.AttackBoost, amount, modType), 0, int.MaxValue);
 			change = (int)((SafeInt)updated - actor.AttackBoost);
 			actor.AttackBoost = updated;
 			break;
 		case "critmit":
-			updated = Mathf.Clamp(ActorAttributeMappings.CalcUsingModType((int)actor.CriticalMitigation, amount, modType), 0, 2147483647);
+			updated = Mathf.Clamp(ActorAttributeMappings.CalcUsingModType((int)actor.CriticalMitigation, amount, modType), 0, int.MaxValue);
 			change = (int)((SafeInt)updated - actor.CriticalMitigation);
 			actor.CriticalMitigation = updated;
 			break;
@@ -459,17 +459,17 @@ public static class ActorAttributeMappings
 			actor.MeleeDamageReduction = updated;
 			break;
 		case "thrn":
-			updated = Mathf.Clamp(ActorAttributeMappings.CalcUsingModType((int)actor.Thorns, amount, modType), 0, 2147483647);
+			updated = Mathf.Clamp(ActorAttributeMappings.CalcUsingModType((int)actor.Thorns, amount, modType), 0, int.MaxValue);
 			change = (int)((SafeInt)updated - actor.Thorns);
 			actor.Thorns = updated;
 			break;
 		case "init":
-			updated = Mathf.Clamp(ActorAttributeMappings.CalcUsingModType((int)actor.Initiative, amount, modType), 0, 2147483647);
+			updated = Mathf.Clamp(ActorAttributeMappings.CalcUsingModType((int)actor.Initiative, amount, modType), 0, int.MaxValue);
 			change = (int)((SafeInt)updated - actor.Initiative);
 			actor.Initiative = updated;
 			break;
 		case "critdmg":
-			updated = Mathf.Clamp(ActorAttributeMappings.CalcUsingModType((int)actor.CriticalDamage, amount, modType), 0, 2147483647);
+			updated = Mathf.Clamp(ActorAttributeMappings.CalcUsingModType((int)actor.CriticalDamage, amount, modType), 0, int.MaxValue);
 			change = (int)((SafeInt)updated - actor.CriticalDamage);
 			actor.CriticalDamage = updated;
 			break;
