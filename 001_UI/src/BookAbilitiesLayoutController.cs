@@ -65,9 +65,9 @@ public class BookAbilitiesLayoutController : BookLayoutBaseController {
 
 		// Pages hold CardsPerPage * 2 cards across the left and right page; for example 10
 		// abilities with 4 per page give 10 / 8 = 1 plus 1 for the remainder, so 2 pages.
-		int num = this._abilities.Count % (this.CardsPerPage * 2);
+		int remainder = this._abilities.Count % (this.CardsPerPage * 2);
 		this._maxPages = this._abilities.Count / (this.CardsPerPage * 2);
-		if (num != 0)
+		if (remainder != 0)
 		{
 			this._maxPages++;
 		}
@@ -294,13 +294,13 @@ public class BookAbilitiesLayoutController : BookLayoutBaseController {
         }
 		this._cards.Clear();
         
-		int num = this._currentSection * (this.CardsPerPage * 2);
-		// Indexes below num2 go to the left page and the rest to the right page.
-		int num2 = num + this.CardsPerPage;
-        int num3 = num + this.CardsPerPage * 2;
+		int firstIndex = this._currentSection * (this.CardsPerPage * 2);
+		// Indexes below rightPageStart go to the left page and the rest to the right page.
+		int rightPageStart = firstIndex + this.CardsPerPage;
+        int endIndex = firstIndex + this.CardsPerPage * 2;
         
         
-		for (int i = num; i < num3; i++)
+		for (int i = firstIndex; i < endIndex; i++)
 		{
 			if (i >= this._abilities.Count)
 			{
@@ -313,7 +313,7 @@ public class BookAbilitiesLayoutController : BookLayoutBaseController {
 				continue;
 			}
 
-            if (i < num2)
+            if (i < rightPageStart)
             {
                 gameObject.transform.SetParent(this.LeftPage, false);
             }
@@ -342,13 +342,13 @@ public class BookAbilitiesLayoutController : BookLayoutBaseController {
     /// </summary>
 	private void UpdateCards()
 	{
-		int num = this._currentSection * (this.CardsPerPage * 2);
+		int firstIndex = this._currentSection * (this.CardsPerPage * 2);
 		for (int i = 0; i < this._cards.Count; i++)
 		{
-			int num2 = num + i;
+			int abilityIndex = firstIndex + i;
 			// Slots past the end of the list are hidden, not destroyed, so a fuller page later can
 			// reuse them.
-			if (num2 >= this._abilities.Count)
+			if (abilityIndex >= this._abilities.Count)
 			{
 				_cards[i].gameObject.SetActive(false);
 			}
@@ -359,8 +359,8 @@ public class BookAbilitiesLayoutController : BookLayoutBaseController {
                 AbilityCardDraggableController card = _cards[i];
                 if (card != null)
                 {
-                    card.Init(_abilities[num2], this);
-                    card.SetAbilityEquipped(_loadoutController.IsAbilityEquipped(_abilities[num2]));
+                    card.Init(_abilities[abilityIndex], this);
+                    card.SetAbilityEquipped(_loadoutController.IsAbilityEquipped(_abilities[abilityIndex]));
                     card.AllowInput(true);
 
                     FtueComponent component = card.GetComponent<FtueComponent>();
