@@ -92,9 +92,9 @@ namespace UI
 			// Maps rarity to the summed quantity of ability and companion drops. Two separate
 			// lists collect soft and hard currency quantities so that each can be shown as a
 			// min-max range.
-			Dictionary<int, int> dictionary = new Dictionary<int, int>();
-			List<int> list = new List<int>();
-			List<int> list2 = new List<int>();
+			Dictionary<int, int> cardsByRarity = new Dictionary<int, int>();
+			List<int> softAmounts = new List<int>();
+			List<int> hardAmounts = new List<int>();
 			for (int i = 0; i < this._product.FeaturedItems.Count; i++)
 			{
 				ProductDrop productDrop = this._product.FeaturedItems[i];
@@ -104,44 +104,44 @@ namespace UI
 				case Types.Ability:
 				{
 					AbilityData abilityData = GamedataManager.Instance.Gamedata.Abilities.FindByPK(productDrop.GetID());
-					if (dictionary.ContainsKey(abilityData.Rarity))
+					if (cardsByRarity.ContainsKey(abilityData.Rarity))
 					{
-						dictionary[abilityData.Rarity] += productDrop.GetQuantity();
+						cardsByRarity[abilityData.Rarity] += productDrop.GetQuantity();
 					}
 					else
 					{
-						dictionary.Add(abilityData.Rarity, productDrop.GetQuantity());
+						cardsByRarity.Add(abilityData.Rarity, productDrop.GetQuantity());
 					}
 					break;
 				}
 				case Types.Companion:
 				{
 					CompanionData companionData = GamedataManager.Instance.Gamedata.Companions.FindByPK(productDrop.GetID());
-					if (dictionary.ContainsKey(companionData.Rarity))
+					if (cardsByRarity.ContainsKey(companionData.Rarity))
 					{
-						dictionary[companionData.Rarity] += productDrop.GetQuantity();
+						cardsByRarity[companionData.Rarity] += productDrop.GetQuantity();
 					}
 					else
 					{
-						dictionary.Add(companionData.Rarity, productDrop.GetQuantity());
+						cardsByRarity.Add(companionData.Rarity, productDrop.GetQuantity());
 					}
 					break;
 				}
 				case Types.SoftCurrency:
-					list.Add(productDrop.GetQuantity());
+					softAmounts.Add(productDrop.GetQuantity());
 					break;
 				case Types.HardCurrency:
-					list2.Add(productDrop.GetQuantity());
+					hardAmounts.Add(productDrop.GetQuantity());
 					break;
 				}
 			}
-			if (list.Count > 0)
+			if (softAmounts.Count > 0)
 			{
 				// Sorting ascending puts the smallest amount first and the largest last. For
 				// example amounts 50, 10 and 30 are shown as "10-50".
-				list.Sort();
-				int minCurrency = list[0];
-				int maxCurrency = list[list.Count - 1];
+				softAmounts.Sort();
+				int minCurrency = softAmounts[0];
+				int maxCurrency = softAmounts[softAmounts.Count - 1];
 				ChestAmountContentsCell.Config item = new ChestAmountContentsCell.Config
 				{
 					ConsumableType = Types.SoftCurrency,
@@ -151,31 +151,31 @@ namespace UI
 				};
 				this._dropConfigs.Add(item);
 			}
-			if (list2.Count > 0)
+			if (hardAmounts.Count > 0)
 			{
-				list2.Sort();
-				int minCurrency2 = list2[0];
-				int maxCurrency2 = list2[list2.Count - 1];
+				hardAmounts.Sort();
+				int minHardCurrency = hardAmounts[0];
+				int maxHardCurrency = hardAmounts[hardAmounts.Count - 1];
 				ChestAmountContentsCell.Config item2 = new ChestAmountContentsCell.Config
 				{
 					ConsumableType = Types.HardCurrency,
 					Rarity = -1,
 					Title = LocalizationManager.Instance.Localize("ID_17_5_EMERALD_AMOUNT"),
-					Amount = this.FormatCurrencyAmount(minCurrency2, maxCurrency2)
+					Amount = this.FormatCurrencyAmount(minHardCurrency, maxHardCurrency)
 				};
 				this._dropConfigs.Add(item2);
 			}
-			string arg = LocalizationManager.Instance.Localize("ID_17_5_MIN_RARITY_CARD_AMOUNT");
+			string rarityFormat = LocalizationManager.Instance.Localize("ID_17_5_MIN_RARITY_CARD_AMOUNT");
 			// Companion rarities share these rows with abilities and are labelled as ability
 			// rarities.
-			foreach (int num in dictionary.Keys)
+			foreach (int rarity in cardsByRarity.Keys)
 			{
 				ChestAmountContentsCell.Config item3 = new ChestAmountContentsCell.Config
 				{
 					ConsumableType = Types.Ability,
-					Rarity = num,
-					Title = string.Format(arg, AbilityUIHelper.GetLocalizedRarity(num, ICardType.ABILITY)),
-					Amount = "x" + dictionary[num]
+					Rarity = rarity,
+					Title = string.Format(rarityFormat, AbilityUIHelper.GetLocalizedRarity(rarity, ICardType.ABILITY)),
+					Amount = "x" + cardsByRarity[rarity]
 				};
 				this._dropConfigs.Add(item3);
 			}
