@@ -289,7 +289,7 @@ public class ProductsManager : MonoBehaviour
 				_productsMap.Add(_products[i].ID, _products[i]);
 			}
 		}
-		Dictionary<string, int> dictionary = new Dictionary<string, int>();
+		Dictionary<string, int> firstIndexById = new Dictionary<string, int>();
 		for (int j = 0; j < _products.Count; j++)
 		{
 			if (_products[j].Category.Equals(ProductCategory.GACHA.ToString()))
@@ -304,13 +304,13 @@ public class ProductsManager : MonoBehaviour
 				}
 			}
 			// Records the first index of each ID, used to place copies next to their originals.
-			if (!dictionary.ContainsKey(_products[j].ID))
+			if (!firstIndexById.ContainsKey(_products[j].ID))
 			{
-				dictionary.Add(_products[j].ID, j);
+				firstIndexById.Add(_products[j].ID, j);
 			}
 		}
-		List<Product> list = new List<Product>();
-		List<int> list2 = new List<int>();
+		List<Product> copies = new List<Product>();
+		List<int> copyPositions = new List<int>();
 		for (int k = 0; k < _products.Count; k++)
 		{
 			CatalogData catalogData = GamedataManager.Instance.Gamedata.Catalog.FindByPK(_products[k].ID);
@@ -327,53 +327,53 @@ public class ProductsManager : MonoBehaviour
 			string value = JsonConvert.SerializeObject(_products[k]);
 			Product product = JsonConvert.DeserializeObject<Product>(value);
 			product.Category = category;
-			list.Add(product);
+			copies.Add(product);
 			// For vault and essence originals, the replacing product itself is also hidden, so
 			// only the copy shows.
 			if (category.Equals(ProductCategory.VAULT.ToString()) || category.Equals(ProductCategory.ESSENCE.ToString()))
 			{
 				_products[k].Category = ProductCategory.HIDDEN.ToString();
 			}
-			if (dictionary.ContainsKey(catalogData.OriginalProduct))
+			if (firstIndexById.ContainsKey(catalogData.OriginalProduct))
 			{
 				// Each copy inserted earlier pushes later positions down by one, so the running
 				// count is added. For example, originals at 2 and 5 give inserts at 2 and then 6,
 				// which puts each copy just before its original.
-				list2.Add(dictionary[catalogData.OriginalProduct] + list2.Count);
+				copyPositions.Add(firstIndexById[catalogData.OriginalProduct] + copyPositions.Count);
 			}
 		}
 		// Copies are inserted only when every one has a position; otherwise none are inserted.
-		if (list.Count > 0 && list.Count == list2.Count)
+		if (copies.Count > 0 && copies.Count == copyPositions.Count)
 		{
-			for (int l = 0; l < list.Count; l++)
+			for (int l = 0; l < copies.Count; l++)
 			{
-				_products.Insert(list2[l], list[l]);
+				_products.Insert(copyPositions[l], copies[l]);
 			}
 		}
 	}
 
 	public List<Product> GetSpecials(bool includeEvents = false)
 	{
-		List<Product> list = FilterByCategory(ProductCategory.SPECIALS);
-		List<Product> list2 = new List<Product>();
-		for (int i = 0; i < list.Count; i++)
+		List<Product> candidates = FilterByCategory(ProductCategory.SPECIALS);
+		List<Product> specials = new List<Product>();
+		for (int i = 0; i < candidates.Count; i++)
 		{
-			if (!list[i].ID.Contains("motd_") || includeEvents)
+			if (!candidates[i].ID.Contains("motd_") || includeEvents)
 			{
-				list2.Add(list[i]);
+				specials.Add(candidates[i]);
 			}
 		}
 		if (includeEvents)
 		{
-			for (int j = 0; j < list2.Count; j++)
+			for (int j = 0; j < specials.Count; j++)
 			{
 				// Only the first motd entry is moved to the front. Index 0 is skipped because it
 				// is already first.
-				if (j > 0 && list2[j].ID.Contains("motd_"))
+				if (j > 0 && specials[j].ID.Contains("motd_"))
 				{
-					Product value = list2[j];
-					list2.RemoveAt(j);
-					list2.Insert(0, value);
+					Product value = specials[j];
+					specials.RemoveAt(j);
+					specials.Insert(0, value);
 					break;
 				}
 			}
@@ -381,9 +381,9 @@ public class ProductsManager : MonoBehaviour
 		if (FyberUtils.IsFyberEnabled())
 		{
 			// Video ad products are appended after specials only when Fyber is enabled.
-			list2.AddRange(FilterByCategory(ProductCategory.VIDEO_AD));
+			specials.AddRange(FilterByCategory(ProductCategory.VIDEO_AD));
 		}
-		return list2;
+		return specials;
 	}
 
 	public bool SpecialsExist()
@@ -416,52 +416,52 @@ public class ProductsManager : MonoBehaviour
 
 	public List<CatalogData> GetGachaCatalogsForID(string id)
 	{
-		List<Product> list = FilterByCategory(ProductCategory.GACHA);
-		List<CatalogData> list2 = new List<CatalogData>();
-		for (int i = 0; i < list.Count; i++)
+		List<Product> gachaProducts = FilterByCategory(ProductCategory.GACHA);
+		List<CatalogData> catalogs = new List<CatalogData>();
+		for (int i = 0; i < gachaProducts.Count; i++)
 		{
-			CatalogData catalogData = list[i].GetCatalogData();
+			CatalogData catalogData = gachaProducts[i].GetCatalogData();
 			// Matches on the catalog's own ID, so one pack ID can return several catalog entries.
 			if (catalogData != null && catalogData.ID == id)
 			{
-				list2.Add(catalogData);
+				catalogs.Add(catalogData);
 			}
 		}
-		return list2;
+		return catalogs;
 	}
 
 	public List<CatalogData> GetUniqueGachaPacks()
 	{
-		List<Product> list = FilterByCategory(ProductCategory.GACHA);
-		Dictionary<string, CatalogData> dictionary = new Dictionary<string, CatalogData>();
-		for (int i = 0; i < list.Count; i++)
+		List<Product> gachaProducts = FilterByCategory(ProductCategory.GACHA);
+		Dictionary<string, CatalogData> packsById = new Dictionary<string, CatalogData>();
+		for (int i = 0; i < gachaProducts.Count; i++)
 		{
-			if (list[i] == null)
+			if (gachaProducts[i] == null)
 			{
 				continue;
 			}
-			CatalogData catalogData = list[i].GetCatalogData();
+			CatalogData catalogData = gachaProducts[i].GetCatalogData();
 			// Keeps the first catalog entry for each pack ID, giving one entry per pack.
-			if (catalogData != null && !dictionary.ContainsKey(catalogData.ID))
+			if (catalogData != null && !packsById.ContainsKey(catalogData.ID))
 			{
-				dictionary.Add(catalogData.ID, catalogData);
+				packsById.Add(catalogData.ID, catalogData);
 			}
 		}
-		return new List<CatalogData>(dictionary.Values);
+		return new List<CatalogData>(packsById.Values);
 	}
 
 	public List<Product> GetProductsForGachaPack(CatalogData pack)
 	{
-		List<CatalogData> list = GamedataManager.Instance.Gamedata.Catalog.FindMultipleByPK(pack.ID);
-		List<Product> list2 = new List<Product>();
-		for (int i = 0; i < list.Count; i++)
+		List<CatalogData> catalogs = GamedataManager.Instance.Gamedata.Catalog.FindMultipleByPK(pack.ID);
+		List<Product> products = new List<Product>();
+		for (int i = 0; i < catalogs.Count; i++)
 		{
-			if (_productsMap.ContainsKey(list[i].ProductId))
+			if (_productsMap.ContainsKey(catalogs[i].ProductId))
 			{
-				list2.Add(_productsMap[list[i].ProductId]);
+				products.Add(_productsMap[catalogs[i].ProductId]);
 			}
 		}
-		return list2;
+		return products;
 	}
 
 	public void BuyProduct(Product product, Action<ResponseError, ProductDropWrapper> callback)
