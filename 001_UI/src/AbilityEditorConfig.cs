@@ -47,8 +47,6 @@ public class AbilityEditorConfig : MonoBehaviour
 
 	private static Dictionary<string, int> mOrderMap;
 
-	private static Dictionary<string, Texture2D> mTextureCache = new Dictionary<string, Texture2D>();
-
 	/// <summary>
 	/// Returns a 2x2 texture filled with the colour for the key, or null for any other key. Keys
 	/// match as exact, case-sensitive strings.
@@ -98,12 +96,7 @@ public class AbilityEditorConfig : MonoBehaviour
 	/// </summary>
 	public static void BeginBackgroundColor(string id, AbilityEditorConfig config)
 	{
-		Texture2D texture;
-		if (!mTextureCache.TryGetValue(id, out texture) || texture == null)
-		{
-			texture = config.GetTexture(id);
-			mTextureCache[id] = texture;
-		}
+		Texture2D texture = config.GetTexture(id);
 
 		GUIStyle backgroundStyle = new GUIStyle("box");
 		// For an id that GetTexture does not know, texture is null and the box draws with no
@@ -111,6 +104,8 @@ public class AbilityEditorConfig : MonoBehaviour
 		backgroundStyle.normal.background = texture;
 
 		GUILayout.BeginVertical(backgroundStyle);
+		if (texture != null)
+			DestroyImmediate(texture);
 	}
 
 	/// <summary>
