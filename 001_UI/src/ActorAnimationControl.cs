@@ -513,20 +513,20 @@ public class ActorAnimationControl : MonoBehaviour, IAnimationEventListener
     /// </summary>
     public void AddAnimOverride(string defaultClip, AnimationClip newClip, bool resetOnFinish = false, string state = "")
     {
+        //Check If THis Override Has Already Been Added
+        if (IsOverrideActive(defaultClip))
+        {
+            // The existing override is restored before the new one is looked up. Without this,
+            // the override clip's name would no longer be found in the controller, and OverriddenClip
+            // would capture the previous replacement instead of the original clip.
+            RemoveAnimOverride(defaultClip);
+        }
+
         //Get Default Clip
         AnimationClip overrideClip = GetClip(GetAnimOverrideClipName(defaultClip));
         if (overrideClip == null)
         {
             return;
-        }
-
-        //Check If THis Override Has Already Been Added
-        if (IsOverrideActive(defaultClip))
-        {
-            // The existing override is restored before the new one is recorded. Without this,
-            // OverriddenClip would capture the previous replacement instead of the original clip,
-            // and the original could never be brought back.
-            RemoveAnimOverride(defaultClip);
         }
 
         //Keep Track Of Clip

@@ -386,8 +386,8 @@ public class PropertyController : ITriggerListener, IRenderable, IConditional, I
         // list.
         if (_iconsIndex.Count == 0)
         {
-            TMP_SpriteAsset sa = Resources.Load<TMP_SpriteAsset>("<sprite=\"icons_callout\" index={0}>");
-            TMP_SpriteAsset sa2 = Resources.Load<TMP_SpriteAsset>("<sprite=\"icons_callout_bonus\" index={0}>");
+            TMP_SpriteAsset sa = Resources.Load<TMP_SpriteAsset>("Sprites/icons_callout");
+            TMP_SpriteAsset sa2 = Resources.Load<TMP_SpriteAsset>("Sprites/icons_callout_bonus");
 
             if (sa != null || sa2 != null)
             {

@@ -181,9 +181,8 @@ public class RenderManager : MonoBehaviour
 	}
 
     /// <summary>
-    /// Waits for the profile, then applies quality, shaders and resolution in that order. Quality
-    /// comes from the server profile before the PlayerPrefs override replaces it, so a player
-    /// choice does not change the quality level here.
+    /// Waits for the profile, lets the PlayerPrefs choice replace it, then applies quality, shaders
+    /// and resolution in that order.
     /// </summary>
     public IEnumerator Setup()
 	{
@@ -198,12 +197,12 @@ public class RenderManager : MonoBehaviour
 			yield return new WaitForEndOfFrame();
 		}
 		
-		SetQualityLevelByName(rpm.ServerProfile.system_quality);
 		// override the server profile if there is one in PlayerPrefs (from our GFX setting dropdown in settings)
 		RenderProfile testProfile = PlayerGFXLevel.GetProfileFromPlayerPrefs();
 		if (testProfile != null) {
 			rpm.ServerProfile = testProfile;
 		}
+		SetQualityLevelByName(rpm.ServerProfile.system_quality);
 		SetupShadersFromRenderProfile(rpm.ServerProfile);
 		SetupResolutionFromRenderProfile(rpm.ServerProfile);
 

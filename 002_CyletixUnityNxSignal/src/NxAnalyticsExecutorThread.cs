@@ -1,3 +1,4 @@
+using System;
 using System.Threading;
 
 namespace Cyletix.UnityNxSignal
@@ -29,13 +30,20 @@ namespace Cyletix.UnityNxSignal
         {
 
             // The loop never exits, so the thread lives for the whole process. A task that throws
-            // ends it and stops all later tasks.
+            // is logged, and the tasks queued after it still run.
             while (true)
             {
                 while (_queue.Count > 0)
                 {
                     INxAnalyticsTask taks = _queue.Dequeue();
-                    taks.Run();
+                    try
+                    {
+                        taks.Run();
+                    }
+                    catch (Exception e)
+                    {
+                        NxLogger.Instance.LogError("Failed running task " + taks.GetType().Name + " error message: " + e.Message);
+                    }
                 }
                 // Polls every 100 ms instead of waiting on a signal, so a new task can wait up to
                 // that long before it runs.

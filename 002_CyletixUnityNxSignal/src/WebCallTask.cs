@@ -98,7 +98,7 @@ namespace Cyletix.UnityNxSignal
         }
 
         /// <summary>
-        /// Appends data as query parameters without URL encoding. Null values throw.
+        /// Appends data as URL-encoded query parameters. Null values throw.
         /// </summary>
         protected string GetData(Dictionary<string, object> data)
         {
@@ -117,7 +117,7 @@ namespace Cyletix.UnityNxSignal
                     {
                         param += "&";
                     }
-                    param += key + "=" + data[key].ToString();
+                    param += Uri.EscapeDataString(key) + "=" + Uri.EscapeDataString(data[key].ToString());
                 }
                 // This also rewrites SERVER_URL, so a second call adds parameters again.
                 string url = this.SERVER_URL = this.SERVER_URL + param;

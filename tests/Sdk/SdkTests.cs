@@ -169,6 +169,16 @@ namespace Tests.Sdk
         }
 
         [Fact]
+        public void AnEventFileCutOffByAKilledWrite_StopsNoLaterEvent()
+        {
+            Directory.CreateDirectory(dataDir);
+            File.WriteAllText(Path.Combine(dataDir, Guid.NewGuid() + ".json"), "{\"et\":\"fte\",");
+            NxAnalytics.Instance.init("test-key", "dev", null);
+            NxAnalytics.Instance.SendMessage("fte", new Dictionary<string, object> { { "str_1", tag } });
+            Assert.True(WaitUntil(() => Received() != null, 15), "the event saved after the cut-off file was not sent");
+        }
+
+        [Fact]
         public void EventSavedWhileServerIsDown_IsSentWhenItAnswersAgain()
         {
             NxAnalytics.Instance.init("test-key", "dev", null);

@@ -43,8 +43,7 @@ namespace UI
         }
 
         /// <summary>
-        /// Skipping hands the controller an empty target, so what the text shows afterwards depends
-        /// on how that controller handles it.
+        /// Skipping stops the animation and shows the target text it was heading for.
         /// </summary>
         public static void SkipAnimation(this TextMeshProUGUI tmpText)
         {

@@ -47,7 +47,9 @@ namespace UI
         public void StopAnimation(string targetText = "")
         {
             StopAllCoroutines();
-            // With no targetText the label keeps whatever mid-animation value it reached.
+            // With no targetText the label takes the target of the last Animate.
+            if (string.IsNullOrEmpty(targetText))
+                targetText = _targetText;
             if(_tmpText != null && !string.IsNullOrEmpty(targetText))
                 _tmpText.text = targetText;
         }

@@ -167,6 +167,7 @@ namespace BELNEZA.Client.Model
 
             Evolution = c.Evolution;
             XP = c.XP;
+            AffinityType = c.AffinityType;
             Selected = c.Selected;
             SelectedCompanions = c.SelectedCompanions;
             Gems = c.Gems;
